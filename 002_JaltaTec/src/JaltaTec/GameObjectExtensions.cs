@@ -1,0 +1,28 @@
+using UnityEngine;
+
+namespace JaltaTec
+{
+	public static class GameObjectExtensions
+	{
+		/// <summary>
+		/// Возвращает компонент, если он есть, а если нету - добавит и вернет.
+		/// </summary>
+		/// <returns>The component.</returns>
+		/// <param name="go">Go.</param>
+		/// <typeparam name="T">Компонент</typeparam>
+		public static T GetOrAddComponent<T>(this GameObject go) where T : Component
+		{
+			var component = go.GetComponent<T>();
+
+			// The cast to object skips Unity's null override, so only a truly absent component
+			// triggers AddComponent.
+			if ((object)component == null)
+			{
+				component = go.AddComponent<T>();
+			}
+
+			return component;
+		}
+
+	}
+}

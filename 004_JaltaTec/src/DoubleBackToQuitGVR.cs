@@ -1,0 +1,38 @@
+using System.Diagnostics;
+using UnityEngine;
+
+/// <summary>
+/// Both methods are compiled in only when VR_GEARVR is defined; otherwise calls to them are
+/// dropped.
+/// </summary>
+public class DoubleBackToQuitGVR : MonoBehaviour {
+    private float lastPressTime;
+    private float lastQuitMenuShownTime;
+
+    [Conditional("VR_GEARVR")]
+    private void Update() {
+        if (OVRInput.GetDown(OVRInput.Button.Back)) {
+            // Only the time of the press is recorded; nothing here triggers the quit menu.
+            float realtimeSinceStartup = Time.realtimeSinceStartup;
+
+            lastPressTime = realtimeSinceStartup;
+        }
+    }
+
+    [Conditional("VR_GEARVR")]
+    private void ShowConfirmQuitMenu() {
+        // Game time while the press uses realtime, so the two clocks are not comparable.
+        float realtimeSinceStartup = Time.time;
+
+        const float minTimeUntilNextMenu = 5f;
+        // Limits the platform quit dialog to once per 5 seconds.
+        if (realtimeSinceStartup - lastQuitMenuShownTime < minTimeUntilNextMenu) {
+            return;
+        }
+
+        lastQuitMenuShownTime = realtimeSinceStartup;
+
+        UnityEngine.Debug.Log("[PlatformUI-ConfirmQuit] Showing @ " + Time.time.ToString());
+        OVRManager.PlatformUIConfirmQuit();
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using JaltaTec.Pano;
+using TheViewerEnums;
+using UnityEngine;
+
+namespace JaltaTec
+{
+    public class PCImagePicker : MonoSingleton<PCImagePicker>, IPicker
+    {
+        public event Action<string> E_OnImagePicked;
+        public event Action E_OnCancelled;
+
+        protected override void InitializeInstance()
+        {
+            Picker.FilePicker.E_OnFilePicked += OnImagePicked;
+            Picker.FilePicker.E_OnCancelled += OnCancelled;
+        }
+
+        /// <summary>
+        /// Does not open a dialog; it immediately reports the configured test path as the picked
+        /// file.
+        /// </summary>
+        public void Pick()
+        {
+            OnImagePicked(ImagePicker.Instance.OSX_TestImagePath);
+        }
+
+        private void OnImagePicked(string imagePath)
+        {
+            // Throws if nothing is subscribed, unlike the cancel path.
+            E_OnImagePicked.Invoke(imagePath);
+        }
+
+        private void OnCancelled()
+        {
+            E_OnCancelled.InvokeIfNotNull();
+        }
+    }
+}

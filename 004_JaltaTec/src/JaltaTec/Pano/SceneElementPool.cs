@@ -1,0 +1,116 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace JaltaTec.Pano
+{
+    /// <summary>
+    /// Stack of prepared element views under one shared canvas; grows on demand when empty.
+    /// </summary>
+    public class SceneElementPool
+                                <T, U>
+    where T        : SceneElement
+    where U        : SceneElementView
+                            <T, U>
+    {
+        private int poolCount;
+        private GameObject sceneElementPrefab;
+        private Transform sceneElementCanvasTransform;
+        private Stack<U> pool = new Stack<U>();
+
+        public SceneElementPool(int capacity, string prefabPath)
+        {
+            // The prefab path is relative to a Resources folder.
+            sceneElementPrefab = Resources.Load<GameObject>(prefabPath);
+            CreateSceneElementsCanvas();
+            FillThePool(capacity);
+        }
+
+        private void FillThePool(int capacity)
+        {
+            for (int i = 0; i < capacity; i++)
+            {
+                AddNewWarpViewObjectToPool();
+            }
+        }
+
+        public List<U> GetElements(int count)
+        {
+            var elements = new List<U>();
+
+            for (int i = 0; i < count; i++)
+            {
+                elements.Add(GetElement());
+            }
+
+            return elements;
+        }
+
+        public U GetElement()
+        {
+            // An empty pool never fails a request; a new view is built first.
+            if (pool.Count == 0)
+            {
+                AddNewWarpViewObjectToPool();
+            }
+
+            U warpViewObject = pool.Pop();
+            warpViewObject.SetObjectActive(true);
+            return warpViewObject;
+        }
+
+        public void PoolElements(List<U> elements)
+        {
+            for (int i = 0; i < elements.Count; i++)
+            {
+                PoolElement(elements[i]);
+            }
+        }
+
+        public void PoolElement(U element)
+        {
+            CleanUpSceneElement(element);
+            element.SetObjectActive(false);
+            // The view's parent object is destroyed instead of being pushed back, so pooled
+            // elements are not reused and the count of created objects keeps rising.
+            UnityEngine.Object.Destroy(element.transform.parent.gameObject);
+        }
+
+        private void CleanUpSceneElement(U element)
+        {
+            element.Clear();
+        }
+
+        private void AddNewWarpViewObjectToPool()
+        {
+            GameObject newElementObject = UnityEngine.Object.Instantiate(sceneElementPrefab);
+            // The running count keeps instance names unique, e.g. "…View_0", "…View_1".
+            newElementObject.name = typeof(U).ToString() + "_" + poolCount;
+            newElementObject.transform.SetParent(sceneElementCanvasTransform);
+            // The view component may sit on a child, which is why pooling destroys its parent.
+            var newWarpViewObject = newElementObject.GetComponentInChildren<U>();
+            newWarpViewObject.Initialize();
+            newWarpViewObject.SetObjectActive(false);
+            pool.Push(newWarpViewObject);
+            poolCount++;
+        }
+
+        private void CreateSceneElementsCanvas()
+        {
+            // An existing canvas of this name is reused, so several pools share one.
+            GameObject warpCanvasGO = GameObject.Find("SceneElementsCanvas") ?? new GameObject("SceneElementsCanvas");
+
+            var scaler = warpCanvasGO.GetOrAddComponent<CanvasScaler>();
+            var canvas = warpCanvasGO.GetOrAddComponent<Canvas>();
+            warpCanvasGO.GetOrAddComponent<GraphicRaycaster>();
+
+            sceneElementCanvasTransform = warpCanvasGO.transform;
+
+            scaler.referencePixelsPerUnit = 1;
+            scaler.dynamicPixelsPerUnit = 4;
+
+            // Sorting order -1 draws scene elements behind canvases at the default order 0.
+            canvas.sortingOrder = -1;
+        }
+    }
+}

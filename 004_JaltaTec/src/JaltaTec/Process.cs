@@ -1,0 +1,24 @@
+using System;
+
+namespace JaltaTec
+{
+	/// <summary>
+	/// Subclasses must call OnProcessFinished once they are done so listeners can release them.
+	/// </summary>
+	public abstract class Process<T> where T : Request
+	{
+		public event Action<Process<T>> E_OnProcessFinished;
+
+		protected T _request;
+
+		public virtual void Run(T request)
+		{
+
+		}
+
+		protected virtual void OnProcessFinished()
+		{
+			E_OnProcessFinished?.Invoke(this);
+		}
+	}
+}

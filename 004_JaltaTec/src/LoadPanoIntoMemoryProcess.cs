@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// Class derived from Process.  Used to begin async loading of a Pano's data.
+
+public abstract class LoadPanoIntoMemoryProcess : Process<LoadPanoIntoMemoryRequest>
+{
+}

@@ -1,0 +1,6 @@
+namespace Networking
+{
+	public class ClientSessionController_GVR : SessionControllerClientModule<SessionControllerBase_GVR>
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Networking
+{
+	public class ClientSessionController_RFT : SessionControllerClientModule<SessionControllerBase_RFT>
+	{
+	}
+}

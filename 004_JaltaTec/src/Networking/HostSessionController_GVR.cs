@@ -1,0 +1,20 @@
+using JaltaTec;
+using UnityEngine;
+
+namespace Networking
+{
+	public class HostSessionController_GVR : SessionControllerHostModule<SessionControllerBase_GVR>
+	{
+		public int ClientsWithAvatarsCount { get; protected set; }
+
+		protected override Quaternion GetHeadRotation()
+		{
+			return Base.CameraRig.centerEyeAnchor.rotation;
+		}
+
+		protected override Vector2 GetLookLatLonCoordinates()
+		{
+			return Base.CameraRig.centerEyeAnchor.forward.CartesianToCylindrical();
+		}
+	}
+}

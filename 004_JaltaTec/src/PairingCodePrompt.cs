@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Singleton with no members of its own.
+/// </summary>
+public class PairingCodePrompt : MonoSingleton<PairingCodePrompt>
+{
+}

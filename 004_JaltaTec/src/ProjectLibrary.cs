@@ -1,0 +1,8 @@
+using JaltaTec.Pano;
+
+/// <summary>
+/// A content library whose entries are projects.
+/// </summary>
+public class ProjectLibrary : ContentLibrary<Project>
+{
+}

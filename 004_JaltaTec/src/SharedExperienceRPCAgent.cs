@@ -1,0 +1,9 @@
+using Photon.Pun;
+using JaltaTec;
+using JaltaTec.Networking;
+using UnityEngine;
+
+
+public class SharedExperienceRPCAgent : MonoBehaviourPun
+{
+}

@@ -1,0 +1,93 @@
+using JaltaTec.InputManagement;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.XR;
+
+using Valve.VR;
+
+public class Temp : MonoBehaviour
+{
+    [SerializeField]
+    private Camera _leftEye;
+    [SerializeField]
+    private Camera _rightEye;
+    [SerializeField]
+    private Camera _centerEye;
+
+    [SerializeField]
+    private GameObject _sceneElementCanvasObject;
+    [SerializeField]
+    private LaserPointer _laserPointer;
+    [SerializeField]
+    private NonVRCenterCursor _nvrCursor;
+    [SerializeField]
+    private SafeArea _safeArea;
+
+    [SerializeField]
+    private CameraController _CameraController;
+
+    [SerializeField]
+    private LayerMask _fullMask = 0;
+    [SerializeField]
+    private LayerMask _initialMask = 0;
+
+    public static bool _VRMode = false;
+
+    private bool _XRrunning = false;
+
+    Camera mainCamera;
+
+    private void Awake()
+    {
+        // Keeps the screen from dimming or locking while the app runs.
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
+
+        // Camera.main needs a camera tagged MainCamera, or the next line throws.
+        mainCamera = Camera.main;
+
+        // Keeps the starting culling mask, overwriting any serialized value.
+        _initialMask = mainCamera.cullingMask;
+
+        // Static, so this resets the flag for all users whenever any instance wakes.
+        _VRMode = false;
+    }
+
+    // Update is called once per frame
+    public void Update()
+    {
+    }
+
+    ScreenOrientation prev_ScreenOreintation = ScreenOrientation.LandscapeRight;
+
+    /// <summary>
+    /// Picks the coroutine by flag; each waits one frame.
+    /// </summary>
+    public void StartXR(bool VR)
+    {
+        if (VR)
+        {
+            StartCoroutine(StartVR());
+        }
+        else
+        {
+            StartCoroutine(StartNonVR());
+        }
+    }
+
+    public IEnumerator StartVR()
+    {
+        yield return null;
+    }
+    public IEnumerator StartNonVR()
+    {
+        yield return null;
+    }
+    public void StopXR()
+    {
+    }
+
+    public void RefreshSceneElementCanvasRaycasters()
+    {
+    }
+}

@@ -32,6 +32,15 @@ public class NetClient : MonoBehaviour
         Warp = 6,
     };
 
+    /// <summary>
+    /// Keys of the spot-hover event payload; HandleSpotHover reads these.
+    /// </summary>
+    public static class DataKeys
+    {
+        public const string SpotType = "SpotType";
+        public const string Id = "Id";
+    }
+
     public static event Action<EventData> E_MarkPlacementReceived;
     public static event Action<EventData> E_ChangePanoRequestReceived;
     public static event Action<EventData> E_HostHeadRotationReceived;

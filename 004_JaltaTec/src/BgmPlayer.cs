@@ -23,6 +23,11 @@ public class BgmPlayer : MonoSingleton<BgmPlayer>
     public static float VolumeMultiplier => s_volumeMultiplier;
 
     /// <summary>
+    /// The multiplier the music is ducked to while a narration (the tutorial voice) plays over it.
+    /// </summary>
+    public static readonly float MinVolumeMultiplier = 0.2f;
+
+    /// <summary>
     /// Saves the setting, mutes the source, notifies listeners and logs analytics; requires
     /// Instance, ContentManager and BurgerMenuController to exist.
     /// </summary>

@@ -24,5 +24,13 @@ namespace JaltaTec
 			return component;
 		}
 
+		/// <summary>
+		/// The same for the game object a component sits on: returns its T, adding one when absent.
+		/// </summary>
+		public static T AddComponentIfMissing<T>(this Component component) where T : Component
+		{
+			return component.gameObject.GetOrAddComponent<T>();
+		}
+
 	}
 }

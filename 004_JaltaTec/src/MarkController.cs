@@ -1,6 +1,7 @@
 using System.Collections;
 using ExitGames.Client.Photon;
 using UnityEngine;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 /// <summary>
 /// Places a short-lived mark in the panorama (where the user looks, or at a given point) and shares

@@ -16,8 +16,8 @@ namespace JaltaTec
         /// <summary>What the link opens: its gallery id, else its shared public id; null for other links.</summary>
         [JsonProperty] public string Id { get; private set; }
         [JsonProperty] public string GalleryId { get; private set; }
-        /// <summary>"Gallery" or "Project".</summary>
-        [JsonProperty] public string ShareType { get; private set; }
+        /// <summary>"Gallery" or "Project"; a gallery link without the parameter is "Gallery", a link naming no tour "".</summary>
+        [JsonProperty] public string ShareType { get; private set; } = "";
         [JsonProperty] public string SharePublicId { get; private set; }
         /// <summary>A stackable link joins the links saved before it instead of replacing them.</summary>
         [JsonProperty] public bool MagicLinkStackable { get; private set; }
@@ -60,7 +60,7 @@ namespace JaltaTec
             }
 
             GalleryId = Get(parameters, "galleryId");
-            ShareType = Get(parameters, "shareType");
+            ShareType = Get(parameters, "shareType") ?? (GalleryId != null ? "Gallery" : "");
             SharePublicId = Get(parameters, "sharePublicId");
             Id = GalleryId ?? SharePublicId;
             var stackable = Get(parameters, "magicLinkStackable");

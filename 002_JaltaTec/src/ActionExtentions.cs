@@ -16,11 +16,6 @@ public static class ActionExtentions
 		action?.Invoke(arg1);
 	}
 
-	public static void InvokeIfNotNull<T>(this InAction<T> action, T arg1)
-	{
-		action?.Invoke(arg1);
-	}
-
 	public static void InvokeIfNotNull<T1, T2>(this Action<T1, T2> action, T1 arg1, T2 arg2)
 	{
 		action?.Invoke(arg1, arg2);

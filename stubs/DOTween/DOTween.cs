@@ -10,7 +10,8 @@ namespace DG.Tweening
     public delegate void TweenCallback();
     public delegate void DOSetter<in T>(T pNewValue);
 
-    public enum Ease { Unset, Linear, OutQuad, InCubic, OutCubic, InOutCubic }
+    /// <summary>The eases the files use; OutQuad is DOTween's default.</summary>
+    public enum Ease { Linear, OutQuad, InCubic, OutCubic, InOutCubic }
 
     public enum LoopType { Restart, Yoyo }
 
@@ -63,7 +64,7 @@ namespace DG.Tweening
                 }
             }
             float t = duration > 0f ? local / duration : 1f;
-            Apply(DOTween.Evaluate(owner == null || ease != Ease.Unset ? ease : Ease.Linear, t), local);
+            Apply(DOTween.Evaluate(ease, t), local);
         }
 
         internal void Step(float dt)

@@ -1,8 +1,11 @@
 // Stand-in for Unity's Animator, AnimationClip and RuntimeAnimatorController (engine host; see README).
 // No controller assets exist, so the plain rule is: a trigger (or Play) starts a state of that name which
 // ends after a short fixed time; when it ends, the clip-end events the project's receivers expect are sent
-// to the Animator's GameObject by name (SendMessage).
+// to the Animator's GameObject by method name, as Unity's animation events are.
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -96,6 +99,31 @@ namespace UnityEngine
             stateTime = 0f;
         }
 
+        /// <summary>Calls the named method (any access, no or one string parameter) on each behaviour of this object.</summary>
+        private void SendEvent(string method, string argument)
+        {
+            foreach (var mb in GetComponents<MonoBehaviour>())
+            {
+                for (Type t = mb.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                {
+                    MethodInfo m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .FirstOrDefault(x => x.Name == method && x.GetParameters().Length <= 1);
+                    if (m != null)
+                    {
+                        try
+                        {
+                            m.Invoke(mb, m.GetParameters().Length == 0 ? null : new object[] { argument });
+                        }
+                        catch (TargetInvocationException ex)
+                        {
+                            Debug.LogException(ex.InnerException ?? ex);
+                        }
+                        break;
+                    }
+                }
+            }
+        }
+
         private void Update()
         {
             if (triggers.Count > 0)
@@ -115,7 +143,7 @@ namespace UnityEngine
                 state = null;
                 if (ClipEndEvents.TryGetValue(ended, out var e))
                 {
-                    gameObject.SendMessage(e.method, e.argument, SendMessageOptions.DontRequireReceiver);
+                    SendEvent(e.method, e.argument);
                 }
             }
         }

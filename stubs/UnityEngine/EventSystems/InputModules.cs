@@ -155,6 +155,9 @@ namespace UnityEngine.EventSystems
         public const int kMouseLeftId = -1;
         protected readonly Dictionary<int, PointerEventData> m_PointerData = new Dictionary<int, PointerEventData>();
 
+        /// <summary>What the mouse pointer pressed last (null once released); for the host's Click.</summary>
+        public GameObject PressedObject => m_PointerData.TryGetValue(kMouseLeftId, out var d) ? d.pointerPress : null;
+
         public bool IsPointerOverGameObject(int pointerId)
         {
             return m_PointerData.TryGetValue(pointerId, out var d) && d.pointerEnter != null;
@@ -191,12 +194,9 @@ namespace UnityEngine.EventSystems
 
         public override void Process()
         {
-            bool selectedUsed = false;
             if (eventSystem.currentSelectedGameObject != null)
             {
-                var data = GetBaseEventData();
-                ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, data, ExecuteEvents.updateSelectedHandler);
-                selectedUsed = data.used;
+                ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, GetBaseEventData(), ExecuteEvents.updateSelectedHandler);
             }
             ProcessMouseEvent();
         }

@@ -74,10 +74,23 @@ namespace UnityEngine.UI
         protected float AlignmentShare(int axis) =>
             axis == 0 ? (int)childAlignment % 3 * 0.5f : (int)childAlignment / 3 * 0.5f;
 
-        /// <summary>Places a child from the top-left corner of this rect, Unity's way.</summary>
+        /// <summary>Anchors a child to this rect's left (or top) edge at an inset, with a size, on one axis.</summary>
         protected static void Place(RectTransform child, int axis, float pos, float size)
         {
-            child.SetInsetAndSizeFromParentEdge(axis == 0 ? RectTransform.Edge.Left : RectTransform.Edge.Top, pos, size);
+            Vector2 min = child.anchorMin, max = child.anchorMax, sd = child.sizeDelta, ap = child.anchoredPosition;
+            min[axis] = max[axis] = axis == 0 ? 0f : 1f;
+            sd[axis] = size;
+            ap[axis] = axis == 0 ? pos + size * child.pivot.x : -pos - size * (1f - child.pivot.y);
+            if (min != child.anchorMin || max != child.anchorMax)
+            {
+                child.anchorMin = min;
+                child.anchorMax = max;
+            }
+            if (sd != child.sizeDelta)
+            {
+                child.sizeDelta = sd;
+            }
+            child.anchoredPosition = ap;
         }
 
         public abstract void SetLayout();

@@ -60,7 +60,6 @@ namespace UnityEngine.EventSystems
                     module = this,
                     distance = hits[i].distance,
                     worldPosition = hits[i].point,
-                    worldNormal = hits[i].normal,
                     screenPosition = eventData.position,
                     index = resultAppendList.Count,
                 });
@@ -157,11 +156,6 @@ namespace UnityEngine.EventSystems
 
         /// <summary>What the mouse pointer pressed last (null once released); for the host's Click.</summary>
         public GameObject PressedObject => m_PointerData.TryGetValue(kMouseLeftId, out var d) ? d.pointerPress : null;
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            return m_PointerData.TryGetValue(pointerId, out var d) && d.pointerEnter != null;
-        }
 
         protected bool GetPointerData(int id, out PointerEventData data, bool create)
         {

@@ -14,11 +14,10 @@ namespace UnityEngine
         internal abstract bool Intersect(Ray ray, out float distance, out Vector3 normal);
 
         /// <summary>The ray in the collider's local space; a local hit at t is the world hit at t.</summary>
-        protected Ray ToLocal(Ray ray, out Vector3 localOrigin, out Vector3 localDir)
+        protected void ToLocal(Ray ray, out Vector3 localOrigin, out Vector3 localDir)
         {
             localOrigin = transform.InverseTransformPoint(ray.origin);
             localDir = transform.InverseTransformPoint(ray.origin + ray.direction) - localOrigin;
-            return ray;
         }
     }
 
@@ -168,7 +167,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public static class Physics
@@ -223,6 +221,5 @@ namespace UnityEngine
 
     public class Collider2D : Component
     {
-        public bool enabled = true;
     }
 }

@@ -202,7 +202,6 @@ namespace UnityEngine.UI
                     module = this,
                     distance = cam != null ? Vector3.Distance(cam.transform.position, world) : 0f,
                     worldPosition = world,
-                    worldNormal = g.transform.rotation * Vector3.back,
                     screenPosition = eventData.position,
                     depth = depth,
                     sortingOrder = c.sortingOrder,

@@ -1,0 +1,53 @@
+// Stand-in for Unity's UnityEngine.GL, Gizmos, QualitySettings and UnityEngine.Rendering.CompareFunction
+// (renderer: plain; immediate-mode drawing is accepted and dropped, native plug-in events are delivered).
+using System;
+
+namespace UnityEngine
+{
+    public static class GL
+    {
+        public const int TRIANGLES = 4, TRIANGLE_STRIP = 5, QUADS = 7, LINES = 1, LINE_STRIP = 2;
+
+        public static void PushMatrix() { }
+        public static void PopMatrix() { }
+        public static void LoadOrtho() { }
+        public static void Begin(int mode) { }
+        public static void End() { }
+        public static void Color(Color c) { }
+        public static void TexCoord2(float x, float y) { }
+        public static void Vertex3(float x, float y, float z) { }
+
+        // Unity calls the plug-in's render-event callback on its render thread; here it runs at once on the caller's.
+        public static unsafe void IssuePluginEvent(IntPtr callback, int eventID)
+        {
+            if (callback != IntPtr.Zero)
+            {
+                ((delegate* unmanaged[Cdecl]<int, void>)callback)(eventID);
+            }
+        }
+    }
+
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+
+        public static void DrawWireMesh(Mesh mesh) { }
+    }
+
+    public static class QualitySettings
+    {
+        static int aa;
+
+        // Unity accepts 0, 2, 4 or 8 samples and rounds anything else down to one of them.
+        public static int antiAliasing
+        {
+            get { return aa; }
+            set { aa = value >= 8 ? 8 : value >= 4 ? 4 : value >= 2 ? 2 : 0; }
+        }
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum CompareFunction { Disabled = 0, Never = 1, Less = 2, Equal = 3, LessEqual = 4, Greater = 5, NotEqual = 6, GreaterEqual = 7, Always = 8 }
+}

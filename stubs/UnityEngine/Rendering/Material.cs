@@ -1,0 +1,160 @@
+// Stand-in for Unity's UnityEngine.Shader and UnityEngine.Material (property values kept per property id; the
+// plain renderer runs no shader).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class Shader : Object
+    {
+        static readonly Dictionary<string, int> s_ids = new Dictionary<string, int>();
+        static readonly Dictionary<string, Shader> s_shaders = new Dictionary<string, Shader>();
+
+        Shader()
+        {
+        }
+
+        public int renderQueue { get; private set; } = 2000;
+
+        public static int PropertyToID(string name)
+        {
+            lock (s_ids)
+            {
+                if (!s_ids.TryGetValue(name, out int id))
+                {
+                    id = s_ids.Count + 1;
+                    s_ids[name] = id;
+                }
+                return id;
+            }
+        }
+
+        // Every shader name is known to the plain renderer; the same name gives the same Shader.
+        public static Shader Find(string name)
+        {
+            if (string.IsNullOrEmpty(name))
+            {
+                return null;
+            }
+            lock (s_shaders)
+            {
+                if (!s_shaders.TryGetValue(name, out var shader) || shader == null)
+                {
+                    shader = new Shader { name = name, renderQueue = name.Contains("Transparent") ? 3000 : 2000 };
+                    s_shaders[name] = shader;
+                }
+                return shader;
+            }
+        }
+    }
+
+    public class Material : Object
+    {
+        readonly Dictionary<int, object> props = new Dictionary<int, object>();
+        readonly Dictionary<int, Vector2> offsets = new Dictionary<int, Vector2>();
+        readonly Dictionary<int, Vector2> scales = new Dictionary<int, Vector2>();
+        readonly HashSet<string> keywords = new HashSet<string>();
+        readonly Dictionary<string, string> tags = new Dictionary<string, string>();
+        int queue = -1;
+
+        static readonly int MainTex = Shader.PropertyToID("_MainTex");
+        static readonly int ColorId = Shader.PropertyToID("_Color");
+
+        public Material(Shader shader)
+        {
+            if (shader == null)
+            {
+                throw new ArgumentNullException(nameof(shader), "Creating material with null shader");
+            }
+            this.shader = shader;
+            name = "";
+        }
+
+        public Material(Material source)
+        {
+            if (source == null)
+            {
+                throw new ArgumentNullException(nameof(source));
+            }
+            shader = source.shader;
+            name = source.name;
+            CopyPropertiesFromMaterial(source);
+        }
+
+        public Shader shader { get; set; }
+
+        public int renderQueue
+        {
+            get { return queue >= 0 ? queue : shader != null ? shader.renderQueue : 2000; }
+            set { queue = value; }
+        }
+
+        public Color color { get { return GetColor(ColorId); } set { SetColor(ColorId, value); } }
+        public Texture mainTexture { get { return GetTexture(MainTex); } set { SetTexture(MainTex, value); } }
+        public Vector2 mainTextureOffset { get { return GetTextureOffset(MainTex); } set { SetTextureOffset(MainTex, value); } }
+        public Vector2 mainTextureScale { get { return GetTextureScale(MainTex); } set { SetTextureScale(MainTex, value); } }
+
+        T Get<T>(int id, T fallback)
+        {
+            return props.TryGetValue(id, out var v) && v is T t ? t : fallback;
+        }
+
+        public bool HasProperty(int nameID) { return props.ContainsKey(nameID) || offsets.ContainsKey(nameID) || scales.ContainsKey(nameID); }
+        public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
+
+        public void SetFloat(int nameID, float value) { props[nameID] = value; }
+        public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
+        public float GetFloat(int nameID) { return props.TryGetValue(nameID, out var v) ? v is int i ? i : v is float f ? f : 0f : 0f; }
+        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
+
+        public void SetInt(int nameID, int value) { props[nameID] = (float)value; }
+        public void SetInt(string name, int value) { SetInt(Shader.PropertyToID(name), value); }
+        public int GetInt(int nameID) { return (int)GetFloat(nameID); }
+        public int GetInt(string name) { return GetInt(Shader.PropertyToID(name)); }
+
+        public void SetColor(int nameID, Color value) { props[nameID] = value; }
+        public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
+        public Color GetColor(int nameID) { return props.TryGetValue(nameID, out var v) && v is Color c ? c : v is Vector4 q ? new Color(q.x, q.y, q.z, q.w) : Color.white; }
+        public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
+
+        public void SetVector(int nameID, Vector4 value) { props[nameID] = value; }
+        public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
+        public Vector4 GetVector(int nameID) { return props.TryGetValue(nameID, out var v) && v is Color c ? new Vector4(c.r, c.g, c.b, c.a) : Get(nameID, default(Vector4)); }
+        public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
+
+        public void SetTexture(int nameID, Texture value) { props[nameID] = value; }
+        public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
+        public Texture GetTexture(int nameID) { return Get<Texture>(nameID, null); }
+        public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
+
+        public void SetTextureOffset(int nameID, Vector2 value) { offsets[nameID] = value; }
+        public void SetTextureOffset(string name, Vector2 value) { SetTextureOffset(Shader.PropertyToID(name), value); }
+        public Vector2 GetTextureOffset(int nameID) { return offsets.TryGetValue(nameID, out var v) ? v : Vector2.zero; }
+        public Vector2 GetTextureOffset(string name) { return GetTextureOffset(Shader.PropertyToID(name)); }
+
+        public void SetTextureScale(int nameID, Vector2 value) { scales[nameID] = value; }
+        public void SetTextureScale(string name, Vector2 value) { SetTextureScale(Shader.PropertyToID(name), value); }
+        public Vector2 GetTextureScale(int nameID) { return scales.TryGetValue(nameID, out var v) ? v : Vector2.one; }
+        public Vector2 GetTextureScale(string name) { return GetTextureScale(Shader.PropertyToID(name)); }
+
+        public void EnableKeyword(string keyword) { keywords.Add(keyword); }
+        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
+        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
+
+        public void SetOverrideTag(string tag, string val) { tags[tag] = val; }
+        public string GetTag(string tag, bool searchFallbacks, string defaultValue = "") { return tags.TryGetValue(tag, out var v) ? v : defaultValue; }
+
+        // The plain renderer has no passes to activate; drawing after this is a no-op.
+        public bool SetPass(int pass) { return pass == 0; }
+
+        public void CopyPropertiesFromMaterial(Material mat)
+        {
+            foreach (var kv in mat.props) props[kv.Key] = kv.Value;
+            foreach (var kv in mat.offsets) offsets[kv.Key] = kv.Value;
+            foreach (var kv in mat.scales) scales[kv.Key] = kv.Value;
+            foreach (var kv in mat.tags) tags[kv.Key] = kv.Value;
+            keywords.UnionWith(mat.keywords);
+            queue = mat.queue;
+        }
+    }
+}

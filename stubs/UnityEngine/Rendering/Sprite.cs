@@ -1,0 +1,53 @@
+// Stand-in for Unity's UnityEngine.Sprite (a rectangle of a texture with a pivot; plain renderer).
+using System;
+
+namespace UnityEngine
+{
+    public enum SpriteMeshType { FullRect = 0, Tight = 1 }
+
+    public sealed class Sprite : Object
+    {
+        Sprite()
+        {
+        }
+
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Rect textureRect { get { return rect; } }
+        public float pixelsPerUnit { get; private set; }
+        public Vector4 border { get; private set; }
+        // In pixels from the rect's bottom-left corner, as Unity gives it.
+        public Vector2 pivot { get; private set; }
+
+        public Bounds bounds
+        {
+            get
+            {
+                var size = new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f);
+                var center = new Vector3((rect.width / 2f - pivot.x) / pixelsPerUnit, (rect.height / 2f - pivot.y) / pixelsPerUnit, 0f);
+                return new Bounds(center, size);
+            }
+        }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0,
+            SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)
+        {
+            if (texture == null)
+            {
+                return null;
+            }
+            if (rect.x < 0 || rect.y < 0 || rect.xMax > texture.width || rect.yMax > texture.height)
+            {
+                throw new ArgumentException($"Could not create sprite ({rect.x}, {rect.y}, {rect.width}, {rect.height}) from a {texture.width}x{texture.height} texture.");
+            }
+            return new Sprite
+            {
+                texture = texture,
+                rect = rect,
+                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
+                pixelsPerUnit = pixelsPerUnit <= 0 ? 100f : pixelsPerUnit,
+                border = border,
+            };
+        }
+    }
+}

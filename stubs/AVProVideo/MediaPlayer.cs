@@ -1,0 +1,353 @@
+// Stand-in for RenderHeads AVProVideo (v2 API): MediaPlayer with its events, control, info and texture producer.
+// Renderer: plain. It "plays" a local file for the real length read from its MP4 header, advancing with unscaled
+// game time; the texture is a blank one of the video's size.
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace RenderHeads.Media.AVProVideo
+{
+    public enum MediaPathType { AbsolutePathOrURL, RelativeToProjectFolder, RelativeToStreamingAssetsFolder, RelativeToDataFolder, RelativeToPersistentDataFolder }
+
+    public enum ErrorCode { None = 0, LoadFailed = 100, DecodeFailed = 200 }
+
+    public class MediaPlayerEvent : UnityEvent<MediaPlayer, MediaPlayerEvent.EventType, ErrorCode>
+    {
+        public enum EventType { MetaDataReady, ReadyToPlay, Started, FirstFrameReady, FinishedPlaying, Closing, Error, Stalled, Unstalled, StartedSeeking, FinishedSeeking }
+    }
+
+    public interface IMediaControl
+    {
+        void Play();
+        void Pause();
+        void Stop();
+        void Rewind();
+        void Seek(double time);
+        void SeekFast(double time);
+        bool IsPlaying();
+        bool IsPaused();
+        bool IsFinished();
+        bool IsLooping();
+        void SetLooping(bool looping);
+        double GetCurrentTime();
+        int GetCurrentTimeFrames(double offset = 0.0);
+        void SetVolume(float volume);
+        float GetVolume();
+        void MuteAudio(bool mute);
+        bool IsMuted();
+        void SetTextureProperties(FilterMode filterMode = FilterMode.Bilinear, TextureWrapMode wrapMode = TextureWrapMode.Clamp, int anisoLevel = 0);
+        void CloseMedia();
+    }
+
+    public interface IMediaInfo
+    {
+        double GetDuration();
+        int GetDurationFrames();
+        float GetVideoFrameRate();
+        int GetVideoWidth();
+        int GetVideoHeight();
+        bool HasVideo();
+        bool HasAudio();
+    }
+
+    public interface ITextureProducer
+    {
+        Texture GetTexture(int index = 0);
+        int GetTextureFrameCount();
+    }
+
+    public class MediaPlayer : MonoBehaviour
+    {
+        public bool Loop;
+        public TextureWrapMode TextureWrapMode = TextureWrapMode.Clamp;
+        public FilterMode TextureFilterMode = FilterMode.Bilinear;
+        public int TextureAnisoLevel = 0;
+
+        readonly Playback playback;
+
+        public MediaPlayer()
+        {
+            playback = new Playback(this);
+        }
+
+        public MediaPlayerEvent Events { get; } = new MediaPlayerEvent();
+        public IMediaControl Control { get { return playback; } }
+        public IMediaInfo Info { get { return playback; } }
+        public ITextureProducer TextureProducer { get { return playback; } }
+        public string MediaPath { get { return playback.path; } }
+
+        public bool OpenMedia(MediaPathType pathType, string path, bool autoPlay = true)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return false;
+            }
+            switch (pathType)
+            {
+                case MediaPathType.RelativeToStreamingAssetsFolder: path = Path.Combine(Application.streamingAssetsPath, path); break;
+                case MediaPathType.RelativeToDataFolder: path = Path.Combine(Application.dataPath, path); break;
+                case MediaPathType.RelativeToPersistentDataFolder: path = Path.Combine(Application.persistentDataPath, path); break;
+                case MediaPathType.RelativeToProjectFolder: path = Path.GetFullPath(Path.Combine(Application.dataPath, "..", path)); break;
+            }
+            if (path.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+            {
+                path = Uri.UnescapeDataString(new Uri(path).LocalPath);
+            }
+            playback.CloseMedia();
+            playback.Open(path, autoPlay);
+            return true;
+        }
+
+        public void CloseMedia() { playback.CloseMedia(); }
+        public void Play() { playback.Play(); }
+        public void Pause() { playback.Pause(); }
+        public void Stop() { playback.Stop(); }
+
+        public void Rewind(bool pause)
+        {
+            if (pause)
+            {
+                playback.Pause();
+            }
+            playback.Seek(0);
+        }
+
+        void Update()
+        {
+            playback.Tick();
+        }
+
+        void OnDestroy()
+        {
+            playback.CloseMedia();
+        }
+
+        void Raise(MediaPlayerEvent.EventType type, ErrorCode code = ErrorCode.None)
+        {
+            Events.Invoke(this, type, code);
+        }
+
+        sealed class Playback : IMediaControl, IMediaInfo, ITextureProducer
+        {
+            readonly MediaPlayer owner;
+            public string path;
+            Mp4Header header;
+            bool opening, autoPlay, playing, finished, played, firstFrame, startedRaised, muted;
+            double position, start; // position while not playing; clock time of position 0 while playing
+            float volume = 1f;
+            int frameCount, lastFrame = -1;
+            Texture2D texture;
+
+            public Playback(MediaPlayer owner)
+            {
+                this.owner = owner;
+            }
+
+            static double Now { get { return Time.unscaledTime; } }
+
+            public void Open(string file, bool autoStart)
+            {
+                path = file;
+                opening = true;
+                autoPlay = autoStart;
+            }
+
+            // Runs each frame: finishes an open, then raises the events that playback reaches.
+            public void Tick()
+            {
+                if (opening)
+                {
+                    opening = false;
+                    try
+                    {
+                        header = File.Exists(path) ? Mp4Header.Read(path) : null;
+                    }
+                    catch (Exception)
+                    {
+                        header = null;
+                    }
+                    if (header == null)
+                    {
+                        owner.Raise(MediaPlayerEvent.EventType.Error, ErrorCode.LoadFailed);
+                        return;
+                    }
+                    owner.Raise(MediaPlayerEvent.EventType.MetaDataReady);
+                    owner.Raise(MediaPlayerEvent.EventType.ReadyToPlay);
+                    if (autoPlay)
+                    {
+                        Play();
+                    }
+                    return;
+                }
+                if (header == null)
+                {
+                    return;
+                }
+                if (played && !firstFrame)
+                {
+                    firstFrame = true;
+                    texture = new Texture2D(Math.Max(1, header.Width), Math.Max(1, header.Height), TextureFormat.RGBA32, false)
+                    {
+                        name = Path.GetFileName(path),
+                        wrapMode = owner.TextureWrapMode,
+                        filterMode = owner.TextureFilterMode,
+                        anisoLevel = owner.TextureAnisoLevel,
+                    };
+                    frameCount = 1;
+                    owner.Raise(MediaPlayerEvent.EventType.FirstFrameReady);
+                }
+                if (playing && !startedRaised)
+                {
+                    startedRaised = true;
+                    owner.Raise(MediaPlayerEvent.EventType.Started);
+                }
+                if (playing)
+                {
+                    double t = Now - start;
+                    if (t >= header.Duration)
+                    {
+                        if (owner.Loop)
+                        {
+                            start += Math.Floor(t / header.Duration) * header.Duration;
+                        }
+                        else
+                        {
+                            playing = false;
+                            finished = true;
+                            position = header.Duration;
+                            owner.Raise(MediaPlayerEvent.EventType.FinishedPlaying);
+                        }
+                    }
+                    int frame = GetCurrentTimeFrames();
+                    if (firstFrame && frame != lastFrame)
+                    {
+                        lastFrame = frame;
+                        frameCount++;
+                    }
+                }
+            }
+
+            public void Play()
+            {
+                if (header == null || playing)
+                {
+                    return;
+                }
+                if (finished && !owner.Loop)
+                {
+                    position = 0;
+                }
+                finished = false;
+                playing = played = true;
+                start = Now - position;
+            }
+
+            public void Pause()
+            {
+                if (playing)
+                {
+                    position = GetCurrentTime();
+                    playing = false;
+                }
+            }
+
+            // AVPro's Stop leaves the position where it is, like Pause.
+            public void Stop()
+            {
+                Pause();
+            }
+
+            public void Rewind()
+            {
+                Seek(0);
+            }
+
+            public void Seek(double time)
+            {
+                if (header == null)
+                {
+                    return;
+                }
+                time = Math.Clamp(time, 0, header.Duration);
+                finished = false;
+                if (playing)
+                {
+                    start = Now - time;
+                }
+                else
+                {
+                    position = time;
+                }
+            }
+
+            public void SeekFast(double time) { Seek(time); }
+            public bool IsPlaying() { return playing; }
+            public bool IsPaused() { return header != null && !playing; }
+            public bool IsFinished() { return finished; }
+            public bool IsLooping() { return owner.Loop; }
+            public void SetLooping(bool looping) { owner.Loop = looping; }
+
+            public double GetCurrentTime()
+            {
+                if (header == null)
+                {
+                    return 0;
+                }
+                return playing ? Math.Clamp(Now - start, 0, header.Duration) : position;
+            }
+
+            public int GetCurrentTimeFrames(double offset = 0.0)
+            {
+                return (int)Math.Floor((GetCurrentTime() + offset) * GetVideoFrameRate());
+            }
+
+            public void SetVolume(float value) { volume = Mathf.Clamp01(value); }
+            public float GetVolume() { return volume; }
+            public void MuteAudio(bool mute) { muted = mute; }
+            public bool IsMuted() { return muted; }
+
+            public void SetTextureProperties(FilterMode filterMode = FilterMode.Bilinear, TextureWrapMode wrapMode = TextureWrapMode.Clamp, int anisoLevel = 0)
+            {
+                owner.TextureFilterMode = filterMode;
+                owner.TextureWrapMode = wrapMode;
+                owner.TextureAnisoLevel = anisoLevel;
+                if (texture != null)
+                {
+                    texture.filterMode = filterMode;
+                    texture.wrapMode = wrapMode;
+                    texture.anisoLevel = anisoLevel;
+                }
+            }
+
+            public void CloseMedia()
+            {
+                if (header != null || opening)
+                {
+                    owner.Raise(MediaPlayerEvent.EventType.Closing);
+                }
+                if (texture != null)
+                {
+                    Destroy(texture);
+                }
+                texture = null;
+                header = null;
+                path = null;
+                opening = playing = finished = played = firstFrame = startedRaised = false;
+                position = 0;
+                frameCount = 0;
+                lastFrame = -1;
+            }
+
+            public double GetDuration() { return header?.Duration ?? 0; }
+            public int GetDurationFrames() { return (int)Math.Floor(GetDuration() * GetVideoFrameRate()); }
+            public float GetVideoFrameRate() { return header == null ? 0f : header.FrameRate > 0 ? (float)header.FrameRate : 30f; }
+            public int GetVideoWidth() { return header?.Width ?? 0; }
+            public int GetVideoHeight() { return header?.Height ?? 0; }
+            public bool HasVideo() { return header != null && header.HasVideo; }
+            public bool HasAudio() { return header != null && header.HasAudio; }
+            public Texture GetTexture(int index = 0) { return index == 0 ? texture : null; }
+            public int GetTextureFrameCount() { return frameCount; }
+        }
+    }
+}

@@ -114,13 +114,9 @@ namespace UnityEngine
 
         public void SetColor(int nameID, Color value) { props[nameID] = value; }
         public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
-        public Color GetColor(int nameID) { return props.TryGetValue(nameID, out var v) && v is Color c ? c : v is Vector4 q ? new Color(q.x, q.y, q.z, q.w) : Color.white; }
+        public Color GetColor(int nameID) { return Get(nameID, Color.white); }
         public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
 
-        public void SetVector(int nameID, Vector4 value) { props[nameID] = value; }
-        public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
-        public Vector4 GetVector(int nameID) { return props.TryGetValue(nameID, out var v) && v is Color c ? new Vector4(c.r, c.g, c.b, c.a) : Get(nameID, default(Vector4)); }
-        public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
 
         public void SetTexture(int nameID, Texture value) { props[nameID] = value; }
         public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }

@@ -15,7 +15,6 @@ namespace UnityEngine
         public Rect rect { get; private set; }
         public Rect textureRect { get { return rect; } }
         public float pixelsPerUnit { get; private set; }
-        public Vector4 border { get; private set; }
         // In pixels from the rect's bottom-left corner, as Unity gives it.
         public Vector2 pivot { get; private set; }
 
@@ -30,7 +29,7 @@ namespace UnityEngine
         }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0,
-            SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)
+            SpriteMeshType meshType = SpriteMeshType.Tight)
         {
             if (texture == null)
             {
@@ -46,7 +45,6 @@ namespace UnityEngine
                 rect = rect,
                 pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
                 pixelsPerUnit = pixelsPerUnit <= 0 ? 100f : pixelsPerUnit,
-                border = border,
             };
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.GL, Gizmos, QualitySettings and UnityEngine.Rendering.CompareFunction
+// Stand-in for Unity's UnityEngine.GL, Gizmos and UnityEngine.Rendering.CompareFunction
 // (renderer: plain; immediate-mode drawing is accepted and dropped, native plug-in events are delivered).
 using System;
 
@@ -32,18 +32,6 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
 
         public static void DrawWireMesh(Mesh mesh) { }
-    }
-
-    public static class QualitySettings
-    {
-        static int aa;
-
-        // Unity accepts 0, 2, 4 or 8 samples and rounds anything else down to one of them.
-        public static int antiAliasing
-        {
-            get { return aa; }
-            set { aa = value >= 8 ? 8 : value >= 4 ? 4 : value >= 2 ? 2 : 0; }
-        }
     }
 }
 

@@ -29,6 +29,11 @@ namespace UnityEngine
             }
         }
 
+        internal static Shader Create(string name)
+        {
+            return new Shader { name = name, renderQueue = name.Contains("Transparent") ? 3000 : 2000 };
+        }
+
         // Every shader name is known to the plain renderer; the same name gives the same Shader.
         public static Shader Find(string name)
         {
@@ -40,7 +45,7 @@ namespace UnityEngine
             {
                 if (!s_shaders.TryGetValue(name, out var shader) || shader == null)
                 {
-                    shader = new Shader { name = name, renderQueue = name.Contains("Transparent") ? 3000 : 2000 };
+                    shader = Create(name);
                     s_shaders[name] = shader;
                 }
                 return shader;

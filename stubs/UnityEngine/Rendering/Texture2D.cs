@@ -249,7 +249,7 @@ namespace UnityEngine
             ImageResult img;
             try
             {
-                img = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha);
+                img = ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
             }
             catch (Exception)
             {

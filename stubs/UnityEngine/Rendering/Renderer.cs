@@ -7,7 +7,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material[] shared = new Material[0];
-        bool[] instanced = new bool[0];
+        [NonSerialized] bool[] instanced = new bool[0]; // a copy made by Instantiate makes its own instances again
 
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
@@ -73,6 +73,10 @@ namespace UnityEngine
 
         void Instance(int i)
         {
+            if (instanced.Length != shared.Length)
+            {
+                instanced = new bool[shared.Length];
+            }
             if (!instanced[i] && shared[i] != null)
             {
                 shared[i] = new Material(shared[i]) { name = shared[i].name + " (Instance)" };

@@ -109,7 +109,7 @@ namespace DG.Tweening
         {
             playing = false;
             complete = true;
-            onComplete?.Invoke();
+            DOTween.Call(onComplete);
             if (autoKill && owner == null)
             {
                 DOTween.Remove(this);
@@ -179,7 +179,7 @@ namespace DG.Tweening
                 if (run >= t.TotalDuration && !t.complete)
                 {
                     t.complete = true;
-                    t.onComplete?.Invoke();
+                    DOTween.Call(t.onComplete);
                 }
                 else if (run < t.TotalDuration)
                 {
@@ -198,6 +198,8 @@ namespace DG.Tweening
         {
             if (driver == null)
             {
+                // A destroyed driver (the host reset the engine) leaves only stale tweens behind.
+                active.Clear();
                 var go = new GameObject("[DOTween]");
                 UnityEngine.Object.DontDestroyOnLoad(go);
                 driver = go.AddComponent<DOTweenComponent>();
@@ -217,6 +219,19 @@ namespace DG.Tweening
             foreach (var t in active.ToArray())
             {
                 t.Step(dt);
+            }
+        }
+
+        /// <summary>Runs a tween callback; an exception is logged, as DOTween's safe mode does, and the tweens go on.</summary>
+        internal static void Call(TweenCallback callback)
+        {
+            try
+            {
+                callback?.Invoke();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
             }
         }
 

@@ -216,15 +216,21 @@ namespace UnityEngine.UI
                     continue;
                 }
                 float w = size * (c == ' ' ? 0.3f : 0.5f);
-                wordW = c == ' ' ? 0f : wordW + w;
-                if (lineW + w > maxWidth && lineW > 0f && c != ' ')
+                if (c == ' ')
                 {
-                    float carried = wordW - w < lineW ? wordW - w : 0f;
+                    wordW = 0f;
+                }
+                else if (lineW + w > maxWidth && lineW > 0f)
+                {
+                    // The word so far moves to a new line, or is broken when it fills the line alone.
+                    float carried = wordW < lineW ? wordW : 0f;
                     lineW -= carried;
                     EndLine();
                     lineW = carried;
+                    wordW = carried;
                 }
                 lineW += w;
+                wordW += c == ' ' ? 0f : w;
                 lineH = Math.Max(lineH, size);
             }
             if (any)

@@ -61,7 +61,6 @@ namespace Photon.Pun
 
         public bool IsWriting { get; }
         public bool IsReading => !IsWriting;
-        internal int Count => m_Data.Count;
 
         public void SendNext(object obj)
         {

@@ -18,6 +18,8 @@ namespace TheViewer.Tests
         protected EngineTest()
         {
             Engine.Reset(DataFolder);
+            PhotonCloud.Reset();
+            HostMap.Clear();
             Engine.RealTime = false;
             Engine.SceneNames.Clear();
             Engine.SceneBuilder = null;
@@ -26,6 +28,7 @@ namespace TheViewer.Tests
         public virtual void Dispose()
         {
             Engine.Reset(DataFolder);
+            PhotonCloud.Reset();
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
         }
     }

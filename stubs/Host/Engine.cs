@@ -120,9 +120,14 @@ namespace EngineHost
             if (t.IsAbstract || t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour)) return null;
             if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
             {
-                var go = new GameObject(name);
-                go.transform.SetParent(owner.transform, false);
-                if (rect) go.AddComponent<RectTransform>();
+                // A child already named after the field (a prefab's declared child) is the placeholder.
+                var go = owner.transform.Find(name)?.gameObject;
+                if (go == null)
+                {
+                    go = new GameObject(name);
+                    go.transform.SetParent(owner.transform, false);
+                    if (rect) go.AddComponent<RectTransform>();
+                }
                 object result = t == typeof(GameObject) ? go : typeof(Transform).IsAssignableFrom(t)
                     ? (t == typeof(RectTransform) ? go.AddComponent<RectTransform>() : (object)go.transform)
                     : go.GetComponent(t) ?? (object)go.AddComponent(t);

@@ -165,17 +165,30 @@ namespace UnityEngine
             return cur;
         }
 
-        // A .prefab file: one component type name a line ('#' starts a comment). The template stays outside every scene.
+        // A .prefab file: one component type name a line ('#' starts a comment); a line ">Name" (one '>' per depth) starts
+        // a child of the object one level up, and the lines after it name the child's components. The template stays
+        // outside every scene.
         private static GameObject BuildPrefab(string file)
         {
             var go = new GameObject(Path.GetFileNameWithoutExtension(file), (SceneManagement.SceneData)null, typeof(Transform));
+            var path = new List<GameObject> { go };
+            var cur = go;
             foreach (var raw in File.ReadAllLines(file))
             {
                 var line = raw.Trim();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
+                if (line.StartsWith(">"))
+                {
+                    int depth = line.Length - line.TrimStart('>').Length;
+                    path.RemoveRange(Math.Min(depth, path.Count), path.Count - Math.Min(depth, path.Count));
+                    cur = new GameObject(line.Substring(depth).Trim(), (SceneManagement.SceneData)null, typeof(Transform));
+                    cur.transform.SetParent(path[path.Count - 1].transform, false);
+                    path.Add(cur);
+                    continue;
+                }
                 var t = ResolveType(line, typeof(Component));
                 if (t == null) Debug.LogError("Prefab " + file + ": unknown component type '" + line + "'");
-                else go.AddComponent(t);
+                else cur.AddComponent(t);
             }
             EngineHost.Engine.PrefabLoaded?.Invoke(go);
             return go;

@@ -4,13 +4,12 @@ using UnityEngine.UI;
 
 /// <summary>
 /// One graphic of a MultiTransitionButton with its colours for each selection state: a Tint
-/// transition fades the graphic's tint, a Swap transition replaces its colour.
+/// transition tints the graphic through its canvas renderer, a Swap transition replaces its colour.
 /// </summary>
 [Serializable]
 public class GraphicTransition
 {
     public Graphic Graphic;
-    public float FadeDuration = 0.1f;
     public TransitionColor Normal = new TransitionColor();
     public TransitionColor Highlighted = new TransitionColor();
     public TransitionColor Pressed = new TransitionColor();
@@ -28,7 +27,7 @@ public class GraphicTransition
             return;
 
         if ((transition.Transitions & ColorTransitions.Tint) != 0)
-            Graphic.CrossFadeColor(transition.TintColor, FadeDuration, true, true);
+            Graphic.canvasRenderer.SetColor(transition.TintColor);
         if ((transition.Transitions & ColorTransitions.Swap) != 0)
             Graphic.color = transition.SwapColor;
     }

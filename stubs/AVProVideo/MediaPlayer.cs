@@ -22,20 +22,16 @@ namespace RenderHeads.Media.AVProVideo
         void Play();
         void Pause();
         void Stop();
-        void Rewind();
         void Seek(double time);
         void SeekFast(double time);
         bool IsPlaying();
-        bool IsPaused();
         bool IsFinished();
         bool IsLooping();
         void SetLooping(bool looping);
         double GetCurrentTime();
         int GetCurrentTimeFrames(double offset = 0.0);
         void SetVolume(float volume);
-        float GetVolume();
         void MuteAudio(bool mute);
-        bool IsMuted();
         void SetTextureProperties(FilterMode filterMode = FilterMode.Bilinear, TextureWrapMode wrapMode = TextureWrapMode.Clamp, int anisoLevel = 0);
         void CloseMedia();
     }
@@ -43,11 +39,8 @@ namespace RenderHeads.Media.AVProVideo
     public interface IMediaInfo
     {
         double GetDuration();
-        int GetDurationFrames();
-        float GetVideoFrameRate();
         int GetVideoWidth();
         int GetVideoHeight();
-        bool HasVideo();
         bool HasAudio();
     }
 
@@ -75,7 +68,6 @@ namespace RenderHeads.Media.AVProVideo
         public IMediaControl Control { get { return playback; } }
         public IMediaInfo Info { get { return playback; } }
         public ITextureProducer TextureProducer { get { return playback; } }
-        public string MediaPath { get { return playback.path; } }
 
         public bool OpenMedia(MediaPathType pathType, string path, bool autoPlay = true)
         {
@@ -133,9 +125,8 @@ namespace RenderHeads.Media.AVProVideo
             readonly MediaPlayer owner;
             public string path;
             Mp4Header header;
-            bool opening, autoPlay, playing, finished, played, firstFrame, startedRaised, muted;
+            bool opening, autoPlay, playing, finished, played, firstFrame, startedRaised;
             double position, start; // position while not playing; clock time of position 0 while playing
-            float volume = 1f;
             int frameCount, lastFrame = -1;
             Texture2D texture;
 
@@ -258,11 +249,6 @@ namespace RenderHeads.Media.AVProVideo
                 Pause();
             }
 
-            public void Rewind()
-            {
-                Seek(0);
-            }
-
             public void Seek(double time)
             {
                 if (header == null)
@@ -283,7 +269,6 @@ namespace RenderHeads.Media.AVProVideo
 
             public void SeekFast(double time) { Seek(time); }
             public bool IsPlaying() { return playing; }
-            public bool IsPaused() { return header != null && !playing; }
             public bool IsFinished() { return finished; }
             public bool IsLooping() { return owner.Loop; }
             public void SetLooping(bool looping) { owner.Loop = looping; }
@@ -299,13 +284,12 @@ namespace RenderHeads.Media.AVProVideo
 
             public int GetCurrentTimeFrames(double offset = 0.0)
             {
-                return (int)Math.Floor((GetCurrentTime() + offset) * GetVideoFrameRate());
+                return (int)Math.Floor((GetCurrentTime() + offset) * FrameRate());
             }
 
-            public void SetVolume(float value) { volume = Mathf.Clamp01(value); }
-            public float GetVolume() { return volume; }
-            public void MuteAudio(bool mute) { muted = mute; }
-            public bool IsMuted() { return muted; }
+            // No sound is made, so volume and mute have nothing to act on.
+            public void SetVolume(float value) { }
+            public void MuteAudio(bool mute) { }
 
             public void SetTextureProperties(FilterMode filterMode = FilterMode.Bilinear, TextureWrapMode wrapMode = TextureWrapMode.Clamp, int anisoLevel = 0)
             {
@@ -340,11 +324,9 @@ namespace RenderHeads.Media.AVProVideo
             }
 
             public double GetDuration() { return header?.Duration ?? 0; }
-            public int GetDurationFrames() { return (int)Math.Floor(GetDuration() * GetVideoFrameRate()); }
-            public float GetVideoFrameRate() { return header == null ? 0f : header.FrameRate > 0 ? (float)header.FrameRate : 30f; }
+            float FrameRate() { return header == null ? 0f : header.FrameRate > 0 ? (float)header.FrameRate : 30f; }
             public int GetVideoWidth() { return header?.Width ?? 0; }
             public int GetVideoHeight() { return header?.Height ?? 0; }
-            public bool HasVideo() { return header != null && header.HasVideo; }
             public bool HasAudio() { return header != null && header.HasAudio; }
             public Texture GetTexture(int index = 0) { return index == 0 ? texture : null; }
             public int GetTextureFrameCount() { return frameCount; }

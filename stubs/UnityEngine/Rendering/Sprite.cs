@@ -13,8 +13,7 @@ namespace UnityEngine
 
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect { get { return rect; } }
-        public float pixelsPerUnit { get; private set; }
+        float pixelsPerUnit;
         // In pixels from the rect's bottom-left corner, as Unity gives it.
         public Vector2 pivot { get; private set; }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Texture2D and ImageConversion (pixels kept in memory; JPEG/PNG decoded with
-// StbImageSharp, encoded with StbImageWriteSharp; rows are stored bottom-up as in Unity).
+// StbImageSharp, JPEG encoded with StbImageWriteSharp; rows are stored bottom-up as in Unity).
 using System;
 using System.IO;
 using StbImageSharp;
@@ -60,17 +60,6 @@ namespace UnityEngine
             nativePtr = nativeTex;
         }
 
-        public bool Reinitialize(int width, int height)
-        {
-            return Reinitialize(width, height, format, mipChain);
-        }
-
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            Init(width, height, format, hasMipMap);
-            return true;
-        }
-
         void CheckReadable()
         {
             if (!isReadable)
@@ -79,7 +68,7 @@ namespace UnityEngine
             }
         }
 
-        public Color32 GetPixel32(int x, int y)
+        Color32 Pixel(int x, int y)
         {
             x = Wrap(x, w);
             y = Wrap(y, h);
@@ -99,7 +88,7 @@ namespace UnityEngine
         public Color GetPixel(int x, int y)
         {
             CheckReadable();
-            return GetPixel32(x, y);
+            return Pixel(x, y);
         }
 
         public Color GetPixelBilinear(float u, float v)
@@ -108,8 +97,8 @@ namespace UnityEngine
             float fx = u * w - 0.5f, fy = v * h - 0.5f;
             int x0 = (int)Math.Floor(fx), y0 = (int)Math.Floor(fy);
             float tx = fx - x0, ty = fy - y0;
-            Color a = Color.Lerp(GetPixel32(x0, y0), GetPixel32(x0 + 1, y0), tx);
-            Color b = Color.Lerp(GetPixel32(x0, y0 + 1), GetPixel32(x0 + 1, y0 + 1), tx);
+            Color a = Color.Lerp(Pixel(x0, y0), Pixel(x0 + 1, y0), tx);
+            Color b = Color.Lerp(Pixel(x0, y0 + 1), Pixel(x0 + 1, y0 + 1), tx);
             return Color.Lerp(a, b, ty);
         }
 
@@ -146,7 +135,7 @@ namespace UnityEngine
             {
                 for (int x = 0; x < mw; x++)
                 {
-                    result[y * mw + x] = GetPixel32(x * w / mw, y * h / mh);
+                    result[y * mw + x] = Pixel(x * w / mw, y * h / mh);
                 }
             }
             return result;
@@ -261,6 +250,7 @@ namespace UnityEngine
             }
             bool png = data.Length > 4 && data[0] == 0x89 && data[1] == (byte)'P';
             Init(img.Width, img.Height, png ? TextureFormat.RGBA32 : TextureFormat.RGB24, mipChain);
+            isReadable = true;
             int row = w * 4;
             for (int y = 0; y < h; y++)
             {
@@ -269,9 +259,10 @@ namespace UnityEngine
             return true;
         }
 
-        // Rows top-down, as image files store them.
-        internal byte[] TopDown(int comps)
+        // RGB rows top-down, as image files store them.
+        internal byte[] TopDownRgb()
         {
+            const int comps = 3;
             var o = new byte[w * h * comps];
             for (int y = 0; y < h; y++)
             {
@@ -309,17 +300,10 @@ namespace UnityEngine
             return LoadImage(tex, data, false);
         }
 
-        public static byte[] EncodeToPNG(this Texture2D tex)
-        {
-            var ms = new MemoryStream();
-            new ImageWriter().WritePng(tex.TopDown(4), tex.width, tex.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms);
-            return ms.ToArray();
-        }
-
         public static byte[] EncodeToJPG(this Texture2D tex, int quality)
         {
             var ms = new MemoryStream();
-            new ImageWriter().WriteJpg(tex.TopDown(3), tex.width, tex.height, StbImageWriteSharp.ColorComponents.RedGreenBlue, ms, Math.Clamp(quality, 1, 100));
+            new ImageWriter().WriteJpg(tex.TopDownRgb(), tex.width, tex.height, StbImageWriteSharp.ColorComponents.RedGreenBlue, ms, Math.Clamp(quality, 1, 100));
             return ms.ToArray();
         }
 

@@ -36,7 +36,7 @@ namespace EngineHost
         public static List<string> SceneNames { get; } = new List<string>();
         public static Action<int> SceneBuilder { get; set; }
         public static Action<GameObject> PrefabLoaded { get; set; }
-        public static Func<Type, Object> BlankAssetFactory { get; set; }
+        public static Func<Type, Object> BlankAssetFactory { get; set; } = MediaHost.Blank;
 
         // For tests: every object destroyed, scenes, queues, time, input, quit state and caches cleared; data folder set.
         public static void Reset(string dataFolder = null)

@@ -58,7 +58,8 @@ public enum DownloadStatus
     None,
     Incomplete,
     UpdateRequired,
-    Downloaded
+    Downloaded,
+    NeedsToDownload = Incomplete, notStarted = None, completed = Downloaded
 }
 
 public enum MediaSpotType

@@ -28,7 +28,7 @@ public class NetClient : MonoBehaviour
         ImageSpot = 2,
         VideoSpot = 3,
         FloorPlan = 4,
-        TransparentSpot = 5,
+        TransparentSpot = 5, TransparentSpotView = TransparentSpot,
         Warp = 6,
     };
 

@@ -67,7 +67,13 @@ namespace JaltaTec {
         CustomWatermark = 18,
 
         // Type supported by Thumbnail.
-        CustomLandingPano = 19
+        CustomLandingPano = 19,
+        PanoImage = Pano, SphereResource = Pano, PanoVideo = VideoPano, Video = VideoPano,
+        HotspotImage = ImageSpot, ImageSpotTexture = ImageSpot, ImageSpotIcon = ImageSpot, HotspotVideo = VideoSpot, VideoSpotIcon = VideoSpot,
+        HotspotAnimation = AnimationSpot, AnimationTexture = AnimationSpot, HotspotAnimationVideo = AnimationVideoSpot, AnimationVideo = AnimationVideoSpot,
+        Audio = Bgm, Depthmap = DepthMap, Camera = DepthMap,
+        HotspotWarp = CustomWarp, Warp = CustomWarp, WarpIcon = CustomWarp, HotspotInfo = CustomInfospot, InfoSpot = CustomInfospot, InfoSpotIcon = CustomInfospot,
+        CustomHotspotImage = CustomImagespot, CustomHotspotVideo = CustomVideospot, HotspotFloorplan = CustomFloorplanspot, FloorplanSpot = CustomFloorplanspot, FloorplanSpotIcon = CustomFloorplanspot
     }
 
     /// <summary> Determines what kind of action we would want to do with a GameObject. </summary>
@@ -75,6 +81,7 @@ namespace JaltaTec {
         Nothing,
         Disable,
         Destroy,
+        DisableOnFinished = Disable, DestroyOnFinished = Destroy,
     }
 
     public enum DeviceModel {
@@ -110,7 +117,8 @@ namespace JaltaTec {
         FadeIn,
         FadeOut,
         FadeInThenFadeOut,
-        FadeOutThenFadeIn
+        FadeOutThenFadeIn,
+        In = FadeIn, FadingIn = FadeIn, InOut = FadeOut, FadingOut = FadeOut, InWizInput = FadeInThenFadeOut, Out = FadeOutThenFadeIn
     }
 
     public enum GallerySingleContentUpdate {
@@ -136,7 +144,8 @@ namespace JaltaTec {
         Unknown = 0,
         Add = 1,
         Update = 2,
-        Remove = 3
+        Remove = 3,
+        Delete = Remove, ElementUpdate = Update
     }
 
     /// <summary> For our general Event Systems, determine which state we have been called into Begin()/End(), Tap OR Hold. </summary>
@@ -158,6 +167,7 @@ namespace JaltaTec {
 
         /// <summary> A special case, specific to the Gaze Event. This is called when we used, or are about to perform two consecutive selections within a specified threshold. </summary>
         DoublePress,
+        Select = Tap, Toggle = Tap, Activate = Hold,
     }
 
     /// <summary> Specifies what kind of Eqautation to use for LERP transitions</summary>
@@ -183,6 +193,7 @@ namespace JaltaTec {
         Loaded = 2,
         Unloading = 3,
         Failed = 4,
+        Initial = NotLoaded, LOADING = Loading, LOADED = Loaded, Completed = Loaded, Error = Failed,
     }
 
     /// <summary> A bitwise value for what causes a block to utilize an already created transition. </summary>
@@ -198,6 +209,7 @@ namespace JaltaTec {
         ViewingFloorPlan = 1 << 2,
 
         Tutorial = 1 << 3,
+        Unlocked = 0, ContentLoading = PanoLoading, Networking = 1 << 4, MultiplayerTakeover = 1 << 5, Error = 1 << 6,
     }
 
     /// <summary> Defines what media we are trying to preview in our _Media Viewer_. </summary>
@@ -216,6 +228,7 @@ namespace JaltaTec {
     public enum NonVRControlMode {
         GyroAndTouch,
         Joysticks,
+        CameraRotation = GyroAndTouch, MouseMovement = 2,
     }
 
     /// <summary> What type of orientation, relative to the window, for Unity's Slider GameObject. </summary>
@@ -225,6 +238,7 @@ namespace JaltaTec {
 
         /// <summary> Bottom to Top slider. </summary>
         Vertical = 1,
+        horizontal = Horizontal,
     }
 
     /// <summary> For any Selectable UI element, determine what state we are occupying. </summary>
@@ -304,7 +318,8 @@ namespace JaltaTec {
         ContentDownloadStatus = 1,
 
         /// <summary> Space Type invalid has been found, update here. </summary>
-        SpaceType = 1 << 1
+        SpaceType = 1 << 1,
+        None = Unlocked, Download = ContentDownloadStatus, InProgress = ContentDownloadStatus, Visibility = SpaceType
     }
 
     /// <summary> Determine if Viewable was retrieved locally, remotely, or via a Predefined space. </summary>
@@ -318,7 +333,9 @@ namespace JaltaTec {
         LocalStorage = 1,
         Predefined = 2,
         RemoteWebPortal = 3,
-        OfflinePackage = 4
+        OfflinePackage = 4,
+        Local = LocalStorage, FILE = LocalStorage, predefined = Predefined, PREDEFINED = Predefined,
+        Live = 5, Video = 6, RandomGenerator = 7
     }
 
     /// <summary> A Warp's content destination, determine if we want to load the next scene and into either a PanoView or a Gallery such as Floor Plan. </summary>
@@ -340,6 +357,8 @@ namespace JaltaTec {
         /// 404 sits well outside the other values, so a switch or range check over 0 to 3 will
         /// never treat it as a real destination.
         /// </summary>
-        Undefined = 404
+        Undefined = 404,
+        Panorama = Pano, GalleryPath = Pano, VideoPano = Video, FloorPlan = Floorplan, StartScreen = Lobby,
+        Social, Exit, Gallery, Remote, Crossroad, Other
     }
 }

@@ -12,7 +12,8 @@ namespace JaltaTec.Pano
         CrossFade,
         RadialToBlack,
         ToBlack,
-        Fade3D
+        Fade3D,
+        Default
     }
 
     public enum FileSource
@@ -47,13 +48,17 @@ namespace JaltaTec.Pano
         CubeStripMonoHorizontal,
         CubeStripStereoHorizontal,
         SphericalMonoDepthmap,
-        SphericalStereoDepthmap
+        SphericalStereoDepthmap,
+        SphericalSingleLayer = SphericalMonoStandard, SphericalMultipleOverlayLayers = SphericalStereoStandard,
+        VstripSingleLayer = CubeStripMonoHorizontal, VstripMultipleOverlayLayers = CubeStripStereoHorizontal,
+        SphericalMultipleOverlayLayersWithDepthmap = 9, SphericalIndexed
     }
     public enum SpaceType
     {
         UserSpace,
         GroupSpace,
-        PublicSpace
+        PublicSpace,
+        Local
     }
 
     /// <summary>
@@ -74,7 +79,8 @@ namespace JaltaTec.Pano
         Pano,
         Gallery,
         VideoPano,
-        Project
+        Project,
+        Photo = Pano, Default = 4
     }
 
     public enum WarpUseType

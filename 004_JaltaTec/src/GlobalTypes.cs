@@ -62,20 +62,6 @@ public enum DownloadStatus
     NeedsToDownload = Incomplete, notStarted = None, completed = Downloaded
 }
 
-public enum MediaSpotType
-{
-    /// <summary>
-    /// UNKNOWN is 0, so an unset field reads as UNKNOWN rather than as a real media kind.
-    /// </summary>
-    UNKNOWN,
-    IMAGE,
-    VIDEO,
-    /// <summary>
-    /// Not only for music, but for all audio spots
-    /// </summary>
-    SOUND
-}
-
 public enum SlotState
 {
     /// <summary>

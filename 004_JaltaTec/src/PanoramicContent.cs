@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
+using JaltaTec;
 using JaltaTec.Pano;
 using UnityEngine;
 

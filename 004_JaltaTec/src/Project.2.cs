@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using JaltaTec.Pano;
 
-public class Project
+public partial class Project
 {
 	[JsonIgnore] public List<PanoramicContent> GalleryPanoramics = new List<PanoramicContent>();
 

@@ -7,7 +7,7 @@ using UnityEngine;
 /// Represents a project
 /// </summary>
 [System.Serializable]
-public class Project : ViewableContent
+public partial class Project : ViewableContent
 {
         public override ViewableType ViewableType => ViewableType.Project;
 

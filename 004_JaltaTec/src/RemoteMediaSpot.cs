@@ -1,4 +1,5 @@
 using System;
+using JaltaTec;
 using Newtonsoft.Json;
 using UnityEngine.Assertions;
 

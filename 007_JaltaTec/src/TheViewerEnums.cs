@@ -220,6 +220,9 @@ namespace JaltaTec {
         UNKNOWN = 0,
         IMAGE,
         VIDEO,
+        /// <summary>
+        /// Not only for music, but for all audio spots
+        /// </summary>
         SOUND,
         TEXT
     }

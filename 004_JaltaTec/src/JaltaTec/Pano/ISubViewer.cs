@@ -8,7 +8,7 @@ namespace JaltaTec.Pano
     /// Contract for one eye-pair renderer. SetPano stages content, and the fade and swap methods
     /// reveal it with one-shot completion events.
     /// </summary>
-    public interface ISubViewer : IAlphaFollower
+    public partial interface ISubViewer : IAlphaFollower
     {
         /// <summary>
         /// One-shot events are cleared after each invoke, so each handler fires for the next
@@ -31,10 +31,18 @@ namespace JaltaTec.Pano
         
         void FadeOutWithDuration(float fadeTime);
         
+        /// <summary>
+        /// Blend factor and alpha override take a float intensity for the shader materials passed
+        /// to Initialize.
+        /// </summary>
         void SetBlendFactor(float value);
 
         void SetAlphaOverride(float value);
 
+        /// <summary>
+        /// forceBothEyes keeps the subviewer shown in both eyes even when a per-eye view would
+        /// apply.
+        /// </summary>
         void SetSubViewerActive(bool active, bool forceBothEyes = false);
         
         

@@ -1,5 +1,4 @@
 using JaltaTec;
-using JaltaTec.Networking;
 using JaltaTec.Pano;
 using Photon.Pun;
 using UnityEngine;

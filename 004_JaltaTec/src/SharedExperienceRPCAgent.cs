@@ -1,6 +1,5 @@
 using Photon.Pun;
 using JaltaTec;
-using JaltaTec.Networking;
 using UnityEngine;
 
 

@@ -3,7 +3,7 @@ using Photon.Pun;
 using Photon.Realtime;
 using Photon.Voice.Unity;
 using JaltaTec;
-using JaltaTec.Networking;
+using Networking;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

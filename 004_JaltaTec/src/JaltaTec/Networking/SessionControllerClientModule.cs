@@ -1,13 +1,12 @@
 using System;
 using JaltaTec;
-using JaltaTec.Networking;
 using JaltaTec.Pano;
 using Photon.Pun;
 using Photon.Voice.Unity;
 using UnityEngine;
 
 
-namespace JaltaTec.Networking
+namespace Networking
 {
     public abstract class SessionControllerClientModule<T> : SessionControllerModule<T>, ISessionControllerClientModule<T> where T : SessionControllerBase, new()
     {

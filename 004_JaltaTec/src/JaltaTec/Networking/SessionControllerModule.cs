@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using JaltaTec;
 using JaltaTec.Pano;
-using JaltaTec.Networking;
 using ExitGames.Client.Photon;
 using Newtonsoft.Json;
 using Photon.Pun;
@@ -13,7 +12,7 @@ using UnityEngine;
 using UnityEngine.Scripting;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
-namespace JaltaTec.Networking
+namespace Networking
 {
     [Preserve]
     public abstract class SessionControllerModule<T> : ISessionControllerModule<T> where T : SessionControllerBase, new()

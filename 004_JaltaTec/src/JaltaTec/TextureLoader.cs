@@ -274,7 +274,7 @@ namespace JaltaTec
 
         private Texture2D LoadTextureFromResources(string texturePath)
         {
-            return Resources.Load<Texture2D>(texturePath);
+            return UnityEngine.Resources.Load<Texture2D>(texturePath);
         }
 
         /// <summary>
@@ -284,7 +284,7 @@ namespace JaltaTec
         {
             if (cleanupMemoryBefore)
             {
-                AsyncOperation operation = Resources.UnloadUnusedAssets();
+                AsyncOperation operation = UnityEngine.Resources.UnloadUnusedAssets();
 
                 while (!operation.isDone)
                     yield return null;
@@ -312,7 +312,7 @@ namespace JaltaTec
         {
             // In synchronous mode, yielding the request does not wait on it, so the asset may
             // still be null when read.
-            ResourceRequest textureRequest = Resources.LoadAsync<Texture2D>(texturePath);
+            ResourceRequest textureRequest = UnityEngine.Resources.LoadAsync<Texture2D>(texturePath);
             yield return textureRequest;
 
             if (textureRequest.asset != null)

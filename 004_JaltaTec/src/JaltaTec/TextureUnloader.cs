@@ -54,7 +54,7 @@ namespace JaltaTec
         {
             for (int i = 0; i < picData.Textures.Length; i++)
             {
-                Resources.UnloadAsset(picData.Textures[i]);
+                UnityEngine.Resources.UnloadAsset(picData.Textures[i]);
             }
 
             picData.LoadState = LoadState.Initial;
@@ -117,7 +117,7 @@ namespace JaltaTec
 
         private void UnloadTextureFromResources(Texture2D texture, Action onTextureUnloaded = null)
         {
-            Resources.UnloadAsset(texture);
+            UnityEngine.Resources.UnloadAsset(texture);
             onTextureUnloaded.InvokeIfNotNull();
         }
     }

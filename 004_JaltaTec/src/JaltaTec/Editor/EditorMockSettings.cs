@@ -32,7 +32,7 @@ namespace JaltaTec.Editor
             // VrModeEnabled throw on access.
             try
             {
-                var instance = Resources.Load("EditorMockSettings") as EditorMockSettings;
+                var instance = UnityEngine.Resources.Load("EditorMockSettings") as EditorMockSettings;
                 if (instance == null)
                 {
                     _instance = CreateInstance<EditorMockSettings>();

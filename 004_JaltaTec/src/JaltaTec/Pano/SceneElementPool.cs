@@ -21,7 +21,7 @@ namespace JaltaTec.Pano
         public SceneElementPool(int capacity, string prefabPath)
         {
             // The prefab path is relative to a Resources folder.
-            sceneElementPrefab = Resources.Load<GameObject>(prefabPath);
+            sceneElementPrefab = UnityEngine.Resources.Load<GameObject>(prefabPath);
             CreateSceneElementsCanvas();
             FillThePool(capacity);
         }

@@ -6,6 +6,7 @@ using UnityEngine.XR;
 
 namespace JaltaTec.Pano
 {
+    using Resources = UnityEngine.Resources;
     /// <summary>
     /// Selectable tile for a pano, gallery or project; a tile is interactable only while it holds
     /// no locks.

@@ -5,6 +5,7 @@ using UnityEngine.UI;
 
 namespace JaltaTec.Pano
 {
+    using Resources = UnityEngine.Resources;
     public class WarpViewObject : SceneElementView<Warp, WarpViewObject>
     {
         public event Action<Warp> E_OnWarpClicked;

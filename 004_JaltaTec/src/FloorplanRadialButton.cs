@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UltimateRadialMenu;
+using static UltimateRadialMenu;
 
 
 /// <summary>

@@ -2,7 +2,7 @@ using Networking;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.UI;
-using UltimateRadialMenu;
+using static UltimateRadialMenu;
 
 public class PresenterRadialButton : RadialMenuButton
 {

@@ -1,6 +1,6 @@
 using UnityEngine.UI;
 using UnityEngine;
-using UltimateRadialMenu;
+using static UltimateRadialMenu;
 
 /// <summary>
 /// Base for radial menu entries that wrap an Ultimate Radial Menu button with on and off icons.

@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using JaltaTec.InputManagement;
 using JaltaTec.Pano;
-using KafkaEvents;
+using static KafkaEvents;
 
 using Oculus.Avatar2;
 using Oculus.Avatar2.CAPI;

@@ -3,7 +3,7 @@ using Networking;
 using Photon.Realtime;
 using JaltaTec.Data;
 using JaltaTec.Settings;
-using UltimateRadialMenu;
+using static UltimateRadialMenu;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using JsonFx.Json;
-using UltimateRadialMenu;
 using UnityEngine;
 using UnityEngine.XR;
 

@@ -2,7 +2,6 @@ using JaltaTec;
 using JaltaTec.Pano;
 using JaltaTec.Settings;
 using JaltaTec.UI.BurgerMenu;
-using UltimateRadialMenu;
 using UnityEngine.UI;
 
 namespace JaltaTec.UI

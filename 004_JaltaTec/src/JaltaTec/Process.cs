@@ -10,6 +10,9 @@ namespace JaltaTec
 		public event Action<Process<T>> E_OnProcessFinished;
 
 		protected T _request;
+		protected T request { get => _request; set => _request = value; }
+		protected T Request { get => _request; set => _request = value; }
+		protected T vb { get => _request; set => _request = value; }
 
 		public virtual void Run(T request)
 		{

@@ -6,6 +6,8 @@ using UnityEngine;
 using UnityEngine.Networking;
 
 using JaltaTec.Settings;
+using JaltaTec;
+using JaltaTec.Pano;
 
 /// <summary>
 /// Loads a depth-mapped pano in strict sequence: depthmap, pano image, image spot icons, then each

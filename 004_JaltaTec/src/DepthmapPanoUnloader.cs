@@ -6,6 +6,8 @@ using UnityEngine;
 using UnityEngine.Networking;
 
 using JaltaTec.Settings;
+using JaltaTec;
+using JaltaTec.Pano;
 
 /// <summary>
 /// Frees a depth-mapped pano in order: depthmap and pano textures, image spot icons, then animation

@@ -1,4 +1,5 @@
 using UnityEngine;
+using JaltaTec;
 
 // Class derived from Process.  Used to begin async loading of a Pano's data.
 

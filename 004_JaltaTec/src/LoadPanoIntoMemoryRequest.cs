@@ -1,4 +1,6 @@
 using UnityEngine;
+using JaltaTec;
+using JaltaTec.Pano;
 
 // Class derived from Request.  Used to load a Pano into memory.
 

@@ -5,6 +5,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using JaltaTec;
+using JaltaTec.Pano;
 
 using UnityEngine;
 

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Runtime.InteropServices;
+using JaltaTec;
+using JaltaTec.Pano;
 
 using Debug = UnityEngine.Debug;
 using UnityEngine;

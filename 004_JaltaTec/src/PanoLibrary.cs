@@ -1,4 +1,5 @@
 using UnityEngine;
+using JaltaTec.Pano;
 
 public class PanoLibrary : PanoramicLibrary<Pano>
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using JaltaTec.Utilities;
+using JaltaTec.UI;
 using JaltaTec.InputManagement;
 using UnityEngine;
 using UnityEngine.Assertions;

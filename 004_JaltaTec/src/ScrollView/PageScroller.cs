@@ -1,5 +1,6 @@
 using System.Collections;
 using JaltaTec;
+using JaltaTec.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

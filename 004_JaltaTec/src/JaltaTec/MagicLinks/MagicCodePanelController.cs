@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Oculus.Platform.Models;
 using JaltaTec.UI;
+using JaltaTec.Pano;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.SceneManagement;

@@ -26,7 +26,7 @@ public static class Vector3Extensions
 	/// This returns degrees in the same (azimuth, elevation) order, dropping the radius. The
 	/// normalize argument is not read.
 	/// </summary>
-	public static Vector2 CartesianToCylindrical(this Vector3 coordinates, bool normalize)
+	public static Vector2 CartesianToCylindrical(this Vector3 coordinates, bool normalize = false)
 	{
 		var newCoordinates = new Vector2();
 		var z = new Vector2(coordinates.x, coordinates.z).magnitude;

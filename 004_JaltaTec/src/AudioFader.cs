@@ -69,7 +69,7 @@ public class AudioFader : MonoBehaviour {
 			yield return null;
 		}
 		
-        E_FadedOut_OneShot.InvokeAndClear();
+        E_FadedOut_OneShot.InvokeAndClear(ref E_FadedOut_OneShot);
 	}
 
     IEnumerator FadeInVolume(float maxVolume, float duration)

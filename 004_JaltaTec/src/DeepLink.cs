@@ -194,7 +194,7 @@ public static class DeepLink
     /// Re-entrant calls while any resolution is running are dropped, not queued, so a second link
     /// arriving mid-resolve is lost.
     /// </summary>
-    public static void SetFresh(Uri freshDeepLink, bool isInvite)
+    public static void SetFresh(Uri freshDeepLink, bool isInvite = false)
     {
         if (IsResolvingDeeplink)
         {

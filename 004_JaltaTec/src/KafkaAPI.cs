@@ -127,7 +127,7 @@ public class KafkaAPI : PermanentMonoSingleton<KafkaAPI>
         }
         else
         {
-            AnalyticsConsentController.AnalyticsConsentResolved  += b =>
+            AnalyticsConsentController.E_OnConsentResolvedOneShot  += b =>
             {
                 if (b)
                     EnableAnalytics();

@@ -423,7 +423,7 @@ public class RemoteGallery : RemoteObject {
 		return false;
 	}
 
-	public bool UpdateSingleElement(PanoElementPath elementPath, RemoteObject remoteObject, GalleryUpdateType updateType) {
+	public bool UpdateSingleElement(PanoElementPath elementPath, RemoteObject remoteObject, GalleryUpdateType updateType = GalleryUpdateType.Add) {
 		switch (elementPath.contentType) {
 			case ContentType.PanoImage:
 			case ContentType.PanoVideo: {
@@ -553,7 +553,7 @@ public class RemoteGallery : RemoteObject {
 		return false;
 	}
 
-	public bool UpdateSingleCustomElement(PanoElementPath elementPath, ContentInfo? contentInfo, GalleryUpdateType updateType) {
+	public bool UpdateSingleCustomElement(PanoElementPath elementPath, ContentInfo? contentInfo, GalleryUpdateType updateType = GalleryUpdateType.Add) {
 		if (this.CustomSettings.IsNull()) {
 			this.CustomSettings = new RemoteCustomSettings();
 		}
@@ -577,7 +577,7 @@ public class RemoteGallery : RemoteObject {
 		return false;
 	}
 
-	public void UpdateDepthmap(PanoElementPath elementPath, DepthContentInfo depthContentInfo, GalleryUpdateType updateType) {
+	public void UpdateDepthmap(PanoElementPath elementPath, DepthContentInfo depthContentInfo, GalleryUpdateType updateType = GalleryUpdateType.Add) {
 		if (updateType != GalleryUpdateType.Delete && depthContentInfo == null) {
 			return;
 		}
@@ -602,7 +602,7 @@ public class RemoteGallery : RemoteObject {
 	/// <summary>
 	/// Returns TRUE if all needed files for proper gallery load are present locally, FALSE if some files are missing
 	/// </summary>
-	public bool CheckGalleryLocalContentAvailability(string galleryParentDir, bool usePendingUpdateFiles, bool cleanUpUnusedFiles) {
+	public bool CheckGalleryLocalContentAvailability(string galleryParentDir, bool usePendingUpdateFiles = false, bool cleanUpUnusedFiles = false) {
 		List<string> filesToKeep = new List<string>();
 
 		var _dirPath = galleryParentDir + Id + "/";

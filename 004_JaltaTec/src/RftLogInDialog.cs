@@ -127,7 +127,7 @@ public class RftLogInDialog : MonoBehaviour, IAuthenticator
 		{
 			_closeOnDownloaded = true;
 		}
-		KafkaAPI.LogEvent(new KafkaEvents.UserLoggedIn(_storedLogInData.IsSessionRenew));
+		KafkaAPI.LogEvent(new KafkaEvents.UserLoggedIn(_storedLogInData.IsSessionRenew, false));
 		E_OnAuthenticated.InvokeIfNotNull(_storedLogInData);
 		StartCoroutine(WaitForUserProfileDownload());
 	}

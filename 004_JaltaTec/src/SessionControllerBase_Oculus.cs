@@ -96,7 +96,7 @@ public abstract class SessionControllerBase_Oculus : SessionControllerBase
     {
     }
 
-    public static Vector3 GetSeatPosition(int index, float radius)
+    public static Vector3 GetSeatPosition(int index, float radius = 1f)
     {
         // With fewer than two seats the circle is undefined, so every seat collapses to the
         // origin. This also covers the case where MaxAvatars has not yet been read from the room.

@@ -57,8 +57,8 @@ public class VideoSpot : SceneElement
     {
         // The media is always treated as a local file.
         _videoData = new VideoData(
-            filepath: filepath,
-            source: FileSource.Local,
-            mime: videoSpotDto.Video.Mime);
+            contentPath: filepath,
+            fileSource: FileSource.Local,
+            mimeType: videoSpotDto.Video.Mime);
     }
 }

@@ -17,11 +17,11 @@ namespace JaltaTec
 
 		public LoadPictureDataRequest(
 			PictureData pictureData,
-			bool isOperationAsync,
-			bool useMipmaps,
-			bool cleanupMemoryAfter,
-			FilterMode filterMode,
-			int anisoLevel)
+			bool isOperationAsync = false,
+			bool useMipmaps = true,
+			bool cleanupMemoryAfter = false,
+			FilterMode filterMode = FilterMode.Bilinear,
+			int anisoLevel = 1)
 		{
 			PictureData = pictureData;
 			IsOperationAsync = isOperationAsync;

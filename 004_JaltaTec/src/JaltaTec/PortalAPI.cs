@@ -46,7 +46,7 @@ namespace JaltaTec{
 			Debug.Log(_headers.Aggregate(new StringBuilder(), (sb, kvp) => sb.Append(kvp.Key + ":" + (kvp.Key == gatewayKeyHeaderTag ? "***" : kvp.Value) + "\n"), sb => sb.ToString()));
 		}
 
-		public static async Task<string> GetGalleriesJSON(GalleriesJsonQuery query, CancellationToken cancellationToken)
+		public static async Task<string> GetGalleriesJSON(GalleriesJsonQuery query, CancellationToken cancellationToken = default)
 		{
 			// The flag is reset at the start of every call, so it reflects only the most recent
 			// gallery request, including one that is still running.
@@ -206,8 +206,8 @@ namespace JaltaTec{
 
 		public static async Task<string> GenericPostRequest(string endpoint,
 			Dictionary<string, string> parameters,
-			Dictionary<string, string> extraHeaders,
-			CancellationToken cancellationToken)
+			Dictionary<string, string> extraHeaders = null,
+			CancellationToken cancellationToken = default)
 		{
 			if (endpoint.IsNullOrEmpty()) {
 				throw new ArgumentException();

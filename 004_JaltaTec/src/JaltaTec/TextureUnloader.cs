@@ -23,7 +23,7 @@ namespace JaltaTec
         /// Remote throws, and an unknown source skips the unload but may still run cleanup; cleanup
         /// runs after the callback.
         /// </summary>
-        public void UnloadPicture(PictureData pictureData, Action e_onPictureUnloaded, bool cleanupMemoryAfter = true, bool usePluginRemove = true)
+        public void UnloadPicture(PictureData pictureData, Action e_onPictureUnloaded = null, bool cleanupMemoryAfter = true, bool usePluginRemove = true)
         {
             switch (pictureData.FileSource)
             {

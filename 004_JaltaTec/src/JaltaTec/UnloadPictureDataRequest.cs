@@ -17,7 +17,7 @@ namespace JaltaTec
         /// <summary>
         /// Memory cleanup after unloading is off unless asked for.
         /// </summary>
-        public UnloadPictureDataRequest(PictureData textureData, bool isOperationAsync, bool cleanupMemoryAfter = false)
+        public UnloadPictureDataRequest(PictureData textureData, bool isOperationAsync = false, bool cleanupMemoryAfter = false)
         {
             this.PictureData = textureData;
             this.IsOperationAsync = isOperationAsync;

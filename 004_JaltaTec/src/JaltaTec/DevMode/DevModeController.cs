@@ -83,9 +83,9 @@ namespace JaltaTec.DevMode
         /// </summary>
         private void ReloadPano()
         {
-            var pano = ContentManager.Instance.SelectedPanoramic;
+            var pano = ContentManager.Instance.SelectedPanoramic as Pano.Pano;
 
-            switch (pano.PanoType)
+            switch (pano?.PanoType)
             {
                 case PanoType.SphericalSingleLayer:
                 case PanoType.SphericalMultipleOverlayLayers:

@@ -992,7 +992,7 @@ namespace JaltaTec.Pano
 
                 player.Control.SetTextureProperties(FilterMode.Bilinear, TextureWrapMode.Repeat, 1);
 
-                if (!player.OpenMedia(video.Data.FileSource == VideoFileSource.Local ? MediaPathType.AbsolutePathOrURL : MediaPathType.RelativeToStreamingAssetsFolder, video.Data.FilePath, false))
+                if (!player.OpenMedia(video.Data.FileSource == FileSource.Local ? MediaPathType.AbsolutePathOrURL : MediaPathType.RelativeToStreamingAssetsFolder, video.Data.FilePath, false))
                 {
                     throw new FileLoadException("Failed to load video from: " + video.Data.FilePath);
                 }
@@ -1162,7 +1162,7 @@ namespace JaltaTec.Pano
             // pending.
             if (LoadedLocalPanoFiles.Contains(imagePath)) return;
 
-            RuntimePanoCreator.Instance.Create(imagePath, localVersion: true, onlyCreateSpot: false);
+            RuntimePanoCreator.Instance.Create(imagePath, shouldNotifyListeners: true, hiddenAttribute: false);
 
             LoadedLocalPanoFiles.Add(imagePath);
         }

@@ -13,6 +13,7 @@ namespace JaltaTec.Pano
         private PanoramicContent m_panoramic;
 
         private int _currentFrame;
+        protected readonly int _shaderDepthTexturePropId = Shader.PropertyToID("_DepthMap");
         protected readonly int _displacementPropId = Shader.PropertyToID("_DisplacementAmount");
 
         public TransformSync SceneElementsCanvas;
@@ -42,7 +43,7 @@ namespace JaltaTec.Pano
 
             // Only single panos carry Image and Depthmaps. Any other viewable type skips texture
             // loading but still gets the view setup, activation and landing angle below.
-            var p = pano.ViewableType == PanoType.SinglePanoType ? pano as Pano : null;
+            var p = pano.ViewableType == ViewableType.Pano ? pano as Pano : null;
 
             if (p != null)
             {

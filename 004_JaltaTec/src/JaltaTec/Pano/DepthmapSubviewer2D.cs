@@ -56,7 +56,7 @@ namespace JaltaTec.Pano
 
             // Only single panos carry Image and Depthmaps. Any other viewable type skips texture
             // loading but still gets the view setup, activation and landing angle below.
-            var p = pano.ViewableType == PanoType.SinglePanoType ? pano as Pano : null;
+            var p = pano.ViewableType == ViewableType.Pano ? pano as Pano : null;
 
             // The offset must be read before the renderers are placed, because every branch below
             // moves the target renderer to targetPosition.

@@ -142,9 +142,9 @@ namespace JaltaTec.Pano
                 }
             };
             
-            var request = new ThumbnailRequest(filePath: panoImage.FilePath,
-                thumbnailPath: thumbnailPath,
-                e_onFinished: e_onThumbnailFinished);
+            var request = new ThumbnailRequest(inputPath: panoImage.FilePath,
+                outputPath: thumbnailPath,
+                e_onOperationFinished: e_onThumbnailFinished);
 
             ThumbnailPlugin.CreateThumbnailAsync(request);
         }

@@ -153,17 +153,17 @@ namespace Networking
 			this.E_OnMasterSwitched.InvokeIfNotNull();
 		}
 
-		public void OnPlayerEnteredRoom(Player newPlayer)
+		public override void OnPlayerEnteredRoom(Player newPlayer)
 		{
 			CurrentControllerModule.OnPlayerEnteredRoom(newPlayer);
 		}
 
-		public void OnPlayerLeftRoom(Player otherPlayer)
+		public override void OnPlayerLeftRoom(Player otherPlayer)
 		{
 			CurrentControllerModule.OnPlayerLeftRoom(otherPlayer);
 		}
 
-		public void OnPlayerPropertiesUpdate(Player player, Hashtable props)
+		public override void OnPlayerPropertiesUpdate(Player player, Hashtable props)
 		{
 			CurrentControllerModule.OnPlayerPropertiesUpdate(player, props);
 		}

@@ -16,6 +16,7 @@ using ExitGames.Client.Photon.StructWrapping;
 using Photon.Realtime;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Player = Photon.Realtime.Player;
+using static Networking.SessionControllerBase;
 
 namespace Networking
 {

@@ -2,8 +2,8 @@
 public class RemoteBgm : RemoteObject
 {
        public ContentInfo Content;
-       public string ContentId { get; set; }                           // Treated as file name
-       public string Timestamp { get; set; }
+       public string ContentId { get => Content.Id; set => Content.Id = value; }                           // Treated as file name
+       public string Timestamp { get => Content.Timestamp; set => Content.Timestamp = value; }
        public float Volume { get; set; }
        public float FadeDuration { get; set; }
        public bool PlayEarly { get; set; } = false;

@@ -40,7 +40,7 @@ public class RftLogInDialog : MonoBehaviour, IAuthenticator
 		_pairDeviceButton.onClick.AddListener(() => PairDeviceController.PairDevice());
 		_loginFailedDialog.Closed += () => _dialogWindow.Enable();
 
-		_authenticator = new UserAuthenticator();
+		_authenticator = new UserAuthenticator(120f);
 		_authenticator.AuthenticationSucceeded += OnAuthenticationSuccess;
 		_authenticator.AuthenticationFailed += OnAuthenticationFailure;
 

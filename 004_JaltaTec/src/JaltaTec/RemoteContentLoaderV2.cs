@@ -1169,7 +1169,7 @@ namespace JaltaTec
 					// as it arrives.
 					if (CustomContentManager.loadedProjectId == projectId)
 					{
-						CustomContentManager.ReloadProjectCustomSettingsElement(filepath.Key.contentType, filepath.Value.OutputPath);
+						Coroutiner.RunCoroutine(CustomContentManager.ReloadProjectCustomSettingsElement(filepath.Key.contentType, filepath.Value.OutputPath));
 					}
 				}
 
@@ -1191,7 +1191,7 @@ namespace JaltaTec
 
 					if (CustomContentManager.loadedProjectId == projectId)
 					{
-						CustomContentManager.ReloadProjectCustomSettingsElement(filepath.Key.contentType, filepath.Value.OutputPath);
+						Coroutiner.RunCoroutine(CustomContentManager.ReloadProjectCustomSettingsElement(filepath.Key.contentType, filepath.Value.OutputPath));
 					}
 				}
 

@@ -23,10 +23,7 @@ namespace JaltaTec.Pano
         public static event Action<ViewableContent> E_OnSingleContentLoaded;
         public static event Action E_LoadingStarted;
         public static event Action E_LoadingFinished;
-        /// <summary>
-        /// True when no task is pending, despite the name.
-        /// </summary>
-        public static bool IsLoadingContent => CurrentTasks == 0;
+        public static bool IsLoadingContent => CurrentTasks != 0;
         public static LoadTasks CurrentTasks { get; private set; }
 
         static bool _initialized = false;

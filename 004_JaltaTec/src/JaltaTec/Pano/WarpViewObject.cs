@@ -54,7 +54,7 @@ namespace JaltaTec.Pano
             }
             else if (!warp.Style.IsNullOrEmpty())
             {
-                if (warp.Style == CustomContentManager.GallerySettingsInfo.Warp2?.Id && !CustomContentManager.Warp2.IsNull())
+                if (warp.Style == CustomContentManager.GlobalSettingsInfo.Warp2?.Id && !CustomContentManager.Warp2.IsNull())
                 {
                     loadedSpecializedWarpVisual = true;
                     WarpImage.sprite = CustomContentManager.Warp2;

@@ -79,13 +79,10 @@ public class AppSettings : MonoSingleton<AppSettings>
                 : DebugCredentials.GatewayKey
             : Instance._currentModel.GatewayKey;
 
-        /// <summary>
-        /// The debug override here reuses GatewayKey, not a separate app id.
-        /// </summary>
         public static string AppId => DebugCredentials.Exists
-            ? DebugCredentials.GatewayKey.IsNullOrEmpty()
+            ? DebugCredentials.GatewayAppId.IsNullOrEmpty()
                 ? Instance._currentModel.GatewayAppId_Dev
-                : DebugCredentials.GatewayKey
+                : DebugCredentials.GatewayAppId
             : Instance._currentModel.GatewayAppId;
     }
 

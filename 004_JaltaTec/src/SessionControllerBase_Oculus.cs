@@ -1,5 +1,6 @@
 using Networking;
 using UnityEngine;
+using static UnityEngine.Object;
 using Photon.Pun;
 using Photon.Realtime;
 using Photon.Voice.Unity;

@@ -20,7 +20,7 @@ public class VoipLinker : MonoBehaviour, IPunInstantiateMagicCallback
     public void OnPhotonInstantiate(PhotonMessageInfo info)
     {
         var photonVoice = gameObject.GetComponent<PhotonVoiceView>();
-        var sessionController = UnityEngine.Object.FindObjectOfType<SessionControllerRFT>()?.Base;
+        SessionControllerBase_Oculus sessionController = UnityEngine.Object.FindObjectOfType<SessionControllerRFT>()?.Base;
         if (sessionController == null)
         {
             // Falls back to the other session controller type; if neither exists, no voice link is

@@ -212,7 +212,7 @@ public class UserInfo
 		GlobalCustomContentDownloader.DownloadCustomContent(updatedUserInfo.ProfileInfo, dlinkInfo);
 
 		// Only a change in Trial raises E_Updated; other changed fields do not.
-		if (Instance.Trial != updatedUserInfo.Trial)
+		if (Trial != updatedUserInfo.Trial)
 		{
 			Instance.Trial = updatedUserInfo.Trial;
 			E_Updated.InvokeIfNotNull();

@@ -32,7 +32,7 @@ namespace Networking
 			_tempTakeoverButton = Object.FindObjectOfType<TempTakeoverButton>();
 			_tempTakeoverButton.RefreshTempTakeoverButton();
 			_tempTakeoverButton.E_OnButtonClicked += ToggleTempTakeover;
-			base.E_OnMasterSwitched += _tempTakeoverButton.RefreshTempTakeoverButton;
+			sessionController.E_OnMasterSwitched += _tempTakeoverButton.RefreshTempTakeoverButton;
 		}
 
 		public override void ActivateModule()

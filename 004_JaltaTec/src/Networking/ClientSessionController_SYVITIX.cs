@@ -29,7 +29,7 @@ namespace Networking
 			_tempTakeoverButton.RefreshTempTakeoverButton();
 			_tempTakeoverButton.E_OnButtonClicked += ToggleTempTakeover;
 			_cameraController = Object.FindObjectOfType<CameraController>();
-			base.E_OnMasterSwitched += _tempTakeoverButton.RefreshTempTakeoverButton;
+			sessionController.E_OnMasterSwitched += _tempTakeoverButton.RefreshTempTakeoverButton;
 		}
 
 		public override void Update()

@@ -70,7 +70,7 @@ namespace Networking
 
             if (Math.Abs(time - GetVidTime()) > 500f)
             {
-                video.Player.Control.SeekFast(time);
+                video.Player.Control.SeekToFrame((int)time);
             }
         }
 

@@ -1,4 +1,3 @@
-using Oculus.CastingScripts;
 using Photon.Pun;
 using UnityEngine;
 using Newtonsoft.Json;

@@ -4,12 +4,9 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Logging;
 using JaltaTec.InputManagement;
 // ReSharper disable once RedundantUsingDirective
-using Utils;
 
-using Settings.Runtime;
 
 /// <summary>
 /// The side menu for non-VR screens. Its buttons are laid out by visibility, and the whole canvas

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using theViewerEnums;
 using UnityEngine.XR.Management;
 
 

@@ -3,7 +3,6 @@ using System.Collections;
 using DG.Tweening;
 using JaltaTec;
 using JaltaTec.Pano;
-using TheViewerExtentions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

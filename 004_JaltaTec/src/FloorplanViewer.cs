@@ -9,7 +9,6 @@ using ExitGames.Client.Photon;
 using Networking;
 using JaltaTec;
 using JaltaTec.Pano;
-using TheViewerExtentions;
 using UnityEngine;
 using UnityEngine.UI;
 

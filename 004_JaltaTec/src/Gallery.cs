@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using JaltaTec;
 using JaltaTec.Pano;
 using JaltaTec.Utilities;
-using JaltaTec.Models;
 
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,7 +16,6 @@ using UnityEngine.UI;
 using Networking;
 
 using Object = UnityEngine.Object;
-using JaltaTec.General;
 using Ionic.Zlib;
 using Newtonsoft.Json.Linq;
 

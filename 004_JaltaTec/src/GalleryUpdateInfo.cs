@@ -5,7 +5,6 @@ using JaltaTec.Utilities;
 using UnityEngine;
 using UnityEngine.Networking;
 using JaltaTec.Pano;
-using JaltaTec.JaltaTec;
 
 /// <summary>
 /// Update info for a gallery, including the new data and the thumbnail download.

@@ -1,6 +1,5 @@
 using System;
 using JaltaTec.InputManagement;
-using TheViewerExtentions;
 using UnityEngine;
 
 public class GazeTrigger : MonoBehaviour

@@ -8,7 +8,6 @@ using System.Collections;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Analytics;
-using UserInfoManagement;
 using JaltaTec.Settings;
 using JaltaTec.Pano;
 

@@ -1,6 +1,5 @@
 using System;
 using IBM.Cloud.SDK;
-using TheViewerEnums;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

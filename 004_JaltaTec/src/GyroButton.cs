@@ -1,7 +1,5 @@
 using JaltaTec;
 using JaltaTec.CharacterControl;
-using JaltaTec.Data;
-using JaltaTec.Gaming.AppFramework;
 using JaltaTec.Helpers;
 using JaltaTec.Settings;
 using UnityEngine;

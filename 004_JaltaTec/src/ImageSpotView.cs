@@ -5,7 +5,6 @@ using AngleSharp.Dom;
 using Photon.Pun;
 using Photon.Realtime;
 using JaltaTec.Pano;
-using JaltaTec.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using AngleSharp;
 using AngleSharp.Dom;
 using Photon.Realtime;
 using JaltaTec.Pano;
-using JaltaTec.Audio;
 using UnityEngine.EventSystems;
 using BBCode = System.Text.RegularExpressions.Regex;
 using System.Text.RegularExpressions;

@@ -4,7 +4,6 @@ using AngleSharp;
 using AngleSharp.Dom;
 using Photon.Realtime;
 using JaltaTec.Pano;
-using JaltaTec.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine;
 using UnityEngine.UI;

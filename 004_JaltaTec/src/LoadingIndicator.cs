@@ -3,7 +3,6 @@ using JaltaTec;
 using JaltaTec.UI;
 using UnityEngine;
 using UnityEngine.Serialization;
-using static JaltaTec.ActionExtentions;
 
 /// <summary>
 /// Places the indicator in front of the head on fade-in. The placement is kept in statics, so a new

@@ -4,7 +4,6 @@ using System.Threading;
 using JaltaTec;
 using UnityEngine;
 using JaltaTec.Auth;
-using JaltaTec.Net;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 

@@ -2,7 +2,6 @@ using JsonFx.Json;
 using Newtonsoft.Json;
 using JaltaTec;
 using JaltaTec.Pano;
-using JaltaTec.JaltaTec;
 using JaltaTec.Utilities;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using JaltaTec.Rendering;
 using UnityEngine.Events;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Functions;
-using DefaultNamespace;
 using JaltaTec;
 using JaltaTec.Extensions;
 using JaltaTec.Pano;

@@ -1,5 +1,4 @@
 using Networking;
-using Networking.UserMirror;
 using Photon.Pun;
 using System;
 using System.Collections;

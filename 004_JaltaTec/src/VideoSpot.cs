@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using RenderHeads.Media.AVProVideo;
-using InputManagement;
 using UnityEngine.EventSystems;
 using JaltaTec;
 using JaltaTec.Pano;

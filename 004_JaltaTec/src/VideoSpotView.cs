@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using RenderHeads.Media.AVProVideo;
-using InputManagement;
 using UnityEngine.EventSystems;
 using JaltaTec;
 using JaltaTec.Pano;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Core;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

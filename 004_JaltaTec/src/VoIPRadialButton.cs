@@ -1,7 +1,6 @@
 using System;
 using Networking;
 using Photon.Realtime;
-using JaltaTec.Data;
 using JaltaTec.Settings;
 using static UltimateRadialMenu;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using JaltaTec.Pano;
-using TheViewerEnums;
 using UnityEngine;
 
 namespace JaltaTec

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using JaltaTec.Common;
 using System.IO;
 using System.Net;
 using System.Security.Cryptography;
@@ -14,7 +13,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using JaltaTec.Pano;
 using JaltaTec.Settings;
-using TheViewer;
 
 namespace JaltaTec
 {

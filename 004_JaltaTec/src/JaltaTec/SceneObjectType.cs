@@ -1,5 +1,3 @@
-using JaltaTec.Object;
-using JaltaTec.Utils;
 
 namespace JaltaTec
 {

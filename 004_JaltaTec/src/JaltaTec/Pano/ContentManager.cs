@@ -10,7 +10,6 @@ namespace JaltaTec.Pano
     using UnityEngine.EventSystems;
     using System.Collections;
     using Networking;
-    using Logging;
     using Photon.Pun;
     using System.Collections.Generic;
     using RenderHeads.Media.AVProVideo;

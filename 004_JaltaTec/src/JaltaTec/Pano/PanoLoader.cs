@@ -5,8 +5,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using JaltaTec;
-using JaltaTec.StaticClasses;
-using JaltaTec.Utils;
 using JaltaTec.Settings;
 using UnityEngine;
 using UnityEngine.Networking;

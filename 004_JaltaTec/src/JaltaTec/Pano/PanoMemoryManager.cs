@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using InputManagement;
 using JsonFx.Json;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using Michsky.UI.Shift;
 using Networking;
 using Photon.Pun;
 using JaltaTec.Settings;
-using JaltaTec.Spots;
 using JaltaTec.Utilities;
 using UnityEngine;
 using Object = UnityEngine.Object;

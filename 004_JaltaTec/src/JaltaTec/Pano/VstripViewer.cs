@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using JaltaTec.Spots;
-using JaltaTec.Views;
 using UnityEngine;
 
 namespace JaltaTec.Pano

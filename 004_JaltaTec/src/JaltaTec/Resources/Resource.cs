@@ -1,4 +1,3 @@
-using JaltaTec.Services;
 using JaltaTec.Helpers;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using JaltaTec.Resources.DBG;
-using JaltaTec.Services;
 
 namespace JaltaTec.Resources
 {

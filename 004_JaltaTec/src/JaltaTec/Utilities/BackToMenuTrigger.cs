@@ -1,5 +1,4 @@
 using UnityEngine;
-using InputManagement;
 using UnityEngine.SceneManagement;
 using JaltaTec.UI;
 

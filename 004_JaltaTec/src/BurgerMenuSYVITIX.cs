@@ -19,6 +19,7 @@ public class BurgerMenuSYVITIX : MonoBehaviour
    /// The last instance to wake wins; the static calls do nothing while this is null.
    /// </summary>
    public static BurgerMenuSYVITIX Instance;
+   private static bool IsNull(object obj) => obj.IsNull();
    
    /// <summary>
    /// Vertical spacing between visible buttons; the first visible button sits at one offset.

@@ -24,7 +24,7 @@ public partial class Project
 	{
 		// The lists are compared by reference, so two projects with equal but separate lists are
 		// not equal.
-		return Equals(Panos, other.Panos) && Equals(Galleries, other.Galleries);
+		return Id == other.Id && Equals(Panos, other.Panos) && Equals(Galleries, other.Galleries);
 	}
 
 	public override int GetHashCode()

@@ -763,7 +763,7 @@ namespace JaltaTec.Pano
 
             // The landing pano and local panos leave any shared session and clear the selected
             // project.
-            if (panoramic.Id == GetLandingContent().Id || panoramic.Source == ViewableSource.Local)
+            if (panoramic.Id == GetLandingContent().Id || panoramic.Source == ViewableSource.Local && panoramic.ParentId.IsNullOrEmpty())
             {
                 SessionManager.Instance.JoinOrCreateSessionForGallery(null);
                 SelectedProject = "";

@@ -4,12 +4,9 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Logging;
 using JaltaTec.InputManagement;
 // ReSharper disable once RedundantUsingDirective
-using Utils;
 
-using Settings.Runtime;
 
 /// <summary>
 /// The side menu for non-VR screens. Its buttons are laid out by visibility, and the whole canvas
@@ -22,6 +19,7 @@ public class BurgerMenuSYVITIX : MonoBehaviour
    /// The last instance to wake wins; the static calls do nothing while this is null.
    /// </summary>
    public static BurgerMenuSYVITIX Instance;
+   private static bool IsNull(object obj) => obj.IsNull();
    
    /// <summary>
    /// Vertical spacing between visible buttons; the first visible button sits at one offset.

@@ -1,6 +1,5 @@
 using System;
 using IBM.Cloud.SDK;
-using TheViewerEnums;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -58,21 +57,8 @@ public enum DownloadStatus
     None,
     Incomplete,
     UpdateRequired,
-    Downloaded
-}
-
-public enum MediaSpotType
-{
-    /// <summary>
-    /// UNKNOWN is 0, so an unset field reads as UNKNOWN rather than as a real media kind.
-    /// </summary>
-    UNKNOWN,
-    IMAGE,
-    VIDEO,
-    /// <summary>
-    /// Not only for music, but for all audio spots
-    /// </summary>
-    SOUND
+    Downloaded,
+    NeedsToDownload = Incomplete, notStarted = None, completed = Downloaded
 }
 
 public enum SlotState

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using JaltaTec.Pano;
 
-public class Project
+public partial class Project
 {
 	[JsonIgnore] public List<PanoramicContent> GalleryPanoramics = new List<PanoramicContent>();
 
@@ -24,7 +24,7 @@ public class Project
 	{
 		// The lists are compared by reference, so two projects with equal but separate lists are
 		// not equal.
-		return Equals(Panos, other.Panos) && Equals(Galleries, other.Galleries);
+		return Id == other.Id && Equals(Panos, other.Panos) && Equals(Galleries, other.Galleries);
 	}
 
 	public override int GetHashCode()

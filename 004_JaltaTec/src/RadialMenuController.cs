@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using JaltaTec.Utilities;
+using JaltaTec.UI;
 using JaltaTec.InputManagement;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using JaltaTec.Rendering;
 using UnityEngine.Events;
 
 /// <summary>

@@ -40,7 +40,7 @@ public class RftLogInDialog : MonoBehaviour, IAuthenticator
 		_pairDeviceButton.onClick.AddListener(() => PairDeviceController.PairDevice());
 		_loginFailedDialog.Closed += () => _dialogWindow.Enable();
 
-		_authenticator = new UserAuthenticator();
+		_authenticator = new UserAuthenticator(120f);
 		_authenticator.AuthenticationSucceeded += OnAuthenticationSuccess;
 		_authenticator.AuthenticationFailed += OnAuthenticationFailure;
 
@@ -127,7 +127,7 @@ public class RftLogInDialog : MonoBehaviour, IAuthenticator
 		{
 			_closeOnDownloaded = true;
 		}
-		KafkaAPI.LogEvent(new KafkaEvents.UserLoggedIn(_storedLogInData.IsSessionRenew));
+		KafkaAPI.LogEvent(new KafkaEvents.UserLoggedIn(_storedLogInData.IsSessionRenew, false));
 		E_OnAuthenticated.InvokeIfNotNull(_storedLogInData);
 		StartCoroutine(WaitForUserProfileDownload());
 	}

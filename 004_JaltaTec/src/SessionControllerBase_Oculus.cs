@@ -1,5 +1,6 @@
 using Networking;
 using UnityEngine;
+using static UnityEngine.Object;
 using Photon.Pun;
 using Photon.Realtime;
 using Photon.Voice.Unity;
@@ -10,7 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using JaltaTec.InputManagement;
 using JaltaTec.Pano;
-using KafkaEvents;
+using static KafkaEvents;
 
 using Oculus.Avatar2;
 using Oculus.Avatar2.CAPI;
@@ -96,7 +97,7 @@ public abstract class SessionControllerBase_Oculus : SessionControllerBase
     {
     }
 
-    public static Vector3 GetSeatPosition(int index, float radius)
+    public static Vector3 GetSeatPosition(int index, float radius = 1f)
     {
         // With fewer than two seats the circle is undefined, so every seat collapses to the
         // origin. This also covers the case where MaxAvatars has not yet been read from the room.

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using RenderHeads.Media.AVProVideo;
-using InputManagement;
 using UnityEngine.EventSystems;
 using JaltaTec;
 using JaltaTec.Pano;
@@ -57,8 +56,8 @@ public class VideoSpot : SceneElement
     {
         // The media is always treated as a local file.
         _videoData = new VideoData(
-            filepath: filepath,
-            source: FileSource.Local,
-            mime: videoSpotDto.Video.Mime);
+            contentPath: filepath,
+            fileSource: FileSource.Local,
+            mimeType: videoSpotDto.Video.Mime);
     }
 }

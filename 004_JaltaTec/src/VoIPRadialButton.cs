@@ -1,9 +1,8 @@
 using System;
 using Networking;
 using Photon.Realtime;
-using JaltaTec.Data;
 using JaltaTec.Settings;
-using UltimateRadialMenu;
+using static UltimateRadialMenu;
 using UnityEngine;
 using UnityEngine.UI;
 

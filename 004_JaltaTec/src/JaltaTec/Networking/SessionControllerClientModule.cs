@@ -1,13 +1,12 @@
 using System;
 using JaltaTec;
-using JaltaTec.Networking;
 using JaltaTec.Pano;
 using Photon.Pun;
 using Photon.Voice.Unity;
 using UnityEngine;
 
 
-namespace JaltaTec.Networking
+namespace Networking
 {
     public abstract class SessionControllerClientModule<T> : SessionControllerModule<T>, ISessionControllerClientModule<T> where T : SessionControllerBase, new()
     {
@@ -71,7 +70,7 @@ namespace JaltaTec.Networking
 
             if (Math.Abs(time - GetVidTime()) > 500f)
             {
-                video.Player.Control.SeekFast(time);
+                video.Player.Control.SeekToFrame((int)time);
             }
         }
 

@@ -10,7 +10,6 @@ namespace JaltaTec.Pano
     using UnityEngine.EventSystems;
     using System.Collections;
     using Networking;
-    using Logging;
     using Photon.Pun;
     using System.Collections.Generic;
     using RenderHeads.Media.AVProVideo;
@@ -764,7 +763,7 @@ namespace JaltaTec.Pano
 
             // The landing pano and local panos leave any shared session and clear the selected
             // project.
-            if (panoramic.Id == GetLandingContent().Id || panoramic.Source == ViewableSource.Local)
+            if (panoramic.Id == GetLandingContent().Id || panoramic.Source == ViewableSource.Local && panoramic.ParentId.IsNullOrEmpty())
             {
                 SessionManager.Instance.JoinOrCreateSessionForGallery(null);
                 SelectedProject = "";
@@ -992,7 +991,7 @@ namespace JaltaTec.Pano
 
                 player.Control.SetTextureProperties(FilterMode.Bilinear, TextureWrapMode.Repeat, 1);
 
-                if (!player.OpenMedia(video.Data.FileSource == VideoFileSource.Local ? MediaPathType.AbsolutePathOrURL : MediaPathType.RelativeToStreamingAssetsFolder, video.Data.FilePath, false))
+                if (!player.OpenMedia(video.Data.FileSource == FileSource.Local ? MediaPathType.AbsolutePathOrURL : MediaPathType.RelativeToStreamingAssetsFolder, video.Data.FilePath, false))
                 {
                     throw new FileLoadException("Failed to load video from: " + video.Data.FilePath);
                 }
@@ -1162,7 +1161,7 @@ namespace JaltaTec.Pano
             // pending.
             if (LoadedLocalPanoFiles.Contains(imagePath)) return;
 
-            RuntimePanoCreator.Instance.Create(imagePath, localVersion: true, onlyCreateSpot: false);
+            RuntimePanoCreator.Instance.Create(imagePath, shouldNotifyListeners: true, hiddenAttribute: false);
 
             LoadedLocalPanoFiles.Add(imagePath);
         }

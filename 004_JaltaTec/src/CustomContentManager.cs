@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using cakeslice;
-using AngleSharp.Styling;
 using UnityEngine;
 using JaltaTec.Pano;
 using System.IO;

@@ -66,7 +66,7 @@ public class SafeAreaDebug : MonoBehaviour
         // parents.
         headLabel.text = "Head: " + Head.transform.localEulerAngles;
         centerEyeLabel.text = "CenterEye: " + CenterEye.transform.localEulerAngles;
-        swipeLabel.text = "Swipe: " + CharacterControl.Swipe.Mode + " Gyro: " + SettingsManager.CurrentUserSettings.GyroEnabled;
+        swipeLabel.text = "Swipe: " + JaltaTec.CharacterControl.Swipe.Mode + " Gyro: " + SettingsManager.CurrentUserSettings.GyroEnabled;
         Label_LeftRenderer.text = "Left: " + LeftRndererObject.gameObject.activeSelf;
         Label_LeftDepthRenderer.text = "Depth Left: " + LeftDepthRndererObject.gameObject.activeSelf + " Left2: " + LeftDepthRndererObject2.gameObject.activeSelf;
         Label_RightRenderer.text = "Right: " + RightRndererObject.gameObject.activeSelf;

@@ -14,7 +14,7 @@ using JaltaTec.Pano;
 using static KafkaEvents;
 
 using Oculus.Avatar2;
-using Oculus.Avatar2.CAPI;
+using static Oculus.Avatar2.CAPI;
 
 #pragma warning disable 618
 

@@ -24,6 +24,7 @@ namespace RenderHeads.Media.AVProVideo
         void Stop();
         void Seek(double time);
         void SeekFast(double time);
+        void SeekToFrame(int frame);
         bool IsPlaying();
         bool IsFinished();
         bool IsLooping();
@@ -268,6 +269,7 @@ namespace RenderHeads.Media.AVProVideo
             }
 
             public void SeekFast(double time) { Seek(time); }
+            public void SeekToFrame(int frame) { Seek(frame / FrameRate()); }
             public bool IsPlaying() { return playing; }
             public bool IsFinished() { return finished; }
             public bool IsLooping() { return owner.Loop; }

@@ -1,8 +1,7 @@
 // Stand-in for the BackgroundDownload plug-in's entry points (BackgroundDownloads, BackgroundDownloadOptions,
-// IBackgroundDownloader); the plug-in's operations and editor downloader are the project's own files.
-using System;
-using System.Linq;
-using System.Reflection;
+// IBackgroundDownloader); the plug-in's operation, status and editor downloader came with the program's files and
+// sit beside this one. Like the platform's download service, a download goes on by itself: the editor downloader's
+// operation (which fetches through WWW, so through the host map) is polled every frame until it is done.
 using UnityEngine;
 
 public class BackgroundDownloadOptions
@@ -21,35 +20,21 @@ public class BackgroundDownloadOptions
     }
 }
 
-/// <summary>A platform downloader. Its methods (StartDownload, ...) use the project's DownloadOperation,
-/// which this assembly cannot name, so the interface only marks the implementations.</summary>
 public interface IBackgroundDownloader
 {
+    void CancelDownload(DownloadOperation operation);
+    DownloadOperation StartDownload(BackgroundDownloadOptions options);
+    DownloadOperation StartDownload(string url);
+    DownloadOperation GetDownloadOperation(string url);
 }
 
 public static class BackgroundDownloads
 {
-    private static IBackgroundDownloader s_Downloader;
+    private static readonly IBackgroundDownloader Downloader = new EditorDownloader();
 
-    /// <summary>The downloader in use: by default the first IBackgroundDownloader class of the loaded
-    /// assemblies (the project's EditorDownloader, which fetches through WWW and so through the host map).</summary>
-    public static IBackgroundDownloader Downloader
+    public static DownloadOperation StartDownload(BackgroundDownloadOptions options)
     {
-        get => s_Downloader ??= (IBackgroundDownloader)Activator.CreateInstance(AppDomain.CurrentDomain.GetAssemblies()
-            .Where(a => !a.IsDynamic).SelectMany(Types)
-            .First(t => typeof(IBackgroundDownloader).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface));
-        set => s_Downloader = value;
-    }
-
-    /// <summary>
-    /// Starts the download and returns the downloader's operation (the project's DownloadOperation, typed
-    /// dynamic here). Like the system service, the download goes on by itself: the operation is polled
-    /// every frame until done, which writes the file to the destination path.
-    /// </summary>
-    public static dynamic StartDownload(BackgroundDownloadOptions options)
-    {
-        dynamic downloader = Downloader;
-        var operation = downloader.StartDownload(options);
+        var operation = Downloader.StartDownload(options);
         Poll(operation);
         return operation;
     }
@@ -57,17 +42,5 @@ public static class BackgroundDownloads
     private static async void Poll(CustomYieldInstruction operation)
     {
         await operation;
-    }
-
-    private static Type[] Types(Assembly assembly)
-    {
-        try
-        {
-            return assembly.GetTypes();
-        }
-        catch (ReflectionTypeLoadException e)
-        {
-            return e.Types.Where(t => t != null).ToArray();
-        }
     }
 }

@@ -1,0 +1,89 @@
+// The start program: does Unity's part and no more. It builds scene 0 (splash) through Scenes, runs the frame loop in
+// real time, and turns standard input lines into the user's mouse and keyboard:
+//   click <path> | type <path> <text> | key <KeyCode> | wait <seconds> | dump | quit
+// It stops at Application.Quit, at "quit", or when input has ended and the time-out (--timeout, seconds) has passed.
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.Threading;
+using EngineHost;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Player
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            float timeout = 30f;
+            for (int i = 0; i + 1 < args.Length; i++)
+            {
+                if (args[i] == "--timeout") timeout = float.Parse(args[i + 1], CultureInfo.InvariantCulture);
+            }
+
+            var lines = new BlockingCollection<string>();
+            var reader = new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null) lines.Add(line);
+                lines.CompleteAdding();
+            }) { IsBackground = true };
+            reader.Start();
+
+            Engine.RealTime = true;
+            Scenes.Install();
+            SceneManager.LoadScene(0);
+
+            float waitUntil = 0f, endAt = float.MaxValue;
+            while (!Engine.QuitRequested && Time.realtimeSinceStartup < endAt)
+            {
+                if (Time.realtimeSinceStartup >= waitUntil)
+                {
+                    if (lines.TryTake(out string line))
+                    {
+                        waitUntil = Run(line.Trim(), Time.realtimeSinceStartup);
+                        continue;
+                    }
+                    if (lines.IsCompleted && endAt == float.MaxValue) endAt = Time.realtimeSinceStartup + timeout;
+                }
+                Engine.Frame();
+            }
+            Console.Out.Flush();
+            return 0;
+        }
+
+        // Runs one command; returns the time before which no further command is taken.
+        private static float Run(string line, float now)
+        {
+            string[] parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0 || parts[0].StartsWith("#")) return now;
+            GameObject target = parts.Length > 1 ? GameObject.Find(parts[1]) : null;
+            switch (parts[0])
+            {
+                case "click" when target != null:
+                    Ui.Click(target);
+                    break;
+                case "type" when target != null:
+                    Ui.TypeText(target, parts.Length > 2 ? parts[2] : "");
+                    break;
+                case "key" when parts.Length > 1 && Enum.TryParse(parts[1], true, out KeyCode key):
+                    Engine.Input.Press(key);
+                    break;
+                case "wait" when parts.Length > 1:
+                    return now + float.Parse(parts[1], CultureInfo.InvariantCulture);
+                case "dump":
+                    Console.WriteLine(Ui.Dump());
+                    break;
+                case "quit":
+                    Application.Quit();
+                    break;
+                default:
+                    Console.WriteLine("? " + line + (parts.Length > 1 && target == null ? " (no active object at that path)" : ""));
+                    break;
+            }
+            Console.WriteLine("> " + line);
+            return now;
+        }
+    }
+}

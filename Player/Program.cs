@@ -49,6 +49,8 @@ namespace Player
                 }
                 Engine.Frame();
             }
+            // The time-out closes the window as a user would: OnApplicationQuit goes out and PlayerPrefs are saved.
+            if (!Engine.QuitRequested) Application.Quit();
             Console.Out.Flush();
             return 0;
         }

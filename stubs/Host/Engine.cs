@@ -112,6 +112,21 @@ namespace EngineHost
             }
         }
 
+        // Placeholders under a screen-space canvas each get their own small cell on the screen (row by row from the top
+        // left), so that blank placeholders do not lie on top of one another or of the scene's own UI at the centre.
+        private static int s_Cell;
+        private static void PlaceInCell(RectTransform rt)
+        {
+            Transform root = null;
+            for (Transform p = rt.parent; p != null; p = p.parent)
+                if (p.GetComponent<Canvas>() != null) root = p;
+            if (root == null || root.GetComponent<Canvas>().renderMode == RenderMode.WorldSpace) return;
+            const float size = 40f;
+            int cols = Math.Max(1, (int)(Screen.width / size)), n = s_Cell++ % (cols * Math.Max(1, (int)(Screen.height / size)));
+            rt.sizeDelta = new Vector2(size, size);
+            rt.position = root.TransformPoint(new Vector3((n % cols + 0.5f) * size - Screen.width * 0.5f, Screen.height * 0.5f - (n / cols + 0.5f) * size, 0f));
+        }
+
         private static object Blank(Type t, string name, GameObject owner, bool rect, int depth)
         {
             if (t.IsValueType || t == typeof(string) || t.IsInterface) return null;
@@ -126,11 +141,14 @@ namespace EngineHost
                 {
                     go = new GameObject(name);
                     go.transform.SetParent(owner.transform, false);
-                    if (rect) go.AddComponent<RectTransform>();
+                    if (rect) PlaceInCell(go.AddComponent<RectTransform>());
                 }
                 object result = t == typeof(GameObject) ? go : typeof(Transform).IsAssignableFrom(t)
                     ? (t == typeof(RectTransform) ? go.AddComponent<RectTransform>() : (object)go.transform)
                     : go.GetComponent(t) ?? (object)go.AddComponent(t);
+                // A scene's button shows an image, which is what the pointer hits.
+                if (result is UnityEngine.UI.Selectable s && go.GetComponent<UnityEngine.UI.Graphic>() == null)
+                    s.targetGraphic = go.AddComponent<UnityEngine.UI.Image>();
                 if (depth > 1) FillReferences(go, depth - 1);
                 return result;
             }

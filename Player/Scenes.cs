@@ -4,7 +4,15 @@
 using System;
 using EngineHost;
 using JaltaTec;
+using JaltaTec.CharacterControl;
+using JaltaTec.DevMode;
+using Locomotion;
 using JaltaTec.MagicLinks;
+using JaltaTec.Pano;
+using JaltaTec.UI.BurgerMenu;
+using Networking;
+using Photon.Pun;
+using ScrollView;
 using JaltaTec.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -80,11 +88,145 @@ namespace Player
             }
         }
 
-        // Scene 1: the main scene.
+        // Scene 1: the main scene. The player rig (camera controller, main camera), the pano viewers ContentManager drives,
+        // the HUD with the library grid and menus, the session objects, and the singletons whose fields the scene wires.
         private static void MainScene()
         {
-            MainCamera();
-            Obj("EventSystem", null, typeof(EventSystem), typeof(StandaloneInputModule));
+            GameObject player = Obj("Player", null, typeof(CameraController));
+            Camera camera = MainCamera();
+            camera.transform.SetParent(player.transform, false);
+            camera.gameObject.AddComponent<PhysicsRaycaster>();
+            camera.gameObject.AddComponent<CameraSwipe>();
+            camera.gameObject.AddComponent<MoveCam>();
+            var cameraController = player.GetComponent<CameraController>();
+            cameraController.CenterEye = camera;
+            cameraController.HeadAnchor = camera.transform;
+            Obj("EventSystem", null, typeof(EventSystem), typeof(CustomInputModule));
+
+            // The viewers: each has a primary sub-viewer with its materials (one a pano texture; six cube faces for a strip).
+            var viewers = Obj("PanoViewerManager", null, typeof(PanoViewerManager)).GetComponent<PanoViewerManager>();
+            viewers.SphericalViewer = Viewer<SphericalViewer, SphericalSubViewer>(viewers.transform, 1, cameraController);
+            viewers.VstripViewer = Viewer<VstripViewer, VstripSubViewer>(viewers.transform, 6, cameraController);
+            viewers.DepthmapViewer2D = Viewer<DepthmapViewer2D, DepthmapSubviewer2D>(viewers.transform, 1, cameraController);
+            viewers.DepthmapViewer = Viewer<DepthmapViewer, DepthmapSubviewer>(viewers.transform, 1, cameraController);
+            viewers.InitialViewerTransform = viewers.SphericalViewer.transform;
+            WorldCanvas("SceneElementsCanvas");
+
+            // The HUD: library grid, page buttons, burger menu; the cover faders ContentManager fades panos with.
+            Transform canvas = Canvas("Canvas");
+            var hud = Ui("HUD", canvas, typeof(CanvasGroup), typeof(HUDController)).GetComponent<HUDController>();
+            hud.HUDTransform = hud.transform;
+            hud.HeadTransform = camera.transform;
+            hud._canvasGroup = hud.GetComponent<CanvasGroup>();
+            hud.activePanelAnimator = Ui("Panel", hud.transform, typeof(Animator)).GetComponent<Animator>();
+            // The library grid: a scroll view whose content holds the tiles; GalleryView pages it.
+            GameObject galleryView = Ui("GalleryView", hud.activePanelAnimator.transform, typeof(ScrollRect), typeof(PageScroller), typeof(GalleryView), typeof(GallerySwipe));
+            var grid = Ui("Content", galleryView.transform, typeof(ScrollViewContentManager)).GetComponent<ScrollViewContentManager>();
+            grid.ScrollRect = galleryView.GetComponent<ScrollRect>();
+            grid.ScrollRect.content = (RectTransform)grid.transform;
+            Set(galleryView.GetComponent<GallerySwipe>(), "m_pageScroller", galleryView.GetComponent<PageScroller>());
+            Ui("TempTakeoverButton", hud.transform, typeof(Image), typeof(Button), typeof(TempTakeoverButton));
+            var burger = Ui("BurgerMenu", hud.transform, typeof(BurgerMenuController)).GetComponent<BurgerMenuController>();
+            ((RectTransform)burger.transform).anchoredPosition = new Vector2(880f, -480f);
+            burger.closeAppDialogBox = YesNo("CloseAppDialog", canvas);
+            string[] commands = { "toggleMenu", "toggleFullscreen", "toggleVA", "toggleAudio", "toggleMic", "takePresenter", "toggleFloorplan", "exit" };
+            for (int i = 0; i < commands.Length; i++)
+            {
+                GameObject b = Ui(commands[i], burger.transform, typeof(Image), typeof(BurgerMenuButton));
+                Ui("Icon", b.transform, typeof(Image));
+                Set(b.GetComponent<BurgerMenuButton>(), "_command", commands[i]);
+                Set(b.GetComponent<BurgerMenuButton>(), "_lockedVisibility", i == 0);
+            }
+            GameObject cover = Ui("PanoCover", canvas, typeof(Image), typeof(ImageTimedFader), typeof(ImageTimedFader));
+            ImageTimedFader[] faders = cover.GetComponents<ImageTimedFader>();
+            faders[1].FadingType = FadeType.FadeOut;
+            faders[1].DeactivationType = DeactivationType.Disable;
+
+            var content = Obj("ContentManager", null, typeof(ContentManager)).GetComponent<ContentManager>();
+            content.PanoViewerManager = viewers;
+            content.HUDController = hud;
+            content.ContentViewManager = grid;
+            content._CameraController = cameraController;
+            content.PlayerTransform = player.transform;
+            content.moveCam = camera.GetComponent<MoveCam>();
+            content.transparentSpotRaycaster = camera.GetComponent<PhysicsRaycaster>();
+            content.loadingIndicator = Ui("LoadingIndicator", WorldCanvas("LoadingCanvas"), typeof(Image), typeof(ImageTimedFader), typeof(LoadingIndicator)).GetComponent<LoadingIndicator>();
+            Set(content.loadingIndicator, "headTransform", camera.transform);
+            Set(content, "faderIn", faders[0]);
+            Set(content, "faderOut", faders[1]);
+            content.bgmPlayer = Obj("BgmPlayer", null, typeof(AudioSource), typeof(AudioFader), typeof(BgmPlaylistLoader), typeof(BgmPlayer)).GetComponent<BgmPlayer>();
+
+            var floorPlan = Obj("FloorPlanViewer", null, typeof(FloorPlanViewer)).GetComponent<FloorPlanViewer>();
+            Set(floorPlan, "m_hudController", hud);
+            Set(floorPlan, "m_headTransform", camera.transform);
+            Obj("ViewablesBank", null, typeof(ViewablesBank));
+            Obj("ImagePicker", null, typeof(ImagePicker));
+            var videoSpots = Obj("AnimationVideoSpotPlayer", null, typeof(AnimationVideoSpotPlayer)).GetComponent<AnimationVideoSpotPlayer>();
+            Set(videoSpots, "_overlay1", viewers.SphericalViewer.PrimarySubViewerTransform.GetComponent<SubViewer>().LeftOverlay);
+            Set(videoSpots, "_overlay2", viewers.SphericalViewer.PrimarySubViewerTransform.GetComponent<SubViewer>().RightOverlay);
+            Obj("SpotColliders", null);
+            Obj("HeatmapRecorder", null, typeof(HeatmapRecorder)).GetComponent<HeatmapRecorder>().centerEye = camera.transform;
+            Obj("GalleryJsonParserThread", null, typeof(GalleryJsonParserThread));
+            Obj("BackButtonHandler", null, typeof(BackButtonHandler));
+
+            // The shared session: the NVW controller (its PhotonView first) that SessionManager wires, the net state and users.
+            GameObject session = Obj("SessionController", null, typeof(PhotonView), typeof(SessionControllerNVW));
+            Obj("SessionManager", null, typeof(SessionManager)).GetComponent<SessionManager>().SessionControllerObject = session;
+            Obj("NetClient", null, typeof(NetClient));
+            Obj("NetUserInitializer", null, typeof(NetUserInitializer));
+            var mark = Obj("MarkController", null, typeof(MarkController)).GetComponent<MarkController>();
+
+            // The toast (its texts wait for the first pano's fade-out), the first-launch tutorial, the developer panel and the
+            // voice assistant with what it drives.
+            GameObject toast = Ui("Toast", canvas, typeof(CanvasGroup), typeof(FlatToast));
+            ((RectTransform)toast.transform).anchoredPosition = new Vector2(0f, -400f);
+            Ui("Text", toast.transform, typeof(Text));
+            Set(toast.GetComponent<FlatToast>(), "m_sceneStartFader", faders[1]);
+            var tutorial = Ui("Tutorial", canvas, typeof(TutorialController)).GetComponent<TutorialController>();
+            Set(tutorial, "m_hudMainPanelCanvasGroup", hud._canvasGroup);
+            var devMode = Ui("DevMode", canvas, typeof(DevModeController)).GetComponent<DevModeController>();
+            Set(devMode, "m_renderScalePanel", ValuePanel<FloatValuePanel>("RS", devMode.transform));
+            Set(devMode, "m_renderViewPortScalePanel", ValuePanel<FloatValuePanel>("RVPS", devMode.transform));
+            Set(devMode, "m_msaaPanel", ValuePanel<IntValuePanel>("MSAA", devMode.transform));
+            var voice = Obj("VoiceAssistant", null, typeof(WhisperVoiceAssistant)).GetComponent<WhisperVoiceAssistant>();
+            Set(voice, "mark", mark);
+            Set(voice, "ScreenShotCamera", camera);
+            Set(voice, "HudController", hud);
+            Set(voice, "SwipeController", galleryView.GetComponent<GallerySwipe>());
+            Set(voice, "DevMode", devMode);
+
+            foreach (GameObject root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
+            {
+                Engine.FillReferences(root, 2);
+            }
+        }
+
+        // A developer value panel: the label and step buttons ValuePanelController finds by the panel's prefix.
+        private static T ValuePanel<T>(string prefix, Transform parent) where T : Component
+        {
+            GameObject panel = Ui(prefix, parent, typeof(T));
+            Ui(prefix + "_ValueLabel", panel.transform, typeof(Text));
+            string[] steps = { "+", "-", "++", "--" };
+            for (int i = 0; i < steps.Length; i++) Button(prefix + steps[i], panel.transform, steps[i], 60f * i - 90f, 0f);
+            return panel.GetComponent<T>();
+        }
+
+        private static TViewer Viewer<TViewer, TSub>(Transform parent, int materials, CameraController cameraController)
+            where TViewer : Viewer where TSub : SubViewer
+        {
+            var viewer = Obj(typeof(TViewer).Name, parent, typeof(TViewer)).GetComponent<TViewer>();
+            var sub = Obj("Primary", viewer.transform, typeof(TSub)).GetComponent<TSub>();
+            Set(sub, "_cameraController", cameraController);
+            foreach (string overlay in new[] { "_leftOverlay", "_rightOverlay" })
+            {
+                GameObject go = Obj(overlay, sub.transform, typeof(TestOverlay));
+                go.SetActive(false);
+                Set(sub, overlay, go.GetComponent<TestOverlay>());
+            }
+            viewer.PrimarySubViewerTransform = sub.transform;
+            viewer.ViewerMaterials = new Material[materials];
+            for (int i = 0; i < materials; i++) viewer.ViewerMaterials[i] = new Material(Shader.Find("Standard"));
+            return viewer;
         }
 
         private static RftLogInDialog LogInDialog(Transform canvas)

@@ -146,9 +146,13 @@ namespace EngineHost
                 object result = t == typeof(GameObject) ? go : typeof(Transform).IsAssignableFrom(t)
                     ? (t == typeof(RectTransform) ? go.AddComponent<RectTransform>() : (object)go.transform)
                     : go.GetComponent(t) ?? (object)go.AddComponent(t);
-                // A scene's button shows an image, which is what the pointer hits.
-                if (result is UnityEngine.UI.Selectable s && go.GetComponent<UnityEngine.UI.Graphic>() == null)
-                    s.targetGraphic = go.AddComponent<UnityEngine.UI.Image>();
+                // A UI element a scene draws (a button, or a component that needs a CanvasRenderer, such as a fader) has an
+                // image: the pointer hits it and the component finds its Graphic.
+                if ((result is UnityEngine.UI.Selectable || go.GetComponent<CanvasRenderer>() != null) && go.GetComponent<UnityEngine.UI.Graphic>() == null)
+                {
+                    var image = go.AddComponent<UnityEngine.UI.Image>();
+                    if (result is UnityEngine.UI.Selectable s) s.targetGraphic = image;
+                }
                 if (depth > 1) FillReferences(go, depth - 1);
                 return result;
             }

@@ -104,20 +104,22 @@ namespace JaltaTec.Pano
 
         static void OnLoadingStarted(LoadTasks tasks)
         {
-            // The started event fires only on the move from no tasks to some tasks.
-            if (CurrentTasks == 0)
-                E_LoadingStarted.InvokeIfNotNull();
-
+            // The started event fires only on the move from no tasks to some tasks, once they are
+            // pending, so its handlers read IsLoadingContent as true.
+            var wasIdle = CurrentTasks == 0;
             CurrentTasks |= tasks;
+            if (wasIdle)
+                E_LoadingStarted.InvokeIfNotNull();
         }
 
         static void OnLoadingFinished(LoadTasks tasks)
         {
             // The finished event fires only if the tasks passed in are exactly the ones pending;
-            // finishing a subset just clears those bits.
-            if ((CurrentTasks ^ tasks) == 0)
-                E_LoadingFinished.InvokeIfNotNull();
+            // finishing a subset just clears those bits. It fires once they are cleared.
+            var allFinished = (CurrentTasks ^ tasks) == 0;
             CurrentTasks &= ~tasks;
+            if (allFinished)
+                E_LoadingFinished.InvokeIfNotNull();
         }
     }
 }

@@ -52,11 +52,10 @@ namespace TheViewer.Tests
             Assert.True(requirements.CurrentlyMetRequirements.HasFlag(NetActionRequirementType.GalleriesDownloaded));
 
             ContentLoader.Load();
-            Assert.True(ContentLoader.IsLoadingContent);
-            Assert.False(requirements.CurrentlyMetRequirements.HasFlag(NetActionRequirementType.GalleriesDownloaded));
-
             try
             {
+                Assert.True(ContentLoader.IsLoadingContent);
+                Assert.False(requirements.CurrentlyMetRequirements.HasFlag(NetActionRequirementType.GalleriesDownloaded));
                 Assert.True(Engine.RunUntil(() => !ContentLoader.IsLoadingContent, 5f));
                 Assert.True(requirements.CurrentlyMetRequirements.HasFlag(NetActionRequirementType.GalleriesDownloaded));
             }

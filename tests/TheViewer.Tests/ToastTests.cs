@@ -32,6 +32,7 @@ namespace TheViewer.Tests
                 Engine.FillReferences(toast.gameObject);
                 startFade = toast.transform.Find("m_sceneStartFader").GetComponent<ImageTimedFader>();
             });
+            OculusHost.Entitled = false;
             var manager = new GameObject("OculusPlatform").AddComponent<OculusPlatformManager>();
             Engine.FillReferences(manager.gameObject);
 

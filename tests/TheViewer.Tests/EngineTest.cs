@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using EngineHost;
 using Xunit;
 
@@ -25,11 +27,59 @@ namespace TheViewer.Tests
             Engine.SceneBuilder = null;
         }
 
+        private Servers.LoopbackServer _server;
+
         public virtual void Dispose()
         {
             Engine.Reset(DataFolder);
             PhotonCloud.Reset();
+            _server?.Dispose();
+            HostMap.Clear();
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+        }
+
+        /// <summary>
+        /// Starts the loopback gateway, content host and Kafka proxy on a copy of stubs/Servers/data (under the
+        /// test's data folder) and maps the three host names to it; stopped at the end of the test.
+        /// </summary>
+        protected Servers.LoopbackServer StartServers()
+        {
+            var source = AppContext.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(source, "stubs", "Servers", "data")))
+                source = Path.GetDirectoryName(source.TrimEnd(Path.DirectorySeparatorChar));
+            source = Path.Combine(source, "stubs", "Servers", "data");
+            var copy = Path.Combine(DataFolder, "server-data");
+            foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(copy, Path.GetRelativePath(source, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            _server = Servers.LoopbackServer.Start(copy);
+            foreach (var host in new[] { "gateway.vrgallery.example", "content.vrgallery.example", "analytics.vrgallery.example" })
+                HostMap.Set(host, _server.BaseUrl);
+            return _server;
+        }
+
+        /// <summary>
+        /// Gives the project's classes (and their project base classes) the static state of a fresh process: every
+        /// static field back to its default, then the static initializers run again. Project statics outlive a test.
+        /// </summary>
+        protected static void FreshStatics(params Type[] types)
+        {
+            foreach (var type in types)
+            {
+                for (var t = type; t != null && t.Assembly == type.Assembly; t = t.BaseType)
+                {
+                    RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+                    foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!f.IsLiteral && !f.IsInitOnly)
+                            f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                    }
+                    t.TypeInitializer?.Invoke(null, null);
+                }
+            }
         }
     }
 }

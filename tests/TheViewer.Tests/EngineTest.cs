@@ -15,11 +15,17 @@ namespace TheViewer.Tests
     /// </summary>
     public abstract class EngineTest : IDisposable
     {
-        protected readonly string DataFolder = Path.Combine(Path.GetTempPath(), "theviewer-tests", Guid.NewGuid().ToString("N"));
+        // One data folder per test process, emptied for each test: the program keeps paths under it in static
+        // fields (Directories, DeepLink.TempJsonPath...) that a real process computes once.
+        private static readonly string ProcessDataFolder = Path.Combine(Path.GetTempPath(), "theviewer-tests", Guid.NewGuid().ToString("N"));
+        protected readonly string DataFolder = ProcessDataFolder;
 
         protected EngineTest()
         {
+            try { Directory.Delete(DataFolder, true); } catch (IOException) { }
             Engine.Reset(DataFolder);
+            // The content folders the program makes when it first names them.
+            FreshStatics(typeof(Directories));
             PhotonCloud.Reset();
             HostMap.Clear();
             Engine.RealTime = false;
@@ -77,7 +83,9 @@ namespace TheViewer.Tests
                         if (!f.IsLiteral && !f.IsInitOnly)
                             f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
                     }
-                    t.TypeInitializer?.Invoke(null, null);
+                    // (TypeInitializer.Invoke does not run an initializer that has already run.)
+                    if (t.TypeInitializer != null)
+                        unsafe { ((delegate*<void>)t.TypeInitializer.MethodHandle.GetFunctionPointer())(); }
                 }
             }
         }

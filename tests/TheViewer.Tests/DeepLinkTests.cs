@@ -1,37 +1,35 @@
 using System;
-using System.IO;
 using System.Linq;
 using EngineHost;
-using Servers;
+using UnityEngine;
 using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>Share and magic links resolved through the portal, and the premium links the app keeps.</summary>
+    /// <summary>The deep-link flow: the invite wait, the cached premium link, and the premium links the app keeps.</summary>
     public class DeepLinkTests : EngineTest
     {
-        private readonly LoopbackServer _server;
-
-        public DeepLinkTests()
+        [Fact]
+        public void No_invite_after_the_time_out_reloads_the_cached_link_from_the_gateway()
         {
-            // The sample portal (anna: premium; projects prj-city and prj-oldtown, gallery gal-harbour), copied since it writes.
-            string data = Path.Combine(DataFolder, "server");
-            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "ServerData"), "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(data, Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "ServerData"), file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            _server = LoopbackServer.Start(data);
-            HostMap.Set("gateway.vrgallery.example", _server.BaseUrl);
-            // The folder of the user's galleries the app made at its first start.
-            Directory.CreateDirectory(Directories.USER_GALLERIES);
-        }
+            FreshStatics(typeof(FirebaseInvitesController), typeof(DeepLink));
+            var server = StartServers();
+            const string cached = "https://vrgallery.example/tour?originalLinkType=SYVITIX&shareType=Gallery&galleryId=gal-harbour&tierLevel=1000";
+            PlayerPrefs.SetString("dLink", cached);
+            DeepLink.Initialize();
+            Assert.NotNull(FirebaseInvitesController.Instance);
 
-        public override void Dispose()
-        {
-            _server.Dispose();
-            base.Dispose();
+            // Firebase waits 2 s (wall clock) for a link that never comes, then publishes "no invite".
+            Assert.True(Engine.RunUntil(() => DeepLink.InviteStatusResolved && !DeepLink.IsResolvingDeeplink, 5f));
+
+            Uri late = new Uri("https://late.example/");
+            FirebaseInvitesController.SubscribeToInviteStatusResolved(uri => late = uri);
+            Assert.Null(late);
+            Assert.True(DeepLink.IsSet);
+            Assert.Equal(cached, DeepLink.AbsoluteUrl);
+            Assert.Equal("gal-harbour", DeepLink.ViewableId);
+            Assert.Equal("anna", DeepLink.UserInfo.PublicId);
+            Assert.Contains("GET /galleries?originalLinkType=SYVITIX&shareType=Gallery&galleryId=gal-harbour&tierLevel=1000", server.Requests);
         }
 
         private static void Open(string query)
@@ -43,10 +41,15 @@ namespace TheViewer.Tests
         [Fact]
         public void Stackable_premium_links_pile_up_newest_first_and_a_plain_link_replaces_them()
         {
+            // Nobody signed in on this device; anna (premium) owns projects prj-city and prj-oldtown and gallery
+            // gal-harbour in the sample portal.
+            FreshStatics(typeof(DeepLink), typeof(UserInfo));
+            var server = StartServers();
+
             Open("shareType=Project&sharePublicId=prj-city&magicLinkStackable=true");
             Open("shareType=Project&sharePublicId=prj-oldtown&magicLinkStackable=true");
             Assert.Equal(new[] { "prj-oldtown", "prj-city" }, DeepLink.GetStackedQueries().Select(q => q.Id));
-            Assert.Contains(_server.Requests, r => r.Contains("/galleries?originalLinkType=SYVITIX&tierLevel=1000&shareType=Project&sharePublicId=prj-oldtown"));
+            Assert.Contains("GET /galleries?originalLinkType=SYVITIX&tierLevel=1000&shareType=Project&sharePublicId=prj-oldtown&magicLinkStackable=true", server.Requests);
 
             Open("shareType=Gallery&galleryId=gal-harbour");
             var stacked = Assert.Single(DeepLink.GetStackedQueries());

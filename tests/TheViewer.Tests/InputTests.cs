@@ -33,6 +33,7 @@ namespace TheViewer.Tests
         public void Taps_and_holds_reach_only_the_subscribers_of_the_current_state()
         {
             // As the main scene holds them: the state and input managers, and the hold-to-exit trigger of the viewer.
+            FreshStatics(typeof(StateManager), typeof(InputManager));
             var state = new GameObject("StateManager").AddComponent<StateManager>();
             new GameObject("InputManager").AddComponent<InputManager>();
             var trigger = new GameObject("BackToMenu").AddComponent<BackToMenuTrigger>();
@@ -71,19 +72,12 @@ namespace TheViewer.Tests
         public void A_quick_drag_over_a_tenth_of_the_screen_height_swipes_along_its_larger_axis(float dx, float dy, int frames, MoveDirection expected)
         {
             // 1080 px high screen, 60 frames a second: 108 px within 0.6 s make a swipe; 60 frames is too slow.
+            FreshStatics(typeof(StateManager), typeof(InputManager));
             new GameObject("StateManager").AddComponent<StateManager>();
             new GameObject("InputManager").AddComponent<InputManager>();
             var swipes = new List<MoveDirection>();
-            System.Action<MoveDirection> onSwiped = swipes.Add;
-            InputManager.E_Swiped += onSwiped;
-            try
-            {
-                Drag(new Vector2(900, 500), new Vector2(900 + dx, 500 + dy), frames);
-            }
-            finally
-            {
-                InputManager.E_Swiped -= onSwiped;
-            }
+            InputManager.E_Swiped += swipes.Add;
+            Drag(new Vector2(900, 500), new Vector2(900 + dx, 500 + dy), frames);
 
             Assert.Equal(expected == MoveDirection.None ? new MoveDirection[0] : new[] { expected }, swipes);
         }
@@ -91,6 +85,7 @@ namespace TheViewer.Tests
         [Fact]
         public void Dragging_the_mouse_turns_the_camera_rig_by_the_field_of_view_per_screen_height()
         {
+            FreshStatics(typeof(StateManager), typeof(InputManager), typeof(Swipe));
             SettingsManager.LoadSettings();
             new GameObject("StateManager").AddComponent<StateManager>();
             new GameObject("InputManager").AddComponent<InputManager>();

@@ -14,7 +14,8 @@ namespace TheViewer.Tests
         [Fact]
         public void A_pano_made_from_a_local_picture_loads_into_memory_when_selected()
         {
-            // A 2:1 JPEG written by the test; the thumbnail folder the app made at its first start.
+            // Singletons of this process as a fresh start has them; a 2:1 JPEG written by the test.
+            FreshStatics(typeof(RuntimePanoCreator), typeof(TextureLoader), typeof(TexturePluginsController));
             var pixels = new byte[128 * 64 * 3];
             for (int i = 0; i < pixels.Length; i++)
                 pixels[i] = (byte)(i * 13);
@@ -22,7 +23,6 @@ namespace TheViewer.Tests
             string path = Path.Combine(DataFolder, "harbour.jpg");
             using (var file = File.Create(path))
                 new ImageWriter().WriteJpg(pixels, 128, 64, ColorComponents.RedGreenBlue, file, 90);
-            Directory.CreateDirectory(Directories.THUMBNAILS);
             SettingsManager.LoadSettings();
 
             // Made the way the account's custom landing pano is (hidden: no library tile).

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using EngineHost;
 using JaltaTec.UI;
 using UnityEngine;
@@ -13,14 +12,14 @@ namespace TheViewer.Tests
     {
         public override void Dispose()
         {
-            // The refusal below leaves Application.Quit subscribed to the static queue-emptied event.
-            typeof(GlobalToastPoster).GetField("E_QueueEmptied", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            FreshStatics(typeof(FlatToast), typeof(VrToast), typeof(GlobalToastPoster));
             base.Dispose();
         }
 
         [Fact]
-        public void Without_the_entitlement_both_toasts_show_in_turn_and_then_the_app_quits()
+        public void Toasts_wait_for_the_scene_start_fade_then_show_one_at_a_time_in_posting_order()
         {
+            FreshStatics(typeof(FlatToast), typeof(VrToast), typeof(GlobalToastPoster));
             // The flat toast as the scene holds it: posting waits for the scene's start fade to finish.
             Text text = null;
             ImageTimedFader startFade = null;
@@ -32,25 +31,28 @@ namespace TheViewer.Tests
                 Engine.FillReferences(toast.gameObject);
                 startFade = toast.transform.Find("m_sceneStartFader").GetComponent<ImageTimedFader>();
             });
-            OculusHost.Entitled = false;
-            var manager = new GameObject("OculusPlatform").AddComponent<OculusPlatformManager>();
-            Engine.FillReferences(manager.gameObject);
+            int emptied = 0;
+            GlobalToastPoster.E_QueueEmptied += () => emptied++;
 
-            var shown = new List<string>();
+            GlobalToastPoster.Post("Please connect a headset");
+            GlobalToastPoster.Post("Hi");
+            GlobalToastPoster.Post("Can't follow host: Missing tour", 4f);
             Engine.RunFor(2f);
             Assert.True(string.IsNullOrEmpty(text.text));
+
             startFade.OnFinished.Invoke();
             float start = Time.time;
+            var shown = new List<string>();
             Assert.True(Engine.RunUntil(() =>
             {
                 if (!string.IsNullOrEmpty(text.text) && (shown.Count == 0 || shown[shown.Count - 1] != text.text))
                     shown.Add(text.text);
-                return Engine.QuitRequested;
+                return emptied > 0;
             }, 5f));
 
-            Assert.Equal(new[] { "Missing application entitlement", "Terminating application..." }, shown);
-            // Each toast: 0.5 s fade in, 2 s shown, 0.5 s fade out; the blocked queue retries once a second.
-            Assert.InRange(Time.time - start, 6f, 7.1f);
+            // Each toast: 0.5 s fade in, its time shown (at least 2 s), 0.5 s fade out; the blocked queue retries once a second.
+            Assert.Equal(new[] { "Please connect a headset", "Can't follow host: Missing tour" }, shown);
+            Assert.InRange(Time.time - start, 8f, 9.1f);
         }
     }
 }

@@ -1,7 +1,4 @@
-using System;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using EngineHost;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -13,25 +10,17 @@ namespace TheViewer.Tests
     /// <summary>J1, app start-up: Player's scene 0 on a fresh data folder, with the loopback servers behind the host map.</summary>
     public class StartTests : EngineTest
     {
-        private readonly string _serverData = Path.Combine(Path.GetTempPath(), "theviewer-tests", Guid.NewGuid().ToString("N"));
-
         public StartTests()
         {
-            // The start-up statics of an earlier start in this process (GlobalInitializer runs once per launch).
-            SetStatic(typeof(GlobalInitializer), "<Initialized>k__BackingField", false);
-            foreach (string id in new[] { "_checksum", "_appInstanceId", "_deviceGuid" }) SetStatic(typeof(GlobalInitializer), id, null);
-            SetStatic(typeof(RftSplashFlowController), "geoAcquired", false);
-            SetStatic(typeof(AnalyticsConsentController), "_initialized", false);
+            // A fresh launch: GlobalInitializer runs once per process, the splash asks geolocation once.
+            FreshStatics(typeof(GlobalInitializer), typeof(RftSplashFlowController), typeof(AnalyticsConsentController), typeof(DeepLink));
             Player.Scenes.Install();
         }
 
         [Fact]
         public void Splash_flow_installs_loads_settings_asks_geolocation_and_reaches_the_login()
         {
-            CopyDirectory(Path.Combine(SampleRoot(), "stubs", "Servers", "data"), _serverData);
-            using var server = Servers.LoopbackServer.Start(_serverData);
-            foreach (string host in new[] { "gateway", "content", "analytics" }) HostMap.Set(host + ".vrgallery.example", server.BaseUrl);
-
+            var server = StartServers();
             Engine.Frame();   // the frames' main-thread context, not xunit's, for the program's async code
             SceneManager.LoadScene(0);
             Click("Canvas/AddProtocolDialog/NoButton");   // the registry has no theViewer protocol here
@@ -65,36 +54,10 @@ namespace TheViewer.Tests
             Assert.Equal(kept, PlayerPrefs.HasKey("Mark"));
         }
 
-        public override void Dispose()
-        {
-            base.Dispose();
-            try { Directory.Delete(_serverData, true); } catch (IOException) { }
-        }
-
         private static void Click(string path)
         {
             Assert.True(Engine.RunUntil(() => GameObject.Find(path) != null, 5f), path);
             Ui.Click(GameObject.Find(path));
-        }
-
-        private static void SetStatic(Type type, string name, object value) =>
-            type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
-
-        private static string SampleRoot()
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "stubs", "Servers", "data"))) dir = dir.Parent;
-            return dir.FullName;
-        }
-
-        private static void CopyDirectory(string from, string to)
-        {
-            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(to, Path.GetRelativePath(from, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
         }
     }
 }

@@ -110,7 +110,11 @@ namespace Player
             viewers.DepthmapViewer2D = Viewer<DepthmapViewer2D, DepthmapSubviewer2D>(viewers.transform, 1, cameraController);
             viewers.DepthmapViewer = Viewer<DepthmapViewer, DepthmapSubviewer>(viewers.transform, 1, cameraController);
             viewers.InitialViewerTransform = viewers.SphericalViewer.transform;
-            WorldCanvas("SceneElementsCanvas");
+            // Hotspots and warps sit on this canvas (found by name), kept at the player's position.
+            var spots = WorldCanvas("SceneElementsCanvas").gameObject.AddComponent<TransformSync>();
+            Set(spots, "m_target", player);
+            Set(viewers.DepthmapViewer.PrimarySubViewerTransform.GetComponent<DepthmapSubviewer>(), "SceneElementsCanvas", spots);
+            viewers.DepthmapViewer2D.PrimarySubViewerTransform.GetComponent<DepthmapSubviewer2D>().SceneElementsCanvas = spots.transform;
 
             // The HUD: library grid, page buttons, burger menu; the cover faders ContentManager fades panos with.
             Transform canvas = Canvas("Canvas");
@@ -122,9 +126,13 @@ namespace Player
             // The library grid: a scroll view whose content holds the tiles; GalleryView pages it.
             GameObject galleryView = Ui("GalleryView", hud.activePanelAnimator.transform, typeof(ScrollRect), typeof(PageScroller), typeof(GalleryView), typeof(GallerySwipe));
             var grid = Ui("Content", galleryView.transform, typeof(ScrollViewContentManager)).GetComponent<ScrollViewContentManager>();
+            ((RectTransform)galleryView.transform).sizeDelta = ((RectTransform)grid.transform).sizeDelta = new Vector2(1200f, 600f);
             grid.ScrollRect = galleryView.GetComponent<ScrollRect>();
             grid.ScrollRect.content = (RectTransform)grid.transform;
             Set(galleryView.GetComponent<GallerySwipe>(), "m_pageScroller", galleryView.GetComponent<PageScroller>());
+            var pages = galleryView.GetComponent<PageScroller>();
+            Set(galleryView.GetComponent<GalleryView>(), "m_scrollBackwardButton", PageButton("PageBackward", galleryView.transform, -300f, pages.ScrollBackward));
+            Set(galleryView.GetComponent<GalleryView>(), "m_scrollForwardButton", PageButton("PageForward", galleryView.transform, 300f, pages.ScrollForward));
             Ui("TempTakeoverButton", hud.transform, typeof(Image), typeof(Button), typeof(TempTakeoverButton));
             var burger = Ui("BurgerMenu", hud.transform, typeof(BurgerMenuController)).GetComponent<BurgerMenuController>();
             ((RectTransform)burger.transform).anchoredPosition = new Vector2(880f, -480f);
@@ -156,9 +164,14 @@ namespace Player
             Set(content, "faderOut", faders[1]);
             content.bgmPlayer = Obj("BgmPlayer", null, typeof(AudioSource), typeof(AudioFader), typeof(BgmPlaylistLoader), typeof(BgmPlayer)).GetComponent<BgmPlayer>();
 
-            var floorPlan = Obj("FloorPlanViewer", null, typeof(FloorPlanViewer)).GetComponent<FloorPlanViewer>();
+            // The floor plan: a canvas in front of the head with the plan image its warp markers are put on.
+            Transform planCanvas = WorldCanvas("FloorPlan");
+            var floorPlan = planCanvas.gameObject.AddComponent<FloorPlanViewer>();
             Set(floorPlan, "m_hudController", hud);
             Set(floorPlan, "m_headTransform", camera.transform);
+            Set(floorPlan, "m_FloorplanCanvas", planCanvas.GetComponent<Canvas>());
+            Set(floorPlan, "m_planImage", Ui("Plan", planCanvas, typeof(Image), typeof(CanvasGroup)).GetComponent<Image>());
+            Set(floorPlan, "m_floorPlanWarpPrefab", Resources.Load<GameObject>("FloorPlan/FloorPlanWarp"));
             Obj("ViewablesBank", null, typeof(ViewablesBank));
             Obj("ImagePicker", null, typeof(ImagePicker));
             var videoSpots = Obj("AnimationVideoSpotPlayer", null, typeof(AnimationVideoSpotPlayer)).GetComponent<AnimationVideoSpotPlayer>();
@@ -199,6 +212,14 @@ namespace Player
             {
                 Engine.FillReferences(root, 2);
             }
+        }
+
+        private static PageScrollingButton PageButton(string name, Transform parent, float x, UnityEngine.Events.UnityAction scroll)
+        {
+            GameObject go = Ui(name, parent, typeof(Image), typeof(MultiTransitionButton), typeof(PageScrollingButton));
+            ((RectTransform)go.transform).anchoredPosition = new Vector2(x, 0f);
+            go.GetComponent<MultiTransitionButton>().onClick.AddListener(scroll);
+            return go.GetComponent<PageScrollingButton>();
         }
 
         // A developer value panel: the label and step buttons ValuePanelController finds by the panel's prefix.

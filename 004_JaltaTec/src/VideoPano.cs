@@ -20,22 +20,22 @@ public class VideoPano : PanoramicContent
 
     public VideoPano()
     {
-        // The pano type is chosen by name: "_stereo_" in any case gives a stereo cube strip,
+        // The pano type is chosen by name: "_stereo_" in any case gives a stereo spherical video,
         // anything else a mono one. Name must be non-null before this constructor runs.
-        PanoType = Name.ToUpper().Contains("_STEREO_") ? PanoType.CubeStripStereoHorizontal : PanoType.CubeStripMonoHorizontal;
+        PanoType = Name.ToUpper().Contains("_STEREO_") ? PanoType.VidSphericalStereo : PanoType.VidSphericalMono;
         Settings = new VideoPanoSettings();
     }
     
     public VideoPano(RemotePanoramic p, bool isPredefined) : base(p, isPredefined)
     {
-        PanoType = p.Name.ToUpper().Contains("_STEREO_") ? PanoType.CubeStripStereoHorizontal : PanoType.CubeStripMonoHorizontal;
+        PanoType = p.Name.ToUpper().Contains("_STEREO_") ? PanoType.VidSphericalStereo : PanoType.VidSphericalMono;
         Settings = new VideoPanoSettings(p.Settings);
     }
 
     
     public VideoPano(RemotePanoramic p, string contentDir, bool isPredefined) : base(p, contentDir, isPredefined)
     {
-        PanoType = p.Name.ToUpper().Contains("_STEREO_") ? PanoType.CubeStripStereoHorizontal : PanoType.CubeStripMonoHorizontal;
+        PanoType = p.Name.ToUpper().Contains("_STEREO_") ? PanoType.VidSphericalStereo : PanoType.VidSphericalMono;
         // Only "video/mp4" gets an extension. Other mime types use the bare content id as the file
         // name.
         var extension = p.Content.Mime == "video/mp4" ? ".mp4" : "";

@@ -1,16 +1,74 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using EngineHost;
 using JaltaTec;
 using JaltaTec.Pano;
 using JaltaTec.Settings;
 using StbImageWriteSharp;
+using UnityEngine;
 using Xunit;
 
 namespace TheViewer.Tests
 {
     /// <summary>Panos as the viewer selects and loads them into memory.</summary>
-    public class PanoTests : EngineTest
+    public class PanoTests : MainSceneTest
     {
+        /// <summary>The textures the viewer's renderers show under a shader property.</summary>
+        private static List<Texture> Shown(Viewer viewer, string property) => viewer.GetComponentsInChildren<MeshRenderer>(true)
+            .SelectMany(r => r.sharedMaterials).Select(m => m.GetTexture(property)).Where(t => t != null).ToList();
+
+        [Fact]
+        public void A_selected_gallery_shows_its_landing_pano_then_each_kind_of_pano_on_its_viewer_unloading_the_one_before()
+        {
+            SignInAndLoadMainScene();
+            var ready = new List<(string id, float time)>();
+            ContentManager.E_ReadyToViewNewPano += p => ready.Add((p.Id, Time.time));
+
+            OpenGallery("City Tours", "Harbour", "pano-quay");
+            PanoViewerManager viewers = Content.PanoViewerManager;
+            var expected = new (string id, Viewer viewer, int textures, int width, int height)[]
+            {
+                ("pano-quay", viewers.SphericalViewer, 1, 64, 32),      // JPEG
+                ("pano-deck", viewers.SphericalViewer, 1, 64, 32),      // PNG
+                ("pano-stereo", viewers.SphericalViewer, 1, 64, 64),    // both eyes in one JPEG
+                ("pano-cube", viewers.VstripViewer, 6, 32, 32),         // six faces cut from the strip
+                ("pano-depth", viewers.DepthmapViewer2D, 1, 64, 32),    // with its depth map
+            };
+            Pano previous = null;
+            Viewer previousViewer = null;
+            foreach (var (id, viewer, textures, width, height) in expected)
+            {
+                float selected = Time.time;
+                if (previous != null)
+                {
+                    // How a session's host or the voice assistant moves the view to another pano of the gallery.
+                    Content.LoadPanoById(id);
+                    WaitInView(id);
+                }
+                var pano = (Pano)Content.ViewedPano;
+                Assert.Equal((LoadingState.Loaded, textures), (pano.LoadingState, pano.Image.Textures.Length));
+                Assert.All(pano.Image.Textures, t => Assert.Equal((width, height), (t.width, t.height)));
+                Assert.Subset(Shown(viewer, "_MainTex").ToHashSet(), pano.Image.Textures.Cast<Texture>().ToHashSet());
+                if (previous != null)
+                {
+                    // On the same viewer, the cross-fade of the gallery's style ran before the new pano was ready (half a
+                    // second); another viewer takes over from the one before, which is hidden.
+                    Assert.Equal(id, ready.Last().id);
+                    if (viewer == previousViewer)
+                        Assert.InRange(ready.Last().time - selected, 0.45f, 2f);
+                    else
+                        Assert.False(previousViewer.GetComponentInChildren<MeshRenderer>(true).gameObject.activeInHierarchy);
+                    // Unloaded: its textures destroyed (== null for Unity objects).
+                    Assert.Equal(LoadingState.NotLoaded, previous.LoadingState);
+                    Assert.True(previous.Image.Texture == null, previous.Id);
+                }
+                previous = pano;
+                previousViewer = viewer;
+            }
+            Assert.Contains(((Pano)Content.ViewedPano).Depthmaps[0].Textures[0], Shown(viewers.DepthmapViewer2D, "_DepthMap"));
+        }
+
         [Fact]
         public void A_pano_made_from_a_local_picture_loads_into_memory_when_selected()
         {

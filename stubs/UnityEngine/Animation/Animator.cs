@@ -28,7 +28,8 @@ namespace UnityEngine
         /// The animation events fired at the end of a state, by state name: the method the clip's event
         /// calls and its string argument. From the callers: AnimatedWindow's close and hide clips fire
         /// AnimationEvent.RunEvent("close"); PopupWindow's closing clip calls DisableWindow; YesNoDialogBox's
-        /// close clip calls CloseWindow. Hosts may add more.
+        /// close clip calls CloseWindow; a scene element's (SceneElementView) removal clip calls OnDisabled. Hosts may
+        /// add more.
         /// </summary>
         public static readonly Dictionary<string, (string method, string argument)> ClipEndEvents = new Dictionary<string, (string, string)>
         {
@@ -36,6 +37,7 @@ namespace UnityEngine
             ["hide"] = ("RunEvent", "close"),
             ["WindowClose"] = ("DisableWindow", null),
             ["WindowCloseAnimation"] = ("CloseWindow", null),
+            ["Removal"] = ("OnDisabled", null),
         };
 
         private static readonly Dictionary<int, string> names = new Dictionary<int, string>();

@@ -1,0 +1,114 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using EngineHost;
+using JaltaTec;
+using JaltaTec.Pano;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace TheViewer.Tests
+{
+    /// <summary>
+    /// Base of the job tests that run in Player's main scene on the loopback servers' sample data: a fresh process
+    /// whose installation the portal has paired with anna's account (the sample device).
+    /// </summary>
+    public abstract class MainSceneTest : EngineTest
+    {
+        protected Servers.LoopbackServer Server;
+        protected static ContentManager Content => ContentManager.Instance;
+
+        /// <summary>
+        /// Player's splash scene up to its consent dialog (no theViewer protocol, consent given), the sign-in through the
+        /// program's authenticator and the account's custom content, then scene 1 as Player loads it. A later launch has seen the tutorial already.
+        /// Frames run at their own pace after the sign-in.
+        /// </summary>
+        protected void SignInAndLoadMainScene(bool firstLaunch = false)
+        {
+            // The project's singletons are fresh already (EngineTest); these classes keep the rest of a process's state.
+            FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(AnalyticsConsentController), typeof(DeepLink),
+                typeof(KafkaAPI), typeof(RemoteContentLoaderV2), typeof(PanoLoader), typeof(PackageLoader), typeof(PredefinedContentLoader),
+                typeof(CustomContentManager), typeof(ContentLoader), typeof(ContentManager), typeof(PanoMemoryLoader), typeof(HUDController));
+            Server = StartServers();
+            Directory.CreateDirectory(Path.Combine(DataFolder, "persistent"));
+            File.WriteAllText(Path.Combine(DataFolder, "persistent", "instanceId"), "sample-device-anna");
+            Player.Scenes.Install();
+            Engine.Frame();
+            SceneManager.LoadScene(0);
+            Click("Canvas/AddProtocolDialog/NoButton");
+            Click("Canvas/ConsentDialog/YesButton");
+
+            Engine.RealTime = true;
+            var authenticator = new UserAuthenticator(120f);
+            authenticator.Authenticate(new DeviceAuthRequest("anna"));
+            Assert.True(Engine.RunUntil(() => !authenticator.IsAuthenticating, 3f));
+            Assert.True(authenticator.IsUserAuthenticated);
+            Engine.RealTime = false;
+            // The account's logo, splash, landing pano and icons, fetched while the splash fades out.
+            Assert.True(Engine.RunUntil(() => !GlobalCustomContentDownloader.IsDownloading, 5f));
+            if (!firstLaunch)
+            {
+                PlayerPrefs.SetInt("TutorialFirstLaunch", 1);
+            }
+            SceneManager.LoadScene(1);
+        }
+
+        public override void Dispose()
+        {
+            // The main scene started the portal sync loops; they stop here so no later test finds them running.
+            if (Server != null)
+            {
+                var abort = RemoteContentLoaderV2.AbortSyncAwaitable();
+                Engine.RunUntil(() => abort.IsCompleted, 5f);
+            }
+            base.Dispose();
+        }
+
+        /// <summary>Clicks the library tiles named (a project, then its gallery, once downloaded) and waits for the pano in view.</summary>
+        protected static void OpenGallery(string project, string gallery, string landingPano)
+        {
+            ClickTile(project);
+            Assert.True(Engine.RunUntil(() => Content.GalleryLibrary.FirstOrDefault<ViewableContent>(g => g.Name == gallery)?.DownloadStatus == DownloadStatus.Downloaded, 5f), gallery);
+            ClickTile(gallery);
+            WaitInView(landingPano);
+        }
+
+        protected static void ClickTile(string name)
+        {
+            GameObject tile = null;
+            Assert.True(Engine.RunUntil(() => (tile = Object.FindObjectsOfType<ViewableObject>()
+                .FirstOrDefault(v => v.isActiveAndEnabled && v.GetComponentInChildren<Text>()?.text == name)?.gameObject) != null, 5f), name + Ui.Dump());
+            Ui.Click(tile);
+        }
+
+        /// <summary>Runs until the pano is in view and the content manager takes new content again.</summary>
+        protected static void WaitInView(string panoId)
+        {
+            Assert.True(Engine.RunUntil(() => Content?.ViewedPano?.Id == panoId && Content.IsReadyToLoadContent(), 5f), panoId);
+        }
+
+        protected static void Click(string path)
+        {
+            Assert.True(Engine.RunUntil(() => GameObject.Find(path) != null, 5f), path);
+            Ui.Click(GameObject.Find(path));
+        }
+
+        /// <summary>
+        /// The analytics records KafkaAPI has taken so far: sent to the proxy, saved in batch files, and the batch it
+        /// is filling (a private static of KafkaAPI).
+        /// </summary>
+        protected string KafkaRecords()
+        {
+            string sent = Path.Combine(Server.DataFolder, "kafka", "events.jsonl");
+            string records = File.Exists(sent) ? File.ReadAllText(sent) : "";
+            if (Directory.Exists(Directories.KAFKA_CACHE_DIR))
+            {
+                records += string.Concat(Directory.GetFiles(Directories.KAFKA_CACHE_DIR).Select(File.ReadAllText));
+            }
+            object batch = typeof(KafkaAPI).GetField("_message", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return records + (string)batch.GetType().GetMethod("SerializeMessage", System.Type.EmptyTypes).Invoke(batch, null);
+        }
+    }
+}

@@ -160,6 +160,8 @@ namespace Player
             content.transparentSpotRaycaster = camera.GetComponent<PhysicsRaycaster>();
             content.loadingIndicator = Ui("LoadingIndicator", WorldCanvas("LoadingCanvas"), typeof(Image), typeof(ImageTimedFader), typeof(LoadingIndicator)).GetComponent<LoadingIndicator>();
             Set(content.loadingIndicator, "headTransform", camera.transform);
+            // The indicator starts clear but active, so that its own Start (wiring its fader's events) runs.
+            content.loadingIndicator.GetComponent<ImageTimedFader>().DisableOnAwake = false;
             Set(content, "faderIn", faders[0]);
             Set(content, "faderOut", faders[1]);
             content.bgmPlayer = Obj("BgmPlayer", null, typeof(AudioSource), typeof(AudioFader), typeof(BgmPlaylistLoader), typeof(BgmPlayer)).GetComponent<BgmPlayer>();

@@ -83,6 +83,15 @@ namespace TheViewer.Tests
             Ui.Click(tile);
         }
 
+        /// <summary>The view of the warp labelled so in the scene (its name, as the pano in view shows it).</summary>
+        protected static GameObject WarpView(string label)
+        {
+            GameObject view = null;
+            Assert.True(Engine.RunUntil(() => (view = Object.FindObjectsOfType<WarpViewObject>()
+                .FirstOrDefault(w => w.GetComponent<Text>().text == label)?.gameObject) != null, 2f), label);
+            return view;
+        }
+
         /// <summary>Runs until the pano is in view and the content manager takes new content again.</summary>
         protected static void WaitInView(string panoId)
         {

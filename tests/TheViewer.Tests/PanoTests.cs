@@ -70,6 +70,52 @@ namespace TheViewer.Tests
         }
 
         [Fact]
+        public void A_video_pano_plays_its_mp4_on_the_spherical_viewer_for_its_length_then_opens_its_destination()
+        {
+            SignInAndLoadMainScene();
+            var ready = new List<(string id, float time)>();
+            ContentManager.E_ReadyToViewNewPano += p => ready.Add((p.Id, Time.time));
+            OpenGallery("City Tours", "Harbour", "pano-quay");
+
+            Ui.Click(WarpView("Harbour film"));
+            WaitInView("video-harbour");
+            var video = (VideoPano)Content.ViewedPano;
+            RenderHeads.Media.AVProVideo.MediaPlayer player = video.Player;
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Server.DataFolder, "files", "clip.mp4")), File.ReadAllBytes(video.Data.FilePath));
+            Assert.True(player.Control.IsPlaying());
+            Assert.Equal(2.0, player.Info.GetDuration());
+            Engine.RunFrames(2);
+            Assert.Contains(player.TextureProducer.GetTexture(), Shown(Content.PanoViewerManager.SphericalViewer, "_MainTex"));
+
+            // It plays once (its settings say no loop) and its end opens the destination pano.
+            WaitInView("pano-quay");
+            Assert.Equal(("video-harbour", "pano-quay"), (ready[^2].id, ready[^1].id));
+            Assert.InRange(ready[^1].time - ready[^2].time, 2f, 3f);
+            Assert.False(player.Control.IsPlaying());
+        }
+
+        [Fact]
+        public void Every_fade_style_puts_the_next_pano_into_view_the_black_one_behind_the_cover()
+        {
+            SignInAndLoadMainScene();
+            OpenGallery("City Tours", "Harbour", "pano-quay");
+            var cover = GameObject.Find("Canvas").transform.Find("PanoCover").GetComponent<UnityEngine.UI.Image>();
+            float coverAtSwitch = -1f;
+            ContentManager.E_OnMidPanoSwitch += (next, current) => coverAtSwitch = cover.color.a;
+            string other = "pano-deck";
+            foreach (FadeStyle style in new[] { FadeStyle.ToBlack, FadeStyle.RadialToBlack, FadeStyle.None, FadeStyle.Fade3D, FadeStyle.Default })
+            {
+                foreach (var pano in Content.SelectedGallery.Panoramics)
+                    pano.FadeStyle = style;
+                coverAtSwitch = -1f;
+                Content.LoadPanoById(other);
+                WaitInView(other);
+                Assert.True(style == FadeStyle.ToBlack ? coverAtSwitch >= 1f : coverAtSwitch < 1f, $"{style}: {coverAtSwitch}");
+                other = other == "pano-deck" ? "pano-quay" : "pano-deck";
+            }
+        }
+
+        [Fact]
         public void A_pano_made_from_a_local_picture_loads_into_memory_when_selected()
         {
             // Singletons of this process as a fresh start has them; a 2:1 JPEG written by the test.

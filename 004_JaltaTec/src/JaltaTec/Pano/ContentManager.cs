@@ -1082,11 +1082,12 @@ namespace JaltaTec.Pano
 
         private void LoadPanoIntoView(PanoramicContent pano)
         {
-            // Fade3D has no case here, so such a pano is not put into view by this method.
+            // Fade3D goes the cross-fade way here, as it does on selection.
             switch (GetPanoFadeStyle(pano))
             {
                 case FadeStyle.None:
                 case FadeStyle.CrossFade:
+                case FadeStyle.Fade3D:
                     LoadPanoIntoViewWithCrossFade(pano);
                     break;
                 case FadeStyle.RadialToBlack:

@@ -30,7 +30,8 @@ namespace TheViewer.Tests
             // The project's singletons are fresh already (EngineTest); these classes keep the rest of a process's state.
             FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(AnalyticsConsentController), typeof(DeepLink),
                 typeof(KafkaAPI), typeof(RemoteContentLoaderV2), typeof(PanoLoader), typeof(PackageLoader), typeof(PredefinedContentLoader),
-                typeof(CustomContentManager), typeof(ContentLoader), typeof(ContentManager), typeof(PanoMemoryLoader), typeof(HUDController));
+                typeof(CustomContentManager), typeof(GlobalCustomContentDownloader), typeof(ContentLoader), typeof(ContentManager),
+                typeof(PanoMemoryLoader), typeof(HUDController), typeof(ViewableObject), typeof(WarpViewObject));
             Server = StartServers();
             Directory.CreateDirectory(Path.Combine(DataFolder, "persistent"));
             File.WriteAllText(Path.Combine(DataFolder, "persistent", "instanceId"), "sample-device-anna");

@@ -8,7 +8,7 @@ public static class Triangulator {
 
     /// <summary>
     /// Returns three indices per triangle, or an empty list if no ear is found within one full
-    /// pass. Fewer than three points are not handled.
+    /// pass (an outline that is not a simple polygon). Fewer than three points are not handled.
     /// </summary>
     public static List<int> TriangulatePolygon(List<Vector3> polygon_points) {
 
@@ -123,6 +123,14 @@ public static class Triangulator {
                 // Takes the ear out of the linked ring; the indices stay those of the input list.
                 prevVertex.nextVertex = nextVertex;
                 nextVertex.prevVertex = prevVertex;
+
+                // The neighbours now turn through each other: whether they are reflex or ear tips is checked again.
+                foreach (PolygonVertex neighbour in new[] { prevVertex, nextVertex }) {
+                    neighbour.IsInsidePolygon(polygon_points);
+                    neighbour.CheckReflex(winding_order_inverted);
+                    if (!neighbour.Reflex) reflex_list.Remove(neighbour);
+                    neighbour.CheckIfEarTip(polygon_points, reflex_list);
+                }
 
                 num_vertices_remaining--;
                 failsafe = 0;

@@ -31,7 +31,8 @@ namespace TheViewer.Tests
             FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(AnalyticsConsentController), typeof(DeepLink),
                 typeof(KafkaAPI), typeof(RemoteContentLoaderV2), typeof(PanoLoader), typeof(PackageLoader), typeof(PredefinedContentLoader),
                 typeof(CustomContentManager), typeof(GlobalCustomContentDownloader), typeof(ContentLoader), typeof(ContentManager),
-                typeof(PanoMemoryLoader), typeof(HUDController), typeof(ViewableObject), typeof(WarpViewObject));
+                typeof(PanoMemoryLoader), typeof(HUDController), typeof(ViewableObject), typeof(WarpViewObject),
+                typeof(TransparentSpotManager));
             Server = StartServers();
             Directory.CreateDirectory(Path.Combine(DataFolder, "persistent"));
             File.WriteAllText(Path.Combine(DataFolder, "persistent", "instanceId"), "sample-device-anna");

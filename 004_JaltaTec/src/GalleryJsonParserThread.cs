@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using Newtonsoft.Json;
 using JaltaTec.Pano;
@@ -13,6 +14,8 @@ public class GalleryJsonParserThread : UnityThread
 	public bool ThreadInProgress;
 
 	public RemoteData resultRemoteData;
+
+	public Exception ParseError;
 
 	private string json = "";
 
@@ -35,12 +38,17 @@ public class GalleryJsonParserThread : UnityThread
 		ThreadPool.QueueUserWorkItem(delegate
 		{
 			ThreadInProgress = true;
-			RemoteData remoteGallery = JsonConvert.DeserializeObject<RemoteData>(json);
+			RemoteData remoteGallery = null;
+			Exception error = null;
+			// A parse error is handed to the reader (ParseError) instead of leaving the flag set.
+			try { remoteGallery = JsonConvert.DeserializeObject<RemoteData>(json); }
+			catch (Exception e) { error = e; }
 			// The result and the flag are written from the Unity update loop, so readers on the
 			// main thread see them together.
 			executeInUpdate(delegate
 			{
 				resultRemoteData = remoteGallery;
+				ParseError = error;
 				ThreadInProgress = false;
 			});
 		});

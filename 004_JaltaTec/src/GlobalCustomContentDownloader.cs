@@ -702,9 +702,8 @@ public class GlobalCustomContentDownloader
 			}
 			if (flag)
 			{
-				// Old files are removed from a subfolder named after the Id inside the profile
-				// folder.
-				string dirpath = GlobalCustomContentDownloader.CombineInside(GlobalCustomContentDownloader.GetProfileInfoDir(newSettings.Id), newSettings.Id);
+				// Old files are removed from the profile folder, where they were downloaded.
+				string dirpath = GlobalCustomContentDownloader.GetProfileInfoDir(newSettings.Id);
 				if (GlobalCustomContentDownloader.HasContentChanged(cachedProfile.Logo, newSettings.Logo))
 				{
 					networkChangedElements |= CustomSettingsElements.LOGO;

@@ -733,9 +733,8 @@ public class RemotePanoramic : RemoteObject
         
         if (Depthmap != null)
         {
-            // The depth map entry holds the bare id, without the directory.
             removalList.Add(new PanoElementPath(Id, ContentType.Depthmap, Id,
-                Depthmap.Content.Id));
+                contentOutputDir + Depthmap.Content.Id));
         }
 
         if (Bgm != null)

@@ -89,13 +89,13 @@ public class RemoteProject : RemoteObject
 				// the old slot was empty. In that case the entry carries a null id.
 				if (CustomSettings.Warp?.Id != changedFileId)
 				{
-					updateInfo.FilesToRemove.Add( new PanoElementPath("", ContentType.Warp, CustomSettings.Warp?.Id, CustomSettings.Warp?.Id) );
+					updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.Warp, CustomSettings.Warp?.Id, localProjectPath + CustomSettings.Warp?.Id));
 				}
 
 			}
 			else if (CustomSettings.Warp != null)
 			{
-				updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.Warp, CustomSettings.Warp?.Id, CustomSettings.Warp?.Id));
+				updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.Warp, CustomSettings.Warp?.Id, localProjectPath + CustomSettings.Warp?.Id));
 			}
 
 
@@ -110,12 +110,12 @@ public class RemoteProject : RemoteObject
 
 				if (CustomSettings.InfoSpot?.Id != changedFileId)
 				{
-					updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.InfoSpot, CustomSettings.InfoSpot?.Id, CustomSettings.InfoSpot?.Id));
+					updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.InfoSpot, CustomSettings.InfoSpot?.Id, localProjectPath + CustomSettings.InfoSpot?.Id));
 				}
 			}
 			else if (CustomSettings.InfoSpot != null)
 			{
-				updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.InfoSpot, CustomSettings.InfoSpot?.Id, CustomSettings.InfoSpot?.Id));
+				updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.InfoSpot, CustomSettings.InfoSpot?.Id, localProjectPath + CustomSettings.InfoSpot?.Id));
 			}
 
 
@@ -130,12 +130,12 @@ public class RemoteProject : RemoteObject
 
 				if (CustomSettings.ImageSpot?.Id != changedFileId)
 				{
-					updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.ImageSpot, CustomSettings.ImageSpot?.Id, CustomSettings.ImageSpot?.Id));
+					updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.ImageSpot, CustomSettings.ImageSpot?.Id, localProjectPath + CustomSettings.ImageSpot?.Id));
 				}
 			}
 			else if (CustomSettings.ImageSpot != null)
 			{
-				updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.ImageSpot, CustomSettings.ImageSpot?.Id, CustomSettings.ImageSpot?.Id));
+				updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.ImageSpot, CustomSettings.ImageSpot?.Id, localProjectPath + CustomSettings.ImageSpot?.Id));
 			}
 
 			if (newCustomSettings.VideoSpot != null)
@@ -149,12 +149,12 @@ public class RemoteProject : RemoteObject
 
 				if (CustomSettings.VideoSpot?.Id != changedFileId)
 				{
-					updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.VideoSpot, CustomSettings.VideoSpot?.Id, CustomSettings.VideoSpot?.Id));
+					updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.VideoSpot, CustomSettings.VideoSpot?.Id, localProjectPath + CustomSettings.VideoSpot?.Id));
 				}
 			}
 			else if (CustomSettings.VideoSpot != null)
 			{
-				updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.VideoSpot, CustomSettings.VideoSpot?.Id, CustomSettings.VideoSpot?.Id));
+				updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.VideoSpot, CustomSettings.VideoSpot?.Id, localProjectPath + CustomSettings.VideoSpot?.Id));
 			}
 
 			if (newCustomSettings.FloorplanSpot != null)
@@ -168,12 +168,12 @@ public class RemoteProject : RemoteObject
 
 				if (CustomSettings.FloorplanSpot?.Id != changedFileId)
 				{
-					updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.FloorplanSpot, CustomSettings.FloorplanSpot?.Id, CustomSettings.FloorplanSpot?.Id));
+					updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.FloorplanSpot, CustomSettings.FloorplanSpot?.Id, localProjectPath + CustomSettings.FloorplanSpot?.Id));
 				}
 			}
 			else if (CustomSettings.FloorplanSpot != null)
 			{
-				updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.FloorplanSpot, CustomSettings.FloorplanSpot?.Id, CustomSettings.FloorplanSpot?.Id));
+				updateInfo.FilesToRemove.Add(new PanoElementPath("", ContentType.FloorplanSpot, CustomSettings.FloorplanSpot?.Id, localProjectPath + CustomSettings.FloorplanSpot?.Id));
 			}
 		}
 

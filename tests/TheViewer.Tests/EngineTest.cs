@@ -73,6 +73,10 @@ namespace TheViewer.Tests
         /// </summary>
         protected static void FreshStatics(params Type[] types)
         {
+            // Every initializer has run once before any is rerun, so one that subscribes to another class's event
+            // (ContentLoader's) is not left subscribed twice.
+            foreach (var type in types)
+                RuntimeHelpers.RunClassConstructor(type.TypeHandle);
             foreach (var type in types)
             {
                 for (var t = type; t != null && t.Assembly == type.Assembly; t = t.BaseType)

@@ -489,6 +489,8 @@ namespace JaltaTec
 					await Task.Delay(10);
 				}
 				
+				if (GalleryJsonParserThread.Instance.ParseError != null)
+					throw GalleryJsonParserThread.Instance.ParseError;
 				var remoteData = GalleryJsonParserThread.Instance.resultRemoteData;
 				
 				// The raw json is written only after a successful parse, so a parse failure leaves
@@ -570,8 +572,9 @@ namespace JaltaTec
 			}
 			catch (WebException e)
 			{
-				// Network-level failures are re-queued so the same pass retries the query.
+				// Network-level failures are re-queued so the same pass retries the query, after a pause.
 				SyncQueue.Enqueue(query);
+				await Task.Delay(SyncQueryInterval * 1000, cancellationToken);
 			}
 			catch (Exception e) when(e is Meta.WitAi.Json.JSONParseException || e is JsonSerializationException || e is JsonException)
 			{
@@ -592,6 +595,7 @@ namespace JaltaTec
 			{
 				KafkaAPI.LogEvent(new KafkaEvents.ErrorReport("Sync error", $"Gallery [{RecentSyncQueryId}] sync query error: {e.Message}"));
 				SyncQueue.Enqueue(query);
+				await Task.Delay(SyncQueryInterval * 1000, cancellationToken);
 			}
 			finally
 			{

@@ -165,8 +165,8 @@ namespace JaltaTec.UI
             // Destroy item group
             Destroy(content.gameObject);
 
-            // Update all elements after index
-            if (i < l_contents.Count)
+            // Update all elements after index (none when the content was not in the view: -1)
+            if (i >= 0 && i < l_contents.Count)
             {
                 UpdateContentsFromIndex(i);
             }

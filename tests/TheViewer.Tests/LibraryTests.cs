@@ -1,0 +1,142 @@
+using System;
+using System.IO;
+using System.Linq;
+using EngineHost;
+using JaltaTec;
+using JaltaTec.Pano;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace TheViewer.Tests
+{
+    /// <summary>J7 and J10: the library in Player's main scene, synced from the loopback portal, and browsed.</summary>
+    public class LibraryTests : EngineTest
+    {
+        private Servers.LoopbackServer _server;
+        private string Remote => Path.Combine(DataFolder, "persistent", "Remote", "anna");
+
+        // A fresh process with this installation paired to anna's account on the portal (the sample device), signed in
+        // through the program's authenticator; then scene 1 as Player loads it. Frames run at their own pace from here.
+        private void SignInAndLoadMainScene(bool startServers = true)
+        {
+            FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(RemoteContentLoaderV2), typeof(PanoLoader),
+                typeof(PackageLoader), typeof(PredefinedContentLoader), typeof(CustomContentManager), typeof(ContentLoader));
+            if (startServers)
+                _server = StartServers();
+            Directory.CreateDirectory(Path.Combine(DataFolder, "persistent"));
+            File.WriteAllText(Path.Combine(DataFolder, "persistent", "instanceId"), "sample-device-anna");
+            Engine.RealTime = true;
+            Engine.Frame();
+            var authenticator = new UserAuthenticator(120f);
+            authenticator.Authenticate(new DeviceAuthRequest("anna"));
+            Assert.True(Engine.RunUntil(() => !authenticator.IsAuthenticating, 3f));
+            Assert.True(authenticator.IsUserAuthenticated);
+            Engine.RealTime = false;
+            Player.Scenes.Install();
+            SceneManager.LoadScene(1);
+        }
+
+        public override void Dispose()
+        {
+            // The load started the portal sync loops; they stop here so no later test finds them running.
+            var abort = RemoteContentLoaderV2.AbortSyncAwaitable();
+            Engine.RunUntil(() => abort.IsCompleted, 5f);
+            base.Dispose();
+        }
+
+        private static bool Downloaded(string id) => ContentManager.HasInstance && ContentManager.Instance.MainLibrary != null
+            && ContentManager.Instance.MainLibrary.GetElement(id)?.DownloadStatus == DownloadStatus.Downloaded;
+
+        [Fact]
+        public void Main_scene_syncs_the_library_downloads_its_files_then_follows_a_changed_and_a_deleted_gallery()
+        {
+            SignInAndLoadMainScene();
+            Assert.True(Engine.RunUntil(() => Downloaded("gal-harbour") && Downloaded("gal-museum"), 5f));
+
+            // Models under their projects; the top level of the grid holds the project's tile.
+            var library = ContentManager.Instance;
+            Assert.Equal("prj-city", library.GalleryLibrary.Get("gal-harbour").ParentId);
+            Assert.Equal("prj-oldtown", library.GalleryLibrary.Get("gal-museum").ParentId);
+            Assert.Equal("prj-city", library.ProjectLibrary.Get("prj-oldtown").ParentId);
+            Assert.Equal(new[] { library.ProjectLibrary.Get("prj-city").ViewObject },
+                library.ContentViewManager.GetComponentsInChildren<ViewableObject>());
+            Assert.True(File.Exists(Path.Combine(Remote, "galleries.json")));
+            string files = Path.Combine(_server.DataFolder, "files");
+            Assert.Equal(File.ReadAllBytes(Path.Combine(files, "deck.png")), File.ReadAllBytes(Path.Combine(Remote, "gal-harbour", "deck.png")));
+
+            // The portal's deck picture changes: the next sync fetches it again in place.
+            File.Copy(Path.Combine(files, "frame1.png"), Path.Combine(files, "deck.png"), true);
+            File.SetLastWriteTimeUtc(Path.Combine(files, "deck.png"), DateTime.UtcNow.AddMinutes(1));
+            byte[] changed = File.ReadAllBytes(Path.Combine(files, "deck.png"));
+            Assert.True(Engine.RunUntil(() => File.ReadAllBytes(Path.Combine(Remote, "gal-harbour", "deck.png")).SequenceEqual(changed), 5f));
+
+            // The museum gallery leaves the portal: the next sync drops it from the library and deletes its files.
+            string oldtown = Path.Combine(_server.DataFolder, "projects", "prj-oldtown.json");
+            var project = JObject.Parse(File.ReadAllText(oldtown));
+            project["Galleries"] = new JArray();
+            File.WriteAllText(oldtown, project.ToString());
+            File.Delete(Path.Combine(_server.DataFolder, "galleries", "gal-museum.json"));
+            Assert.True(Engine.RunUntil(() => library.GalleryLibrary.Get("gal-museum") == null, 5f));
+            Assert.False(Directory.Exists(Path.Combine(Remote, "gal-museum")));
+            Assert.True(Downloaded("gal-harbour"));
+        }
+
+        [Fact]
+        public void A_gallery_the_parser_cannot_read_is_kept_aside_and_its_query_dropped()
+        {
+            // The portal answers with a library the gallery model cannot take (a name that is an object).
+            var server = StartServers();
+            string museum = Path.Combine(server.DataFolder, "galleries", "gal-museum.json");
+            var record = JObject.Parse(File.ReadAllText(museum));
+            record["Name"] = new JObject { ["Text"] = "Museum" };
+            File.WriteAllText(museum, record.ToString());
+            _server = server;
+            SignInAndLoadMainScene(startServers: false);
+
+            // The parse ends (its flag cleared), the answer is kept as corrupted.json, and the query leaves the refreshes.
+            Assert.True(Engine.RunUntil(() => File.Exists(Path.Combine(Remote, "corrupted.json")), 5f));
+            Assert.False(GalleryJsonParserThread.Instance.ThreadInProgress);
+            Assert.Equal(0, RemoteContentLoaderV2.RefreshQueriesCount);
+            int asked = server.Requests.Count(r => r.StartsWith("GET /galleries"));
+            Engine.RunFor(12f);
+            Assert.Equal(asked, server.Requests.Count(r => r.StartsWith("GET /galleries")));
+        }
+
+        // Which files a portal update of a cached gallery fetches, fetches again beside the live one, and deletes.
+        [Fact]
+        public void A_gallery_update_lists_files_missing_to_update_and_to_remove()
+        {
+            static RemotePanoramic Pano(string id, string file, string stamp, string depth = null) => new RemotePanoramic
+            {
+                Id = id,
+                Type = "SphericalMonoStandard",
+                Content = new ContentInfo { Id = file, Mime = "image/jpeg", Timestamp = stamp },
+                Depthmap = depth == null ? null : new DepthContentInfo { Content = new ContentInfo { Id = depth, Mime = "image/png", Timestamp = stamp } },
+            };
+            static RemoteGallery Gallery(params RemotePanoramic[] panos)
+            {
+                var gallery = new RemoteGallery { Id = "gal", ContentUrl = "https://content.vrgallery.example/files/galleries/",
+                    ThumbnailContent = new ContentInfo { Id = "thumb.jpg", Timestamp = "1" } };
+                gallery.Panos.AddRange(panos);
+                return gallery;
+            }
+            string dir = Path.Combine(DataFolder, "Remote") + "/";
+            Directory.CreateDirectory(dir + "gal");
+            foreach (string file in new[] { "thumb.jpg", "kept.jpg", "changed.jpg", "gone.jpg", "gone-depth.png" })
+                File.WriteAllText(dir + "gal/" + file, "old");
+
+            var cached = Gallery(Pano("p-kept", "kept.jpg", "1"), Pano("p-changed", "changed.jpg", "1"), Pano("p-gone", "gone.jpg", "1", "gone-depth.png"));
+            var portal = Gallery(Pano("p-kept", "kept.jpg", "1"), Pano("p-changed", "changed.jpg", "2"), Pano("p-new", "new.jpg", "2"));
+            GalleryUpdateInfo update = cached.UpdateWith(portal, dir);
+
+            Assert.Null(update.ThumbnailDownloadRequest);
+            Assert.Equal(new[] { ("https://content.vrgallery.example/files/galleries/gal/new.jpg", dir + "gal/new.jpg") },
+                update.FilesMissing.Values.Select(r => (r.Url, r.OutputPath)));
+            Assert.Equal(new[] { ("https://content.vrgallery.example/files/galleries/gal/changed.jpg", dir + "gal/up_changed.jpg") },
+                update.FilesToUpdate.Values.Select(r => (r.Url, r.OutputPath)));
+            Assert.Equal(new[] { dir + "gal/gone.jpg", dir + "gal/gone-depth.png" }, update.FilesToRemove.Select(p => p.contentID));
+        }
+    }
+}

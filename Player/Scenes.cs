@@ -198,9 +198,12 @@ namespace Player
             var tutorial = Ui("Tutorial", canvas, typeof(TutorialController)).GetComponent<TutorialController>();
             Set(tutorial, "m_hudMainPanelCanvasGroup", hud._canvasGroup);
             var devMode = Ui("DevMode", canvas, typeof(DevModeController)).GetComponent<DevModeController>();
-            Set(devMode, "m_renderScalePanel", ValuePanel<FloatValuePanel>("RS", devMode.transform));
-            Set(devMode, "m_renderViewPortScalePanel", ValuePanel<FloatValuePanel>("RVPS", devMode.transform));
-            Set(devMode, "m_msaaPanel", ValuePanel<IntValuePanel>("MSAA", devMode.transform));
+            GameObject devPanel = Ui("Panel", devMode.transform);
+            devPanel.SetActive(false);
+            Set(devMode, "m_devModePanel", devPanel);
+            Set(devMode, "m_renderScalePanel", ValuePanel<FloatValuePanel>("RS", devPanel.transform));
+            Set(devMode, "m_renderViewPortScalePanel", ValuePanel<FloatValuePanel>("RVPS", devPanel.transform));
+            Set(devMode, "m_msaaPanel", ValuePanel<IntValuePanel>("MSAA", devPanel.transform));
             var voice = Obj("VoiceAssistant", null, typeof(WhisperVoiceAssistant)).GetComponent<WhisperVoiceAssistant>();
             Set(voice, "mark", mark);
             Set(voice, "ScreenShotCamera", camera);

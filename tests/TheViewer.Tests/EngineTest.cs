@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using EngineHost;
@@ -26,6 +27,7 @@ namespace TheViewer.Tests
             Engine.Reset(DataFolder);
             // The content folders the program makes when it first names them.
             FreshStatics(typeof(Directories));
+            FreshSingletons();
             PhotonCloud.Reset();
             HostMap.Clear();
             Engine.RealTime = false;
@@ -65,6 +67,21 @@ namespace TheViewer.Tests
             foreach (var host in new[] { "gateway.vrgallery.example", "content.vrgallery.example", "analytics.vrgallery.example" })
                 HostMap.Set(host, _server.BaseUrl);
             return _server;
+        }
+
+        /// <summary>
+        /// Every scene singleton of the project (SingletonBasis&lt;T&gt;) back to a fresh process's state: a destroyed instance
+        /// left from an earlier test still counts as present for MonoSingleton.Instance.
+        /// </summary>
+        protected static void FreshSingletons()
+        {
+            static bool IsSingleton(Type t)
+            {
+                for (; t != null; t = t.BaseType)
+                    if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(SingletonBasis<>)) return true;
+                return false;
+            }
+            FreshStatics(typeof(SingletonBasis<>).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters && IsSingleton(t)).ToArray());
         }
 
         /// <summary>

@@ -21,8 +21,8 @@ namespace TheViewer.Tests
         // through the program's authenticator; then scene 1 as Player loads it. Frames run at their own pace from here.
         private void SignInAndLoadMainScene(bool startServers = true)
         {
-            FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(RemoteContentLoaderV2), typeof(PanoLoader),
-                typeof(PackageLoader), typeof(PredefinedContentLoader), typeof(CustomContentManager), typeof(ContentLoader));
+            FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(RemoteContentLoaderV2), typeof(PanoLoader), typeof(PackageLoader),
+                typeof(PredefinedContentLoader), typeof(CustomContentManager), typeof(ViewableObject), typeof(ContentLoader));
             if (startServers)
                 _server = StartServers();
             Directory.CreateDirectory(Path.Combine(DataFolder, "persistent"));
@@ -81,6 +81,44 @@ namespace TheViewer.Tests
             Assert.True(Engine.RunUntil(() => library.GalleryLibrary.Get("gal-museum") == null, 5f));
             Assert.False(Directory.Exists(Path.Combine(Remote, "gal-museum")));
             Assert.True(Downloaded("gal-harbour"));
+        }
+
+        [Fact]
+        public void Tiles_open_projects_the_pop_button_steps_back_and_page_buttons_page_the_grid()
+        {
+            // Three more galleries of anna's beside the project: more than one page of tiles at the top level.
+            _server = StartServers();
+            foreach (string id in new[] { "gal-a", "gal-b", "gal-c" })
+                File.Copy(Path.Combine(_server.DataFolder, "galleries", "gal-museum.json"), Path.Combine(_server.DataFolder, "galleries", id + ".json"));
+            SignInAndLoadMainScene(startServers: false);
+            Assert.True(Engine.RunUntil(() => new[] { "gal-a", "gal-b", "gal-c", "gal-harbour", "gal-museum" }.All(Downloaded), 5f));
+            var content = ContentManager.Instance;
+            ViewableObject Tile(string id) => content.MainLibrary.GetElement(id).ViewObject;
+            string[] Grid() => content.ContentViewManager.GetComponentsInChildren<ViewableObject>().Select(v => content.MainLibrary.First(c => c.ViewObject == v).Id).ToArray();
+            Assert.False(content.ProjectPopButton.gameObject.activeSelf);
+
+            // The project's tile opens it: its sub-project and gallery; the pop button shows.
+            Ui.Click(Tile("prj-city").Button.gameObject);
+            Assert.Equal(new[] { "prj-oldtown", "gal-harbour" }, Grid());
+            Assert.True(content.ProjectPopButton.gameObject.activeSelf);
+
+            // The sub-project's tile goes one level deeper; the pop button steps back one level at a time.
+            Ui.Click(Tile("prj-oldtown").Button.gameObject);
+            Assert.Equal(new[] { "gal-museum" }, Grid());
+            Ui.Click(content.ProjectPopButton.gameObject);
+            Assert.Equal(new[] { "prj-oldtown", "gal-harbour" }, Grid());
+            Ui.Click(content.ProjectPopButton.gameObject);
+            Assert.Equal(new[] { "gal-a", "gal-b", "gal-c", "prj-city" }, Grid().OrderBy(id => id, StringComparer.Ordinal));
+            Assert.False(content.ProjectPopButton.gameObject.activeSelf);
+
+            // The page buttons move through the grid's pages and back.
+            var pages = content.ContentViewManager.GetComponentInParent<ScrollView.PageScroller>();
+            Assert.True(Engine.RunUntil(() => GameObject.Find("PageForward") != null, 1f));
+            Ui.Click(GameObject.Find("PageForward"));
+            Assert.True(Engine.RunUntil(() => pages.CurrentPage == 1 && GameObject.Find("PageBackward") != null, 2f));
+            Engine.RunFor(1f);   // the scroll ends; a press during it is dropped
+            Ui.Click(GameObject.Find("PageBackward"));
+            Assert.True(Engine.RunUntil(() => pages.CurrentPage == 0, 2f));
         }
 
         [Fact]

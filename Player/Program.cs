@@ -1,6 +1,7 @@
 // The start program: does Unity's part and no more. It builds scene 0 (splash) through Scenes, runs the frame loop in
 // real time, and turns standard input lines into the user's mouse and keyboard:
 //   click <path> | type <path> <text> | key <KeyCode> | wait <seconds> | dump | quit
+//   pick <file> (answers the open-file dialog the program asked for; no file is a cancel)
 // It stops at Application.Quit, at "quit", or when input has ended and the time-out (--timeout, seconds) has passed.
 using System;
 using System.Collections.Concurrent;
@@ -74,6 +75,9 @@ namespace Player
                     break;
                 case "wait" when parts.Length > 1:
                     return now + float.Parse(parts[1], CultureInfo.InvariantCulture);
+                case "pick":
+                    Picker.FilePicker.Pick(line.Length > 5 ? line.Substring(5).Trim() : null);
+                    break;
                 case "dump":
                     Console.WriteLine(Ui.Dump());
                     break;

@@ -16,12 +16,11 @@ namespace JaltaTec
         }
 
         /// <summary>
-        /// Does not open a dialog; it immediately reports the configured test path as the picked
-        /// file.
+        /// Opens the file picker; the chosen file comes back through its events.
         /// </summary>
         public void Pick()
         {
-            OnImagePicked(ImagePicker.Instance.OSX_TestImagePath);
+            Picker.FilePicker.Open();
         }
 
         private void OnImagePicked(string imagePath)

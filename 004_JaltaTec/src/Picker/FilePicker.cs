@@ -12,11 +12,21 @@ namespace Picker
         public static event Action<string> E_OnFilePicked;
         public static event Action E_OnCancelled;
 
+        /// <summary>True from Open until the host answers with Pick.</summary>
+        public static bool IsOpen { get; private set; }
+
+        /// <summary>Opens the open-file dialog; the host answers with Pick.</summary>
+        public static void Open()
+        {
+            IsOpen = true;
+        }
+
         /// <summary>
         /// An empty path, or one naming no file, counts as a cancel.
         /// </summary>
         public static void Pick(string path)
         {
+            IsOpen = false;
             if (string.IsNullOrEmpty(path) || !File.Exists(path))
                 E_OnCancelled?.Invoke();
             else

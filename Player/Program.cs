@@ -1,6 +1,7 @@
 // The start program: does Unity's part and no more. It builds scene 0 (splash) through Scenes, runs the frame loop in
 // real time, and turns standard input lines into the user's mouse and keyboard:
 //   click <path> | type <path> <text> | key <KeyCode> | wait <seconds> | dump | quit
+// (click and type first wait up to 10 s for the object at the path to be shown).
 // It stops at Application.Quit, at "quit", or when input has ended and the time-out (--timeout, seconds) has passed.
 using System;
 using System.Collections.Concurrent;
@@ -35,17 +36,27 @@ namespace Player
             Scenes.Install();
             SceneManager.LoadScene(0);
 
-            float waitUntil = 0f, endAt = float.MaxValue;
+            float waitUntil = 0f, endAt = float.MaxValue, since = 0f;
+            string line = null;
             while (!Engine.QuitRequested && Time.realtimeSinceStartup < endAt)
             {
-                if (Time.realtimeSinceStartup >= waitUntil)
+                float now = Time.realtimeSinceStartup;
+                if (now >= waitUntil)
                 {
-                    if (lines.TryTake(out string line))
+                    if (line != null || lines.TryTake(out line))
                     {
-                        waitUntil = Run(line.Trim(), Time.realtimeSinceStartup);
-                        continue;
+                        // A click or type waits (frames running) up to 10 s for its object to be shown.
+                        string command = line.Trim();
+                        since = since > 0f ? since : now;
+                        if (!NeedsTarget(command) || GameObject.Find(command.Split(' ')[1]) != null || now - since > 10f)
+                        {
+                            waitUntil = Run(command, now);
+                            line = null;
+                            since = 0f;
+                            continue;
+                        }
                     }
-                    if (lines.IsCompleted && endAt == float.MaxValue) endAt = Time.realtimeSinceStartup + timeout;
+                    else if (lines.IsCompleted && endAt == float.MaxValue) endAt = now + timeout;
                 }
                 Engine.Frame();
             }
@@ -54,6 +65,8 @@ namespace Player
             Console.Out.Flush();
             return 0;
         }
+
+        private static bool NeedsTarget(string line) => (line.StartsWith("click ") || line.StartsWith("type ")) && line.Split(' ').Length > 1;
 
         // Runs one command; returns the time before which no further command is taken.
         private static float Run(string line, float now)

@@ -198,9 +198,12 @@ namespace Player
             var tutorial = Ui("Tutorial", canvas, typeof(TutorialController)).GetComponent<TutorialController>();
             Set(tutorial, "m_hudMainPanelCanvasGroup", hud._canvasGroup);
             var devMode = Ui("DevMode", canvas, typeof(DevModeController)).GetComponent<DevModeController>();
-            Set(devMode, "m_renderScalePanel", ValuePanel<FloatValuePanel>("RS", devMode.transform));
-            Set(devMode, "m_renderViewPortScalePanel", ValuePanel<FloatValuePanel>("RVPS", devMode.transform));
-            Set(devMode, "m_msaaPanel", ValuePanel<IntValuePanel>("MSAA", devMode.transform));
+            GameObject devPanel = Ui("Panel", devMode.transform);
+            devPanel.SetActive(false);
+            Set(devMode, "m_devModePanel", devPanel);
+            Set(devMode, "m_renderScalePanel", ValuePanel<FloatValuePanel>("RS", devPanel.transform, 100f));
+            Set(devMode, "m_renderViewPortScalePanel", ValuePanel<FloatValuePanel>("RVPS", devPanel.transform, 0f));
+            Set(devMode, "m_msaaPanel", ValuePanel<IntValuePanel>("MSAA", devPanel.transform, -100f));
             var voice = Obj("VoiceAssistant", null, typeof(WhisperVoiceAssistant)).GetComponent<WhisperVoiceAssistant>();
             Set(voice, "mark", mark);
             Set(voice, "ScreenShotCamera", camera);
@@ -223,9 +226,10 @@ namespace Player
         }
 
         // A developer value panel: the label and step buttons ValuePanelController finds by the panel's prefix.
-        private static T ValuePanel<T>(string prefix, Transform parent) where T : Component
+        private static T ValuePanel<T>(string prefix, Transform parent, float y) where T : Component
         {
             GameObject panel = Ui(prefix, parent, typeof(T));
+            ((RectTransform)panel.transform).anchoredPosition = new Vector2(0f, y);
             Ui(prefix + "_ValueLabel", panel.transform, typeof(Text));
             string[] steps = { "+", "-", "++", "--" };
             for (int i = 0; i < steps.Length; i++) Button(prefix + steps[i], panel.transform, steps[i], 60f * i - 90f, 0f);

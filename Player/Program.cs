@@ -34,6 +34,7 @@ namespace Player
 
             Engine.RealTime = true;
             Scenes.Install();
+            Engine.Frame();   // installs the frames' main-thread context before the scene's code starts async work
             SceneManager.LoadScene(0);
 
             float waitUntil = 0f, endAt = float.MaxValue, since = 0f;

@@ -6,14 +6,14 @@ using EngineHost;
 using JaltaTec;
 using JaltaTec.CharacterControl;
 using JaltaTec.DevMode;
-using Locomotion;
 using JaltaTec.MagicLinks;
 using JaltaTec.Pano;
+using JaltaTec.UI;
 using JaltaTec.UI.BurgerMenu;
+using Locomotion;
 using Networking;
 using Photon.Pun;
 using ScrollView;
-using JaltaTec.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -61,18 +61,17 @@ namespace Player
             coverFader.DeactivationType = DeactivationType.Disable;
             var loading = Ui("LoadingIndicator", canvas, typeof(Image), typeof(ImageTimedFader)).GetComponent<ImageTimedFader>();
 
-            var flow = Obj("SplashFlow", null, typeof(RftSplashFlowController));
-            Set(flow.GetComponent<RftSplashFlowController>(), "_logInDialog", login);
-            Set(flow.GetComponent<RftSplashFlowController>(), "_logoFader", logo);
-            Set(flow.GetComponent<RftSplashFlowController>(), "_bgFader", bg);
-            Set(flow.GetComponent<RftSplashFlowController>(), "_coverScreenFader", coverFader);
-            Set(flow.GetComponent<RftSplashFlowController>(), "loadingIndicator", loading);
-            Set(flow.GetComponent<RftSplashFlowController>(), "_addProtocolDialog", protocol);
-            Set(flow.GetComponent<RftSplashFlowController>(), "_removeHeadsetWindow", headset);
-            Set(flow.GetComponent<RftSplashFlowController>(), "_sceneStartCover", cover);
+            var flow = Obj("SplashFlow", null, typeof(RftSplashFlowController)).GetComponent<RftSplashFlowController>();
+            Set(flow, "_logInDialog", login);
+            Set(flow, "_logoFader", logo);
+            Set(flow, "_bgFader", bg);
+            Set(flow, "_coverScreenFader", coverFader);
+            Set(flow, "loadingIndicator", loading);
+            Set(flow, "_addProtocolDialog", protocol);
+            Set(flow, "_removeHeadsetWindow", headset);
+            Set(flow, "_sceneStartCover", cover);
 
-            var consentController = Obj("AnalyticsConsent", null, typeof(AnalyticsConsentController));
-            Set(consentController.GetComponent<AnalyticsConsentController>(), "consentDialog", consent);
+            Set(Obj("AnalyticsConsent", null, typeof(AnalyticsConsentController)).GetComponent<AnalyticsConsentController>(), "consentDialog", consent);
 
             var magic = Ui("MagicCodePanel", canvas, typeof(MagicCodePanelController)).GetComponent<MagicCodePanelController>();
             magic.mainCamera = camera;

@@ -235,7 +235,7 @@ public class HeatmapRecorder : MonoSingleton<HeatmapRecorder>
     }
 
     /// <summary>
-    /// The loop ends on the first tick after IsRecording turns false. Points are skipped while an
+    /// The loop is stopped with the recording (StopRecordingAndSave_Internal). Points are skipped while an
     /// image is still loading.
     /// </summary>
     private IEnumerator Record()
@@ -312,7 +312,9 @@ public class HeatmapRecorder : MonoSingleton<HeatmapRecorder>
     {
         if (!IsRecording)
             return;
-        // Only clears the flag; the Record coroutine notices it on its next tick.
+        // The Record loop is stopped here: StartRecording sets the flag again in the same call, so a
+        // loop left to notice the cleared flag on its next tick would go on beside the new one.
         IsRecording = false;
+        StopAllCoroutines();
     }
 }

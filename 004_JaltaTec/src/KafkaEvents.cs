@@ -558,13 +558,23 @@ public static class KafkaEvents {
 /// <summary>
 /// Each wrapper serializes as a one-key object named after the type, e.g. {"string": "abc"},
 /// {"int": 3}, {"float": 1.5}, {"boolean": true}. An unset field is a null wrapper, not a wrapped
-/// default value.
+/// default value; a StringWrap holding null is written as null too (Avro refuses {"string": null}).
 /// </summary>
+[JsonConverter(typeof(NullAsAvroNull))]
 public class StringWrap {
     [JsonProperty("string")] public string value;
 
     public StringWrap(string value) {
         this.value = value;
+    }
+
+    private class NullAsAvroNull : JsonConverter<StringWrap> {
+        public override bool CanRead => false;
+        public override StringWrap ReadJson(JsonReader reader, Type type, StringWrap existing, bool hasExisting, JsonSerializer serializer) => throw new NotSupportedException();
+        public override void WriteJson(JsonWriter writer, StringWrap wrap, JsonSerializer serializer) {
+            if (wrap.value == null) writer.WriteNull();
+            else serializer.Serialize(writer, new System.Collections.Generic.Dictionary<string, string> { { "string", wrap.value } });
+        }
     }
 }
 

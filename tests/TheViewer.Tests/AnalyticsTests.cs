@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using EngineHost;
 using JaltaTec;
 using JaltaTec.Pano;
@@ -23,7 +22,7 @@ namespace TheViewer.Tests
     public class AnalyticsTests : EngineTest
     {
         private const string Proxy = "analytics.vrgallery.example";
-        private static readonly Type[] Singletons =
+        private static readonly Type[] Analytics =
         {
             typeof(KafkaAPI), typeof(KafkaHeatmapAPI), typeof(AnalyticsConsentController), typeof(HeatmapRecorder),
             typeof(FPSAnalyticsReporter), typeof(FpsCounter)
@@ -34,30 +33,22 @@ namespace TheViewer.Tests
 
         public AnalyticsTests()
         {
-            Directory.CreateDirectory(Path.Combine(DataFolder, "server"));
-            _server = LoopbackServer.Start(Path.Combine(DataFolder, "server"));
-            HostMap.Set(Proxy, _server.BaseUrl);
-            if (Directory.Exists(Directories.KAFKA_CACHE_DIR))
-            {
-                Directory.Delete(Directories.KAFKA_CACHE_DIR, true);
-            }
+            _server = StartServers();
             StartProgram();
         }
 
         public override void Dispose()
         {
-            _server.Dispose();
             Engine.FrameStep = 1f / 60f;
             base.Dispose();
-            ResetStatics();
+            FreshStatics(Analytics);
         }
 
         /// <summary>A start of the program: its static state fresh (a new process), and the objects its scenes hold.</summary>
         private void StartProgram()
         {
-            ResetStatics();
+            FreshStatics(Analytics);
             PortalAPI.SetGeolocation(null);
-            Directory.CreateDirectory(Directories.KAFKA_CACHE_DIR);
             Engine.Build(() =>
             {
                 new GameObject("KafkaAPI").AddComponent<KafkaAPI>();
@@ -81,37 +72,6 @@ namespace TheViewer.Tests
             go.transform.SetParent(parent.transform);
             go.AddComponent<Button>().onClick.AddListener(onClick);
             return go;
-        }
-
-        /// <summary>The static state these classes start a process with (their fields' initial values).</summary>
-        private static void ResetStatics()
-        {
-            foreach (Type t in new[] { typeof(KafkaAPI), typeof(KafkaHeatmapAPI) })
-            {
-                Set(t, "_initialized", false);
-                Set(t, "_enabled", false);
-                Set(t, "_isUploadLoopRunning", false);
-                Set(t, "_waitRetryDelay", false);
-                Set(t, "_keepUploadLoopRunning", true);
-                Set(t, "_lastCacheTime", DateTime.Now);
-                Set(t, "_message", Activator.CreateInstance(t.GetNestedType("KafkaMessage", BindingFlags.NonPublic), true));
-            }
-            Set(typeof(KafkaAPI), "startupCache", new List<KafkaEvents.KafkaMessageRecordValue>());
-            Set(typeof(AnalyticsConsentController), "_initialized", false);
-            Set(typeof(AnalyticsConsentController), "_wasConsentGranted", false);
-            Set(typeof(AnalyticsConsentController), "_consentQuestionPending", false);
-            Set(typeof(AnalyticsConsentController), "E_OnConsentResolvedOneShot", null);
-            Set(typeof(HeatmapRecorder), "_instance", null);
-            Set(typeof(HeatmapRecorder), "<IsRecording>k__BackingField", false);
-            foreach (Type t in Singletons)
-            {
-                Set(typeof(SingletonBasis<>).MakeGenericType(t), "_instance", null);
-            }
-        }
-
-        private static void Set(Type type, string field, object value)
-        {
-            type.GetField(field, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, value);
         }
 
         /// <summary>The splash flow's consent question, answered on the dialog.</summary>

@@ -1,11 +1,12 @@
 using System;
+using System.Linq;
 using EngineHost;
 using UnityEngine;
 using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>The deep-link flow at start-up: the invite wait and the cached premium link.</summary>
+    /// <summary>The deep-link flow: the invite wait, the cached premium link, and the premium links the app keeps.</summary>
     public class DeepLinkTests : EngineTest
     {
         [Fact]
@@ -29,6 +30,31 @@ namespace TheViewer.Tests
             Assert.Equal("gal-harbour", DeepLink.ViewableId);
             Assert.Equal("anna", DeepLink.UserInfo.PublicId);
             Assert.Contains("GET /galleries?originalLinkType=SYVITIX&shareType=Gallery&galleryId=gal-harbour&tierLevel=1000", server.Requests);
+        }
+
+        private static void Open(string query)
+        {
+            DeepLink.SetFresh(new Uri("https://vrgallery.example/tour?originalLinkType=SYVITIX&tierLevel=1000&" + query));
+            Assert.True(Engine.RunUntil(() => !DeepLink.IsResolvingDeeplink, 5f));
+        }
+
+        [Fact]
+        public void Stackable_premium_links_pile_up_newest_first_and_a_plain_link_replaces_them()
+        {
+            // Nobody signed in on this device; anna (premium) owns projects prj-city and prj-oldtown and gallery
+            // gal-harbour in the sample portal.
+            FreshStatics(typeof(DeepLink), typeof(UserInfo));
+            var server = StartServers();
+
+            Open("shareType=Project&sharePublicId=prj-city&magicLinkStackable=true");
+            Open("shareType=Project&sharePublicId=prj-oldtown&magicLinkStackable=true");
+            Assert.Equal(new[] { "prj-oldtown", "prj-city" }, DeepLink.GetStackedQueries().Select(q => q.Id));
+            Assert.Contains("GET /galleries?originalLinkType=SYVITIX&tierLevel=1000&shareType=Project&sharePublicId=prj-oldtown&magicLinkStackable=true", server.Requests);
+
+            Open("shareType=Gallery&galleryId=gal-harbour");
+            var stacked = Assert.Single(DeepLink.GetStackedQueries());
+            Assert.Equal(("gal-harbour", "Gallery", false), (stacked.Id, stacked.ShareType, stacked.MagicLinkStackable));
+            Assert.Equal("gal-harbour", DeepLink.ViewableId);
         }
     }
 }

@@ -1,0 +1,327 @@
+// The scenes the program's build settings would hold, made the way Unity would load them: scene 0 (splash) and
+// scene 1 (main). Each object is here because some code of the program starts, finds or wires it; references no
+// code needs in a particular form are left to Engine.FillReferences' blank placeholders.
+using System;
+using EngineHost;
+using JaltaTec;
+using JaltaTec.CharacterControl;
+using JaltaTec.DevMode;
+using Locomotion;
+using JaltaTec.MagicLinks;
+using JaltaTec.Pano;
+using JaltaTec.UI.BurgerMenu;
+using Networking;
+using Photon.Pun;
+using ScrollView;
+using JaltaTec.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static class Scenes
+    {
+        public static void Install()
+        {
+            Engine.SceneNames.Clear();
+            Engine.SceneNames.AddRange(new[] { "Splash", "Main" });
+            Engine.SceneBuilder = index =>
+            {
+                if (index == 0) SplashScene();
+                else MainScene();
+            };
+            Engine.PrefabLoaded = go => Engine.FillReferences(go, 2);
+        }
+
+        // Scene 0: start-up (GlobalInitializer), the splash flow with what it wires, consent, magic code, errors.
+        private static void SplashScene()
+        {
+            Camera camera = MainCamera();
+            Obj("EventSystem", null, typeof(EventSystem), typeof(StandaloneInputModule));
+            Obj("GlobalInitializer", null, typeof(GlobalInitializer));
+            Obj("KafkaAPI", null, typeof(KafkaAPI));
+            Obj("KafkaHeatmapAPI", null, typeof(KafkaHeatmapAPI));
+            Obj("FirebaseInvitesController", null, typeof(FirebaseInvitesController));
+
+            Transform canvas = Canvas("Canvas");
+            GameObject cover = Ui("SceneStartCover", canvas, typeof(Image));
+            var bg = Ui("Background", canvas, typeof(Image), typeof(GraphicTimedFader)).GetComponent<GraphicTimedFader>();
+            var logo = Ui("Logo", canvas, typeof(Image), typeof(GraphicTimedFader)).GetComponent<GraphicTimedFader>();
+            logo.FadingType = FadeType.FadeOut;
+            logo.DeactivationType = DeactivationType.Disable;
+            var login = LogInDialog(canvas);
+            var protocol = YesNo("AddProtocolDialog", canvas);
+            var headset = Ui("RemoveHeadsetWindow", canvas, typeof(Image), typeof(GraphicTimedFader)).GetComponent<GraphicTimedFader>();
+            headset.FadingType = FadeType.FadeInThenFadeOut;
+            headset.DeactivationType = DeactivationType.Disable;
+            var consent = YesNo("ConsentDialog", canvas);
+            var coverFader = Ui("CoverScreen", canvas, typeof(Image), typeof(ImageTimedFader)).GetComponent<ImageTimedFader>();
+            coverFader.FadingType = FadeType.FadeOut;
+            coverFader.DeactivationType = DeactivationType.Disable;
+            var loading = Ui("LoadingIndicator", canvas, typeof(Image), typeof(ImageTimedFader)).GetComponent<ImageTimedFader>();
+
+            var flow = Obj("SplashFlow", null, typeof(RftSplashFlowController));
+            Set(flow.GetComponent<RftSplashFlowController>(), "_logInDialog", login);
+            Set(flow.GetComponent<RftSplashFlowController>(), "_logoFader", logo);
+            Set(flow.GetComponent<RftSplashFlowController>(), "_bgFader", bg);
+            Set(flow.GetComponent<RftSplashFlowController>(), "_coverScreenFader", coverFader);
+            Set(flow.GetComponent<RftSplashFlowController>(), "loadingIndicator", loading);
+            Set(flow.GetComponent<RftSplashFlowController>(), "_addProtocolDialog", protocol);
+            Set(flow.GetComponent<RftSplashFlowController>(), "_removeHeadsetWindow", headset);
+            Set(flow.GetComponent<RftSplashFlowController>(), "_sceneStartCover", cover);
+
+            var consentController = Obj("AnalyticsConsent", null, typeof(AnalyticsConsentController));
+            Set(consentController.GetComponent<AnalyticsConsentController>(), "consentDialog", consent);
+
+            var magic = Ui("MagicCodePanel", canvas, typeof(MagicCodePanelController)).GetComponent<MagicCodePanelController>();
+            magic.mainCamera = camera;
+            Set(magic, "_coverScreenFader", coverFader);
+            Set(magic, "_loadingIndicator", loading);
+
+            var error = WorldCanvas("ErrorCanvas").gameObject.AddComponent<ErrorCanvasController>();
+            error.HeadTransform = camera.transform;
+
+            foreach (GameObject root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
+            {
+                Engine.FillReferences(root, 2);
+            }
+        }
+
+        // Scene 1: the main scene. The player rig (camera controller, main camera), the pano viewers ContentManager drives,
+        // the HUD with the library grid and menus, the session objects, and the singletons whose fields the scene wires.
+        private static void MainScene()
+        {
+            GameObject player = Obj("Player", null, typeof(CameraController));
+            Camera camera = MainCamera();
+            camera.transform.SetParent(player.transform, false);
+            camera.gameObject.AddComponent<PhysicsRaycaster>();
+            camera.gameObject.AddComponent<CameraSwipe>();
+            camera.gameObject.AddComponent<MoveCam>();
+            var cameraController = player.GetComponent<CameraController>();
+            cameraController.CenterEye = camera;
+            cameraController.HeadAnchor = camera.transform;
+            Obj("EventSystem", null, typeof(EventSystem), typeof(CustomInputModule));
+
+            // The viewers: each has a primary sub-viewer with its materials (one a pano texture; six cube faces for a strip).
+            var viewers = Obj("PanoViewerManager", null, typeof(PanoViewerManager)).GetComponent<PanoViewerManager>();
+            viewers.SphericalViewer = Viewer<SphericalViewer, SphericalSubViewer>(viewers.transform, 1, cameraController);
+            viewers.VstripViewer = Viewer<VstripViewer, VstripSubViewer>(viewers.transform, 6, cameraController);
+            viewers.DepthmapViewer2D = Viewer<DepthmapViewer2D, DepthmapSubviewer2D>(viewers.transform, 1, cameraController);
+            viewers.DepthmapViewer = Viewer<DepthmapViewer, DepthmapSubviewer>(viewers.transform, 1, cameraController);
+            viewers.InitialViewerTransform = viewers.SphericalViewer.transform;
+            // Hotspots and warps sit on this canvas (found by name), kept at the player's position.
+            var spots = WorldCanvas("SceneElementsCanvas").gameObject.AddComponent<TransformSync>();
+            Set(spots, "m_target", player);
+            Set(viewers.DepthmapViewer.PrimarySubViewerTransform.GetComponent<DepthmapSubviewer>(), "SceneElementsCanvas", spots);
+            viewers.DepthmapViewer2D.PrimarySubViewerTransform.GetComponent<DepthmapSubviewer2D>().SceneElementsCanvas = spots.transform;
+
+            // The HUD: library grid, page buttons, burger menu; the cover faders ContentManager fades panos with.
+            Transform canvas = Canvas("Canvas");
+            var hud = Ui("HUD", canvas, typeof(CanvasGroup), typeof(HUDController)).GetComponent<HUDController>();
+            hud.HUDTransform = hud.transform;
+            hud.HeadTransform = camera.transform;
+            hud._canvasGroup = hud.GetComponent<CanvasGroup>();
+            hud.activePanelAnimator = Ui("Panel", hud.transform, typeof(Animator)).GetComponent<Animator>();
+            // The library grid: a scroll view whose content holds the tiles; GalleryView pages it.
+            GameObject galleryView = Ui("GalleryView", hud.activePanelAnimator.transform, typeof(ScrollRect), typeof(PageScroller), typeof(GalleryView), typeof(GallerySwipe));
+            var grid = Ui("Content", galleryView.transform, typeof(ScrollViewContentManager)).GetComponent<ScrollViewContentManager>();
+            ((RectTransform)galleryView.transform).sizeDelta = ((RectTransform)grid.transform).sizeDelta = new Vector2(1200f, 600f);
+            grid.ScrollRect = galleryView.GetComponent<ScrollRect>();
+            grid.ScrollRect.content = (RectTransform)grid.transform;
+            Set(galleryView.GetComponent<GallerySwipe>(), "m_pageScroller", galleryView.GetComponent<PageScroller>());
+            var pages = galleryView.GetComponent<PageScroller>();
+            Set(galleryView.GetComponent<GalleryView>(), "m_scrollBackwardButton", PageButton("PageBackward", galleryView.transform, -300f, pages.ScrollBackward));
+            Set(galleryView.GetComponent<GalleryView>(), "m_scrollForwardButton", PageButton("PageForward", galleryView.transform, 300f, pages.ScrollForward));
+            Ui("TempTakeoverButton", hud.transform, typeof(Image), typeof(Button), typeof(TempTakeoverButton));
+            var burger = Ui("BurgerMenu", hud.transform, typeof(BurgerMenuController)).GetComponent<BurgerMenuController>();
+            ((RectTransform)burger.transform).anchoredPosition = new Vector2(880f, -480f);
+            burger.closeAppDialogBox = YesNo("CloseAppDialog", canvas);
+            string[] commands = { "toggleMenu", "toggleFullscreen", "toggleVA", "toggleAudio", "toggleMic", "takePresenter", "toggleFloorplan", "exit" };
+            for (int i = 0; i < commands.Length; i++)
+            {
+                GameObject b = Ui(commands[i], burger.transform, typeof(Image), typeof(BurgerMenuButton));
+                Ui("Icon", b.transform, typeof(Image));
+                Set(b.GetComponent<BurgerMenuButton>(), "_command", commands[i]);
+                Set(b.GetComponent<BurgerMenuButton>(), "_lockedVisibility", i == 0);
+            }
+            GameObject cover = Ui("PanoCover", canvas, typeof(Image), typeof(ImageTimedFader), typeof(ImageTimedFader));
+            ImageTimedFader[] faders = cover.GetComponents<ImageTimedFader>();
+            faders[1].FadingType = FadeType.FadeOut;
+            faders[1].DeactivationType = DeactivationType.Disable;
+
+            var content = Obj("ContentManager", null, typeof(ContentManager)).GetComponent<ContentManager>();
+            content.PanoViewerManager = viewers;
+            content.HUDController = hud;
+            content.ContentViewManager = grid;
+            content._CameraController = cameraController;
+            content.PlayerTransform = player.transform;
+            content.moveCam = camera.GetComponent<MoveCam>();
+            content.transparentSpotRaycaster = camera.GetComponent<PhysicsRaycaster>();
+            content.loadingIndicator = Ui("LoadingIndicator", WorldCanvas("LoadingCanvas"), typeof(Image), typeof(ImageTimedFader), typeof(LoadingIndicator)).GetComponent<LoadingIndicator>();
+            Set(content.loadingIndicator, "headTransform", camera.transform);
+            Set(content, "faderIn", faders[0]);
+            Set(content, "faderOut", faders[1]);
+            content.bgmPlayer = Obj("BgmPlayer", null, typeof(AudioSource), typeof(AudioFader), typeof(BgmPlaylistLoader), typeof(BgmPlayer)).GetComponent<BgmPlayer>();
+
+            // The floor plan: a canvas in front of the head with the plan image its warp markers are put on.
+            Transform planCanvas = WorldCanvas("FloorPlan");
+            var floorPlan = planCanvas.gameObject.AddComponent<FloorPlanViewer>();
+            Set(floorPlan, "m_hudController", hud);
+            Set(floorPlan, "m_headTransform", camera.transform);
+            Set(floorPlan, "m_FloorplanCanvas", planCanvas.GetComponent<Canvas>());
+            Set(floorPlan, "m_planImage", Ui("Plan", planCanvas, typeof(Image), typeof(CanvasGroup)).GetComponent<Image>());
+            Set(floorPlan, "m_floorPlanWarpPrefab", Resources.Load<GameObject>("FloorPlan/FloorPlanWarp"));
+            Obj("ViewablesBank", null, typeof(ViewablesBank));
+            Obj("ImagePicker", null, typeof(ImagePicker));
+            var videoSpots = Obj("AnimationVideoSpotPlayer", null, typeof(AnimationVideoSpotPlayer)).GetComponent<AnimationVideoSpotPlayer>();
+            Set(videoSpots, "_overlay1", viewers.SphericalViewer.PrimarySubViewerTransform.GetComponent<SubViewer>().LeftOverlay);
+            Set(videoSpots, "_overlay2", viewers.SphericalViewer.PrimarySubViewerTransform.GetComponent<SubViewer>().RightOverlay);
+            Obj("SpotColliders", null);
+            Obj("HeatmapRecorder", null, typeof(HeatmapRecorder)).GetComponent<HeatmapRecorder>().centerEye = camera.transform;
+            Obj("GalleryJsonParserThread", null, typeof(GalleryJsonParserThread));
+            Obj("BackButtonHandler", null, typeof(BackButtonHandler));
+
+            // The shared session: the NVW controller (its PhotonView first) that SessionManager wires, the net state and users.
+            GameObject session = Obj("SessionController", null, typeof(PhotonView), typeof(SessionControllerNVW));
+            Obj("SessionManager", null, typeof(SessionManager)).GetComponent<SessionManager>().SessionControllerObject = session;
+            Obj("NetClient", null, typeof(NetClient));
+            Obj("NetUserInitializer", null, typeof(NetUserInitializer));
+            var mark = Obj("MarkController", null, typeof(MarkController)).GetComponent<MarkController>();
+
+            // The toast (its texts wait for the first pano's fade-out), the first-launch tutorial, the developer panel and the
+            // voice assistant with what it drives.
+            GameObject toast = Ui("Toast", canvas, typeof(CanvasGroup), typeof(FlatToast));
+            ((RectTransform)toast.transform).anchoredPosition = new Vector2(0f, -400f);
+            Ui("Text", toast.transform, typeof(Text));
+            Set(toast.GetComponent<FlatToast>(), "m_sceneStartFader", faders[1]);
+            var tutorial = Ui("Tutorial", canvas, typeof(TutorialController)).GetComponent<TutorialController>();
+            Set(tutorial, "m_hudMainPanelCanvasGroup", hud._canvasGroup);
+            var devMode = Ui("DevMode", canvas, typeof(DevModeController)).GetComponent<DevModeController>();
+            Set(devMode, "m_renderScalePanel", ValuePanel<FloatValuePanel>("RS", devMode.transform));
+            Set(devMode, "m_renderViewPortScalePanel", ValuePanel<FloatValuePanel>("RVPS", devMode.transform));
+            Set(devMode, "m_msaaPanel", ValuePanel<IntValuePanel>("MSAA", devMode.transform));
+            var voice = Obj("VoiceAssistant", null, typeof(WhisperVoiceAssistant)).GetComponent<WhisperVoiceAssistant>();
+            Set(voice, "mark", mark);
+            Set(voice, "ScreenShotCamera", camera);
+            Set(voice, "HudController", hud);
+            Set(voice, "SwipeController", galleryView.GetComponent<GallerySwipe>());
+            Set(voice, "DevMode", devMode);
+
+            foreach (GameObject root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
+            {
+                Engine.FillReferences(root, 2);
+            }
+        }
+
+        private static PageScrollingButton PageButton(string name, Transform parent, float x, UnityEngine.Events.UnityAction scroll)
+        {
+            GameObject go = Ui(name, parent, typeof(Image), typeof(MultiTransitionButton), typeof(PageScrollingButton));
+            ((RectTransform)go.transform).anchoredPosition = new Vector2(x, 0f);
+            go.GetComponent<MultiTransitionButton>().onClick.AddListener(scroll);
+            return go.GetComponent<PageScrollingButton>();
+        }
+
+        // A developer value panel: the label and step buttons ValuePanelController finds by the panel's prefix.
+        private static T ValuePanel<T>(string prefix, Transform parent) where T : Component
+        {
+            GameObject panel = Ui(prefix, parent, typeof(T));
+            Ui(prefix + "_ValueLabel", panel.transform, typeof(Text));
+            string[] steps = { "+", "-", "++", "--" };
+            for (int i = 0; i < steps.Length; i++) Button(prefix + steps[i], panel.transform, steps[i], 60f * i - 90f, 0f);
+            return panel.GetComponent<T>();
+        }
+
+        private static TViewer Viewer<TViewer, TSub>(Transform parent, int materials, CameraController cameraController)
+            where TViewer : Viewer where TSub : SubViewer
+        {
+            var viewer = Obj(typeof(TViewer).Name, parent, typeof(TViewer)).GetComponent<TViewer>();
+            var sub = Obj("Primary", viewer.transform, typeof(TSub)).GetComponent<TSub>();
+            Set(sub, "_cameraController", cameraController);
+            foreach (string overlay in new[] { "_leftOverlay", "_rightOverlay" })
+            {
+                GameObject go = Obj(overlay, sub.transform, typeof(TestOverlay));
+                go.SetActive(false);
+                Set(sub, overlay, go.GetComponent<TestOverlay>());
+            }
+            viewer.PrimarySubViewerTransform = sub.transform;
+            viewer.ViewerMaterials = new Material[materials];
+            for (int i = 0; i < materials; i++) viewer.ViewerMaterials[i] = new Material(Shader.Find("Standard"));
+            return viewer;
+        }
+
+        private static RftLogInDialog LogInDialog(Transform canvas)
+        {
+            var dialog = Ui("LogInDialog", canvas, typeof(RftLogInDialog)).GetComponent<RftLogInDialog>();
+            GameObject window = Ui("Window", dialog.transform, typeof(Image), typeof(CanvasGroup), typeof(Animator), typeof(AnimationEvent), typeof(AnimatedWindow));
+            window.SetActive(false);
+            Set(dialog, "_dialogWindow", window.GetComponent<AnimatedWindow>());
+            Set(dialog, "_pairDeviceButton", Button("PairDeviceButton", window.transform, "Pair device", 0f, 30f));
+            Set(dialog, "_skipButton", Button("SkipButton", window.transform, "Skip", 0f, -30f));
+            return dialog;
+        }
+
+        private static YesNoDialogBox YesNo(string name, Transform canvas)
+        {
+            GameObject go = Ui(name, canvas, typeof(Image), typeof(YesNoDialogBox));
+            var box = go.GetComponent<YesNoDialogBox>();
+            Button("YesButton", go.transform, "Yes", -60f, 0f).onClick.AddListener(box.OnButtonYesClicked);
+            Button("NoButton", go.transform, "No", 60f, 0f).onClick.AddListener(box.OnButtonNoClicked);
+            go.SetActive(false);
+            return box;
+        }
+
+        private static Button Button(string name, Transform parent, string label, float x, float y)
+        {
+            GameObject go = Ui(name, parent, typeof(Image), typeof(Button));
+            ((RectTransform)go.transform).sizeDelta = new Vector2(100f, 40f);
+            ((RectTransform)go.transform).anchoredPosition = new Vector2(x, y);
+            Ui("Text", go.transform, typeof(Text)).GetComponent<Text>().text = label;
+            return go.GetComponent<Button>();
+        }
+
+        private static Camera MainCamera()
+        {
+            GameObject go = Obj("Main Camera", null, typeof(Camera));
+            go.tag = "MainCamera";
+            return go.GetComponent<Camera>();
+        }
+
+        private static Transform Canvas(string name)
+        {
+            return Obj(name, null, typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster)).transform;
+        }
+
+        // A canvas placed in the 3D scene (the UI stand-in fits screen-space root canvases to the screen).
+        private static Transform WorldCanvas(string name)
+        {
+            Transform t = Canvas(name);
+            t.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+            t.localScale = Vector3.one * 0.001f;
+            return t;
+        }
+
+        private static GameObject Obj(string name, Transform parent, params Type[] components)
+        {
+            var go = new GameObject(name);
+            if (parent != null) go.transform.SetParent(parent, false);
+            foreach (Type t in components) go.AddComponent(t);
+            return go;
+        }
+
+        private static GameObject Ui(string name, Transform parent, params Type[] components)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            foreach (Type t in components) go.AddComponent(t);
+            return go;
+        }
+
+        // A serialized private field, set as the scene's inspector would.
+        private static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)
+                .SetValue(target, value);
+        }
+    }
+}

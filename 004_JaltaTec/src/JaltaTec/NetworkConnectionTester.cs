@@ -21,8 +21,6 @@ namespace JaltaTec
         /// <summary>Undefined until the first probe ends and again after Stop.</summary>
         public static ConnectionStatus Status { get; private set; } = ConnectionStatus.Undefined;
 
-        public static event Action<ConnectionStatus> E_StatusChanged;
-
         /// <summary>A second Start while running does nothing.</summary>
         public static void Start()
         {
@@ -36,7 +34,7 @@ namespace JaltaTec
         {
             _cancellationTokenSource?.Cancel();
             _cancellationTokenSource = null;
-            SetStatus(ConnectionStatus.Undefined);
+            Status = ConnectionStatus.Undefined;
         }
 
         private static async void TestLoop(CancellationToken cancellationToken)
@@ -48,7 +46,7 @@ namespace JaltaTec
                     var status = await TestConnection(cancellationToken);
                     if (cancellationToken.IsCancellationRequested)
                         return;
-                    SetStatus(status);
+                    Status = status;
                     await Task.Delay(TestInterval, cancellationToken);
                 }
             }
@@ -77,14 +75,6 @@ namespace JaltaTec
                     return ConnectionStatus.Warning;
                 return ConnectionStatus.Ok;
             }
-        }
-
-        private static void SetStatus(ConnectionStatus status)
-        {
-            if (Status == status)
-                return;
-            Status = status;
-            E_StatusChanged?.Invoke(status);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace TheViewer.Tests
         [Fact]
         public void Signing_in_downloads_the_profiles_branding_a_changed_icon_replaces_the_old_and_no_user_wipes_it()
         {
-            FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(DeepLink), typeof(CustomContentManager), typeof(GlobalCustomContentDownloader));
+            FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(DeepLink));
             var server = StartServers();
             Directory.CreateDirectory(Path.Combine(DataFolder, "persistent"));
             File.WriteAllText(Path.Combine(DataFolder, "persistent", "instanceId"), "sample-device-anna");

@@ -21,8 +21,7 @@ namespace TheViewer.Tests
         // through the program's authenticator; then scene 1 as Player loads it. Frames run at their own pace from here.
         private void SignInAndLoadMainScene(bool startServers = true)
         {
-            FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(RemoteContentLoaderV2), typeof(PanoLoader), typeof(PackageLoader),
-                typeof(PredefinedContentLoader), typeof(CustomContentManager), typeof(ViewableObject), typeof(ContentLoader));
+            FreshStatics(typeof(UserInfo), typeof(GlobalInitializer));
             if (startServers)
                 _server = StartServers();
             Directory.CreateDirectory(Path.Combine(DataFolder, "persistent"));

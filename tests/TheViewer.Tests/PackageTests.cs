@@ -50,8 +50,7 @@ namespace TheViewer.Tests
         [Fact]
         public void A_package_is_unpacked_at_start_and_shown_offline_and_an_expired_one_is_refused()
         {
-            FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(RemoteContentLoaderV2), typeof(PanoLoader), typeof(PackageLoader),
-                typeof(PredefinedContentLoader), typeof(CustomContentManager), typeof(ViewableObject), typeof(ContentLoader));
+            FreshStatics(typeof(UserInfo), typeof(GlobalInitializer));
             var portal = StartServers();
             Pack(portal, "gal-museum", "museum.tvp", null);
             Pack(portal, "gal-harbour", "harbour.tvp", DateTime.Now.AddDays(-1));

@@ -28,6 +28,10 @@ namespace TheViewer.Tests
             // The content folders the program makes when it first names them.
             FreshStatics(typeof(Directories));
             FreshSingletons();
+            // The library's loaders and branding as a fresh process has them: a scene test leaves them mid-sync.
+            FreshStatics(typeof(JaltaTec.RemoteContentLoaderV2), typeof(JaltaTec.Pano.PanoLoader), typeof(PackageLoader),
+                typeof(JaltaTec.Pano.PredefinedContentLoader), typeof(CustomContentManager), typeof(GlobalCustomContentDownloader),
+                typeof(JaltaTec.Pano.ViewableObject), typeof(Picker.FilePicker), typeof(JaltaTec.Pano.ContentLoader));
             PhotonCloud.Reset();
             HostMap.Clear();
             Engine.RealTime = false;

@@ -68,11 +68,18 @@ namespace TheViewer.Tests
             base.Dispose();
         }
 
-        /// <summary>Clicks the library tiles named (a project, then its gallery, once downloaded) and waits for the pano in view.</summary>
+        /// <summary>
+        /// Clicks the library tiles named: a project, then, once the gallery's files are downloaded and the session
+        /// server's lobby is joined (the start connects to it), the gallery; then waits for its landing pano in view.
+        /// Each file waits at least a second for its headers: frames step a tenth of a second meanwhile.
+        /// </summary>
         protected static void OpenGallery(string project, string gallery, string landingPano)
         {
             ClickTile(project);
-            Assert.True(Engine.RunUntil(() => Content.GalleryLibrary.FirstOrDefault<ViewableContent>(g => g.Name == gallery)?.DownloadStatus == DownloadStatus.Downloaded, 5f), gallery);
+            Engine.FrameStep = 0.1f;
+            Assert.True(Engine.RunUntil(() => Content.GalleryLibrary.FirstOrDefault<ViewableContent>(g => g.Name == gallery)?.DownloadStatus == DownloadStatus.Downloaded
+                && Networking.NetStateManager.CurrentStateType == Networking.NetStateType.InLobby, 8f), gallery);
+            Engine.FrameStep = 1f / 60f;
             ClickTile(gallery);
             WaitInView(landingPano);
         }

@@ -111,6 +111,8 @@ namespace Player
             viewers.InitialViewerTransform = viewers.SphericalViewer.transform;
             // Hotspots and warps sit on this canvas (found by name), kept at the player's position.
             var spots = WorldCanvas("SceneElementsCanvas").gameObject.AddComponent<TransformSync>();
+            // At unit scale, as the viewers set it for every pano: the element pools parent their views here first.
+            spots.transform.localScale = Vector3.one;
             Set(spots, "m_target", player);
             Set(viewers.DepthmapViewer.PrimarySubViewerTransform.GetComponent<DepthmapSubviewer>(), "SceneElementsCanvas", spots);
             viewers.DepthmapViewer2D.PrimarySubViewerTransform.GetComponent<DepthmapSubviewer2D>().SceneElementsCanvas = spots.transform;
@@ -140,7 +142,8 @@ namespace Player
             for (int i = 0; i < commands.Length; i++)
             {
                 GameObject b = Ui(commands[i], burger.transform, typeof(Image), typeof(BurgerMenuButton));
-                Ui("Icon", b.transform, typeof(Image));
+                // Smaller than the menu's 40-unit step, so the shown buttons do not overlap.
+                ((RectTransform)b.transform).sizeDelta = ((RectTransform)Ui("Icon", b.transform, typeof(Image)).transform).sizeDelta = new Vector2(36f, 36f);
                 Set(b.GetComponent<BurgerMenuButton>(), "_command", commands[i]);
                 Set(b.GetComponent<BurgerMenuButton>(), "_lockedVisibility", i == 0);
             }
@@ -173,6 +176,7 @@ namespace Player
             Set(floorPlan, "m_FloorplanCanvas", planCanvas.GetComponent<Canvas>());
             Set(floorPlan, "m_planImage", Ui("Plan", planCanvas, typeof(Image), typeof(CanvasGroup)).GetComponent<Image>());
             Set(floorPlan, "m_floorPlanWarpPrefab", Resources.Load<GameObject>("FloorPlan/FloorPlanWarp"));
+            Set(floorPlan, "m_toggleButton", Button("m_toggleButton", planCanvas, "Close", 120f, 0f));   // beside the plan
             Obj("ViewablesBank", null, typeof(ViewablesBank));
             Obj("ImagePicker", null, typeof(ImagePicker));
             var videoSpots = Obj("AnimationVideoSpotPlayer", null, typeof(AnimationVideoSpotPlayer)).GetComponent<AnimationVideoSpotPlayer>();
@@ -243,6 +247,7 @@ namespace Player
             var viewer = Obj(typeof(TViewer).Name, parent, typeof(TViewer)).GetComponent<TViewer>();
             var sub = Obj("Primary", viewer.transform, typeof(TSub)).GetComponent<TSub>();
             Set(sub, "_cameraController", cameraController);
+            sub.playerTransform = cameraController.transform;   // the rig a pano's landing angle turns
             foreach (string overlay in new[] { "_leftOverlay", "_rightOverlay" })
             {
                 GameObject go = Obj(overlay, sub.transform, typeof(TestOverlay));

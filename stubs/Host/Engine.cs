@@ -38,7 +38,8 @@ namespace EngineHost
         public static Action<GameObject> PrefabLoaded { get; set; }
         public static Func<Type, Object> BlankAssetFactory { get; set; } = MediaHost.Blank;
 
-        // For tests: every object destroyed, scenes, queues, time, input, quit state and caches cleared; data folder set.
+        // For tests: every object destroyed, scenes, queues, time, input, quit state, caches and the placeholders' screen
+        // cells cleared; data folder set.
         public static void Reset(string dataFolder = null)
         {
             s_DataFolder = dataFolder == null ? null : Path.GetFullPath(dataFolder);
@@ -56,6 +57,7 @@ namespace EngineHost
             Cursor.lockState = CursorLockMode.None;
             QuitRequested = false;
             lock (OpenedUrls) OpenedUrls.Clear();
+            s_Cell = 0;
         }
 
         public static void Frame() => PlayerLoop.Frame();

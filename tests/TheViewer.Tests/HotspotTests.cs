@@ -1,5 +1,4 @@
 using System;
-using Object = UnityEngine.Object;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -7,9 +6,9 @@ using EngineHost;
 using JaltaTec;
 using JaltaTec.Pano;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace TheViewer.Tests
 {
@@ -21,23 +20,6 @@ namespace TheViewer.Tests
             T spot = null;
             Assert.True(Engine.RunUntil(() => (spot = Object.FindObjectsOfType<T>().FirstOrDefault(which)) != null, 2f), typeof(T).Name);
             return spot;
-        }
-
-        /// <summary>
-        /// A tap delivered to the spot as the event system does (enter, down, up, click, exit). The spot prefabs carry no
-        /// sizes, so their blank colliders would catch a pointer aimed at the screen.
-        /// </summary>
-        private static void Tap(GameObject target)
-        {
-            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = target };
-            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerEnterHandler);
-            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
-            Engine.Frame();
-            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
-            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
-            Engine.Frame();
-            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerExitHandler);
-            Engine.Frame();
         }
 
         [Fact]

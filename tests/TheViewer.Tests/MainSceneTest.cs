@@ -5,6 +5,7 @@ using EngineHost;
 using JaltaTec;
 using JaltaTec.Pano;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -18,21 +19,26 @@ namespace TheViewer.Tests
     public abstract class MainSceneTest : EngineTest
     {
         protected Servers.LoopbackServer Server;
+
+        // The project's singletons are fresh already (EngineTest); these classes keep the rest of a process's state. They
+        // are fresh again after the test, so that no later test finds this one's.
+        private static readonly System.Type[] ProcessState =
+        {
+            typeof(UserInfo), typeof(GlobalInitializer), typeof(AnalyticsConsentController), typeof(DeepLink), typeof(KafkaAPI),
+            typeof(RemoteContentLoaderV2), typeof(PanoLoader), typeof(PackageLoader), typeof(PredefinedContentLoader),
+            typeof(CustomContentManager), typeof(GlobalCustomContentDownloader), typeof(ContentLoader), typeof(ContentManager),
+            typeof(PanoMemoryLoader), typeof(HUDController), typeof(ViewableObject), typeof(WarpViewObject), typeof(TransparentSpotManager),
+        };
         protected static ContentManager Content => ContentManager.Instance;
 
         /// <summary>
         /// Player's splash scene up to its consent dialog (no theViewer protocol, consent given), the sign-in through the
-        /// program's authenticator and the account's custom content, then scene 1 as Player loads it. A later launch has seen the tutorial already.
-        /// Frames run at their own pace after the sign-in.
+        /// program's authenticator and the account's custom content, then scene 1 as Player loads it. A later launch has
+        /// seen the tutorial already. Frames run at their own pace after the sign-in.
         /// </summary>
         protected void SignInAndLoadMainScene(bool firstLaunch = false)
         {
-            // The project's singletons are fresh already (EngineTest); these classes keep the rest of a process's state.
-            FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(AnalyticsConsentController), typeof(DeepLink),
-                typeof(KafkaAPI), typeof(RemoteContentLoaderV2), typeof(PanoLoader), typeof(PackageLoader), typeof(PredefinedContentLoader),
-                typeof(CustomContentManager), typeof(GlobalCustomContentDownloader), typeof(ContentLoader), typeof(ContentManager),
-                typeof(PanoMemoryLoader), typeof(HUDController), typeof(ViewableObject), typeof(WarpViewObject),
-                typeof(TransparentSpotManager));
+            FreshStatics(ProcessState);
             Server = StartServers();
             Directory.CreateDirectory(Path.Combine(DataFolder, "persistent"));
             File.WriteAllText(Path.Combine(DataFolder, "persistent", "instanceId"), "sample-device-anna");
@@ -66,6 +72,7 @@ namespace TheViewer.Tests
                 Engine.RunUntil(() => abort.IsCompleted, 5f);
             }
             base.Dispose();
+            FreshStatics(ProcessState);
         }
 
         /// <summary>
@@ -99,6 +106,23 @@ namespace TheViewer.Tests
             Assert.True(Engine.RunUntil(() => (view = Object.FindObjectsOfType<WarpViewObject>()
                 .FirstOrDefault(w => w.GetComponent<Text>().text == label)?.gameObject) != null, 2f), label);
             return view;
+        }
+
+        /// <summary>
+        /// A tap on a scene element (spot, warp) delivered as the event system does (enter, down, up, click, exit). The
+        /// element prefabs carry no sizes or turns: a pointer aimed at the screen would miss them or hit a neighbour.
+        /// </summary>
+        protected static void Tap(GameObject target)
+        {
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = target };
+            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerEnterHandler);
+            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
+            Engine.Frame();
+            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
+            Engine.Frame();
+            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerExitHandler);
+            Engine.Frame();
         }
 
         /// <summary>Runs until the pano is in view and the content manager takes new content again.</summary>

@@ -80,7 +80,7 @@ namespace TheViewer.Tests
             ContentManager.E_ReadyToViewNewPano += p => ready.Add((p.Id, Time.time));
             OpenGallery("City Tours", "Harbour", "pano-quay");
 
-            Ui.Click(WarpView("Harbour film"));
+            Tap(WarpView("Harbour film"));
             WaitInView("video-harbour");
             var video = (VideoPano)Content.ViewedPano;
             RenderHeads.Media.AVProVideo.MediaPlayer player = video.Player;

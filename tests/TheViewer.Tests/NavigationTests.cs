@@ -1,0 +1,62 @@
+using System.Linq;
+using EngineHost;
+using JaltaTec.Pano;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace TheViewer.Tests
+{
+    /// <summary>J14 and J15: moving through a gallery by its warps and its floor plan.</summary>
+    public class NavigationTests : MainSceneTest
+    {
+        [Fact]
+        public void Warps_open_their_pano_by_click_or_gaze_the_floor_plan_and_the_start_screen()
+        {
+            SignInAndLoadMainScene();
+            OpenGallery("City Tours", "Harbour", "pano-quay");
+            Transform rig = Content._CameraController.transform;
+
+            // A click on a warp opens its pano, turned to the warp's landing angle.
+            Tap(WarpView("To the deck"));
+            WaitInView("pano-deck");
+            Assert.Equal(180f, rig.eulerAngles.y, 1);
+
+            // The pointer resting on a warp (the gaze) fills it, and a full warp is used.
+            ExecuteEvents.Execute(WarpView("Back to the..."), new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+            WaitInView("pano-quay");
+
+            // The floor plan warp shows the gallery's plan; the start screen warp goes back to the landing content with the HUD.
+            Tap(WarpView("Floor plan"));
+            Assert.True(FloorPlanViewer.IsShowingFloorplan);
+            Tap(WarpView("Start screen"));
+            WaitInView(CustomContentManager.LandingPano.Id);
+            Assert.True(HUDController.IsHUDOpen);
+            Assert.False(FloorPlanViewer.IsShowingFloorplan);
+        }
+
+        [Fact]
+        public void The_burger_menu_shows_the_floor_plan_with_its_markers_and_a_marker_click_opens_its_pano()
+        {
+            SignInAndLoadMainScene();
+            OpenGallery("City Tours", "Harbour", "pano-quay");
+
+            Click("Canvas/HUD/BurgerMenu/toggleMenu");
+            Click("Canvas/HUD/BurgerMenu/toggleFloorplan");
+            Assert.True(FloorPlanViewer.IsShowingFloorplan);
+            var plan = GameObject.Find("FloorPlan/Plan").GetComponent<Image>();
+            Assert.Equal((64, 64), (plan.sprite.texture.width, plan.sprite.texture.height));
+            // One marker a warp of the plan, placed by its longitude and latitude on the (square) plan.
+            var markers = plan.GetComponentsInChildren<FloorPlanWarp>();
+            Assert.Equal(new[] { "Quay", "Deck" }, markers.Select(m => m.Name));
+            Assert.Equal(new Vector2(0.25f, 0.5f), ((RectTransform)markers[0].transform).anchorMin);
+            Assert.Equal(new Vector2(0.75f, 0.75f), ((RectTransform)markers[1].transform).anchorMin);
+            Assert.Contains("\"event_name\":\"FloorplanToggled\"", KafkaRecords());
+
+            Ui.Click(markers[1].gameObject);
+            WaitInView("pano-deck");
+            Assert.False(FloorPlanViewer.IsShowingFloorplan);
+        }
+    }
+}

@@ -28,6 +28,7 @@ public class BgmPlaylistLoader : MonoBehaviour
     {
         m_bgmLoader = GetComponent<BgmLoader>();
         m_bgmLoader.E_LoadingSucceeded += HandleBgmLoadingSuccess;
+        m_bgmLoader.E_LoadingFailed += HandleBgmLoadingFailure;
     }
 
 
@@ -150,6 +151,22 @@ public class BgmPlaylistLoader : MonoBehaviour
     {
         m_loadedBgmPlaylist.Add(bgm);
 
+        if (m_loadQueue.Count > 0)
+        {
+            m_bgmLoader.Load(m_loadQueue.Dequeue());
+        }
+        else
+        {
+            HandlePlaylistLoadingFinished();
+        }
+    }
+
+
+    /// <summary>
+    /// A track that cannot be loaded is left out; the rest of the list still loads.
+    /// </summary>
+    void HandleBgmLoadingFailure(Bgm bgm)
+    {
         if (m_loadQueue.Count > 0)
         {
             m_bgmLoader.Load(m_loadQueue.Dequeue());

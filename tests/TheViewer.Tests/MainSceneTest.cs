@@ -34,12 +34,14 @@ namespace TheViewer.Tests
         /// <summary>
         /// Player's splash scene up to its consent dialog (no theViewer protocol, consent given), the sign-in through the
         /// program's authenticator and the account's custom content, then scene 1 as Player loads it. A later launch has
-        /// seen the tutorial already. Frames run at their own pace after the sign-in.
+        /// seen the tutorial already. Frames run at their own pace after the sign-in. A test may add to the portal's data
+        /// (its folder given to serverData) first.
         /// </summary>
-        protected void SignInAndLoadMainScene(bool firstLaunch = false)
+        protected void SignInAndLoadMainScene(bool firstLaunch = false, System.Action<string> serverData = null)
         {
             FreshStatics(ProcessState);
             Server = StartServers();
+            serverData?.Invoke(Server.DataFolder);
             Directory.CreateDirectory(Path.Combine(DataFolder, "persistent"));
             File.WriteAllText(Path.Combine(DataFolder, "persistent", "instanceId"), "sample-device-anna");
             Player.Scenes.Install();

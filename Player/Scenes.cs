@@ -202,6 +202,7 @@ namespace Player
             Set(toast.GetComponent<FlatToast>(), "m_sceneStartFader", faders[1]);
             var tutorial = Ui("Tutorial", canvas, typeof(TutorialController)).GetComponent<TutorialController>();
             Set(tutorial, "m_hudMainPanelCanvasGroup", hud._canvasGroup);
+            TutorialParts(tutorial, hud, galleryView.transform, burger.transform.Find("toggleAudio"));
             var devMode = Ui("DevMode", canvas, typeof(DevModeController)).GetComponent<DevModeController>();
             GameObject devPanel = Ui("Panel", devMode.transform);
             devPanel.SetActive(false);
@@ -220,6 +221,35 @@ namespace Player
             {
                 Engine.FillReferences(root, 2);
             }
+        }
+
+        // The tutorial's narration and cue list on the content host, its narration player, its skip button and the HUD's
+        // narration button, and the HUD objects its cues frame.
+        private static void TutorialParts(TutorialController tutorial, HUDController hud, Transform contentPanel, Transform muteButton)
+        {
+            const string files = "https://content.vrgallery.example/files/app/";
+            Set(tutorial, "m_tutorialUrl", files + "tutorial.mp3");
+            Set(tutorial, "m_tutorialJsonUrl", files + "tutorial.json");
+            var narration = Ui("m_tutorialAudioPlayer", tutorial.transform, typeof(AudioSource), typeof(TutorialAudioPlayer)).GetComponent<TutorialAudioPlayer>();
+            Set(narration, "m_audio", narration.GetComponent<AudioSource>());
+            Set(narration, "m_tutorialUrl", files + "tutorial.mp3");
+            Set(tutorial, "m_tutorialAudioPlayer", narration);
+            GameObject panel = Ui("m_tutorialPanelObject", tutorial.transform, typeof(CanvasGroup));
+            panel.SetActive(false);
+            Set(tutorial, "m_tutorialPanelObject", panel);
+            Set(tutorial, "m_tutorialPanelCanvasGroup", panel.GetComponent<CanvasGroup>());
+            Button skip = Button("m_tutorialSkipButton", panel.transform, "Skip", 0f, -200f);
+            skip.onClick.AddListener(tutorial.SkipTutorial);
+            Set(tutorial, "m_tutorialSkipButton", skip);
+            Set(tutorial, "m_tutorialSkipButtonCanvasGroup", skip.gameObject.AddComponent<CanvasGroup>());
+            Button narrationButton = Button("TutorialButton", hud.transform, "Tutorial", -880f, -480f);
+            narrationButton.onClick.AddListener(narration.ToggleTutorial);
+            var highlighter = Ui("m_tutorialHighglighter", tutorial.transform, typeof(TutorialHighlighter)).GetComponent<TutorialHighlighter>();
+            TutorialHighlighter.UIObject Frame(TutorialHighlighter.UIObject.Name name, Transform target) =>
+                new TutorialHighlighter.UIObject { Name_ = name, TForm = (RectTransform)target };
+            Set(highlighter, "m_tutorialObjects", new[] { Frame(TutorialHighlighter.UIObject.Name.ContentPanel, contentPanel),
+                Frame(TutorialHighlighter.UIObject.Name.MuteButton, muteButton), Frame(TutorialHighlighter.UIObject.Name.TutorialButton, narrationButton.transform) });
+            Set(tutorial, "m_tutorialHighglighter", highlighter);
         }
 
         private static PageScrollingButton PageButton(string name, Transform parent, float x, UnityEngine.Events.UnityAction scroll)

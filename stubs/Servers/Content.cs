@@ -12,9 +12,10 @@ namespace Servers
     public sealed partial class LoopbackServer
     {
         /// <summary>
-        /// GET/HEAD of a content file: files/galleries/{galleryId}/[{spotId}/]{file}, files/profiles/{profileId}/{file}
-        /// or files/custom/{profileId}/{tourId}/{file}. Only files the gallery, profile or tour refers to are served
-        /// (from the data folder's files/); "{file}-stereo" falls back to {file} when no such file exists.
+        /// GET/HEAD of a content file: files/galleries/{galleryId}/[{spotId}/]{file}, files/profiles/{profileId}/{file},
+        /// files/custom/{profileId}/{tourId}/{file} or files/app/{file} (the application's own files, such as the
+        /// tutorial's). Only files the gallery, profile, tour or server.json's AppFiles refer to are served (from the
+        /// data folder's files/); "{file}-stereo" falls back to {file} when no such file exists.
         /// </summary>
         private Response ContentFile(Request r, string[] s)
         {
@@ -24,7 +25,8 @@ namespace Servers
             var files = new Files();
             var known = s[1] == "galleries" && s.Length >= 4 ? data.BuildGallery(s[2], files, new Files()) != null
                 : s[1] == "profiles" && s.Length == 4 ? data.BuildProfile(s[2], files) != null
-                : s[1] == "custom" && s.Length == 5 && data.CustomFiles(s[3], files);
+                : s[1] == "custom" && s.Length == 5 ? data.CustomFiles(s[3], files)
+                : s[1] == "app" && s.Length == 3 && data.AppFiles(files);
             if (!known)
                 return Error(404, "Unknown " + s[1] + " path " + r.Path);
             var name = s[s.Length - 1];
@@ -224,6 +226,13 @@ namespace Servers
         }
 
         /// <summary>The files a gallery's or project's CustomSettings refer to; false for an unknown tour.</summary>
+        /// <summary>The application's own files (server.json AppFiles).</summary>
+        public bool AppFiles(Files files)
+        {
+            files.Names.UnionWith(Config["AppFiles"]?.Values<string>() ?? Enumerable.Empty<string>());
+            return true;
+        }
+
         public bool CustomFiles(string tourId, Files files)
         {
             var raw = Raw("galleries", tourId) ?? Raw("projects", tourId);

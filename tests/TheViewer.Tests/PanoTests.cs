@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using StbImageWriteSharp;
-using UnityEngine;
 using Xunit;
 
 namespace TheViewer.Tests
@@ -43,11 +42,17 @@ namespace TheViewer.Tests
             foreach (var (id, viewer, textures, width, height) in expected)
             {
                 float selected = Time.time;
+                bool unloadedBeforeReady = false;
                 if (previous != null)
                 {
-                    // How a session's host or the voice assistant moves the view to another pano of the gallery.
+                    // How a session's host or the voice assistant moves the view to another pano of the gallery. The one
+                    // before stays in memory (and on its viewer) until the new one is ready to view.
                     Content.LoadPanoById(id);
-                    WaitInView(id);
+                    Assert.True(Engine.RunUntil(() =>
+                    {
+                        unloadedBeforeReady |= previous.LoadingState == LoadingState.NotLoaded && ready.Last().id != id;
+                        return Content.ViewedPano.Id == id && Content.IsReadyToLoadContent();
+                    }, 5f), id);
                 }
                 var pano = (Pano)Content.ViewedPano;
                 Assert.Equal((LoadingState.Loaded, textures), (pano.LoadingState, pano.Image.Textures.Length));
@@ -62,7 +67,8 @@ namespace TheViewer.Tests
                         Assert.InRange(ready.Last().time - selected, 0.45f, 2f);
                     else
                         Assert.False(previousViewer.GetComponentInChildren<MeshRenderer>(true).gameObject.activeInHierarchy);
-                    // Unloaded: its textures destroyed (== null for Unity objects).
+                    // Unloaded then: its textures destroyed (== null for Unity objects).
+                    Assert.False(unloadedBeforeReady);
                     Assert.Equal(LoadingState.NotLoaded, previous.LoadingState);
                     Assert.True(previous.Image.Texture == null, previous.Id);
                 }
@@ -70,6 +76,26 @@ namespace TheViewer.Tests
                 previousViewer = viewer;
             }
             Assert.Contains(((Pano)Content.ViewedPano).Depthmaps[0].Textures[0], Shown(viewers.DepthmapViewer2D, "_DepthMap"));
+        }
+
+        [Fact]
+        public void With_depth_maps_turned_off_a_depth_map_pano_loads_and_shows_as_a_spherical_one()
+        {
+            SignInAndLoadMainScene();
+            OpenGallery("City Tours", "Harbour", "pano-quay");
+            SettingsManager.CurrentDevSettings.DisableDepthmaps = true;   // as the developer panel's depth-map toggle does
+
+            Content.LoadPanoById("pano-depth");
+            WaitInView("pano-depth");
+            var pano = (Pano)Content.ViewedPano;
+            Assert.Contains(pano.Image.Texture, Shown(Content.PanoViewerManager.SphericalViewer, "_MainTex"));
+            Assert.True(pano.Depthmaps[0].Texture == null);
+
+            // It leaves memory the way it came in.
+            Content.LoadPanoById("pano-quay");
+            WaitInView("pano-quay");
+            Assert.Equal(LoadingState.NotLoaded, pano.LoadingState);
+            Assert.True(pano.Image.Texture == null);
         }
 
         [Fact]

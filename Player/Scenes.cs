@@ -118,7 +118,8 @@ namespace Player
 
             // The HUD: library grid, page buttons, burger menu; the cover faders ContentManager fades panos with.
             Transform canvas = Canvas("Canvas");
-            var hud = Ui("HUD", canvas, typeof(CanvasGroup), typeof(HUDController)).GetComponent<HUDController>();
+            // (The HUD's canvas is in the 3D scene: HUDController puts the HUD in front of the head when it opens.)
+            var hud = Ui("HUD", WorldCanvas("HUDCanvas"), typeof(CanvasGroup), typeof(HUDController)).GetComponent<HUDController>();
             hud.HUDTransform = hud.transform;
             hud.HeadTransform = camera.transform;
             hud._canvasGroup = hud.GetComponent<CanvasGroup>();
@@ -198,20 +199,141 @@ namespace Player
             var tutorial = Ui("Tutorial", canvas, typeof(TutorialController)).GetComponent<TutorialController>();
             Set(tutorial, "m_hudMainPanelCanvasGroup", hud._canvasGroup);
             var devMode = Ui("DevMode", canvas, typeof(DevModeController)).GetComponent<DevModeController>();
-            Set(devMode, "m_renderScalePanel", ValuePanel<FloatValuePanel>("RS", devMode.transform));
-            Set(devMode, "m_renderViewPortScalePanel", ValuePanel<FloatValuePanel>("RVPS", devMode.transform));
-            Set(devMode, "m_msaaPanel", ValuePanel<IntValuePanel>("MSAA", devMode.transform));
+            GameObject devPanel = Ui("Panel", devMode.transform);
+            devPanel.SetActive(false);
+            Set(devMode, "m_devModePanel", devPanel);
+            Set(devMode, "m_renderScalePanel", ValuePanel<FloatValuePanel>("RS", devPanel.transform, 100f));
+            Set(devMode, "m_renderViewPortScalePanel", ValuePanel<FloatValuePanel>("RVPS", devPanel.transform, 0f));
+            Set(devMode, "m_msaaPanel", ValuePanel<IntValuePanel>("MSAA", devPanel.transform, -100f));
             var voice = Obj("VoiceAssistant", null, typeof(WhisperVoiceAssistant)).GetComponent<WhisperVoiceAssistant>();
             Set(voice, "mark", mark);
             Set(voice, "ScreenShotCamera", camera);
             Set(voice, "HudController", hud);
             Set(voice, "SwipeController", galleryView.GetComponent<GallerySwipe>());
             Set(voice, "DevMode", devMode);
+            DevModeControls(devMode, devPanel);
+            Menus(hud, camera, canvas);
+            // Found by the unloader in its Start: it must be in the scene before the first pano is unloaded (back to the landing pano).
+            Obj("TextureUnloader", null, typeof(TextureUnloader));
 
             foreach (GameObject root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
             {
                 Engine.FillReferences(root, 2);
             }
+        }
+
+        // The developer panel's controls: the button whose ten taps unlock the panel (outside it), the toggles, Save, Reset, Close.
+        private static void DevModeControls(DevModeController devMode, GameObject panel)
+        {
+            Button("DevButton", devMode.transform, "", -900f, -500f).onClick.AddListener(devMode.HandleDevActivationButtonClicked);
+            string[] toggles = { "m_mipMapsToggle", "m_anisoToggle", "m_fpsToggle", "_sharedExperienceToggle" };
+            for (int i = 0; i < toggles.Length; i++)
+            {
+                GameObject toggle = Ui(toggles[i], panel.transform, typeof(Image), typeof(Toggle));
+                ((RectTransform)toggle.transform).anchoredPosition = new Vector2(300f, 150f - 60f * i);
+                Set(devMode, toggles[i], toggle.GetComponent<Toggle>());
+            }
+            Set(devMode, "_saveButton", Button("Save", panel.transform, "Save", 240f, -150f));
+            Set(devMode, "_resetButton", Button("Reset", panel.transform, "Reset", 360f, -150f));
+            Set(devMode, "_cancelButton", Button("Close", panel.transform, "Close", 300f, -210f));
+        }
+
+        // The HUD's view menu (tabs: tours, add tour, settings with the gyro and music switches, VR or flat with CBDVRController
+        // and its XR activator), the canvas' VR and flat layouts, the VR-to-flat transition overlay, and the radial menu (its
+        // R key takes a screenshot through the main camera).
+        private static void Menus(HUDController hud, Camera camera, Transform canvas)
+        {
+            foreach (BurgerMenuButton button in hud.GetComponentsInChildren<BurgerMenuButton>(true))
+            {
+                ((RectTransform)button.transform).sizeDelta = new Vector2(36f, 36f);   // the menu stacks them 40 apart
+                ((RectTransform)button.transform.GetChild(0)).sizeDelta = new Vector2(30f, 30f);
+                // The commands whose condition (a floor plan, a shared session) is not met at start begin hidden; the on/off ones
+                // swap two icons (without them a command shown off is greyed out and takes no click).
+                if (button.Command == "toggleFloorplan" || button.Command == "toggleMic" || button.Command == "takePresenter")
+                    Set(button, "_visible", false);
+                if (button.Command == "toggleAudio" || button.Command == "toggleVA" || button.Command == "toggleMic")
+                {
+                    Set(button, "EnabledIcon", Engine.BlankAssetFactory(typeof(Sprite)));
+                    Set(button, "DisabledIcon", Engine.BlankAssetFactory(typeof(Sprite)));
+                }
+            }
+            var picker = Ui("ViewMenuPicker", hud.transform, typeof(ViewMenuPicker)).GetComponent<ViewMenuPicker>();
+            string[] tabs = { "ToursTab", "AddTourTab", "SettingsTab", "VRTab" };
+            for (int i = 0; i < tabs.Length; i++)
+            {
+                int tab = i;
+                Button(tabs[i], picker.transform, tabs[i], 120f * i - 180f, 470f).onClick.AddListener(() => picker.SetActiveView(tab));
+            }
+            Button("ViewMenuButton", picker.transform, "Menu", -880f, 470f).onClick.AddListener(picker.Toggle);
+            GameObject menu = Ui("ViewMenu", picker.transform, typeof(Image), typeof(Animator));
+            menu.SetActive(false);
+            Set(picker, "ViewMenu", menu.transform);
+            Set(picker, "MenuAnimator", menu.GetComponent<Animator>());
+            Set(picker, "TourView", hud.activePanelAnimator.transform.Find("GalleryView"));
+            Set(picker, "AddTourView", Ui("AddTourView", picker.transform).transform);
+            Transform settings = Ui("SettingsView", picker.transform).transform;
+            Set(picker, "SettingsView", settings);
+            Set(picker, "GyroToggle", Switch("GyroToggle", settings, 60f, true));
+            Set(picker, "BGMToggle", Switch("BGMToggle", settings, -60f, false));
+
+            Transform vrAsk = Ui("VRAskView", picker.transform).transform;
+            Set(picker, "VRAskView", vrAsk);
+            var vr = Ui("CBDVRController", vrAsk, typeof(CBDVRController)).GetComponent<CBDVRController>();
+            hud._CBDVRController = vr;
+            var activator = Obj("VRActivator", null, typeof(Temp)).GetComponent<Temp>();
+            Set(activator, "_centerEye", camera);
+            Set(activator, "_CameraController", camera.GetComponentInParent<CameraController>());
+            Set(vr, "VRActivator", activator);
+            Transform dialog = Ui("Dialog", vr.transform).transform;
+            Set(vr, "Dialog", dialog);
+            Set(vr, "LoadingIcon", Ui("LoadingIcon", vr.transform, typeof(Image)).transform);
+            var layouts = canvas.gameObject.AddComponent<CanvasVRMode>();
+            Button enterVR = Button("VRButton", dialog, "VR", -60f, 0f), enterFlat = Button("FlatButton", dialog, "Flat", 60f, 0f);
+            enterVR.onClick.AddListener(vr.EnterVR);
+            enterVR.onClick.AddListener(vr.FlatMenuClose);
+            enterVR.onClick.AddListener(layouts.LoadVRSettings);
+            enterFlat.onClick.AddListener(vr.EnterNonVR);
+            enterFlat.onClick.AddListener(vr.FlatMenuClose);
+            enterFlat.onClick.AddListener(layouts.LoadNonVRSettings);
+            // The layouts the scene keeps: the flat one as built; in VR the dialogs and toast sit closer to the centre, smaller.
+            layouts.SaveAsNonVRMode();
+            foreach (string name in new[] { "CloseAppDialog", "Toast" })
+            {
+                var rect = (RectTransform)canvas.Find(name);
+                rect.anchoredPosition *= 0.5f;
+                rect.localScale = Vector3.one * 0.6f;
+            }
+            layouts.SaveAsVRMode();
+            layouts.LoadNonVRSettings();
+
+            GameObject transition = Ui("VRModeTransition", canvas, typeof(CanvasGroup), typeof(VRModeTransitionController));
+            transition.GetComponent<CanvasGroup>().alpha = 0f;
+            transition.GetComponent<CanvasGroup>().blocksRaycasts = false;
+            Set(transition.GetComponent<VRModeTransitionController>(), "_messageLabel", Ui("Message", transition.transform, typeof(Text)).GetComponent<Text>());
+            Set(transition.GetComponent<VRModeTransitionController>(), "_backToVRButton", Button("BackToVRButton", transition.transform, "Back to VR", 0f, -100f));
+
+            var radial = Obj("RadialMenu", null, typeof(RadialMenuController)).GetComponent<RadialMenuController>();
+            radial.RadialMenu = Ui("UltimateRadialMenu", canvas, typeof(UltimateRadialMenu)).GetComponent<UltimateRadialMenu>();
+            radial.rectRadialMenu = (RectTransform)radial.RadialMenu.transform;
+            string[] keys = { "AudioButton", "VoipButton", "VAButton", "DrawButton", "PresButton", "FloorplanButton", "ScreenshotButton" };
+            for (int i = 0; i < keys.Length; i++)
+            {
+                radial.RadialMenu.UltimateRadialButtonList.Add(new UltimateRadialMenu.UltimateRadialButton { key = keys[i], id = i });
+            }
+            Set(radial, "ScreenShotCamera", camera);
+        }
+
+        // A CustomToggle switch (gyro or music) that toggles on a click, as the scene wires its onClick.
+        private static CustomToggle Switch(string name, Transform parent, float y, bool gyro)
+        {
+            GameObject go = Ui(name, parent, typeof(Image), typeof(CustomToggle));
+            ((RectTransform)go.transform).anchoredPosition = new Vector2(0f, y);
+            var toggle = go.GetComponent<CustomToggle>();
+            toggle.isGyroToggle = gyro;
+            Set(toggle, "m_background", go.GetComponent<Image>());
+            Set(toggle, "m_handle", Ui("Handle", go.transform, typeof(Image)).GetComponent<Image>());
+            toggle.onClick.AddListener(toggle.Toggle);
+            return toggle;
         }
 
         private static PageScrollingButton PageButton(string name, Transform parent, float x, UnityEngine.Events.UnityAction scroll)
@@ -223,9 +345,10 @@ namespace Player
         }
 
         // A developer value panel: the label and step buttons ValuePanelController finds by the panel's prefix.
-        private static T ValuePanel<T>(string prefix, Transform parent) where T : Component
+        private static T ValuePanel<T>(string prefix, Transform parent, float y) where T : Component
         {
             GameObject panel = Ui(prefix, parent, typeof(T));
+            ((RectTransform)panel.transform).anchoredPosition = new Vector2(0f, y);
             Ui(prefix + "_ValueLabel", panel.transform, typeof(Text));
             string[] steps = { "+", "-", "++", "--" };
             for (int i = 0; i < steps.Length; i++) Button(prefix + steps[i], panel.transform, steps[i], 60f * i - 90f, 0f);

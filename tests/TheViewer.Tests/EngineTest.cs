@@ -35,8 +35,19 @@ namespace TheViewer.Tests
 
         private Servers.LoopbackServer _server;
 
+        private bool _mainSceneLoaded;
+
         public virtual void Dispose()
         {
+            if (_mainSceneLoaded)
+            {
+                // The main scene's content load started the portal sync loops and holds its start-up task for 3 s: the loops
+                // stopped and the task over, so no later test finds them running.
+                var abort = JaltaTec.RemoteContentLoaderV2.AbortSyncAwaitable();
+                Engine.FrameStep = 0.1f;
+                Engine.RunUntil(() => abort.IsCompleted && !JaltaTec.Pano.ContentLoader.IsLoadingContent, 5f);
+                Engine.FrameStep = 1f / 60f;
+            }
             Engine.Reset(DataFolder);
             PhotonCloud.Reset();
             _server?.Dispose();
@@ -65,6 +76,39 @@ namespace TheViewer.Tests
             foreach (var host in new[] { "gateway.vrgallery.example", "content.vrgallery.example", "analytics.vrgallery.example" })
                 HostMap.Set(host, _server.BaseUrl);
             return _server;
+        }
+
+        /// <summary>
+        /// Player's main scene (scene 1) as the start loads it, after a fresh start of the classes there that keep their state
+        /// in statics; runs until its objects have started.
+        /// </summary>
+        protected void LoadMainScene()
+        {
+            _mainSceneLoaded = true;
+            FreshStatics(typeof(HUDController), typeof(JaltaTec.StateManager), typeof(JaltaTec.InputManagement.InputManager), typeof(ViewMenuPicker),
+                typeof(RadialMenuController), typeof(CBDVRController), typeof(JaltaTec.Pano.RuntimePanoCreator), typeof(JaltaTec.TextureLoader),
+                typeof(TexturePluginsController), typeof(JaltaTec.Pano.ViewableObject), typeof(JaltaTec.Pano.ContentManager), typeof(GalleryView),
+                typeof(JaltaTec.RemoteContentLoaderV2));
+            Player.Scenes.Install();
+            Engine.Frame();   // the frames' main-thread context, not xunit's, for the program's async code
+            UnityEngine.SceneManagement.SceneManager.LoadScene(1);
+            Engine.RunFrames(3);
+        }
+
+        /// <summary>
+        /// A 2:1 JPEG written under the data folder, opened as the user opens a local picture (ImagePicker), and run until
+        /// it is in view; the first one opened becomes the landing content.
+        /// </summary>
+        protected PanoramicContent ViewLocalPano(string name)
+        {
+            string path = Path.Combine(DataFolder, name + ".jpg");
+            using (var file = File.Create(path))
+                new StbImageWriteSharp.ImageWriter().WriteJpg(new byte[128 * 64 * 3], 128, 64, StbImageWriteSharp.ColorComponents.RedGreenBlue, file, 90);
+            JaltaTec.ImagePicker.Instance.OSX_TestImagePath = path;
+            JaltaTec.ImagePicker.Instance.Pick();
+            var content = JaltaTec.Pano.ContentManager.Instance;
+            Assert.True(Engine.RunUntil(() => content.ViewedPano?.Name == name && content.IsReadyToLoadContent(), 5f));
+            return content.ViewedPano;
         }
 
         /// <summary>

@@ -99,6 +99,9 @@ namespace JaltaTec
             }
             else
             {
+                // The flag below covers only the frame after a handled press.
+                if (!GetBackButtonUp) wasBackButtonClickHandledInLastFrame = false;
+
                 // if same frame there is both, ignore one
                 if (GetBackButtonDown)
                 {

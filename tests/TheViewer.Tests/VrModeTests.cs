@@ -33,8 +33,10 @@ namespace TheViewer.Tests
             Vector3 flat = toast.position;
             Engine.Input.Press(KeyCode.Escape);
             Engine.RunFrames(3);
+            Assert.True(HUDController.IsHUDOpen);
 
             Click(Tabs + "VRTab");
+            Assert.NotNull(GameObject.Find(Tabs + "VRAskView"));
             Click(Tabs + "VRAskView/CBDVRController/Dialog/VRButton");
             Assert.True(CBDVRController.VRon);
             Assert.NotNull(GameObject.Find(Tabs + "VRAskView/CBDVRController/LoadingIcon"));

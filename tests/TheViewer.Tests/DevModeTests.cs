@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using EngineHost;
 using JaltaTec.DevMode;
+using JaltaTec.Pano;
 using JaltaTec.Settings;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -30,6 +31,8 @@ namespace TheViewer.Tests
         {
             FreshStatics(typeof(KafkaAPI));
             LoadMainScene();
+            var pano = (Pano)ViewLocalPano("harbour");
+            Assert.True(pano.Image.Texture.mipmapCount > 1);
             Tap(10);
             Assert.True(Panel.activeSelf);
 
@@ -38,6 +41,9 @@ namespace TheViewer.Tests
             Click("_sharedExperienceToggle");
             var dev = SettingsManager.CurrentDevSettings;
             Assert.Equal((1.1f, false, false), (dev.RenderScale, dev.MipMaps, dev.SharedExperienceEnabled));
+            // The pano in view is loaded again, its texture now without mipmaps.
+            Assert.True(Engine.RunUntil(() => pano.Image.Texture?.mipmapCount == 1 && ContentManager.Instance.IsReadyToLoadContent(), 2f));
+            Assert.Same(pano, ContentManager.Instance.ViewedPano);
             Click("Save");
             var file = JObject.Parse(File.ReadAllText(SettingsManager.DefaultDevSettingsPath));
             Assert.Equal((1.1f, false, false), ((float)file["RenderScale"], (bool)file["MipMaps"], (bool)file["SharedExperienceEnabled"]));

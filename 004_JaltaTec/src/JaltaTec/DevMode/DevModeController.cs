@@ -92,7 +92,7 @@ namespace JaltaTec.DevMode
                 case PanoType.SphericalMultipleOverlayLayersWithDepthmap:
                 case PanoType.SphericalIndexed:
                     {
-                        var unloadRequest = new UnloadSphericalPanoFromMemoryRequest(pano);
+                        var unloadRequest = new UnloadSphericalPanoFromMemoryRequest(pano, false);
                         unloadRequest.E_OnRequestResolved += response =>
                         {
                             // The second argument to the load request is always true here; its
@@ -112,7 +112,7 @@ namespace JaltaTec.DevMode
                 case PanoType.VstripSingleLayer:
                 case PanoType.VstripMultipleOverlayLayers:
                     {
-                        var unloadRequest = new UnloadVstripPanoFromMemoryRequest(pano);
+                        var unloadRequest = new UnloadVstripPanoFromMemoryRequest(pano, false);
                         unloadRequest.E_OnRequestResolved += response =>
                         {
                             var loadRequest = new LoadVstripPanoIntoMemoryRequest(pano, true);

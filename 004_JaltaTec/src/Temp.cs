@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.XR;
+using UnityEngine.XR.Management;
 
 using Valve.VR;
 
@@ -78,13 +79,34 @@ public class Temp : MonoBehaviour
     public IEnumerator StartVR()
     {
         yield return null;
+        XRManagerSettings manager = XRGeneralSettings.Instance.Manager;
+        if (!_XRrunning)
+        {
+            yield return manager.InitializeLoader();
+            if (manager.activeLoader == null)
+            {
+                Debug.LogError("Initializing XR Failed.");
+                yield break;
+            }
+            manager.StartSubsystems();
+            _XRrunning = true;
+        }
+        _VRMode = true;
     }
     public IEnumerator StartNonVR()
     {
         yield return null;
+        StopXR();
+        _VRMode = false;
     }
     public void StopXR()
     {
+        if (!_XRrunning)
+            return;
+        XRManagerSettings manager = XRGeneralSettings.Instance.Manager;
+        manager.StopSubsystems();
+        manager.DeinitializeLoader();
+        _XRrunning = false;
     }
 
     public void RefreshSceneElementCanvasRaycasters()

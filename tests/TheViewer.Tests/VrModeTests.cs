@@ -1,4 +1,3 @@
-using System.Collections;
 using EngineHost;
 using UnityEngine;
 using UnityEngine.XR;
@@ -39,6 +38,7 @@ namespace TheViewer.Tests
             Assert.NotNull(GameObject.Find(Tabs + "VRAskView"));
             Click(Tabs + "VRAskView/CBDVRController/Dialog/VRButton");
             Assert.True(CBDVRController.VRon);
+            Assert.True(Engine.RunUntil(() => XRSettings.enabled, 2f));
             Assert.NotNull(GameObject.Find(Tabs + "VRAskView/CBDVRController/LoadingIcon"));
             Assert.NotEqual(flat, toast.position);
             Assert.Equal(0.6f, toast.localScale.x, 3);
@@ -47,14 +47,15 @@ namespace TheViewer.Tests
             Click(Tabs + "VRTab");
             Click(Tabs + "VRAskView/CBDVRController/Dialog/FlatButton");
             Assert.False(CBDVRController.VRon);
+            Assert.True(Engine.RunUntil(() => !XRSettings.enabled, 2f));
             Assert.Equal(flat, toast.position);
             Assert.Equal(1f, toast.localScale.x, 3);
 
-            // With XR running (the XR plug-in's loader started), taking the headset off (Escape) turns XR off; back to VR turns it on.
-            XRManagerSettings xr = XRGeneralSettings.Instance.Manager;
-            IEnumerator init = xr.InitializeLoader();
-            while (init.MoveNext()) { }
-            xr.StartSubsystems();
+            // With XR running (VR chosen again), taking the headset off (Escape) turns XR off; back to VR turns it on.
+            Click(Tabs + "ToursTab");
+            Click(Tabs + "VRTab");
+            Click(Tabs + "VRAskView/CBDVRController/Dialog/VRButton");
+            Assert.True(Engine.RunUntil(() => XRSettings.enabled, 2f));
             bool finished = false;
             Assert.True(VRModeTransitionController.Instance.MakeTransition("Take the headset off", () => finished = true));
             Engine.RunFor(1f);

@@ -28,10 +28,11 @@ namespace TheViewer.Tests
             // The content folders the program makes when it first names them.
             FreshStatics(typeof(Directories));
             FreshSingletons();
-            // The library's loaders and branding as a fresh process has them: a scene test leaves them mid-sync.
-            FreshStatics(typeof(JaltaTec.RemoteContentLoaderV2), typeof(JaltaTec.Pano.PanoLoader), typeof(PackageLoader),
+            // Settings, deep link, the library's loaders and branding as a fresh process has them (a scene test leaves them
+            // mid-sync; a deep link test leaves a link set, which replaces the library's own query).
+            FreshStatics(typeof(JaltaTec.Settings.SettingsManager), typeof(JaltaTec.RemoteContentLoaderV2), typeof(JaltaTec.Pano.PanoLoader), typeof(PackageLoader),
                 typeof(JaltaTec.Pano.PredefinedContentLoader), typeof(CustomContentManager), typeof(GlobalCustomContentDownloader),
-                typeof(JaltaTec.Pano.ViewableObject), typeof(Picker.FilePicker), typeof(JaltaTec.Pano.ContentLoader));
+                typeof(JaltaTec.Pano.ViewableObject), typeof(Picker.FilePicker), typeof(DeepLink), typeof(JaltaTec.Pano.ContentLoader));
             PhotonCloud.Reset();
             HostMap.Clear();
             Engine.RealTime = false;
@@ -43,6 +44,12 @@ namespace TheViewer.Tests
 
         public virtual void Dispose()
         {
+            // A main scene started the portal sync loops; they stop here, or they would run on into later tests.
+            if (JaltaTec.RemoteContentLoaderV2.JsonSyncRunning || JaltaTec.RemoteContentLoaderV2.ContentSyncRunning)
+            {
+                var abort = JaltaTec.RemoteContentLoaderV2.AbortSyncAwaitable();
+                Engine.RunUntil(() => abort.IsCompleted, 5f);
+            }
             Engine.Reset(DataFolder);
             PhotonCloud.Reset();
             _server?.Dispose();

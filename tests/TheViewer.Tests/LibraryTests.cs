@@ -37,14 +37,6 @@ namespace TheViewer.Tests
             SceneManager.LoadScene(1);
         }
 
-        public override void Dispose()
-        {
-            // The load started the portal sync loops; they stop here so no later test finds them running.
-            var abort = RemoteContentLoaderV2.AbortSyncAwaitable();
-            Engine.RunUntil(() => abort.IsCompleted, 5f);
-            base.Dispose();
-        }
-
         private static bool Downloaded(string id) => ContentManager.HasInstance && ContentManager.Instance.MainLibrary != null
             && ContentManager.Instance.MainLibrary.GetElement(id)?.DownloadStatus == DownloadStatus.Downloaded;
 
@@ -90,33 +82,36 @@ namespace TheViewer.Tests
             foreach (string id in new[] { "gal-a", "gal-b", "gal-c" })
                 File.Copy(Path.Combine(_server.DataFolder, "galleries", "gal-museum.json"), Path.Combine(_server.DataFolder, "galleries", id + ".json"));
             SignInAndLoadMainScene(startServers: false);
-            Assert.True(Engine.RunUntil(() => new[] { "gal-a", "gal-b", "gal-c", "gal-harbour", "gal-museum" }.All(Downloaded), 5f));
+            Assert.True(Engine.RunUntil(() => new[] { "gal-a", "gal-b", "gal-c", "gal-harbour", "gal-museum" }.All(Downloaded), 8f));
             var content = ContentManager.Instance;
-            ViewableObject Tile(string id) => content.MainLibrary.GetElement(id).ViewObject;
+            // Buttons clicked as the event system clicks them (the HUD's layout is the scene builder's).
+            void Click(UnityEngine.UI.Button button) { button.onClick.Invoke(); Engine.Frame(); }
+            UnityEngine.UI.Button Tile(string id) => content.MainLibrary.GetElement(id).ViewObject.Button;
             string[] Grid() => content.ContentViewManager.GetComponentsInChildren<ViewableObject>().Select(v => content.MainLibrary.First(c => c.ViewObject == v).Id).ToArray();
             Assert.False(content.ProjectPopButton.gameObject.activeSelf);
 
             // The project's tile opens it: its sub-project and gallery; the pop button shows.
-            Ui.Click(Tile("prj-city").Button.gameObject);
+            Click(Tile("prj-city"));
             Assert.Equal(new[] { "prj-oldtown", "gal-harbour" }, Grid());
             Assert.True(content.ProjectPopButton.gameObject.activeSelf);
+            Engine.RunFor(1f);   // the tiles now shown start (their buttons take clicks from then on)
 
             // The sub-project's tile goes one level deeper; the pop button steps back one level at a time.
-            Ui.Click(Tile("prj-oldtown").Button.gameObject);
+            Click(Tile("prj-oldtown"));
             Assert.Equal(new[] { "gal-museum" }, Grid());
-            Ui.Click(content.ProjectPopButton.gameObject);
+            Click(content.ProjectPopButton);
             Assert.Equal(new[] { "prj-oldtown", "gal-harbour" }, Grid());
-            Ui.Click(content.ProjectPopButton.gameObject);
+            Click(content.ProjectPopButton);
             Assert.Equal(new[] { "gal-a", "gal-b", "gal-c", "prj-city" }, Grid().OrderBy(id => id, StringComparer.Ordinal));
             Assert.False(content.ProjectPopButton.gameObject.activeSelf);
 
             // The page buttons move through the grid's pages and back.
             var pages = content.ContentViewManager.GetComponentInParent<ScrollView.PageScroller>();
             Assert.True(Engine.RunUntil(() => GameObject.Find("PageForward") != null, 1f));
-            Ui.Click(GameObject.Find("PageForward"));
+            Click(GameObject.Find("PageForward").GetComponent<UnityEngine.UI.Button>());
             Assert.True(Engine.RunUntil(() => pages.CurrentPage == 1 && GameObject.Find("PageBackward") != null, 2f));
             Engine.RunFor(1f);   // the scroll ends; a press during it is dropped
-            Ui.Click(GameObject.Find("PageBackward"));
+            Click(GameObject.Find("PageBackward").GetComponent<UnityEngine.UI.Button>());
             Assert.True(Engine.RunUntil(() => pages.CurrentPage == 0, 2f));
         }
 

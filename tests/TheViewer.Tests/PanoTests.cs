@@ -101,6 +101,8 @@ namespace TheViewer.Tests
 
                 // Next start: the remembered VRTours panos are validated; one whose file is gone is dropped.
                 File.Delete(Path.Combine(tours, "deck.png"));
+                var abort = RemoteContentLoaderV2.AbortSyncAwaitable();   // the first run's sync loops end with it
+                Assert.True(Engine.RunUntil(() => abort.IsCompleted, 5f));
                 StartMainScene();
                 Assert.True(Engine.RunUntil(() => Loaded(Path.Combine(tours, "harbour.jpg")) != null, 3f));
                 Assert.Equal(ViewableSource.FILE, Loaded(Path.Combine(tours, "harbour.jpg")).Source);

@@ -94,12 +94,20 @@ namespace TheViewer.Tests
             WaitInView(landingPano);
         }
 
+        /// <summary>The back key, as a user brings the HUD back over the pano in view.</summary>
+        protected static void ShowHud()
+        {
+            Engine.Input.Press(KeyCode.Escape);
+            Assert.True(Engine.RunUntil(() => HUDController.IsHUDOpen, 2f));
+        }
+
+        /// <summary>Clicks the button of the library tile named so.</summary>
         protected static void ClickTile(string name)
         {
-            GameObject tile = null;
+            ViewableObject tile = null;
             Assert.True(Engine.RunUntil(() => (tile = Object.FindObjectsOfType<ViewableObject>()
-                .FirstOrDefault(v => v.isActiveAndEnabled && v.GetComponentInChildren<Text>()?.text == name)?.gameObject) != null, 5f), name + Ui.Dump());
-            Ui.Click(tile);
+                .FirstOrDefault(v => v.isActiveAndEnabled && v.GetComponentInChildren<Text>()?.text == name)) != null, 5f), name);
+            Ui.Click(tile.Button.gameObject);
         }
 
         /// <summary>The view of the warp labelled so in the scene (its name, as the pano in view shows it).</summary>

@@ -37,8 +37,9 @@ namespace TheViewer.Tests
             Assert.True(Engine.RunUntil(() => audio.clip.name == "Harbour theme" && audio.isPlaying, 3f));
             Assert.True(Engine.RunUntil(() => Math.Abs(audio.volume - 0.8f) < 0.01f, 3f));
 
-            Click("Canvas/HUD/BurgerMenu/toggleMenu");
-            Click("Canvas/HUD/BurgerMenu/toggleAudio");
+            ShowHud();
+            Click("HUDCanvas/HUD/BurgerMenu/toggleMenu");
+            Click("HUDCanvas/HUD/BurgerMenu/toggleAudio");
             Assert.True(audio.mute);
             var settings = JObject.Parse(File.ReadAllText(Path.Combine(DataFolder, "persistent", "Settings", "UserSettings.json")));
             Assert.True((bool)settings["_bgmMuted"]);

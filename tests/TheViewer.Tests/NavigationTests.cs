@@ -42,8 +42,9 @@ namespace TheViewer.Tests
             SignInAndLoadMainScene();
             OpenGallery("City Tours", "Harbour", "pano-quay");
 
-            Click("Canvas/HUD/BurgerMenu/toggleMenu");
-            Click("Canvas/HUD/BurgerMenu/toggleFloorplan");
+            ShowHud();
+            Click("HUDCanvas/HUD/BurgerMenu/toggleMenu");
+            Click("HUDCanvas/HUD/BurgerMenu/toggleFloorplan");
             Assert.True(FloorPlanViewer.IsShowingFloorplan);
             var plan = GameObject.Find("FloorPlan/Plan").GetComponent<Image>();
             Assert.Equal((64, 64), (plan.sprite.texture.width, plan.sprite.texture.height));

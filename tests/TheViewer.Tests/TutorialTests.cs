@@ -26,7 +26,7 @@ namespace TheViewer.Tests
             Assert.Equal((1, 22050), (narration.clip.channels, narration.clip.frequency));
             Assert.Equal(BgmPlayer.MinVolumeMultiplier, BgmPlayer.VolumeMultiplier);
             var frames = Object.FindObjectsOfType<RectTransform>(true).Where(t => t.name == "Highlighter").ToList();
-            Assert.True(Engine.RunUntil(() => frames.Any(f => f.gameObject.activeSelf && f.parent == GameObject.Find("Canvas/HUD/Panel").transform), 2f));
+            Assert.True(Engine.RunUntil(() => frames.Any(f => f.gameObject.activeSelf && f.parent == GameObject.Find("HUDCanvas/HUD/Panel").transform), 2f));
 
             // The narration's end finishes the tutorial: the HUD is free again, the music back to its level.
             Assert.True(Engine.RunUntil(() => !narration.isPlaying && !panel.activeSelf, 5f));
@@ -35,7 +35,7 @@ namespace TheViewer.Tests
             Assert.Equal(1, PlayerPrefs.GetInt("TutorialFirstLaunch"));
 
             // The HUD's narration button plays it again.
-            Click("Canvas/HUD/TutorialButton");
+            Click("HUDCanvas/HUD/TutorialButton");
             Assert.True(Engine.RunUntil(() => narration.isPlaying, 2f));
         }
 

@@ -92,11 +92,13 @@ namespace Player
         // the HUD with the library grid and menus, the session objects, and the singletons whose fields the scene wires.
         private static void MainScene()
         {
-            GameObject player = Obj("Player", null, typeof(CameraController));
+            GameObject player = Obj("Player", null, typeof(CameraController), typeof(OVRCameraRig));
             Camera camera = MainCamera();
-            camera.transform.SetParent(player.transform, false);
+            // The rig's tracking space is what the mouse turns (CameraSwipe), and what a session host sends as its head.
+            Transform trackingSpace = player.GetComponent<OVRCameraRig>().trackingSpace;
+            trackingSpace.gameObject.AddComponent<CameraSwipe>();
+            camera.transform.SetParent(trackingSpace, false);
             camera.gameObject.AddComponent<PhysicsRaycaster>();
-            camera.gameObject.AddComponent<CameraSwipe>();
             camera.gameObject.AddComponent<MoveCam>();
             var cameraController = player.GetComponent<CameraController>();
             cameraController.CenterEye = camera;
@@ -134,6 +136,7 @@ namespace Player
             Set(galleryView.GetComponent<GalleryView>(), "m_scrollBackwardButton", PageButton("PageBackward", galleryView.transform, -300f, pages.ScrollBackward));
             Set(galleryView.GetComponent<GalleryView>(), "m_scrollForwardButton", PageButton("PageForward", galleryView.transform, 300f, pages.ScrollForward));
             Ui("TempTakeoverButton", hud.transform, typeof(Image), typeof(Button), typeof(TempTakeoverButton));
+            TakeoverPanel(hud.transform);
             var burger = Ui("BurgerMenu", hud.transform, typeof(BurgerMenuController)).GetComponent<BurgerMenuController>();
             ((RectTransform)burger.transform).anchoredPosition = new Vector2(880f, -480f);
             burger.closeAppDialogBox = YesNo("CloseAppDialog", canvas);
@@ -212,6 +215,16 @@ namespace Player
             {
                 Engine.FillReferences(root, 2);
             }
+        }
+
+        // The shared-session panel with the button that asks the presenter's part (TakeoverButton.OnClick).
+        private static void TakeoverPanel(Transform hud)
+        {
+            GameObject panel = Ui("SessionPanel", hud, typeof(CanvasGroup), typeof(TakeoverButton));
+            Set(panel.GetComponent<TakeoverButton>(), "_sePanelCanvasGroup", panel.GetComponent<CanvasGroup>());
+            GameObject button = Ui("TakeoverButton", panel.transform, typeof(Image), typeof(MultiTransitionButton));
+            ((RectTransform)button.transform).anchoredPosition = new Vector2(880f, 300f);
+            button.GetComponent<MultiTransitionButton>().onClick.AddListener(panel.GetComponent<TakeoverButton>().OnClick);
         }
 
         private static PageScrollingButton PageButton(string name, Transform parent, float x, UnityEngine.Events.UnityAction scroll)

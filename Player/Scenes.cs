@@ -6,14 +6,14 @@ using EngineHost;
 using JaltaTec;
 using JaltaTec.CharacterControl;
 using JaltaTec.DevMode;
-using Locomotion;
 using JaltaTec.MagicLinks;
 using JaltaTec.Pano;
+using JaltaTec.UI;
 using JaltaTec.UI.BurgerMenu;
+using Locomotion;
 using Networking;
 using Photon.Pun;
 using ScrollView;
-using JaltaTec.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -61,18 +61,17 @@ namespace Player
             coverFader.DeactivationType = DeactivationType.Disable;
             var loading = Ui("LoadingIndicator", canvas, typeof(Image), typeof(ImageTimedFader)).GetComponent<ImageTimedFader>();
 
-            var flow = Obj("SplashFlow", null, typeof(RftSplashFlowController));
-            Set(flow.GetComponent<RftSplashFlowController>(), "_logInDialog", login);
-            Set(flow.GetComponent<RftSplashFlowController>(), "_logoFader", logo);
-            Set(flow.GetComponent<RftSplashFlowController>(), "_bgFader", bg);
-            Set(flow.GetComponent<RftSplashFlowController>(), "_coverScreenFader", coverFader);
-            Set(flow.GetComponent<RftSplashFlowController>(), "loadingIndicator", loading);
-            Set(flow.GetComponent<RftSplashFlowController>(), "_addProtocolDialog", protocol);
-            Set(flow.GetComponent<RftSplashFlowController>(), "_removeHeadsetWindow", headset);
-            Set(flow.GetComponent<RftSplashFlowController>(), "_sceneStartCover", cover);
+            var flow = Obj("SplashFlow", null, typeof(RftSplashFlowController)).GetComponent<RftSplashFlowController>();
+            Set(flow, "_logInDialog", login);
+            Set(flow, "_logoFader", logo);
+            Set(flow, "_bgFader", bg);
+            Set(flow, "_coverScreenFader", coverFader);
+            Set(flow, "loadingIndicator", loading);
+            Set(flow, "_addProtocolDialog", protocol);
+            Set(flow, "_removeHeadsetWindow", headset);
+            Set(flow, "_sceneStartCover", cover);
 
-            var consentController = Obj("AnalyticsConsent", null, typeof(AnalyticsConsentController));
-            Set(consentController.GetComponent<AnalyticsConsentController>(), "consentDialog", consent);
+            Set(Obj("AnalyticsConsent", null, typeof(AnalyticsConsentController)).GetComponent<AnalyticsConsentController>(), "consentDialog", consent);
 
             var magic = Ui("MagicCodePanel", canvas, typeof(MagicCodePanelController)).GetComponent<MagicCodePanelController>();
             magic.mainCamera = camera;
@@ -201,9 +200,12 @@ namespace Player
             var tutorial = Ui("Tutorial", canvas, typeof(TutorialController)).GetComponent<TutorialController>();
             Set(tutorial, "m_hudMainPanelCanvasGroup", hud._canvasGroup);
             var devMode = Ui("DevMode", canvas, typeof(DevModeController)).GetComponent<DevModeController>();
-            Set(devMode, "m_renderScalePanel", ValuePanel<FloatValuePanel>("RS", devMode.transform));
-            Set(devMode, "m_renderViewPortScalePanel", ValuePanel<FloatValuePanel>("RVPS", devMode.transform));
-            Set(devMode, "m_msaaPanel", ValuePanel<IntValuePanel>("MSAA", devMode.transform));
+            GameObject devPanel = Ui("Panel", devMode.transform);
+            devPanel.SetActive(false);
+            Set(devMode, "m_devModePanel", devPanel);
+            Set(devMode, "m_renderScalePanel", ValuePanel<FloatValuePanel>("RS", devPanel.transform, 100f));
+            Set(devMode, "m_renderViewPortScalePanel", ValuePanel<FloatValuePanel>("RVPS", devPanel.transform, 0f));
+            Set(devMode, "m_msaaPanel", ValuePanel<IntValuePanel>("MSAA", devPanel.transform, -100f));
             var voice = Obj("VoiceAssistant", null, typeof(WhisperVoiceAssistant)).GetComponent<WhisperVoiceAssistant>();
             Set(voice, "mark", mark);
             Set(voice, "ScreenShotCamera", camera);
@@ -236,9 +238,10 @@ namespace Player
         }
 
         // A developer value panel: the label and step buttons ValuePanelController finds by the panel's prefix.
-        private static T ValuePanel<T>(string prefix, Transform parent) where T : Component
+        private static T ValuePanel<T>(string prefix, Transform parent, float y) where T : Component
         {
             GameObject panel = Ui(prefix, parent, typeof(T));
+            ((RectTransform)panel.transform).anchoredPosition = new Vector2(0f, y);
             Ui(prefix + "_ValueLabel", panel.transform, typeof(Text));
             string[] steps = { "+", "-", "++", "--" };
             for (int i = 0; i < steps.Length; i++) Button(prefix + steps[i], panel.transform, steps[i], 60f * i - 90f, 0f);

@@ -143,7 +143,8 @@ namespace Player
             for (int i = 0; i < commands.Length; i++)
             {
                 GameObject b = Ui(commands[i], burger.transform, typeof(Image), typeof(BurgerMenuButton));
-                Ui("Icon", b.transform, typeof(Image));
+                // Buttons stack 40 units apart (the menu's offset), so each is smaller than that.
+                ((RectTransform)Ui("Icon", b.transform, typeof(Image)).transform).sizeDelta = ((RectTransform)b.transform).sizeDelta = new Vector2(36f, 36f);
                 Set(b.GetComponent<BurgerMenuButton>(), "_command", commands[i]);
                 Set(b.GetComponent<BurgerMenuButton>(), "_lockedVisibility", i == 0);
             }

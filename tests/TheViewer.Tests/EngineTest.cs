@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using EngineHost;
@@ -26,6 +27,7 @@ namespace TheViewer.Tests
             Engine.Reset(DataFolder);
             // The content folders the program makes when it first names them.
             FreshStatics(typeof(Directories));
+            FreshSingletons();
             PhotonCloud.Reset();
             HostMap.Clear();
             Engine.RealTime = false;
@@ -68,11 +70,30 @@ namespace TheViewer.Tests
         }
 
         /// <summary>
+        /// Every scene singleton of the project (SingletonBasis&lt;T&gt;) back to a fresh process's state: a destroyed instance
+        /// left from an earlier test still counts as present for MonoSingleton.Instance.
+        /// </summary>
+        protected static void FreshSingletons()
+        {
+            static bool IsSingleton(Type t)
+            {
+                for (; t != null; t = t.BaseType)
+                    if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(SingletonBasis<>)) return true;
+                return false;
+            }
+            FreshStatics(typeof(SingletonBasis<>).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters && IsSingleton(t)).ToArray());
+        }
+
+        /// <summary>
         /// Gives the project's classes (and their project base classes) the static state of a fresh process: every
         /// static field back to its default, then the static initializers run again. Project statics outlive a test.
         /// </summary>
         protected static void FreshStatics(params Type[] types)
         {
+            // Every initializer has run once before any is rerun, so one that subscribes to another class's event
+            // (ContentLoader's) is not left subscribed twice.
+            foreach (var type in types)
+                RuntimeHelpers.RunClassConstructor(type.TypeHandle);
             foreach (var type in types)
             {
                 for (var t = type; t != null && t.Assembly == type.Assembly; t = t.BaseType)

@@ -1,0 +1,177 @@
+using System.IO;
+using System.Linq;
+using EngineHost;
+using ExitGames.Client.Photon;
+using JaltaTec;
+using JaltaTec.Pano;
+using JaltaTec.UI.BurgerMenu;
+using Networking;
+using Photon.Pun;
+using Photon.Realtime;
+using Photon.Voice.PUN;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace TheViewer.Tests
+{
+    /// <summary>
+    /// J21 multi-user tour session and J22 voice chat: Player's main scene signed in as the sample account, its session
+    /// objects on the Photon stand-in's in-process cloud; other users are that cloud's remote players.
+    /// </summary>
+    public class SessionTests : EngineTest
+    {
+        private Gallery _gallery;
+        private PhotonView _controllerView;
+
+        // Signed in as the sample account's paired device with its branding downloaded (where the splash leaves the user),
+        // then scene 1 until the library holds the gallery, the landing pano is shown and the net state is in the lobby.
+        private void StartMainSceneInLobby()
+        {
+            // (Project singletons are fresh already: EngineTest.)
+            FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(RemoteContentLoaderV2), typeof(PanoLoader), typeof(PackageLoader),
+                typeof(PredefinedContentLoader), typeof(CustomContentManager), typeof(ViewableObject), typeof(ContentLoader), typeof(SessionControllerBase_NVW),
+                typeof(VoIPButton), typeof(VoIPRadialButton), typeof(VARadialButton), typeof(TakeoverButton), typeof(NetClient), typeof(DeepLink),
+                typeof(FirebaseInvitesController));
+            Player.Scenes.Install();
+            StartServers();
+            Directory.CreateDirectory(Path.Combine(DataFolder, "persistent"));
+            File.WriteAllText(Path.Combine(DataFolder, "persistent", "instanceId"), "sample-device-anna");
+            Engine.RealTime = true;
+            Engine.Frame();
+            Engine.Build(() => new GameObject("GlobalInitializer").AddComponent<GlobalInitializer>());
+            var authenticator = new UserAuthenticator(120f);
+            authenticator.Authenticate(new DeviceAuthRequest("anna"));
+            Assert.True(Engine.RunUntil(() => !authenticator.IsAuthenticating, 3f));
+            Engine.RealTime = false;
+            Assert.True(Engine.RunUntil(() => CustomContentManager.LandingPano != null, 5f));
+            SceneManager.LoadScene(1);
+            Assert.True(Engine.RunUntil(() => ContentManager.HasInstance && ContentManager.Instance.MainLibrary?.GetElement("gal-harbour")?.DownloadStatus == DownloadStatus.Downloaded
+                && ContentManager.Instance.ViewedPano != null && ContentManager.Instance.IsReadyToLoadContent() && NetStateManager.CurrentStateType == NetStateType.InLobby, 5f));
+            _gallery = ContentManager.Instance.GalleryLibrary.Get("gal-harbour");
+            _controllerView = GameObject.Find("SessionController").GetComponent<PhotonView>();
+        }
+
+        public override void Dispose()
+        {
+            // The library load started the portal sync loops; they stop here so no later test finds them running.
+            var abort = RemoteContentLoaderV2.AbortSyncAwaitable();
+            Engine.RunUntil(() => abort.IsCompleted, 5f);
+            base.Dispose();
+        }
+
+        private PanoramicContent Pano(string id) => _gallery.Panoramics.Single(p => p.Id == id);
+
+        private static bool Viewing(string panoId) => ContentManager.Instance.ViewedPano?.Id == panoId && ContentManager.Instance.IsReadyToLoadContent();
+
+        private static void ClickBurger(string command)
+        {
+            if (GameObject.Find("Canvas/HUD/BurgerMenu/" + command) == null) Ui.Click(GameObject.Find("Canvas/HUD/BurgerMenu/toggleMenu"));
+            Engine.Frame();
+            Ui.Click(GameObject.Find("Canvas/HUD/BurgerMenu/" + command));
+        }
+
+        // Another user presents the gallery in its room (sticky: everyone follows), on the deck; the local user opens the gallery.
+        private Photon.Realtime.Player JoinPresentersRoom()
+        {
+            StartMainSceneInLobby();
+            var room = PhotonCloud.CreateRoom("gal-harbour", new RoomOptions
+            {
+                CustomRoomProperties = new Hashtable
+                {
+                    { "galleryId", "gal-harbour" }, { "followMode", FollowMode.Sticky }, { "guidedSession", "gal-harbour" }, { "panoId", "pano-deck" },
+                    { "MaxAvatarsInRoom", (byte)6 },
+                },
+                CustomRoomPropertiesForLobby = new[] { "galleryId", "followMode", "guidedSession", "panoId" },
+            }, "Presenter");
+            Engine.Frame();
+            ContentManager.Instance.SelectGallery(_gallery);
+            Assert.True(Engine.RunUntil(() => PhotonNetwork.InRoom && Viewing("pano-deck"), 3f));
+            Assert.False(PhotonNetwork.IsMasterClient);
+            return room.GetPlayer(room.MasterClientId);
+        }
+
+        [Fact]
+        public void Opening_a_gallery_online_creates_its_room_on_the_gallerys_landing_pano()
+        {
+            StartMainSceneInLobby();
+
+            ContentManager.Instance.SelectGallery(_gallery);
+
+            Assert.True(Engine.RunUntil(() => PhotonNetwork.InRoom && Viewing(_gallery.LandingPanoramic.Id), 3f));
+            Room room = PhotonNetwork.CurrentRoom;
+            Assert.Equal("gal-harbour", room.Name);
+            Assert.True(PhotonNetwork.IsMasterClient);
+            Assert.Equal("gal-harbour", room.GetGalleryId());
+            Assert.Equal("gal-harbour", room.GetGuidedSessionKey());
+            Assert.Equal(_gallery.LandingPanoramic.Id, room.GetPanoId());
+            Assert.Equal(FollowMode.FreeRoam, room.GetFollowMode());
+        }
+
+        [Fact]
+        public void The_presenters_pano_changes_load_on_the_client_whose_own_choices_are_locked()
+        {
+            var presenter = JoinPresentersRoom();
+            int joined = PhotonNetwork.LocalPlayer.ActorNumber;
+
+            // The user's own pick is ignored while following; warps are locked too.
+            ContentManager.Instance.SelectPano(Pano("pano-stereo"));
+            Engine.RunFrames(30);
+            Assert.True(Viewing("pano-deck"));
+
+            PhotonCloud.Rpc(presenter, _controllerView, "LoadPano", "pano-stereo");
+            Assert.True(Engine.RunUntil(() => Viewing("pano-stereo"), 3f));
+            // Still the same member of the room: it has not left (and come back) on the way.
+            Assert.Equal(joined, PhotonNetwork.LocalPlayer.ActorNumber);
+        }
+
+        [Fact]
+        public void Takeover_asks_the_master_client_and_then_makes_the_local_user_the_presenter()
+        {
+            var presenter = JoinPresentersRoom();
+            PhotonCloud.Sent.Clear();
+
+            ClickBurger("takePresenter");
+            Engine.RunFrames(2);
+            var request = Assert.Single(PhotonCloud.Sent, m => m.Kind == "RPC");
+            Assert.Equal(("AssignNewMasterClient", (object)RpcTarget.MasterClient, _controllerView), (request.Name, request.Target, request.View));
+
+            // The presenter's client hands the master client over (PassMasterClientStatus).
+            PhotonCloud.SetMasterClient(PhotonNetwork.LocalPlayer);
+            Assert.True(Engine.RunUntil(() => SessionControllerBase.IsPresenter(), 2f));
+            Assert.True(PhotonNetwork.IsMasterClient);
+
+            // Now the local user's choices go, and are sent to the others.
+            ContentManager.Instance.SelectPano(Pano("pano-stereo"));
+            Assert.True(Engine.RunUntil(() => Viewing("pano-stereo"), 3f));
+            Assert.Contains(PhotonCloud.Sent, m => m.Name == "LoadPano" && Equals(m.Target, RpcTarget.Others) && (string)m.Args[0] == "pano-stereo");
+        }
+
+        [Fact]
+        public void Voice_chat_turns_the_recorder_on_marks_the_player_talking_and_ducks_the_music_while_anyone_talks()
+        {
+            StartMainSceneInLobby();
+            ContentManager.Instance.SelectGallery(_gallery);
+            Assert.True(Engine.RunUntil(() => PhotonNetwork.InRoom && Viewing(_gallery.LandingPanoramic.Id), 3f));
+            var voice = PhotonNetwork.LocalPlayer.CustomProperties;
+
+            ClickBurger("toggleMic");
+            var recorder = Assert.IsType<GameObject>(PhotonCloud.Sent.Single(m => m.Name == "VoIP").Content);
+            Assert.True(Engine.RunUntil(() => voice.ContainsKey("VoIP_sending") && BgmPlayer.Instance.MutedForVoip, 3f));
+            Assert.True(recorder.GetComponent<Photon.Voice.Unity.Recorder>().TransmitEnabled);
+            Assert.Equal(0f, BgmPlayer.VolumeMultiplier);
+
+            ClickBurger("toggleMic");
+            Assert.True(Engine.RunUntil(() => !voice.ContainsKey("VoIP_sending") && !BgmPlayer.Instance.MutedForVoip, 3f));
+            Assert.False(recorder.GetComponent<Photon.Voice.Unity.Recorder>().TransmitEnabled);
+            Assert.Equal(1f, BgmPlayer.VolumeMultiplier);
+
+            // Another user talking ducks it too.
+            var other = PhotonCloud.AddPlayer("Guest");
+            PhotonCloud.SetPlayerProperties(other, new Hashtable { { "VoIP_sending", 1 } });
+            Assert.True(Engine.RunUntil(() => BgmPlayer.Instance.MutedForVoip, 2f));
+            PhotonCloud.SetPlayerProperties(other, new Hashtable { { "VoIP_sending", null } });
+            Assert.True(Engine.RunUntil(() => !BgmPlayer.Instance.MutedForVoip, 2f));
+        }
+    }
+}

@@ -192,12 +192,13 @@ namespace Player
             Obj("NetUserInitializer", null, typeof(NetUserInitializer));
             var mark = Obj("MarkController", null, typeof(MarkController)).GetComponent<MarkController>();
 
-            // The toast (its texts wait for the first pano's fade-out), the first-launch tutorial, the developer panel and the
+            // The toast (its texts wait for the scene's start cover or a black pano fade), the first-launch tutorial, the developer panel and the
             // voice assistant with what it drives.
             GameObject toast = Ui("Toast", canvas, typeof(CanvasGroup), typeof(FlatToast));
             ((RectTransform)toast.transform).anchoredPosition = new Vector2(0f, -400f);
             Ui("Text", toast.transform, typeof(Text));
             Set(toast.GetComponent<FlatToast>(), "m_sceneStartFader", faders[1]);
+            Set(toast.GetComponent<FlatToast>(), "m_sceneStartFader2", SceneStartCover(canvas));
             var tutorial = Ui("Tutorial", canvas, typeof(TutorialController)).GetComponent<TutorialController>();
             Set(tutorial, "m_hudMainPanelCanvasGroup", hud._canvasGroup);
             var devMode = Ui("DevMode", canvas, typeof(DevModeController)).GetComponent<DevModeController>();
@@ -218,6 +219,18 @@ namespace Player
             {
                 Engine.FillReferences(root, 2);
             }
+        }
+
+        // The cover the scene fades in from as it starts (cross-faded panos never fade the pano cover out).
+        private static GraphicTimedFader SceneStartCover(Transform canvas)
+        {
+            GameObject go = Ui("SceneStartCover", canvas, typeof(Image), typeof(GraphicTimedFader));
+            go.GetComponent<Image>().raycastTarget = false;
+            var fader = go.GetComponent<GraphicTimedFader>();
+            fader.FadingType = FadeType.FadeOut;
+            fader.DeactivationType = DeactivationType.Disable;
+            fader.StartOnAwake = true;
+            return fader;
         }
 
         // The shared-session panel with the button that asks the presenter's part (TakeoverButton.OnClick).

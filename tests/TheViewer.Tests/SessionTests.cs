@@ -11,13 +11,15 @@ using Photon.Realtime;
 using Photon.Voice.PUN;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace TheViewer.Tests
 {
     /// <summary>
-    /// J21 multi-user tour session and J22 voice chat: Player's main scene signed in as the sample account, its session
-    /// objects on the Photon stand-in's in-process cloud; other users are that cloud's remote players.
+    /// J21 multi-user tour session, J22 voice chat and J23 voice assistant: Player's main scene signed in as the sample
+    /// account, its session objects on the Photon stand-in's in-process cloud (other users are that cloud's remote players),
+    /// the microphone stand-in playing a WAV that espeak-ng speaks and the OpenAI stand-in's pocketsphinx transcribes.
     /// </summary>
     public class SessionTests : EngineTest
     {
@@ -26,7 +28,7 @@ namespace TheViewer.Tests
 
         // Signed in as the sample account's paired device with its branding downloaded (where the splash leaves the user),
         // then scene 1 until the library holds the gallery, the landing pano is shown and the net state is in the lobby.
-        private void StartMainSceneInLobby()
+        private void StartMainSceneInLobby(int tierLevel = 0)
         {
             // (Project singletons are fresh already: EngineTest.)
             FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(RemoteContentLoaderV2), typeof(PanoLoader), typeof(PackageLoader),
@@ -34,7 +36,14 @@ namespace TheViewer.Tests
                 typeof(VoIPButton), typeof(VoIPRadialButton), typeof(VARadialButton), typeof(TakeoverButton), typeof(NetClient), typeof(DeepLink),
                 typeof(FirebaseInvitesController));
             Player.Scenes.Install();
-            StartServers();
+            var server = StartServers();
+            if (tierLevel > 0)
+            {
+                string users = Path.Combine(server.DataFolder, "users.json");
+                var list = JArray.Parse(File.ReadAllText(users));
+                list.Single(u => (string)u["PublicId"] == "anna")["TierLevel"] = tierLevel;
+                File.WriteAllText(users, list.ToString());
+            }
             Directory.CreateDirectory(Path.Combine(DataFolder, "persistent"));
             File.WriteAllText(Path.Combine(DataFolder, "persistent", "instanceId"), "sample-device-anna");
             Engine.RealTime = true;
@@ -45,6 +54,7 @@ namespace TheViewer.Tests
             Assert.True(Engine.RunUntil(() => !authenticator.IsAuthenticating, 3f));
             Engine.RealTime = false;
             Assert.True(Engine.RunUntil(() => CustomContentManager.LandingPano != null, 5f));
+            PlayerPrefs.SetInt("TutorialFirstLaunch", 1);   // a later launch: the tutorial was seen
             SceneManager.LoadScene(1);
             Assert.True(Engine.RunUntil(() => ContentManager.HasInstance && ContentManager.Instance.MainLibrary?.GetElement("gal-harbour")?.DownloadStatus == DownloadStatus.Downloaded
                 && ContentManager.Instance.ViewedPano != null && ContentManager.Instance.IsReadyToLoadContent() && NetStateManager.CurrentStateType == NetStateType.InLobby, 5f));
@@ -172,6 +182,52 @@ namespace TheViewer.Tests
             Assert.True(Engine.RunUntil(() => BgmPlayer.Instance.MutedForVoip, 2f));
             PhotonCloud.SetPlayerProperties(other, new Hashtable { { "VoIP_sending", null } });
             Assert.True(Engine.RunUntil(() => !BgmPlayer.Instance.MutedForVoip, 2f));
+        }
+        private static string ToastText => GameObject.Find("Canvas/Toast/Text").GetComponent<UnityEngine.UI.Text>().text;
+
+        [Fact]
+        public void The_voice_assistant_hears_a_warps_name_and_takes_the_user_there()
+        {
+            // The assistant's button is there for accounts of tier 2000 and up.
+            StartMainSceneInLobby(tierLevel: 2000);
+            ContentManager.Instance.SelectGallery(_gallery);
+            Assert.True(Engine.RunUntil(() => Viewing(_gallery.LandingPanoramic.Id), 3f));
+            string wav = Path.Combine(DataFolder, "command.wav");
+            using (var speak = System.Diagnostics.Process.Start("espeak-ng", new[] { "-v", "en-us", "-s", "130", "-w", wav, "the bedroom" }))
+                Assert.True(speak.WaitForExit(5000));
+            System.Environment.SetEnvironmentVariable("THEVIEWER_MIC_WAV", wav);
+            try
+            {
+                ClickBurger("toggleVA");
+
+                // The gallery's warp named Bedroom (on the hold) goes to the cabin.
+                Assert.True(Engine.RunUntil(() => Viewing("pano-depth"), 5f));
+                Assert.True(Engine.RunUntil(() => ToastText == "Warp: the bedroom", 2f), ToastText);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("THEVIEWER_MIC_WAV", null);
+            }
+        }
+
+        // What the transcription gave: a command acts; other text is reported, unless it is one of the transcriber's usual
+        // outputs for noise ("you", "bye"). ("Hide" is too short a message for a toast.)
+        [Theory]
+        [InlineData("hide", false, "")]
+        [InlineData("the ah with you", true, "Unrecognized: the ah with you")]
+        [InlineData("you", true, "")]
+        public void Transcribed_text_runs_its_command_or_is_reported_as_unrecognised(string text, bool hudOpen, string toast)
+        {
+            StartMainSceneInLobby();
+            HUDController.Instance.ShowHUD();
+            Engine.RunFrames(2);
+            Assert.True(HUDController.IsHUDOpen);
+
+            Object.FindObjectOfType<WhisperVoiceAssistant>().RecognizeCommand(text);
+
+            Engine.RunFor(2f);
+            Assert.Equal(hudOpen, HUDController.IsHUDOpen);
+            Assert.Equal(toast, ToastText);
         }
     }
 }

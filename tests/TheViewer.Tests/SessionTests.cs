@@ -183,6 +183,36 @@ namespace TheViewer.Tests
             PhotonCloud.SetPlayerProperties(other, new Hashtable { { "VoIP_sending", null } });
             Assert.True(Engine.RunUntil(() => !BgmPlayer.Instance.MutedForVoip, 2f));
         }
+        private void OpenGalleryRoom()
+        {
+            StartMainSceneInLobby();
+            ContentManager.Instance.SelectGallery(_gallery);
+            Assert.True(Engine.RunUntil(() => PhotonNetwork.InRoom && Viewing(_gallery.LandingPanoramic.Id), 3f));
+        }
+
+        [Fact]
+        public void A_headset_users_avatar_takes_its_seat_and_is_sent_the_desktop_users_head_turns()
+        {
+            OpenGalleryRoom();
+            var quest = PhotonCloud.AddPlayer("Quest", new Hashtable { { "Platform", "OculusQuest" }, { "IsNativeUser", true }, { "OculusScopeID", 123L } });
+            Engine.Frame();   // it enters
+            PhotonCloud.SetPlayerProperties(quest, new Hashtable { { "AvatarSeatIndex", 1 } });
+            PhotonCloud.Instantiate(quest, "VoIP", Vector3.zero, Quaternion.identity);
+
+            // Six seats on a unit circle through this user's seat 0: seat 1 is a sixth of the way round, to the left.
+            Assert.True(Engine.RunUntil(() => GameObject.Find("RemoteAvatar(Clone)_" + quest.ActorNumber) != null, 2f));
+            Vector3 seat = GameObject.Find("RemoteAvatar(Clone)_" + quest.ActorNumber).transform.position;
+            Assert.Equal((-0.866f, 0f, 0.5f), ((float)System.Math.Round(seat.x, 3), seat.y, (float)System.Math.Round(seat.z, 3)));
+
+            // The desktop user has no avatar of its own: its head's turn goes to avatar devices as a mocked avatar's pose.
+            Object.FindObjectOfType<JaltaTec.CharacterControl.CameraSwipe>().transform.localEulerAngles = new Vector3(0f, 30f, 0f);
+            PhotonCloud.Sent.Clear();
+            Assert.True(Engine.RunUntil(() => PhotonCloud.Sent.Any(m => m.Name == "UpdateMockedAvatar"), 2f));
+            var pose = PhotonCloud.Sent.Last(m => m.Name == "UpdateMockedAvatar");
+            Assert.Same(quest, pose.Target);
+            Assert.Equal(30f, System.BitConverter.ToSingle((byte[])pose.Args[0], 4), 3);
+        }
+
         private static string ToastText => GameObject.Find("Canvas/Toast/Text").GetComponent<UnityEngine.UI.Text>().text;
 
         [Fact]

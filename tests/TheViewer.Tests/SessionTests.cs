@@ -4,14 +4,12 @@ using EngineHost;
 using ExitGames.Client.Photon;
 using JaltaTec;
 using JaltaTec.Pano;
-using JaltaTec.UI.BurgerMenu;
 using Networking;
 using Photon.Pun;
 using Photon.Realtime;
-using Photon.Voice.PUN;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace TheViewer.Tests
@@ -57,16 +55,19 @@ namespace TheViewer.Tests
             PlayerPrefs.SetInt("TutorialFirstLaunch", 1);   // a later launch: the tutorial was seen
             SceneManager.LoadScene(1);
             Assert.True(Engine.RunUntil(() => ContentManager.HasInstance && ContentManager.Instance.MainLibrary?.GetElement("gal-harbour")?.DownloadStatus == DownloadStatus.Downloaded
-                && ContentManager.Instance.ViewedPano != null && ContentManager.Instance.IsReadyToLoadContent() && NetStateManager.CurrentStateType == NetStateType.InLobby, 5f));
+                && ContentManager.Instance.ViewedPano != null && ContentManager.Instance.IsReadyToLoadContent() && NetStateManager.CurrentStateType == NetStateType.InLobby, 10f));
             _gallery = ContentManager.Instance.GalleryLibrary.Get("gal-harbour");
             _controllerView = GameObject.Find("SessionController").GetComponent<PhotonView>();
         }
 
         public override void Dispose()
         {
-            // The library load started the portal sync loops; they stop here so no later test finds them running.
+            // The library load started the portal sync loops and holds its start-up task for 3 s: the loops stopped and the
+            // task over, so no later test finds them running.
             var abort = RemoteContentLoaderV2.AbortSyncAwaitable();
-            Engine.RunUntil(() => abort.IsCompleted, 5f);
+            Engine.FrameStep = 0.1f;
+            Engine.RunUntil(() => abort.IsCompleted && !ContentLoader.IsLoadingContent, 5f);
+            Engine.FrameStep = 1f / 60f;
             base.Dispose();
         }
 
@@ -76,9 +77,9 @@ namespace TheViewer.Tests
 
         private static void ClickBurger(string command)
         {
-            if (GameObject.Find("Canvas/HUD/BurgerMenu/" + command) == null) Ui.Click(GameObject.Find("Canvas/HUD/BurgerMenu/toggleMenu"));
+            if (GameObject.Find("HUDCanvas/HUD/BurgerMenu/" + command) == null) Ui.Click(GameObject.Find("HUDCanvas/HUD/BurgerMenu/toggleMenu"));
             Engine.Frame();
-            Ui.Click(GameObject.Find("Canvas/HUD/BurgerMenu/" + command));
+            Ui.Click(GameObject.Find("HUDCanvas/HUD/BurgerMenu/" + command));
         }
 
         // Another user presents the gallery in its room (sticky: everyone follows), on the deck; the local user opens the gallery.

@@ -69,6 +69,8 @@ namespace TheViewer.Tests
             Engine.RunUntil(() => abort.IsCompleted && !ContentLoader.IsLoadingContent, 5f);
             Engine.FrameStep = 1f / 60f;
             base.Dispose();
+            // No signed-in user or account landing pano left for later tests.
+            FreshStatics(typeof(UserInfo), typeof(CustomContentManager), typeof(GlobalCustomContentDownloader));
         }
 
         private PanoramicContent Pano(string id) => _gallery.Panoramics.Single(p => p.Id == id);

@@ -122,7 +122,7 @@ namespace TheViewer.Tests
         }
 
         [Fact]
-        public void The_presenters_pano_changes_load_on_the_client_whose_own_choices_are_locked()
+        public void The_client_follows_the_presenters_view_and_pano_changes_while_its_own_choices_are_locked()
         {
             var presenter = JoinPresentersRoom();
             int joined = PhotonNetwork.LocalPlayer.ActorNumber;
@@ -132,6 +132,12 @@ namespace TheViewer.Tests
             Engine.RunFrames(30);
             Assert.True(Viewing("pano-deck"));
 
+            // The view turns to where the presenter looks (its head events: longitude x, latitude y).
+            PhotonCloud.RaiseEvent(presenter, (byte)NetClient.Event.HostHeadRotation, new Hashtable { { "x", 90f }, { "y", 10f } });
+            Engine.RunFor(3f);
+            Vector3 view = Object.FindObjectOfType<JaltaTec.CharacterControl.CameraSwipe>().transform.eulerAngles;
+            Assert.Equal((350f, 90f), ((float)System.Math.Round(view.x), (float)System.Math.Round(view.y)));
+
             PhotonCloud.Rpc(presenter, _controllerView, "LoadPano", "pano-stereo");
             Assert.True(Engine.RunUntil(() => Viewing("pano-stereo"), 3f));
             // Still the same member of the room: it has not left (and come back) on the way.
@@ -139,7 +145,7 @@ namespace TheViewer.Tests
         }
 
         [Fact]
-        public void Takeover_asks_the_master_client_and_then_makes_the_local_user_the_presenter()
+        public void Takeover_asks_the_master_client_and_then_makes_the_local_user_the_presenter_whose_view_is_sent()
         {
             var presenter = JoinPresentersRoom();
             PhotonCloud.Sent.Clear();
@@ -154,10 +160,15 @@ namespace TheViewer.Tests
             Assert.True(Engine.RunUntil(() => SessionControllerBase.IsPresenter(), 2f));
             Assert.True(PhotonNetwork.IsMasterClient);
 
-            // Now the local user's choices go, and are sent to the others.
+            // Now the local user's choices go, and are sent to the others, with where the user looks.
             ContentManager.Instance.SelectPano(Pano("pano-stereo"));
             Assert.True(Engine.RunUntil(() => Viewing("pano-stereo"), 3f));
             Assert.Contains(PhotonCloud.Sent, m => m.Name == "LoadPano" && Equals(m.Target, RpcTarget.Others) && (string)m.Args[0] == "pano-stereo");
+            Object.FindObjectOfType<JaltaTec.CharacterControl.CameraSwipe>().transform.localEulerAngles = new Vector3(0f, 45f, 0f);
+            PhotonCloud.Sent.Clear();
+            Assert.True(Engine.RunUntil(() => PhotonCloud.Sent.Any(m => m.Code == (byte)NetClient.Event.HostHeadRotation), 2f));
+            var head = (Hashtable)PhotonCloud.Sent.First(m => m.Code == (byte)NetClient.Event.HostHeadRotation).Content;
+            Assert.Equal((45f, 0f), ((float)System.Math.Round((float)head["x"]), (float)System.Math.Round((float)head["y"])));
         }
 
         [Fact]

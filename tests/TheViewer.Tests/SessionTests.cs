@@ -5,9 +5,9 @@ using ExitGames.Client.Photon;
 using JaltaTec;
 using JaltaTec.Pano;
 using Networking;
+using Newtonsoft.Json.Linq;
 using Photon.Pun;
 using Photon.Realtime;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -84,6 +84,14 @@ namespace TheViewer.Tests
             Ui.Click(GameObject.Find("HUDCanvas/HUD/BurgerMenu/" + command));
         }
 
+        // The user opens the gallery: nobody is in its room yet, so this user's client makes it.
+        private void OpenGalleryRoom(int tierLevel = 0)
+        {
+            StartMainSceneInLobby(tierLevel);
+            ContentManager.Instance.SelectGallery(_gallery);
+            Assert.True(Engine.RunUntil(() => PhotonNetwork.InRoom && Viewing(_gallery.LandingPanoramic.Id), 3f));
+        }
+
         // Another user presents the gallery in its room (sticky: everyone follows), on the deck; the local user opens the gallery.
         private Photon.Realtime.Player JoinPresentersRoom()
         {
@@ -127,7 +135,7 @@ namespace TheViewer.Tests
             var presenter = JoinPresentersRoom();
             int joined = PhotonNetwork.LocalPlayer.ActorNumber;
 
-            // The user's own pick is ignored while following; warps are locked too.
+            // The user's own pick is ignored while following.
             ContentManager.Instance.SelectPano(Pano("pano-stereo"));
             Engine.RunFrames(30);
             Assert.True(Viewing("pano-deck"));
@@ -174,9 +182,7 @@ namespace TheViewer.Tests
         [Fact]
         public void Voice_chat_turns_the_recorder_on_marks_the_player_talking_and_ducks_the_music_while_anyone_talks()
         {
-            StartMainSceneInLobby();
-            ContentManager.Instance.SelectGallery(_gallery);
-            Assert.True(Engine.RunUntil(() => PhotonNetwork.InRoom && Viewing(_gallery.LandingPanoramic.Id), 3f));
+            OpenGalleryRoom();
             var voice = PhotonNetwork.LocalPlayer.CustomProperties;
 
             ClickBurger("toggleMic");
@@ -196,12 +202,6 @@ namespace TheViewer.Tests
             Assert.True(Engine.RunUntil(() => BgmPlayer.Instance.MutedForVoip, 2f));
             PhotonCloud.SetPlayerProperties(other, new Hashtable { { "VoIP_sending", null } });
             Assert.True(Engine.RunUntil(() => !BgmPlayer.Instance.MutedForVoip, 2f));
-        }
-        private void OpenGalleryRoom()
-        {
-            StartMainSceneInLobby();
-            ContentManager.Instance.SelectGallery(_gallery);
-            Assert.True(Engine.RunUntil(() => PhotonNetwork.InRoom && Viewing(_gallery.LandingPanoramic.Id), 3f));
         }
 
         [Fact]
@@ -233,9 +233,7 @@ namespace TheViewer.Tests
         public void The_voice_assistant_hears_a_warps_name_and_takes_the_user_there()
         {
             // The assistant's button is there for accounts of tier 2000 and up.
-            StartMainSceneInLobby(tierLevel: 2000);
-            ContentManager.Instance.SelectGallery(_gallery);
-            Assert.True(Engine.RunUntil(() => Viewing(_gallery.LandingPanoramic.Id), 3f));
+            OpenGalleryRoom(tierLevel: 2000);
             string wav = Path.Combine(DataFolder, "command.wav");
             using (var speak = System.Diagnostics.Process.Start("espeak-ng", new[] { "-v", "en-us", "-s", "130", "-w", wav, "the bedroom" }))
                 Assert.True(speak.WaitForExit(5000));

@@ -28,6 +28,11 @@ namespace TheViewer.Tests
             // The content folders the program makes when it first names them.
             FreshStatics(typeof(Directories));
             FreshSingletons();
+            // Settings, deep link, the library's loaders and branding as a fresh process has them (a scene test leaves them
+            // mid-sync; a deep link test leaves a link set, which replaces the library's own query).
+            FreshStatics(typeof(JaltaTec.Settings.SettingsManager), typeof(JaltaTec.RemoteContentLoaderV2), typeof(JaltaTec.Pano.PanoLoader), typeof(PackageLoader),
+                typeof(JaltaTec.Pano.PredefinedContentLoader), typeof(CustomContentManager), typeof(GlobalCustomContentDownloader),
+                typeof(JaltaTec.Pano.ViewableObject), typeof(Picker.FilePicker), typeof(DeepLink), typeof(JaltaTec.Pano.ContentLoader));
             PhotonCloud.Reset();
             HostMap.Clear();
             Engine.RealTime = false;
@@ -41,10 +46,10 @@ namespace TheViewer.Tests
 
         public virtual void Dispose()
         {
-            if (_mainSceneLoaded)
+            // A main scene started the portal sync loops and holds its start-up task for 3 s: the loops stop and the task
+            // ends here, or they would run on into later tests.
+            if (_mainSceneLoaded || JaltaTec.RemoteContentLoaderV2.JsonSyncRunning || JaltaTec.RemoteContentLoaderV2.ContentSyncRunning)
             {
-                // The main scene's content load started the portal sync loops and holds its start-up task for 3 s: the loops
-                // stopped and the task over, so no later test finds them running.
                 var abort = JaltaTec.RemoteContentLoaderV2.AbortSyncAwaitable();
                 Engine.FrameStep = 0.1f;
                 Engine.RunUntil(() => abort.IsCompleted && !JaltaTec.Pano.ContentLoader.IsLoadingContent, 5f);
@@ -81,21 +86,6 @@ namespace TheViewer.Tests
         }
 
         /// <summary>
-        /// Every scene singleton of the project (SingletonBasis&lt;T&gt;) back to a fresh process's state: a destroyed instance
-        /// left from an earlier test still counts as present for MonoSingleton.Instance.
-        /// </summary>
-        protected static void FreshSingletons()
-        {
-            static bool IsSingleton(Type t)
-            {
-                for (; t != null; t = t.BaseType)
-                    if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(SingletonBasis<>)) return true;
-                return false;
-            }
-            FreshStatics(typeof(SingletonBasis<>).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters && IsSingleton(t)).ToArray());
-        }
-
-        /// <summary>
         /// Player's main scene (scene 1) as the start loads it, after a fresh start of the classes there that keep their state
         /// in statics; runs until its objects have started.
         /// </summary>
@@ -121,11 +111,26 @@ namespace TheViewer.Tests
             string path = Path.Combine(DataFolder, name + ".jpg");
             using (var file = File.Create(path))
                 new StbImageWriteSharp.ImageWriter().WriteJpg(new byte[128 * 64 * 3], 128, 64, StbImageWriteSharp.ColorComponents.RedGreenBlue, file, 90);
-            JaltaTec.ImagePicker.Instance.OSX_TestImagePath = path;
             JaltaTec.ImagePicker.Instance.Pick();
+            Picker.FilePicker.Pick(path);
             var content = JaltaTec.Pano.ContentManager.Instance;
             Assert.True(Engine.RunUntil(() => content.ViewedPano?.Name == name && content.IsReadyToLoadContent(), 5f));
             return content.ViewedPano;
+        }
+
+        /// <summary>
+        /// Every scene singleton of the project (SingletonBasis&lt;T&gt;) back to a fresh process's state: a destroyed instance
+        /// left from an earlier test still counts as present for MonoSingleton.Instance.
+        /// </summary>
+        protected static void FreshSingletons()
+        {
+            static bool IsSingleton(Type t)
+            {
+                for (; t != null; t = t.BaseType)
+                    if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(SingletonBasis<>)) return true;
+                return false;
+            }
+            FreshStatics(typeof(SingletonBasis<>).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters && IsSingleton(t)).ToArray());
         }
 
         /// <summary>

@@ -28,11 +28,9 @@ namespace TheViewer.Tests
         // then scene 1 until the library holds the gallery, the landing pano is shown and the net state is in the lobby.
         private void StartMainSceneInLobby(int tierLevel = 0)
         {
-            // (Project singletons are fresh already: EngineTest.)
-            FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(RemoteContentLoaderV2), typeof(PanoLoader), typeof(PackageLoader),
-                typeof(PredefinedContentLoader), typeof(CustomContentManager), typeof(ViewableObject), typeof(ContentLoader), typeof(SessionControllerBase_NVW),
-                typeof(VoIPButton), typeof(VoIPRadialButton), typeof(VARadialButton), typeof(TakeoverButton), typeof(NetClient), typeof(DeepLink),
-                typeof(FirebaseInvitesController));
+            // (Project singletons, settings, deep link and the library's loaders are fresh already: EngineTest.)
+            FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(FirebaseInvitesController), typeof(SessionControllerBase_NVW), typeof(VoIPButton),
+                typeof(VoIPRadialButton), typeof(VARadialButton), typeof(TakeoverButton), typeof(NetClient));
             Player.Scenes.Install();
             var server = StartServers();
             if (tierLevel > 0)
@@ -62,15 +60,9 @@ namespace TheViewer.Tests
 
         public override void Dispose()
         {
-            // The library load started the portal sync loops and holds its start-up task for 3 s: the loops stopped and the
-            // task over, so no later test finds them running.
-            var abort = RemoteContentLoaderV2.AbortSyncAwaitable();
-            Engine.FrameStep = 0.1f;
-            Engine.RunUntil(() => abort.IsCompleted && !ContentLoader.IsLoadingContent, 5f);
-            Engine.FrameStep = 1f / 60f;
             base.Dispose();
-            // No signed-in user or account landing pano left for later tests.
-            FreshStatics(typeof(UserInfo), typeof(CustomContentManager), typeof(GlobalCustomContentDownloader));
+            // No signed-in user left for later tests.
+            FreshStatics(typeof(UserInfo));
         }
 
         private PanoramicContent Pano(string id) => _gallery.Panoramics.Single(p => p.Id == id);

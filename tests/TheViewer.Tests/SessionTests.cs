@@ -69,18 +69,29 @@ namespace TheViewer.Tests
 
         private static bool Viewing(string panoId) => ContentManager.Instance.ViewedPano?.Id == panoId && ContentManager.Instance.IsReadyToLoadContent();
 
+        // The burger menu opened if need be, then the command's button, as the event system clicks them (the HUD's layout is the
+        // scene builder's).
         private static void ClickBurger(string command)
         {
-            if (GameObject.Find("HUDCanvas/HUD/BurgerMenu/" + command) == null) Ui.Click(GameObject.Find("HUDCanvas/HUD/BurgerMenu/toggleMenu"));
+            if (GameObject.Find("HUDCanvas/HUD/BurgerMenu/" + command) == null)
+                GameObject.Find("HUDCanvas/HUD/BurgerMenu/toggleMenu").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Engine.Frame();
-            Ui.Click(GameObject.Find("HUDCanvas/HUD/BurgerMenu/" + command));
+            GameObject.Find("HUDCanvas/HUD/BurgerMenu/" + command).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        }
+
+        // The user opens the project's tile, then the gallery's, as the grid shows them (their buttons, as the event system clicks them).
+        private static void OpenTheGallery()
+        {
+            ContentManager.Instance.MainLibrary.GetElement("prj-city").ViewObject.Button.onClick.Invoke();
+            Engine.RunFor(1f);   // the tiles now shown start (their buttons take clicks from then on)
+            ContentManager.Instance.MainLibrary.GetElement("gal-harbour").ViewObject.Button.onClick.Invoke();
         }
 
         // The user opens the gallery: nobody is in its room yet, so this user's client makes it.
         private void OpenGalleryRoom(int tierLevel = 0)
         {
             StartMainSceneInLobby(tierLevel);
-            ContentManager.Instance.SelectGallery(_gallery);
+            OpenTheGallery();
             Assert.True(Engine.RunUntil(() => PhotonNetwork.InRoom && Viewing(_gallery.LandingPanoramic.Id), 3f));
         }
 
@@ -98,7 +109,7 @@ namespace TheViewer.Tests
                 CustomRoomPropertiesForLobby = new[] { "galleryId", "followMode", "guidedSession", "panoId" },
             }, "Presenter");
             Engine.Frame();
-            ContentManager.Instance.SelectGallery(_gallery);
+            OpenTheGallery();
             Assert.True(Engine.RunUntil(() => PhotonNetwork.InRoom && Viewing("pano-deck"), 3f));
             Assert.False(PhotonNetwork.IsMasterClient);
             return room.GetPlayer(room.MasterClientId);
@@ -109,7 +120,7 @@ namespace TheViewer.Tests
         {
             StartMainSceneInLobby();
 
-            ContentManager.Instance.SelectGallery(_gallery);
+            OpenTheGallery();
 
             Assert.True(Engine.RunUntil(() => PhotonNetwork.InRoom && Viewing(_gallery.LandingPanoramic.Id), 3f));
             Room room = PhotonNetwork.CurrentRoom;

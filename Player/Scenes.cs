@@ -91,11 +91,13 @@ namespace Player
         // the HUD with the library grid and menus, the session objects, and the singletons whose fields the scene wires.
         private static void MainScene()
         {
-            GameObject player = Obj("Player", null, typeof(CameraController));
+            GameObject player = Obj("Player", null, typeof(CameraController), typeof(OVRCameraRig));
             Camera camera = MainCamera();
-            camera.transform.SetParent(player.transform, false);
+            // The rig's tracking space is what the mouse turns (CameraSwipe), and what a session host sends as its head.
+            Transform trackingSpace = player.GetComponent<OVRCameraRig>().trackingSpace;
+            trackingSpace.gameObject.AddComponent<CameraSwipe>();
+            camera.transform.SetParent(trackingSpace, false);
             camera.gameObject.AddComponent<PhysicsRaycaster>();
-            camera.gameObject.AddComponent<CameraSwipe>();
             camera.gameObject.AddComponent<MoveCam>();
             var cameraController = player.GetComponent<CameraController>();
             cameraController.CenterEye = camera;
@@ -136,6 +138,7 @@ namespace Player
             Set(galleryView.GetComponent<GalleryView>(), "m_scrollBackwardButton", PageButton("PageBackward", galleryView.transform, -300f, pages.ScrollBackward));
             Set(galleryView.GetComponent<GalleryView>(), "m_scrollForwardButton", PageButton("PageForward", galleryView.transform, 300f, pages.ScrollForward));
             Ui("TempTakeoverButton", hud.transform, typeof(Image), typeof(Button), typeof(TempTakeoverButton));
+            TakeoverPanel(hud.transform);
             var burger = Ui("BurgerMenu", hud.transform, typeof(BurgerMenuController)).GetComponent<BurgerMenuController>();
             ((RectTransform)burger.transform).anchoredPosition = new Vector2(880f, -480f);
             burger.closeAppDialogBox = YesNo("CloseAppDialog", canvas);
@@ -194,12 +197,13 @@ namespace Player
             Obj("NetUserInitializer", null, typeof(NetUserInitializer));
             var mark = Obj("MarkController", null, typeof(MarkController)).GetComponent<MarkController>();
 
-            // The toast (its texts wait for the first pano's fade-out), the first-launch tutorial, the developer panel and the
+            // The toast (its texts wait for the scene's start cover or a black pano fade), the first-launch tutorial, the developer panel and the
             // voice assistant with what it drives.
             GameObject toast = Ui("Toast", canvas, typeof(CanvasGroup), typeof(FlatToast));
             ((RectTransform)toast.transform).anchoredPosition = new Vector2(0f, -400f);
             Ui("Text", toast.transform, typeof(Text));
             Set(toast.GetComponent<FlatToast>(), "m_sceneStartFader", faders[1]);
+            Set(toast.GetComponent<FlatToast>(), "m_sceneStartFader2", SceneStartCover(canvas));
             var tutorial = Ui("Tutorial", canvas, typeof(TutorialController)).GetComponent<TutorialController>();
             Set(tutorial, "m_hudMainPanelCanvasGroup", hud._canvasGroup);
             TutorialParts(tutorial, hud, galleryView.transform, burger.transform.Find("toggleAudio"));
@@ -254,6 +258,28 @@ namespace Player
             Set(highlighter, "m_tutorialObjects", new[] { Frame(TutorialHighlighter.UIObject.Name.ContentPanel, contentPanel),
                 Frame(TutorialHighlighter.UIObject.Name.MuteButton, muteButton), Frame(TutorialHighlighter.UIObject.Name.TutorialButton, narrationButton.transform) });
             Set(tutorial, "m_tutorialHighglighter", highlighter);
+        }
+
+        // The cover the scene fades in from as it starts (cross-faded panos never fade the pano cover out).
+        private static GraphicTimedFader SceneStartCover(Transform canvas)
+        {
+            GameObject go = Ui("SceneStartCover", canvas, typeof(Image), typeof(GraphicTimedFader));
+            go.GetComponent<Image>().raycastTarget = false;
+            var fader = go.GetComponent<GraphicTimedFader>();
+            fader.FadingType = FadeType.FadeOut;
+            fader.DeactivationType = DeactivationType.Disable;
+            fader.StartOnAwake = true;
+            return fader;
+        }
+
+        // The shared-session panel with the button that asks the presenter's part (TakeoverButton.OnClick).
+        private static void TakeoverPanel(Transform hud)
+        {
+            GameObject panel = Ui("SessionPanel", hud, typeof(CanvasGroup), typeof(TakeoverButton));
+            Set(panel.GetComponent<TakeoverButton>(), "_sePanelCanvasGroup", panel.GetComponent<CanvasGroup>());
+            GameObject button = Ui("TakeoverButton", panel.transform, typeof(Image), typeof(MultiTransitionButton));
+            ((RectTransform)button.transform).anchoredPosition = new Vector2(880f, 300f);
+            button.GetComponent<MultiTransitionButton>().onClick.AddListener(panel.GetComponent<TakeoverButton>().OnClick);
         }
 
         // The developer panel's controls: the button whose ten taps unlock the panel (outside it), the toggles, Save, Reset, Close.

@@ -227,7 +227,7 @@ namespace TheViewer.Tests
             Assert.True(Engine.RunUntil(() => PhotonCloud.Sent.Any(m => m.Name == "UpdateMockedAvatar"), 2f));
             var pose = PhotonCloud.Sent.Last(m => m.Name == "UpdateMockedAvatar");
             Assert.Same(quest, pose.Target);
-            Assert.Equal(30f, System.BitConverter.ToSingle((byte[])pose.Args[0], 4), 3);
+            Assert.Equal(Camera.main.transform.eulerAngles.y, System.BitConverter.ToSingle((byte[])pose.Args[0], 4), 3);
         }
 
         private static string ToastText => GameObject.Find("Canvas/Toast/Text").GetComponent<UnityEngine.UI.Text>().text;

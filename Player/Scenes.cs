@@ -78,6 +78,7 @@ namespace Player
             magic.mainCamera = camera;
             Set(magic, "_coverScreenFader", coverFader);
             Set(magic, "_loadingIndicator", loading);
+            KeyboardCodeField();
 
             var error = WorldCanvas("ErrorCanvas").gameObject.AddComponent<ErrorCanvasController>();
             error.HeadTransform = camera.transform;
@@ -207,6 +208,7 @@ namespace Player
             Set(voice, "HudController", hud);
             Set(voice, "SwipeController", galleryView.GetComponent<GallerySwipe>());
             Set(voice, "DevMode", devMode);
+            MagicCodeErrorsAndWatermark(canvas, camera);
 
             foreach (GameObject root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
             {
@@ -258,7 +260,36 @@ namespace Player
             Set(dialog, "_dialogWindow", window.GetComponent<AnimatedWindow>());
             Set(dialog, "_pairDeviceButton", Button("PairDeviceButton", window.transform, "Pair device", 0f, 30f));
             Set(dialog, "_skipButton", Button("SkipButton", window.transform, "Skip", 0f, -30f));
+            // The pairing code and failure windows open over it; the sign-out button is wired to SignOutAllAccounts.
+            Set(dialog, "_displayCodeDialog", Window<DisplayCodeDialog>("DisplayCodeDialog", canvas));
+            Set(dialog, "_loginFailedDialog", Window<LoginFailedDialog>("LoginFailedDialog", canvas));
+            Button("SignOutButton", window.transform, "Sign out", 0f, -90f).onClick.AddListener(dialog.SignOutAllAccounts);
             return dialog;
+        }
+
+        private static T Window<T>(string name, Transform canvas) where T : AnimatedWindow
+        {
+            GameObject go = Ui(name, canvas, typeof(Image), typeof(CanvasGroup), typeof(Animator), typeof(AnimationEvent), typeof(T));
+            go.SetActive(false);
+            return go.GetComponent<T>();
+        }
+
+        // The keyboard the magic-code panel takes (VRKeyboardController.Instance, from its prefab): this build types the
+        // code into the input field on its code label, which shows the typed text.
+        private static void KeyboardCodeField()
+        {
+            Text code = VRKeyboardController.Instance.CodeText;
+            code.GetComponent<InputField>().textComponent = code;
+        }
+
+        // Main scene: the magic-code panel (codes resolved inside a tour), the error canvas the link refusals show on, and
+        // the user's watermark (hidden until a watermark or a trial account shows it).
+        private static void MagicCodeErrorsAndWatermark(Transform canvas, Camera camera)
+        {
+            Ui("MagicCodePanel", canvas, typeof(MagicCodePanelController)).GetComponent<MagicCodePanelController>().mainCamera = camera;
+            KeyboardCodeField();
+            WorldCanvas("ErrorCanvas").gameObject.AddComponent<ErrorCanvasController>().HeadTransform = camera.transform;
+            Ui("Watermark", canvas, typeof(Image), typeof(UserWatermark), typeof(WatermarkController)).GetComponent<Image>().enabled = false;
         }
 
         private static YesNoDialogBox YesNo(string name, Transform canvas)

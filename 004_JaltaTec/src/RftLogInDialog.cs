@@ -122,7 +122,7 @@ public class RftLogInDialog : MonoBehaviour, IAuthenticator
 	private void OnAuthenticationSuccess()
 	{
 		WasSessionRenewHandled = true;
-		_skipButton.GetComponentInChildren<Text>().text = "Continue";
+		_skipButton.GetComponentInChildren<Text>(true).text = "Continue";
 		if (!_storedLogInData.IsSessionRenew)
 		{
 			_closeOnDownloaded = true;
@@ -143,7 +143,7 @@ public class RftLogInDialog : MonoBehaviour, IAuthenticator
 		{
 			if (statusCode == -1)
 			{
-				_skipButton.GetComponentInChildren<Text>().text = "Continue";
+				_skipButton.GetComponentInChildren<Text>(true).text = "Continue";
 				KafkaAPI.LogEvent(new KafkaEvents.UserLoggedIn(_storedLogInData.IsSessionRenew, true));
 			}
 			return;
@@ -193,7 +193,7 @@ public class RftLogInDialog : MonoBehaviour, IAuthenticator
 				yield return null;
 			// Returns early, with nothing cleared, when the request reports an error and the
 			// server sent headers. An error without headers still clears local login state.
-			if (!request.error.IsNullOrEmpty() && request.GetResponseHeaders().Count > 0)
+			if (!request.error.IsNullOrEmpty() && request.GetResponseHeaders()?.Count > 0)
 			{
 				onSignedOut?.Invoke();
 				yield break;

@@ -1,0 +1,187 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using EngineHost;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace TheViewer.Tests
+{
+    /// <summary>
+    /// J3 device-pairing sign-in, J4 silent renew with its 31 days of offline grace, J5 sign-out: Player's splash scene
+    /// with the loopback portal, from the login dialog's buttons and the splash flow's renew.
+    /// </summary>
+    public class SignInTests : SplashTest
+    {
+        private const string Device = "device-1";
+        private readonly Servers.LoopbackServer _server;
+
+        public SignInTests()
+        {
+            _server = StartServers();
+            // anna's profile with its watermark only: AWSDownloader waits at least 1 s for each file's headers.
+            File.WriteAllText(Path.Combine(_server.DataFolder, "profiles", "prof-anna.json"), "{\"Watermark\": {\"File\": \"watermark.png\"}}");
+        }
+
+        [Fact]
+        public void Pairing_shows_the_code_and_once_the_portal_pairs_it_signs_in_with_the_session_in_the_prefs()
+        {
+            ToLogin(consent: true);
+            Engine.RealTime = true;
+            string shown = null;
+            // The user types the shown code on the portal's page as soon as it appears.
+            PairDeviceController.E_PairingCodeReceived += code =>
+            {
+                shown = Text("Canvas/DisplayCodeDialog/_codeLabel");
+                _server.Pair(code, "anna");
+            };
+            Click("Canvas/LogInDialog/Window/PairDeviceButton");
+            Assert.True(Engine.RunUntil(() => RftLogInDialog.WasSessionRenewHandled, 3f));
+
+            Assert.NotNull(shown);
+            Assert.Equal(("anna", UserInfo.UserInfoSource.Login), (UserInfo.Instance.PublicId, UserInfo.Instance.Source));
+            string session = Assert.Single(_server.Sessions).Key;
+            Assert.Equal("JSESSIONID=" + session + "; Path=/; HttpOnly", PlayerPrefs.GetString(UserAuthenticator.SESSION_ID_PREFS_KEY));
+            Assert.Equal("0|0|||anna|", PlayerPrefs.GetString("LoginData"));
+            Assert.Contains("UserLoggedIn isSessionRenew: False, isOffline: False", KafkaBatch());
+        }
+
+        [Fact]
+        public void Cancelling_the_code_stops_the_pairing_without_signing_in()
+        {
+            ToLogin(consent: false);
+            Engine.RealTime = true;
+            Click("Canvas/LogInDialog/Window/PairDeviceButton");
+            Click("Canvas/DisplayCodeDialog/_cancelButton");
+            Assert.True(Engine.RunUntil(() => !PairDeviceController.IsPairing && GameObject.Find("Canvas/DisplayCodeDialog") == null, 3f));
+
+            Assert.False(UserInfo.HasInstance);
+            Assert.DoesNotContain(_server.Requests, r => r.Contains("restLogin"));
+        }
+
+        // The portal refuses a free or inactive account, or a device its owner removed meanwhile: the failure dialog
+        // shows the reason and nothing of the account stays on the device.
+        [Theory]
+        [InlineData("fred", false, "Tours belonging to free account can not be downloaded")]
+        [InlineData("ivan", false, "Your account is inactive")]
+        [InlineData("anna", true, "This device is not paired with an account")]
+        public void A_refused_sign_in_shows_its_reason_and_keeps_no_session(string user, bool deviceRemoved, string reason)
+        {
+            ToLogin(consent: false);
+            Engine.RealTime = true;
+            PairDeviceController.E_PairingCodeReceived += code =>
+            {
+                _server.Pair(code, user);
+                if (deviceRemoved)
+                    File.WriteAllText(Path.Combine(_server.DataFolder, "devices.json"), "[]");
+            };
+            Click("Canvas/LogInDialog/Window/PairDeviceButton");
+            Assert.True(Engine.RunUntil(() => Text("Canvas/LoginFailedDialog/_messageText") != null, 5f));
+            Engine.RunUntil(() => !PlayerPrefs.HasKey("USER_INFO"), 2f);
+
+            Assert.StartsWith(reason, Text("Canvas/LoginFailedDialog/_messageText"));
+            Assert.Equal("Pairing failed", Text("Canvas/LoginFailedDialog/_titleText"));
+            Assert.False(UserInfo.HasInstance);
+            Assert.False(PlayerPrefs.HasKey("USER_INFO"));
+            Assert.False(PlayerPrefs.HasKey(UserAuthenticator.SESSION_ID_PREFS_KEY));
+        }
+
+        [Theory]
+        [InlineData(-1, "We couldn't connect to the server")]
+        [InlineData(7, "Error: Sign in timeout")]
+        [InlineData(403, "Invalid username/password. Please try again")]
+        [InlineData(401, "Sorry, we can't sign you in due to an error")]
+        public void Each_status_has_its_sign_in_message_and_others_the_general_one(int status, string message)
+        {
+            Assert.Equal(message, UserAuthenticatorHelper.GetErrorMessageByStatusCode(status));
+        }
+
+        [Fact]
+        public void A_saved_sign_in_is_renewed_at_start_without_a_dialog()
+        {
+            SavedSignIn(daysAgo: 1);
+            Engine.RealTime = true;
+            ToConsent(consent: true);
+            Assert.True(Engine.RunUntil(() => RftLogInDialog.WasSessionRenewHandled, 3f));
+
+            Assert.Equal(("anna", UserInfo.UserInfoSource.Login), (UserInfo.Instance.PublicId, UserInfo.Instance.Source));
+            Assert.Equal("JSESSIONID=" + Assert.Single(_server.Sessions).Key + "; Path=/; HttpOnly", PlayerPrefs.GetString(UserAuthenticator.SESSION_ID_PREFS_KEY));
+            Assert.True((DateTime.Now - DateTime.Parse(PlayerPrefs.GetString("LastConnectionTime"))).TotalMinutes < 1);
+            Assert.Null(GameObject.Find("Canvas/DisplayCodeDialog"));
+            Assert.Null(GameObject.Find("Canvas/LoginFailedDialog"));
+            Assert.Contains("UserLoggedIn isSessionRenew: True, isOffline: False", KafkaBatch());
+        }
+
+        // With the gateway down, the saved account is used offline for 31 days after the last connection, not later.
+        [Theory]
+        [InlineData(30, true)]
+        [InlineData(32, false)]
+        public void Offline_the_saved_account_is_used_only_within_31_days(int daysAgo, bool used)
+        {
+            SavedSignIn(daysAgo);
+            HostMap.Set("gateway.vrgallery.example", "http://127.0.0.1:1");
+            Engine.RealTime = true;
+            ToConsent(consent: false);
+            Engine.RealTime = false;
+            Assert.True(Engine.RunUntil(() => GameObject.Find("Canvas/LogInDialog/Window") != null, 5f));
+
+            Assert.Equal(used, UserInfo.Instance?.PublicId == "anna");
+            Assert.Equal(used ? "Continue" : "Skip", Text("Canvas/LogInDialog/Window/SkipButton/Text"));
+            Assert.Null(GameObject.Find("Canvas/LoginFailedDialog"));
+        }
+
+        // Signing out works with the gateway down too: the device forgets the account either way.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Sign_out_forgets_the_account_its_session_and_its_branding(bool gatewayUp)
+        {
+            SavedSignIn(daysAgo: 1);
+            if (!gatewayUp)
+                HostMap.Set("gateway.vrgallery.example", "http://127.0.0.1:1");
+            Engine.RealTime = true;
+            ToConsent(consent: true);
+            Assert.True(Engine.RunUntil(() => RftLogInDialog.WasSessionRenewHandled && !GlobalCustomContentDownloader.IsDownloading, 3f));
+            Engine.RealTime = false;
+            Assert.True(UserInfo.HasInstance);
+            Assert.Equal(gatewayUp, CustomContentManager.Watermark != null);
+
+            Click("Canvas/LogInDialog/Window/SignOutButton");
+            Engine.RealTime = true;
+            Assert.True(Engine.RunUntil(() => !UserInfo.HasInstance, 3f));
+
+            foreach (string key in new[] { "LoginData", "USER_INFO", UserAuthenticator.SESSION_ID_PREFS_KEY, UserAuthenticator.USERNAME_PREFS_KEY })
+                Assert.False(PlayerPrefs.HasKey(key), key);
+            Assert.Null(CustomContentManager.Watermark);
+            Assert.Null(CustomContentManager.GlobalSettingsInfo.Id);
+            Assert.Equal("Skip", Text("Canvas/LogInDialog/Window/SkipButton/Text"));
+            Assert.Contains("UserLoggedOut", KafkaBatch());
+            Assert.Equal(gatewayUp, _server.Requests.Contains("GET /logout"));
+        }
+
+        /// <summary>What a sign-in some days ago left on this installation: its prefs, and the device paired with anna.</summary>
+        private void SavedSignIn(int daysAgo)
+        {
+            string persistent = Path.Combine(DataFolder, "persistent");
+            Directory.CreateDirectory(persistent);
+            File.WriteAllText(Path.Combine(persistent, "checksum"), "install-1");
+            File.WriteAllText(Path.Combine(persistent, "instanceId"), Device);
+            var user = (JObject)JArray.Parse(File.ReadAllText(Path.Combine(_server.DataFolder, "users.json"))).First(u => (string)u["PublicId"] == "anna");
+            var prefs = new JObject
+            {
+                ["InstallationChecksum"] = "install-1",
+                ["LoginData"] = "0|0|||anna|",
+                ["Credentials:Username"] = "Anna Active",
+                ["SessionIdCookie"] = "JSESSIONID=expired; Path=/; HttpOnly",
+                ["LastConnectionTime"] = DateTime.Now.AddDays(-daysAgo).ToString(),
+                ["USER_INFO"] = user.ToString(Newtonsoft.Json.Formatting.None),
+            };
+            File.WriteAllText(Path.Combine(DataFolder, "playerprefs.json"), prefs.ToString());
+            File.WriteAllText(Path.Combine(_server.DataFolder, "devices.json"), new JArray(new JObject { ["AppInstanceId"] = Device, ["User"] = "anna" }).ToString());
+        }
+    }
+}

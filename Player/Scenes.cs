@@ -280,6 +280,8 @@ namespace Player
         {
             Text code = VRKeyboardController.Instance.CodeText;
             code.GetComponent<InputField>().textComponent = code;
+            ((RectTransform)code.transform).sizeDelta = new Vector2(300f, 40f);
+            ((RectTransform)code.transform).anchoredPosition = new Vector2(0f, -300f);
         }
 
         // Main scene: the magic-code panel (codes resolved inside a tour), the error canvas the link refusals show on, and

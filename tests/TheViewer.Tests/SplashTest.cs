@@ -23,15 +23,37 @@ namespace TheViewer.Tests
         /// <summary>The program's static state as a new process has it, and Player's scenes.</summary>
         protected SplashTest()
         {
-            FreshStatics(Statics);
+            // Blank placeholders take screen cells counted from the process start (Engine.Reset keeps the count): as in a
+            // new process, they start at the top left again instead of landing on the dialogs in the middle.
+            typeof(Engine).GetField("s_Cell", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+            Fresh();
             Player.Scenes.Install();
+        }
+
+        /// <summary>
+        /// The project's singletons (a destroyed instance still counts as present), the library loaders a scene-1 test leaves
+        /// mid-sync, and the start-up classes, as a new process has them.
+        /// </summary>
+        private static void Fresh()
+        {
+            FreshStatics(typeof(SingletonBasis<>).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters && IsSingleton(t)).ToArray());
+            FreshStatics(typeof(JaltaTec.RemoteContentLoaderV2), typeof(JaltaTec.Pano.PanoLoader), typeof(PackageLoader),
+                typeof(JaltaTec.Pano.PredefinedContentLoader), typeof(JaltaTec.Pano.ViewableObject), typeof(JaltaTec.Pano.ContentLoader));
+            FreshStatics(Statics);
+        }
+
+        private static bool IsSingleton(Type t)
+        {
+            for (; t != null; t = t.BaseType)
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(SingletonBasis<>)) return true;
+            return false;
         }
 
         /// <summary>A flow stopped half-way (a download, a pairing) leaves no state behind for the next test.</summary>
         public override void Dispose()
         {
             base.Dispose();
-            FreshStatics(Statics);
+            Fresh();
         }
 
         /// <summary>Scene 0 up to the consent question, answered: the protocol dialog is refused (no registry here).</summary>

@@ -17,13 +17,16 @@ namespace TheViewer.Tests
             Player.Scenes.Install();
         }
 
-        [Fact]
-        public void Splash_flow_installs_loads_settings_asks_geolocation_and_reaches_the_login()
+        // Either answer to the protocol dialog (Yes runs the protocol creator, absent here) lets the flow go on.
+        [Theory]
+        [InlineData("NoButton")]
+        [InlineData("YesButton")]
+        public void Splash_flow_installs_loads_settings_asks_geolocation_and_reaches_the_login(string protocolAnswer)
         {
             var server = StartServers();
             Engine.Frame();   // the frames' main-thread context, not xunit's, for the program's async code
             SceneManager.LoadScene(0);
-            Click("Canvas/AddProtocolDialog/NoButton");   // the registry has no theViewer protocol here
+            Click("Canvas/AddProtocolDialog/" + protocolAnswer);   // the registry has no theViewer protocol here
             Click("Canvas/ConsentDialog/YesButton");
             Assert.True(Engine.RunUntil(() => GameObject.Find("Canvas/LogInDialog/Window") != null
                 || SceneManager.GetActiveScene().buildIndex == 1, 5f));

@@ -329,6 +329,7 @@ namespace JaltaTec.MagicLinks
                 loginDialog.ShowErrorPopup(-5, "Requested tour is not available");
 
                 _addMagicCodeButton.interactable = true;
+                UnlockKeyboard();
             }
         }
     }

@@ -163,6 +163,33 @@ namespace TheViewer.Tests
             Assert.Equal(gatewayUp, _server.Requests.Contains("GET /logout"));
         }
 
+        // J28: the account's watermark is shown over the tour, and for a trial account it flashes: on for 10 s, off for 10 s.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void The_watermark_is_shown_in_the_tour_and_flashes_for_a_trial_account(bool trial)
+        {
+            var users = JArray.Parse(File.ReadAllText(Path.Combine(_server.DataFolder, "users.json")));
+            users.First(u => (string)u["PublicId"] == "anna")["Trial"] = trial;
+            File.WriteAllText(Path.Combine(_server.DataFolder, "users.json"), users.ToString());
+            SavedSignIn(daysAgo: 1);
+            Engine.RealTime = true;
+            ToConsent(consent: false);
+            Assert.True(Engine.RunUntil(() => RftLogInDialog.WasSessionRenewHandled && !GlobalCustomContentDownloader.IsDownloading, 3f));
+            Engine.RealTime = false;
+            Click("Canvas/LogInDialog/Window/SkipButton");
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().buildIndex == 1, 5f));
+            Engine.RunFrames(1);
+
+            Image watermark = GameObject.Find("Canvas/Watermark").GetComponent<Image>();
+            Assert.Equal((true, CustomContentManager.Watermark), (watermark.enabled, watermark.sprite));
+            Engine.FrameStep = 0.1f;
+            Engine.RunFor(21.6f);
+            Assert.Equal(!trial, watermark.enabled);
+            Engine.RunFor(11.6f);
+            Assert.Equal((true, 1f), (watermark.enabled, watermark.color.a));
+        }
+
         /// <summary>What a sign-in some days ago left on this installation: its prefs, and the device paired with anna.</summary>
         private void SavedSignIn(int daysAgo)
         {

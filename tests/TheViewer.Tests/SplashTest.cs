@@ -54,6 +54,7 @@ namespace TheViewer.Tests
         {
             base.Dispose();
             Fresh();
+            Engine.FrameStep = 1f / 60f;
         }
 
         /// <summary>Scene 0 up to the consent question, answered: the protocol dialog is refused (no registry here).</summary>

@@ -208,7 +208,8 @@ public class UserAuthenticator
 
     /// <summary>
     /// A parsed response means the server refused the credentials, so the stored session is
-    /// dropped; no response means offline, so the cached user and its settings are restored.
+    /// dropped; no response means offline, so the cached user is restored (and with it, through
+    /// UserInfo.E_Set, its settings).
     /// </summary>
     private void OnAuthenticationFailure(AuthResponse response)
     {
@@ -225,7 +226,6 @@ public class UserAuthenticator
         if (UserInfo.HasInstance)
         {
             UserInfo.Instance.Source = UserInfo.UserInfoSource.Login;
-            CustomContentManager.LoadGlobalSettings(UserInfo.Instance.ProfileInfo, null);
         }
         AuthenticationFailed.InvokeIfNotNull(-1, UserAuthenticatorHelper.NoConnectionErrorMessage);
     }

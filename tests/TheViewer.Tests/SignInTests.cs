@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net.Http;
 using System.Linq;
 using System.Reflection;
 using EngineHost;
@@ -109,21 +111,25 @@ namespace TheViewer.Tests
             Assert.True(Engine.RunUntil(() => RftLogInDialog.WasSessionRenewHandled, 3f));
 
             Assert.Equal(("anna", UserInfo.UserInfoSource.Login), (UserInfo.Instance.PublicId, UserInfo.Instance.Source));
-            Assert.Equal("JSESSIONID=" + Assert.Single(_server.Sessions).Key + "; Path=/; HttpOnly", PlayerPrefs.GetString(UserAuthenticator.SESSION_ID_PREFS_KEY));
+            string cookie = PlayerPrefs.GetString(UserAuthenticator.SESSION_ID_PREFS_KEY);
+            Assert.Contains(_server.Sessions.Keys, session => cookie == "JSESSIONID=" + session + "; Path=/; HttpOnly");
             Assert.True((DateTime.Now - DateTime.Parse(PlayerPrefs.GetString("LastConnectionTime"))).TotalMinutes < 1);
             Assert.Null(GameObject.Find("Canvas/DisplayCodeDialog"));
             Assert.Null(GameObject.Find("Canvas/LoginFailedDialog"));
             Assert.Contains("UserLoggedIn isSessionRenew: True, isOffline: False", KafkaBatch());
         }
 
-        // With the gateway down, the saved account is used offline for 31 days after the last connection, not later.
+        // Offline (no gateway, no content host), the saved account and its cached branding are used for 31 days after the
+        // last connection, not later.
         [Theory]
         [InlineData(30, true)]
         [InlineData(32, false)]
         public void Offline_the_saved_account_is_used_only_within_31_days(int daysAgo, bool used)
         {
+            File.WriteAllText(Path.Combine(_server.DataFolder, "profiles", "prof-anna.json"), "{\"Watermark\": {\"File\": \"watermark.png\"}, \"LandingPano\": {\"File\": \"quay.jpg\"}}");
             SavedSignIn(daysAgo);
             HostMap.Set("gateway.vrgallery.example", "http://127.0.0.1:1");
+            HostMap.Set("content.vrgallery.example", "http://127.0.0.1:1");
             Engine.RealTime = true;
             ToConsent(consent: false);
             Engine.RealTime = false;
@@ -148,7 +154,7 @@ namespace TheViewer.Tests
             Assert.True(Engine.RunUntil(() => RftLogInDialog.WasSessionRenewHandled && !GlobalCustomContentDownloader.IsDownloading, 3f));
             Engine.RealTime = false;
             Assert.True(UserInfo.HasInstance);
-            Assert.Equal(gatewayUp, CustomContentManager.Watermark != null);
+            Assert.NotNull(CustomContentManager.Watermark);
 
             Click("Canvas/LogInDialog/Window/SignOutButton");
             Engine.RealTime = true;
@@ -190,14 +196,28 @@ namespace TheViewer.Tests
             Assert.Equal((true, 1f), (watermark.enabled, watermark.color.a));
         }
 
-        /// <summary>What a sign-in some days ago left on this installation: its prefs, and the device paired with anna.</summary>
+        /// <summary>
+        /// What a sign-in some days ago left on this installation: the device paired with anna, its prefs with the account
+        /// the portal gave, and that account's profile files in the profile folder.
+        /// </summary>
         private void SavedSignIn(int daysAgo)
         {
+            File.WriteAllText(Path.Combine(_server.DataFolder, "devices.json"), new JArray(new JObject { ["AppInstanceId"] = Device, ["User"] = "anna" }).ToString());
+            JObject user;
+            using (var http = new HttpClient())
+            {
+                var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["authType"] = "DeviceAuth", ["login"] = "anna", ["appInstanceId"] = Device });
+                var answer = JObject.Parse(http.PostAsync(_server.BaseUrl + "/restLogin", form).Result.Content.ReadAsStringAsync().Result);
+                user = (JObject)answer["UserInfo"];
+            }
             string persistent = Path.Combine(DataFolder, "persistent");
-            Directory.CreateDirectory(persistent);
+            string profile = Path.Combine(persistent, "UserProfile", (string)user["ProfileInfo"]["Id"]);
+            Directory.CreateDirectory(profile);
+            foreach (var file in user["ProfileInfo"].Children<JProperty>().Select(p => p.Value).OfType<JObject>().Where(c => c["Id"] != null))
+                File.Copy(Path.Combine(_server.DataFolder, "files", (string)file["Id"]), Path.Combine(profile, (string)file["Id"]));
+            File.WriteAllText(Path.Combine(profile, "profileInfo.json"), user["ProfileInfo"].ToString());
             File.WriteAllText(Path.Combine(persistent, "checksum"), "install-1");
             File.WriteAllText(Path.Combine(persistent, "instanceId"), Device);
-            var user = (JObject)JArray.Parse(File.ReadAllText(Path.Combine(_server.DataFolder, "users.json"))).First(u => (string)u["PublicId"] == "anna");
             var prefs = new JObject
             {
                 ["InstallationChecksum"] = "install-1",
@@ -208,7 +228,6 @@ namespace TheViewer.Tests
                 ["USER_INFO"] = user.ToString(Newtonsoft.Json.Formatting.None),
             };
             File.WriteAllText(Path.Combine(DataFolder, "playerprefs.json"), prefs.ToString());
-            File.WriteAllText(Path.Combine(_server.DataFolder, "devices.json"), new JArray(new JObject { ["AppInstanceId"] = Device, ["User"] = "anna" }).ToString());
         }
     }
 }

@@ -92,16 +92,18 @@ namespace TheViewer.Tests
         }
 
         [Fact]
-        public void A_second_submit_while_a_code_resolves_leaves_the_keyboard_usable_after_it()
+        public void A_resolve_cut_off_by_the_scene_change_leaves_the_next_scenes_keyboard_usable()
         {
             ToLogin(consent: false);
             Engine.RealTime = true;
-            Submit("NOSUCH1");
-            // The keyboard's own submit key still passes while the buttons are locked.
+            Ui.TypeText(GameObject.Find(Field), "harbour1");
             VRKeyboardController.Instance.CallKeyDown("submit");
-            Assert.True(Engine.RunUntil(() => KeyboardUnlocked, 2f));
+            // The splash moves on (Continue, or a deep link) while the code resolves; its coroutine goes with the scene.
+            SceneManager.LoadScene(1);
+            Engine.RunFrames(2);
 
-            Assert.Single(_server.Requests, r => r.StartsWith("GET /resolveShareLinkByCode/"));
+            Submit("city22");
+            Assert.True(Engine.RunUntil(() => KeyboardUnlocked, 2f));
             Assert.Equal(Color.red, GameObject.Find(Field).GetComponent<Text>().color);
         }
 

@@ -23,10 +23,13 @@ namespace JaltaTec.MagicLinks
 
         public static void ResolveCode(string code, Action<bool, string> onResolved)
         {
-            // A second call while a request is running is dropped, and its callback is never
-            // invoked.
+            // A second call while a request is running is not sent; it is answered as failed at
+            // once, so a caller waiting on its answer (the locked keyboard) is released.
             if (_resolving)
+            {
+                onResolved.InvokeIfNotNull(false, "");
                 return;
+            }
 
             KafkaAPI.LogEvent(new KafkaEvents.MagicCodeEntered(code));
 

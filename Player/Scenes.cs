@@ -285,13 +285,14 @@ namespace Player
         }
 
         // Main scene: the magic-code panel (codes resolved inside a tour), the error canvas the link refusals show on, and
-        // the user's watermark (hidden until a watermark or a trial account shows it).
+        // the user's watermark (hidden until the account's watermark or a trial account shows it).
         private static void MagicCodeErrorsAndWatermark(Transform canvas, Camera camera)
         {
             Ui("MagicCodePanel", canvas, typeof(MagicCodePanelController)).GetComponent<MagicCodePanelController>().mainCamera = camera;
             KeyboardCodeField();
             WorldCanvas("ErrorCanvas").gameObject.AddComponent<ErrorCanvasController>().HeadTransform = camera.transform;
-            Ui("Watermark", canvas, typeof(Image), typeof(UserWatermark), typeof(WatermarkController)).GetComponent<Image>().enabled = false;
+            var watermark = Ui("Watermark", canvas, typeof(Image), typeof(UserWatermark), typeof(WatermarkController)).GetComponent<Image>();
+            watermark.enabled = watermark.raycastTarget = false;   // shown over the tour, never in the pointer's way
         }
 
         private static YesNoDialogBox YesNo(string name, Transform canvas)

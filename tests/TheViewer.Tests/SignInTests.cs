@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Linq;
-using System.Reflection;
 using EngineHost;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -83,7 +82,6 @@ namespace TheViewer.Tests
             };
             Click("Canvas/LogInDialog/Window/PairDeviceButton");
             Assert.True(Engine.RunUntil(() => Text("Canvas/LoginFailedDialog/_messageText") != null, 5f));
-            Engine.RunUntil(() => !PlayerPrefs.HasKey("USER_INFO"), 2f);
 
             Assert.StartsWith(reason, Text("Canvas/LoginFailedDialog/_messageText"));
             Assert.Equal("Pairing failed", Text("Canvas/LoginFailedDialog/_titleText"));

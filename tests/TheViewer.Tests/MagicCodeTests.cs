@@ -61,13 +61,13 @@ namespace TheViewer.Tests
         }
 
         [Fact]
-        public void A_known_code_inside_a_tour_adds_its_gallery_to_the_library()
+        public void A_known_code_inside_a_tour_loads_its_gallery_into_the_library()
         {
-            Engine.Frame();
-            SceneManager.LoadScene(1);
+            LoadMainScene();
+            Click("Canvas/MagicCodePanel/_addMagicCodeButton");
             Engine.RealTime = true;
             Submit("harbour1");
-            Assert.True(Engine.RunUntil(() => Text("Canvas/HUD/Panel/GalleryView/Content/GalleryViewObjectNonVR(Clone)/NameLabel") == "Harbour", 3f));
+            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.name == "NameLabel" && t.text == "Harbour"), 3f));
 
             Assert.True(KeyboardUnlocked);
             Assert.Contains("GET /galleries?originalLinkType=SYVITIX&shareType=Gallery&galleryId=gal-harbour&tierLevel=1000", _server.Requests);

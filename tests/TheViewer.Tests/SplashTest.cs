@@ -23,9 +23,6 @@ namespace TheViewer.Tests
         /// <summary>The program's static state as a new process has it, and Player's scenes.</summary>
         protected SplashTest()
         {
-            // Blank placeholders take screen cells counted from the process start (Engine.Reset keeps the count): as in a
-            // new process, they start at the top left again instead of landing on the dialogs in the middle.
-            typeof(Engine).GetField("s_Cell", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
             Fresh();
             Player.Scenes.Install();
         }

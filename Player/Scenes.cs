@@ -77,6 +77,7 @@ namespace Player
             magic.mainCamera = camera;
             Set(magic, "_coverScreenFader", coverFader);
             Set(magic, "_loadingIndicator", loading);
+            PanelKeyboard(magic);
 
             var error = WorldCanvas("ErrorCanvas").gameObject.AddComponent<ErrorCanvasController>();
             error.HeadTransform = camera.transform;
@@ -224,6 +225,7 @@ namespace Player
             Menus(hud, camera, canvas);
             // Found by the unloader in its Start: it must be in the scene before the first pano is unloaded (back to the landing pano).
             Obj("TextureUnloader", null, typeof(TextureUnloader));
+            MagicCodeErrorsAndWatermark(canvas, camera);
 
             foreach (GameObject root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
             {
@@ -442,7 +444,44 @@ namespace Player
             Set(dialog, "_dialogWindow", window.GetComponent<AnimatedWindow>());
             Set(dialog, "_pairDeviceButton", Button("PairDeviceButton", window.transform, "Pair device", 0f, 30f));
             Set(dialog, "_skipButton", Button("SkipButton", window.transform, "Skip", 0f, -30f));
+            // The pairing code and failure windows open over it; the sign-out button is wired to SignOutAllAccounts.
+            Set(dialog, "_displayCodeDialog", Window<DisplayCodeDialog>("DisplayCodeDialog", canvas));
+            Set(dialog, "_loginFailedDialog", Window<LoginFailedDialog>("LoginFailedDialog", canvas));
+            Button("SignOutButton", window.transform, "Sign out", 0f, -90f).onClick.AddListener(dialog.SignOutAllAccounts);
             return dialog;
+        }
+
+        private static T Window<T>(string name, Transform canvas) where T : AnimatedWindow
+        {
+            GameObject go = Ui(name, canvas, typeof(Image), typeof(CanvasGroup), typeof(Animator), typeof(AnimationEvent), typeof(T));
+            go.SetActive(false);
+            return go.GetComponent<T>();
+        }
+
+        // The panel's keyboard (VRKeyboardController.Instance, from its prefab): this build types the code into the input field
+        // on its code label, which shows the typed text. The prefab's unused link to a SYVITIX keyboard stays empty (a blank
+        // keyboard there would answer the main scene's state changes too).
+        private static void PanelKeyboard(MagicCodePanelController panel)
+        {
+            VRKeyboardController keyboard = VRKeyboardController.Instance;
+            Set(panel, "_keyboardOverride", keyboard);
+            UnityEngine.Object.DestroyImmediate(keyboard.SYVITIXKeyboard.gameObject);
+            Text code = keyboard.CodeText;
+            code.GetComponent<InputField>().textComponent = code;
+            ((RectTransform)code.transform).sizeDelta = new Vector2(300f, 40f);
+            ((RectTransform)code.transform).anchoredPosition = new Vector2(0f, -300f);
+        }
+
+        // Main scene: the magic-code panel (codes resolved inside a tour), the error canvas the link refusals show on, and
+        // the user's watermark (hidden until the account's watermark or a trial account shows it).
+        private static void MagicCodeErrorsAndWatermark(Transform canvas, Camera camera)
+        {
+            var magic = Ui("MagicCodePanel", canvas, typeof(MagicCodePanelController)).GetComponent<MagicCodePanelController>();
+            magic.mainCamera = camera;
+            PanelKeyboard(magic);
+            WorldCanvas("ErrorCanvas").gameObject.AddComponent<ErrorCanvasController>().HeadTransform = camera.transform;
+            var watermark = Ui("Watermark", canvas, typeof(Image), typeof(UserWatermark), typeof(WatermarkController)).GetComponent<Image>();
+            watermark.enabled = watermark.raycastTarget = false;   // shown over the tour, never in the pointer's way
         }
 
         private static YesNoDialogBox YesNo(string name, Transform canvas)

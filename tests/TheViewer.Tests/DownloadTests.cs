@@ -81,7 +81,7 @@ namespace TheViewer.Tests
             HostMap.Set("content.vrgallery.example", _server.BaseUrl);
             Assert.True(Engine.RunUntil(() => task.IsCompleted, 5f));
             task.GetAwaiter().GetResult();
-            Assert.InRange(clock.Elapsed.TotalSeconds, 1.0, 5.0);
+            Assert.InRange(clock.Elapsed.TotalSeconds, 0.9, 5.0);   // a 1 s retry delay (timer granularity aside)
             Assert.True(File.Exists(output));
 
             // An HTTP error (404: a file the gallery does not refer to) is not retried.

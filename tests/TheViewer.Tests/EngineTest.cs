@@ -25,9 +25,6 @@ namespace TheViewer.Tests
         {
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
             Engine.Reset(DataFolder);
-            // Blank placeholders take screen cells counted from the process start (Engine.Reset keeps the count): as in a
-            // new process, they start at the top left again instead of landing on a scene's own buttons.
-            typeof(Engine).GetField("s_Cell", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
             // The content folders the program makes when it first names them.
             FreshStatics(typeof(Directories));
             FreshSingletons();

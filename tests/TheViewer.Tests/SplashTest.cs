@@ -28,22 +28,15 @@ namespace TheViewer.Tests
         }
 
         /// <summary>
-        /// The project's singletons (a destroyed instance still counts as present), the library loaders a scene-1 test leaves
-        /// mid-sync, and the start-up classes, as a new process has them.
+        /// The project's singletons, the library loaders a scene-1 test leaves mid-sync, and the start-up classes, as a new
+        /// process has them.
         /// </summary>
         private static void Fresh()
         {
-            FreshStatics(typeof(SingletonBasis<>).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters && IsSingleton(t)).ToArray());
+            FreshSingletons();
             FreshStatics(typeof(JaltaTec.RemoteContentLoaderV2), typeof(JaltaTec.Pano.PanoLoader), typeof(PackageLoader),
                 typeof(JaltaTec.Pano.PredefinedContentLoader), typeof(JaltaTec.Pano.ViewableObject), typeof(JaltaTec.Pano.ContentLoader));
             FreshStatics(Statics);
-        }
-
-        private static bool IsSingleton(Type t)
-        {
-            for (; t != null; t = t.BaseType)
-                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(SingletonBasis<>)) return true;
-            return false;
         }
 
         /// <summary>A flow stopped half-way (a download, a pairing) leaves no state behind for the next test.</summary>

@@ -58,16 +58,6 @@ namespace TheViewer.Tests
             Assert.Null(CustomContentManager.Warp);
         }
 
-        private static void SignIn()
-        {
-            Engine.RealTime = true;
-            var authenticator = new UserAuthenticator(120f);
-            authenticator.Authenticate(new DeviceAuthRequest("anna"));
-            Assert.True(Engine.RunUntil(() => !authenticator.IsAuthenticating, 3f));
-            Assert.True(authenticator.IsUserAuthenticated);
-            Engine.RealTime = false;
-        }
-
         // What a new profile record changes, against the one cached on disk (profileInfo.json).
         [Theory]
         [InlineData("prof-anna", "1", "1", (CustomSettingsElements)0)]

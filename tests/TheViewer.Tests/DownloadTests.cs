@@ -20,27 +20,8 @@ namespace TheViewer.Tests
 
         public DownloadTests()
         {
-            // A copy of the sample data in stubs/Servers/data (the server writes into its folder).
-            string sample = AppContext.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(sample, "stubs", "Servers", "data")))
-            {
-                sample = Path.GetDirectoryName(sample.TrimEnd('/'));
-            }
-            sample = Path.Combine(sample, "stubs", "Servers", "data");
-            string data = Path.Combine(DataFolder, "server");
-            foreach (string file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
-            {
-                string copy = Path.Combine(data, Path.GetRelativePath(sample, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
-            _server = LoopbackServer.Start(data);
-        }
-
-        public override void Dispose()
-        {
-            _server.Dispose();
-            base.Dispose();
+            _server = StartServers();
+            HostMap.Clear();   // the content host unreachable until a test maps it
         }
 
         private static Task Download(string file, string output, bool retry, Action<FileDownloadProgress> progress = null)

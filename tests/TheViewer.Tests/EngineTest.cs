@@ -86,6 +86,20 @@ namespace TheViewer.Tests
         }
 
         /// <summary>
+        /// This installation signs in through the program's authenticator (the sample device, paired to anna's account
+        /// on the portal), frames at their real pace: the sign-in's time-out is in game time, so it races the request fairly.
+        /// </summary>
+        protected static void SignIn()
+        {
+            Engine.RealTime = true;
+            var authenticator = new UserAuthenticator(120f);
+            authenticator.Authenticate(new DeviceAuthRequest("anna"));
+            Assert.True(Engine.RunUntil(() => !authenticator.IsAuthenticating, 3f));
+            Assert.True(authenticator.IsUserAuthenticated);
+            Engine.RealTime = false;
+        }
+
+        /// <summary>
         /// Player's main scene (scene 1) as the start loads it, after a fresh start of the classes there that keep their state
         /// in statics; runs until its objects have started.
         /// </summary>

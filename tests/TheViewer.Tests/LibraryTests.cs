@@ -28,11 +28,7 @@ namespace TheViewer.Tests
             File.WriteAllText(Path.Combine(DataFolder, "persistent", "instanceId"), "sample-device-anna");
             Engine.RealTime = true;
             Engine.Frame();
-            var authenticator = new UserAuthenticator(120f);
-            authenticator.Authenticate(new DeviceAuthRequest("anna"));
-            Assert.True(Engine.RunUntil(() => !authenticator.IsAuthenticating, 3f));
-            Assert.True(authenticator.IsUserAuthenticated);
-            Engine.RealTime = false;
+            SignIn();
             Player.Scenes.Install();
             SceneManager.LoadScene(1);
         }

@@ -51,12 +51,7 @@ namespace TheViewer.Tests
             Click("Canvas/AddProtocolDialog/NoButton");
             Click("Canvas/ConsentDialog/YesButton");
 
-            Engine.RealTime = true;
-            var authenticator = new UserAuthenticator(120f);
-            authenticator.Authenticate(new DeviceAuthRequest("anna"));
-            Assert.True(Engine.RunUntil(() => !authenticator.IsAuthenticating, 3f));
-            Assert.True(authenticator.IsUserAuthenticated);
-            Engine.RealTime = false;
+            SignIn();
             // The account's logo, splash, landing pano and icons, fetched while the splash fades out.
             Assert.True(Engine.RunUntil(() => !GlobalCustomContentDownloader.IsDownloading, 5f));
             if (!firstLaunch)

@@ -45,10 +45,7 @@ namespace TheViewer.Tests
             Engine.RealTime = true;
             Engine.Frame();
             Engine.Build(() => new GameObject("GlobalInitializer").AddComponent<GlobalInitializer>());
-            var authenticator = new UserAuthenticator(120f);
-            authenticator.Authenticate(new DeviceAuthRequest("anna"));
-            Assert.True(Engine.RunUntil(() => !authenticator.IsAuthenticating, 3f));
-            Engine.RealTime = false;
+            SignIn();
             Assert.True(Engine.RunUntil(() => CustomContentManager.LandingPano != null, 5f));
             PlayerPrefs.SetInt("TutorialFirstLaunch", 1);   // a later launch: the tutorial was seen
             SceneManager.LoadScene(1);

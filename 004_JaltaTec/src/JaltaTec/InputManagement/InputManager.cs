@@ -171,14 +171,12 @@ namespace JaltaTec.InputManagement
         }
 
         /// <summary>
-        /// A tap is a press released within half a second that moved at most a few pixels.
+        /// A tap is a press released within half a second that moved at most a few pixels. Select
+        /// and Toggle are both the tap, so one event reaches the subscribers of either.
         /// </summary>
         private void RaiseTap()
         {
-            var args = CreateEventArgs(Time.time - _pressStartTime);
-            StateManager.Instance.RaiseInputEvent(InputType.Select, args);
-            if (InputType.Toggle != InputType.Select)
-                StateManager.Instance.RaiseInputEvent(InputType.Toggle, args);
+            StateManager.Instance.RaiseInputEvent(InputType.Select, CreateEventArgs(Time.time - _pressStartTime));
         }
 
         private InputEventArgs CreateEventArgs(float holdTime)

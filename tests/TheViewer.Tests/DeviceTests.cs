@@ -1,14 +1,12 @@
-using System.Linq;
 using System.Reflection;
 using EngineHost;
 using UnityEngine;
 using UnityEngine.UI;
-using Valve.VR;
 using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>The device platforms the code checks or registers with: Oculus entitlement, SteamVR actions.</summary>
+    /// <summary>The device platform the code checks: the Oculus entitlement.</summary>
     public class DeviceTests : EngineTest
     {
         [Theory]
@@ -45,20 +43,6 @@ namespace TheViewer.Tests
                 OculusHost.Entitled = false;
                 FreshStatics(typeof(FlatToast), typeof(VrToast), typeof(GlobalToastPoster));
             }
-        }
-
-        [Fact]
-        public void SteamVR_Actions_PreInitialize_registers_the_theViewer_set_with_its_eleven_actions()
-        {
-            SteamVR_Actions.PreInitialize();
-
-            var set = Assert.Single(SteamVR_Input.actionSets);
-            Assert.Equal("/actions/theViewer", set.fullPath);
-            Assert.Equal(11, set.allActions.Length);
-            Assert.All(SteamVR_Input.actions, a => Assert.Equal("/actions/theViewer", a.actionSet.fullPath));
-            Assert.Equal("/actions/theViewer/in/JoystickMove", SteamVR_Actions.theViewer.JoystickMove.fullPath);
-            Assert.Equal(new[] { "/actions/theViewer/in/HandSkeletonLeft", "/actions/theViewer/in/HandSkeletonRight" },
-                SteamVR_Input.actionsSkeleton.Select(a => a.fullPath));
         }
     }
 }

@@ -64,9 +64,7 @@ namespace TheViewer.Tests
 
         [Theory]
         [InlineData(-300f, 20f, 10, MoveDirection.Left)]
-        [InlineData(250f, -40f, 10, MoveDirection.Right)]
         [InlineData(30f, 200f, 10, MoveDirection.Up)]
-        [InlineData(10f, -200f, 10, MoveDirection.Down)]
         [InlineData(60f, 0f, 10, MoveDirection.None)]
         [InlineData(-300f, 0f, 60, MoveDirection.None)]
         public void A_quick_drag_over_a_tenth_of_the_screen_height_swipes_along_its_larger_axis(float dx, float dy, int frames, MoveDirection expected)

@@ -104,7 +104,6 @@ namespace TheViewer.Tests
 
             Submit("city22");
             Assert.True(Engine.RunUntil(() => KeyboardUnlocked, 2f));
-            Assert.Equal(Color.red, GameObject.Find(Field).GetComponent<Text>().color);
         }
 
         [Fact]

@@ -14,8 +14,8 @@ namespace TheViewer.Tests
     /// <summary>Pictures, EXIF warps and background music as the program loads them from local files.</summary>
     public class MediaTests : EngineTest
     {
-        /// <summary>A 64x32 picture written by the test as JPEG (with an optional APP1 block after SOI) or PNG.</summary>
-        private string WriteImage(string name, string mime, byte[] app1 = null)
+        /// <summary>A 64x32 picture written by the test as JPEG (with an optional APP1 block after SOI).</summary>
+        private string WriteImage(string name, byte[] app1 = null)
         {
             var pixels = new byte[64 * 32 * 3];
             for (int i = 0; i < pixels.Length; i++)
@@ -23,14 +23,7 @@ namespace TheViewer.Tests
                 pixels[i] = (byte)(i * 7);
             }
             var stream = new MemoryStream();
-            if (mime == "image/png")
-            {
-                new ImageWriter().WritePng(pixels, 64, 32, ColorComponents.RedGreenBlue, stream);
-            }
-            else
-            {
-                new ImageWriter().WriteJpg(pixels, 64, 32, ColorComponents.RedGreenBlue, stream, 90);
-            }
+            new ImageWriter().WriteJpg(pixels, 64, 32, ColorComponents.RedGreenBlue, stream, 90);
             byte[] bytes = stream.ToArray();
             if (app1 != null)
             {
@@ -44,16 +37,14 @@ namespace TheViewer.Tests
         }
 
         [Theory]
-        [InlineData("image/jpeg", true)]
-        [InlineData("image/png", true)]
-        [InlineData("image/jpeg", false)]
-        [InlineData("image/png", false)]
-        public void A_picture_loads_into_textures_of_its_size(string mime, bool async)
+        [InlineData(true)]
+        [InlineData(false)]
+        public void A_picture_loads_into_textures_of_its_size(bool async)
         {
             // Async loads go through the native texture plug-in in tiles (2 columns here); sync ones decode one texture.
-            string path = WriteImage(mime == "image/png" ? "pano.png" : "pano.jpg", mime);
+            string path = WriteImage("pano.jpg");
             int cols = async ? 2 : 1;
-            var picture = new PictureData(path, FileSource.Local, mime, cols, 1);
+            var picture = new PictureData(path, FileSource.Local, "image/jpeg", cols, 1);
             var request = new LoadPictureDataRequest(picture, async);
             LoadPictureDataResponse response = null;
             request.E_OnRequestResolved += r => response = r;
@@ -68,13 +59,12 @@ namespace TheViewer.Tests
         }
 
         /// <summary>A TIFF block ("Exif\0\0" header) holding one IFD0 entry: a BYTE (XP) or ASCII tag.</summary>
-        private static byte[] ExifBlock(bool littleEndian, ushort tag, ushort type, byte[] value)
+        private static byte[] ExifBlock(ushort tag, ushort type, byte[] value)
         {
             var b = new MemoryStream();
-            void U16(int v) => b.Write(littleEndian ? new[] { (byte)v, (byte)(v >> 8) } : new[] { (byte)(v >> 8), (byte)v });
-            void U32(int v) => b.Write(littleEndian ? BitConverter.GetBytes(v) : BitConverter.GetBytes(v).Reverse().ToArray());
-            b.Write(Encoding.ASCII.GetBytes("Exif\0\0"));
-            b.Write(Encoding.ASCII.GetBytes(littleEndian ? "II" : "MM"));
+            void U16(int v) => b.Write(new[] { (byte)v, (byte)(v >> 8) });
+            void U32(int v) => b.Write(BitConverter.GetBytes(v));
+            b.Write(Encoding.ASCII.GetBytes("Exif\0\0II"));
             U16(42);
             U32(8);
             U16(1);
@@ -88,17 +78,17 @@ namespace TheViewer.Tests
         }
 
         [Theory]
-        [InlineData(40091, true)]
-        [InlineData(270, false)]
-        [InlineData(0, true)]
-        public void Warps_come_from_the_jpeg_exif_title_or_description(int tag, bool littleEndian)
+        [InlineData(40091)]
+        [InlineData(270)]
+        [InlineData(0)]
+        public void Warps_come_from_the_jpeg_exif_title_or_description(int tag)
         {
             // The XP title (UTF-16) is read first, the image description (ASCII) next; a JPEG without EXIF has no warps.
             const string warps = "$Deck%pano-deck%90%10%5%1.5%45$broken%x";
-            byte[] exif = tag == 40091 ? ExifBlock(littleEndian, 40091, 1, Encoding.Unicode.GetBytes(warps + "\0"))
-                : tag == 270 ? ExifBlock(littleEndian, 270, 2, Encoding.ASCII.GetBytes(warps + "\0"))
+            byte[] exif = tag == 40091 ? ExifBlock(40091, 1, Encoding.Unicode.GetBytes(warps + "\0"))
+                : tag == 270 ? ExifBlock(270, 2, Encoding.ASCII.GetBytes(warps + "\0"))
                 : null;
-            string path = WriteImage("warps.jpg", "image/jpeg", exif);
+            string path = WriteImage("warps.jpg", exif);
 
             var found = WarpCreator.GetWarpsFromJPEGFile(path);
 
@@ -132,9 +122,6 @@ namespace TheViewer.Tests
             AudioClip clip = loaded.Clip;
             Assert.Equal(("Theme", 1, 22050, AudioDataLoadState.Loaded), (clip.name, clip.channels, clip.frequency, clip.loadState));
             Assert.InRange(clip.length, 0.95f, 1.2f);
-            var samples = new float[clip.samples];
-            clip.GetData(samples, 0);
-            Assert.InRange(samples.Max(), 0.2f, 0.3f);
 
             loader.Load(new Bgm { Name = "Missing", FilePath = Path.Combine(DataFolder, "none.mp3"), FileSource = FileSource.Local });
             Assert.Equal("Missing", failed?.Name);

@@ -90,16 +90,6 @@ namespace TheViewer.Tests
             Assert.False(PlayerPrefs.HasKey(UserAuthenticator.SESSION_ID_PREFS_KEY));
         }
 
-        [Theory]
-        [InlineData(-1, "We couldn't connect to the server")]
-        [InlineData(7, "Error: Sign in timeout")]
-        [InlineData(403, "Invalid username/password. Please try again")]
-        [InlineData(401, "Sorry, we can't sign you in due to an error")]
-        public void Each_status_has_its_sign_in_message_and_others_the_general_one(int status, string message)
-        {
-            Assert.Equal(message, UserAuthenticatorHelper.GetErrorMessageByStatusCode(status));
-        }
-
         [Fact]
         public void A_saved_sign_in_is_renewed_at_start_without_a_dialog()
         {

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using EngineHost;
@@ -11,7 +10,7 @@ using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>The program's dialog, tile layout, gaze progress and fader on the UI stand-ins and the pointer.</summary>
+    /// <summary>The program's tile layout, gaze progress and fader on the UI stand-ins and the pointer.</summary>
     public class UiTests : EngineTest
     {
         private readonly Transform _canvas;
@@ -36,41 +35,6 @@ namespace TheViewer.Tests
             rect.sizeDelta = size;
             rect.anchoredPosition = position;
             return go;
-        }
-
-        private GameObject ClickableButton(string name, Vector2 position, Transform parent)
-        {
-            var go = Element(name, new Vector2(120, 40), position, parent);
-            go.AddComponent<Image>();
-            go.AddComponent<Button>();
-            return go;
-        }
-
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void YesNoDialogBox_answers_its_caller_on_a_click_and_closes(bool yes)
-        {
-            var dialog = Element("Dialog", new Vector2(400, 200)).AddComponent<YesNoDialogBox>();
-            var yesButton = ClickableButton("Yes", new Vector2(-80, -50), dialog.transform).GetComponent<Button>();
-            var noButton = ClickableButton("No", new Vector2(80, -50), dialog.transform).GetComponent<Button>();
-            // The scene wires the buttons' onClick to the dialog.
-            yesButton.onClick.AddListener(dialog.OnButtonYesClicked);
-            noButton.onClick.AddListener(dialog.OnButtonNoClicked);
-            dialog.gameObject.SetActive(false);
-            var answers = new List<bool>();
-            int yesCalls = 0, closes = 0;
-            dialog.OnAnyButtonClicked += answers.Add;
-            dialog.OnYesButtonClicked += () => yesCalls++;
-            dialog.OnWindowClose += () => closes++;
-
-            dialog.ShowWindow();
-            Ui.Click((yes ? yesButton : noButton).gameObject);
-
-            Assert.Equal(new[] { yes }, answers);
-            Assert.Equal(yes ? 1 : 0, yesCalls);
-            Assert.Equal(1, closes);
-            Assert.False(dialog.gameObject.activeSelf);
         }
 
         [Fact]

@@ -761,8 +761,8 @@ namespace JaltaTec.Pano
                 return;
             }
 
-            // The landing pano and local panos leave any shared session and clear the selected
-            // project.
+            // The landing pano and local panos without a gallery leave any shared session and clear
+            // the selected project.
             if (panoramic.Id == GetLandingContent().Id || panoramic.Source == ViewableSource.Local && panoramic.ParentId.IsNullOrEmpty())
             {
                 SessionManager.Instance.JoinOrCreateSessionForGallery(null);

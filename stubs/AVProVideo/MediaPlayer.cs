@@ -10,26 +10,21 @@ namespace RenderHeads.Media.AVProVideo
 {
     public enum MediaPathType { AbsolutePathOrURL, RelativeToProjectFolder, RelativeToStreamingAssetsFolder, RelativeToDataFolder, RelativeToPersistentDataFolder }
 
-    public enum ErrorCode { None = 0, LoadFailed = 100, DecodeFailed = 200 }
+    public enum ErrorCode { None = 0, LoadFailed = 100 }
 
     public class MediaPlayerEvent : UnityEvent<MediaPlayer, MediaPlayerEvent.EventType, ErrorCode>
     {
-        public enum EventType { MetaDataReady, ReadyToPlay, Started, FirstFrameReady, FinishedPlaying, Closing, Error, Stalled, Unstalled, StartedSeeking, FinishedSeeking }
+        public enum EventType { MetaDataReady, ReadyToPlay, Started, FirstFrameReady, FinishedPlaying, Closing, Error }
     }
 
     public interface IMediaControl
     {
-        void Play();
-        void Pause();
         void Stop();
-        void Seek(double time);
         void SeekFast(double time);
         void SeekToFrame(int frame);
         bool IsPlaying();
         bool IsFinished();
-        bool IsLooping();
         void SetLooping(bool looping);
-        double GetCurrentTime();
         int GetCurrentTimeFrames(double offset = 0.0);
         void SetVolume(float volume);
         void MuteAudio(bool mute);
@@ -40,8 +35,6 @@ namespace RenderHeads.Media.AVProVideo
     public interface IMediaInfo
     {
         double GetDuration();
-        int GetVideoWidth();
-        int GetVideoHeight();
         bool HasAudio();
     }
 
@@ -94,7 +87,6 @@ namespace RenderHeads.Media.AVProVideo
 
         public void CloseMedia() { playback.CloseMedia(); }
         public void Play() { playback.Play(); }
-        public void Pause() { playback.Pause(); }
         public void Stop() { playback.Stop(); }
 
         public void Rewind(bool pause)
@@ -272,7 +264,6 @@ namespace RenderHeads.Media.AVProVideo
             public void SeekToFrame(int frame) { Seek(frame / FrameRate()); }
             public bool IsPlaying() { return playing; }
             public bool IsFinished() { return finished; }
-            public bool IsLooping() { return owner.Loop; }
             public void SetLooping(bool looping) { owner.Loop = looping; }
 
             public double GetCurrentTime()
@@ -327,8 +318,6 @@ namespace RenderHeads.Media.AVProVideo
 
             public double GetDuration() { return header?.Duration ?? 0; }
             float FrameRate() { return header == null ? 0f : header.FrameRate > 0 ? (float)header.FrameRate : 30f; }
-            public int GetVideoWidth() { return header?.Width ?? 0; }
-            public int GetVideoHeight() { return header?.Height ?? 0; }
             public bool HasAudio() { return header != null && header.HasAudio; }
             public Texture GetTexture(int index = 0) { return index == 0 ? texture : null; }
             public int GetTextureFrameCount() { return frameCount; }

@@ -22,10 +22,7 @@ public class BackgroundDownloadOptions
 
 public interface IBackgroundDownloader
 {
-    void CancelDownload(DownloadOperation operation);
     DownloadOperation StartDownload(BackgroundDownloadOptions options);
-    DownloadOperation StartDownload(string url);
-    DownloadOperation GetDownloadOperation(string url);
 }
 
 public static class BackgroundDownloads

@@ -146,7 +146,6 @@ namespace DG.Tweening
     public sealed class Sequence : Tween
     {
         private readonly List<(float start, Tween tween)> children = new List<(float, Tween)>();
-        private float lastStart;
 
         internal Sequence()
         {
@@ -160,10 +159,7 @@ namespace DG.Tweening
             t.owner = this;
             children.Add((start, t));
             duration = Math.Max(duration, start + t.delay + t.TotalDuration);
-            lastStart = start;
         }
-
-        internal float LastStart => lastStart;
 
         internal override void Apply(float easedTime, float localTime)
         {

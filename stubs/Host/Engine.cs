@@ -83,9 +83,6 @@ namespace EngineHost
             }
         }
 
-        public static void Pause(bool paused) => Runtime.Broadcast("OnApplicationPause", paused);
-        public static void Focus(bool focused) => Application.SendFocus(focused);
-
         // Creates objects with Awake/OnEnable held back until build returns (as a scene load does).
         public static void Build(Action build)
         {
@@ -190,11 +187,6 @@ namespace EngineHost
         public void MouseUp(int button = 0) => KeyUp(KeyCode.Mouse0 + button);
         public void Click(int button = 0) => Press(KeyCode.Mouse0 + button);
         public void Click(Vector2 position, int button = 0) { MouseMove(position); Click(button); }
-        public void Scroll(float delta) => UnityEngine.Input.Enqueue(() => UnityEngine.Input.mouseScrollDelta = new Vector2(0f, delta));
         public void Type(string text) => UnityEngine.Input.Enqueue(() => UnityEngine.Input.Type(text));
-        public void Touch(int fingerId, Vector2 position, TouchPhase phase) =>
-            UnityEngine.Input.Enqueue(() => UnityEngine.Input.SetTouch(fingerId, position, phase));
-        public void Acceleration(Vector3 value) => UnityEngine.Input.Enqueue(() => UnityEngine.Input.acceleration = value);
-        public void Orientation(DeviceOrientation value) => UnityEngine.Input.Enqueue(() => UnityEngine.Input.deviceOrientation = value);
     }
 }

@@ -150,7 +150,7 @@ namespace EngineHost
             }
             foreach (var c in go.GetComponents<Component>())
             {
-                string text = c is Text t ? t.text : c is TMPro.TMP_Text tmp ? tmp.text : c is InputField f ? f.text : null;
+                string text = c is Text t ? t.text : c is InputField f ? f.text : null;
                 if (text != null)
                 {
                     sb.Append(" [").Append(c.GetType().Name).Append(": \"").Append(text.Replace("\n", "\\n")).Append("\"]");

@@ -13,8 +13,5 @@ namespace Meta.WitAi.Json
 {
     public class JSONParseException : Exception
     {
-        public JSONParseException(string message) : base(message)
-        {
-        }
     }
 }

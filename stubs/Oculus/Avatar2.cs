@@ -31,7 +31,7 @@ namespace Oculus.Avatar2
 
     public class OvrAvatarEntity : MonoBehaviour
     {
-        public enum StreamLOD { Full = 0, High = 1, Medium = 2, Low = 3 }
+        public enum StreamLOD { Full = 0, Low = 3 }
 
         private const int StreamVersion = 1;
         private const string JointPrefix = "Joint ";

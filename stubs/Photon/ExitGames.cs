@@ -20,14 +20,12 @@ namespace ExitGames.Client.Photon
 
         public object this[byte key] => Parameters.TryGetValue(key, out var value) ? value : null;
         public object CustomData => this[245];
-        public int Sender => this[254] is int actor ? actor : -1;
     }
 
     public struct SendOptions
     {
         public bool Reliability;
         public static readonly SendOptions SendReliable = new SendOptions { Reliability = true };
-        public static readonly SendOptions SendUnreliable = new SendOptions { Reliability = false };
     }
 }
 

@@ -29,7 +29,6 @@ namespace EngineHost
     {
         internal static readonly Dictionary<string, Room> s_Rooms = new Dictionary<string, Room>();
 
-        public static IEnumerable<Room> Rooms => s_Rooms.Values;
         public static List<PhotonMessage> Sent { get; } = new List<PhotonMessage>();
 
         // A room made by another client (its only player, master), as lobbies list it and JoinRoom finds it.
@@ -54,18 +53,11 @@ namespace EngineHost
             return player;
         }
 
-        // The player leaves (its instantiated objects go; a new master is chosen if it was master): OnMasterClientSwitched, OnPlayerLeftRoom.
-        public static void RemovePlayer(Player player) => PhotonNetwork.RemoteLeft(player);
-
         public static void SetMasterClient(Player player) =>
             PhotonNetwork.SwitchMaster(player.RoomReference ?? throw new InvalidOperationException("Player is in no room."), player);
 
         // As that player: OnPlayerPropertiesUpdate on a later frame (null values remove keys).
         public static void SetPlayerProperties(Player player, Hashtable properties) => PhotonNetwork.SetProperties(player, properties, false);
-
-        // As another client: OnRoomPropertiesUpdate on a later frame; lobby lists see changed lobby properties.
-        public static void SetRoomProperties(Hashtable properties, Room room = null) =>
-            PhotonNetwork.SetProperties(room ?? PhotonNetwork.CurrentRoom ?? throw new InvalidOperationException("Not in a room."), properties, false);
 
         // An RPC from that player to a local view, run on a later frame with PhotonMessageInfo.Sender = sender.
         public static void Rpc(Player sender, PhotonView view, string methodName, params object[] args) =>
@@ -83,12 +75,6 @@ namespace EngineHost
             if (owner.RoomReference == null || owner.RoomReference != PhotonNetwork.CurrentRoom) throw new InvalidOperationException("Player is not in the local client's room.");
             return PhotonNetwork.Spawn(owner, prefabName, position, rotation, group);
         }
-
-        // Serialized data from the view's owner: its IPunObservable scripts read these values on a later frame.
-        public static void Serialize(PhotonView view, params object[] values) => PhotonNetwork.Later(() =>
-        {
-            if (view != null) PhotonNetwork.Serialize(view, new PhotonStream(false, values), view.Owner);
-        });
 
         // Everything back to a fresh process: disconnected, no rooms, no targets, nothing pending or logged.
         public static void Reset()

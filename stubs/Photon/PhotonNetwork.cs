@@ -116,9 +116,6 @@ namespace Photon.Pun
 
         public static bool JoinRoom(string roomName) => EnterRoom(roomName, null, false, true);
 
-        public static bool JoinOrCreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby) =>
-            EnterRoom(roomName, roomOptions, true, true);
-
         private static bool EnterRoom(string name, RoomOptions options, bool create, bool join)
         {
             if (!OnMaster || string.IsNullOrEmpty(name)) return false;
@@ -331,20 +328,6 @@ namespace Photon.Pun
             room.AddPlayer(player);
             LobbyChanged(room);
             if (InRoom && s_Room == room) Each<IInRoomCallbacks>(c => c.OnPlayerEnteredRoom(player));
-        });
-
-        internal static void RemoteLeft(Player player) => Later(() =>
-        {
-            var room = player.RoomReference;
-            if (room == null) return;
-            foreach (var (go, _) in s_Spawned.Where(s => s.owner == player).ToArray()) Object.Destroy(go);
-            s_Spawned.RemoveAll(s => s.owner == player);
-            var master = room.RemovePlayer(player);
-            if (room.PlayerCount == 0) PhotonCloud.s_Rooms.Remove(room.Name);
-            LobbyChanged(room);
-            if (!InRoom || s_Room != room) return;
-            if (master != null) Each<IInRoomCallbacks>(c => c.OnMasterClientSwitched(master));
-            Each<IInRoomCallbacks>(c => c.OnPlayerLeftRoom(player));
         });
 
         internal static void DeliverEvent(byte code, object content, int sender)

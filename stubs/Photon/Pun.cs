@@ -20,7 +20,6 @@ namespace Photon.Pun
         Others,
         MasterClient,
         AllBuffered,
-        OthersBuffered,
         AllViaServer,
         AllBufferedViaServer
     }
@@ -91,7 +90,6 @@ namespace Photon.Pun
             set => PhotonNetwork.RegisterView(this, ref m_ViewID, value);
         }
         public Player Owner { get; internal set; }
-        public int OwnerActorNr => Owner?.ActorNumber ?? 0;
         // Scene views (no owner) belong to the master client, and to this client outside a room.
         public bool IsMine => Owner == null ? !PhotonNetwork.InRoom || PhotonNetwork.IsMasterClient : Owner.IsLocal;
         public byte Group { get; set; }
@@ -126,19 +124,12 @@ namespace Photon.Pun
         public virtual void OnConnected() { }
         public virtual void OnConnectedToMaster() { }
         public virtual void OnDisconnected(DisconnectCause cause) { }
-        public virtual void OnRegionListReceived(RegionHandler regionHandler) { }
-        public virtual void OnCustomAuthenticationResponse(Dictionary<string, object> data) { }
-        public virtual void OnCustomAuthenticationFailed(string debugMessage) { }
         public virtual void OnJoinedLobby() { }
-        public virtual void OnLeftLobby() { }
         public virtual void OnRoomListUpdate(List<RoomInfo> roomList) { }
-        public virtual void OnLobbyStatisticsUpdate(List<TypedLobbyInfo> lobbyStatistics) { }
-        public virtual void OnFriendListUpdate(List<FriendInfo> friendList) { }
         public virtual void OnCreatedRoom() { }
         public virtual void OnCreateRoomFailed(short returnCode, string message) { }
         public virtual void OnJoinedRoom() { }
         public virtual void OnJoinRoomFailed(short returnCode, string message) { }
-        public virtual void OnJoinRandomFailed(short returnCode, string message) { }
         public virtual void OnLeftRoom() { }
         public virtual void OnPlayerEnteredRoom(Player newPlayer) { }
         public virtual void OnPlayerLeftRoom(Player otherPlayer) { }

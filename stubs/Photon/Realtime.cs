@@ -114,7 +114,6 @@ namespace Photon.Realtime
     public class TypedLobby
     {
         public static readonly TypedLobby Default = new TypedLobby();
-        public string Name = "";
     }
 
     public class TypedLobbyInfo : TypedLobby
@@ -185,34 +184,26 @@ namespace Photon.Realtime
         void OnConnected();
         void OnConnectedToMaster();
         void OnDisconnected(DisconnectCause cause);
-        void OnRegionListReceived(RegionHandler regionHandler);
-        void OnCustomAuthenticationResponse(Dictionary<string, object> data);
-        void OnCustomAuthenticationFailed(string debugMessage);
     }
 
     public interface ILobbyCallbacks
     {
         void OnJoinedLobby();
-        void OnLeftLobby();
         void OnRoomListUpdate(List<RoomInfo> roomList);
-        void OnLobbyStatisticsUpdate(List<TypedLobbyInfo> lobbyStatistics);
     }
 
     public interface IMatchmakingCallbacks
     {
-        void OnFriendListUpdate(List<FriendInfo> friendList);
         void OnCreatedRoom();
         void OnCreateRoomFailed(short returnCode, string message);
         void OnJoinedRoom();
         void OnJoinRoomFailed(short returnCode, string message);
-        void OnJoinRandomFailed(short returnCode, string message);
         void OnLeftRoom();
     }
 
     public interface IInRoomCallbacks
     {
         void OnPlayerEnteredRoom(Player newPlayer);
-        void OnPlayerLeftRoom(Player otherPlayer);
         void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged);
         void OnPlayerPropertiesUpdate(Player targetPlayer, Hashtable changedProps);
         void OnMasterClientSwitched(Player newMasterClient);

@@ -30,12 +30,6 @@ namespace Servers
             get { lock (_lock) return new Dictionary<string, string>(_sessions); }
         }
 
-        /// <summary>Pairing codes issued and not yet exchanged.</summary>
-        public IReadOnlyList<string> PairingCodes
-        {
-            get { lock (_lock) return _pairings.Keys.ToList(); }
-        }
-
         private Response Route(Request r)
         {
             var s = r.Path.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray();

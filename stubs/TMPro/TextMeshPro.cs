@@ -1,15 +1,9 @@
-// Stand-in for TextMesh Pro (namespace TMPro; see README). The files only import the namespace; the text
-// component is kept so that hierarchy dumps can show TMP labels.
-using UnityEngine.UI;
-
+// Stand-in for TextMesh Pro (namespace TMPro; see README). The files only import the namespace, so it holds one
+// marker type.
 namespace TMPro
 {
-    public abstract class TMP_Text : MaskableGraphic
-    {
-        public virtual string text { get; set; } = string.Empty;
-    }
-
-    public class TextMeshProUGUI : TMP_Text
+    // BurgerMenuSYVITIX imports this namespace and uses none of its types; the marker makes the namespace exist.
+    internal static class NamespaceMarker
     {
     }
 }

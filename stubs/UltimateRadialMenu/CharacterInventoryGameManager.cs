@@ -11,7 +11,6 @@ namespace UltimateRadialMenuExample.CharacterInventory2D
         [Serializable]
         public class ItemInformation
         {
-            public string itemName;
         }
 
         public List<ItemInformation> Inventory = new List<ItemInformation>();

@@ -23,22 +23,12 @@ public class UltimateRadialMenu : MonoBehaviour
 
         public void EnableButton() => buttonDisabled = false;
         public void DisableButton() => buttonDisabled = true;
-
-        /// <summary>Runs the button's callback unless it is disabled.</summary>
-        public void OnInteract()
-        {
-            if (!buttonDisabled)
-            {
-                callback?.Invoke();
-            }
-        }
     }
 
     public List<UltimateRadialButton> UltimateRadialButtonList = new List<UltimateRadialButton>();
 
     public bool RadialMenuActive { get; private set; }
 
-    public void EnableRadialMenu() => RadialMenuActive = true;
     public void DisableRadialMenu() => RadialMenuActive = false;
 
     public void RegisterToRadialMenu(Action buttonCallback, UltimateRadialButtonInfo buttonInfo)

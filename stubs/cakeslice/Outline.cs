@@ -1,10 +1,9 @@
 // Stand-in for the cakeslice outline effect (namespace cakeslice; see README). The files only import the
-// namespace; the component draws nothing.
-using UnityEngine;
-
+// namespace, so it holds one marker type.
 namespace cakeslice
 {
-    public class Outline : MonoBehaviour
+    // CustomContentManager imports this namespace and uses none of its types; the marker makes the namespace exist.
+    internal static class NamespaceMarker
     {
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
         {
         }
 
-        public T Call<T>(string methodName, params object[] args) => default;
         public void CallStatic(string methodName, params object[] args) { }
         public T CallStatic<T>(string methodName, params object[] args) => default;
         public T GetStatic<T>(string fieldName) => default;

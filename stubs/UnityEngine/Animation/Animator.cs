@@ -15,7 +15,6 @@ namespace UnityEngine
 
     public class AnimationClip : Object
     {
-        public float length { get; set; } = Animator.StateLength;
     }
 
     /// <summary>Keeps its parameters and the state it plays; runs a state's end event after StateLength seconds.</summary>
@@ -48,9 +47,6 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
-
-        /// <summary>The state playing now (null when none), for hosts and tests.</summary>
-        public string CurrentState => state;
 
         public static int StringToHash(string name)
         {
@@ -92,8 +88,6 @@ namespace UnityEngine
         public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
         public void SetBool(int id, bool value) => bools[id] = value;
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
-        public bool GetBool(int id) => bools.TryGetValue(id, out bool v) && v;
-        public bool GetBool(string name) => GetBool(StringToHash(name));
 
         public void Play(string stateName)
         {

@@ -10,8 +10,7 @@ namespace UnityEngine
 
     public enum AudioType
     {
-        UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21, XMA = 22,
-        VAG = 23, AUDIOQUEUE = 24
+        UNKNOWN = 0, WAV = 20
     }
 
     public sealed class AudioClip : Object
@@ -28,11 +27,6 @@ namespace UnityEngine
         public int frequency { get; private set; }
         public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
         public AudioDataLoadState loadState { get; private set; } = AudioDataLoadState.Loaded;
-
-        public bool LoadAudioData()
-        {
-            return loadState == AudioDataLoadState.Loaded;
-        }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {

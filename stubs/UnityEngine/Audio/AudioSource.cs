@@ -10,7 +10,6 @@ namespace UnityEngine
         bool playing, paused;
         float start;    // clock time at which the clip's position 0 is (or would have been) played
         float position; // position while not playing
-        float oneShotEnd;
         float m_volume = 1f;
 
         static float Now { get { return Time.unscaledTime; } }
@@ -33,7 +32,6 @@ namespace UnityEngine
         public bool mute { get; set; }
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
 
         float Length { get { return m_clip != null ? m_clip.length : 0f; } }
 
@@ -51,7 +49,7 @@ namespace UnityEngine
             get
             {
                 Advance();
-                return (playing && m_clip != null) || Now < oneShotEnd;
+                return playing && m_clip != null;
             }
         }
 
@@ -81,12 +79,6 @@ namespace UnityEngine
             }
         }
 
-        public int timeSamples
-        {
-            get { return m_clip != null ? Math.Min(m_clip.samples, (int)(time * m_clip.frequency)) : 0; }
-            set { time = m_clip != null ? (float)value / m_clip.frequency : 0f; }
-        }
-
         // Play starts from `time`: 0 after Stop or the clip's end, the paused point after Pause; a playing source restarts.
         public void Play()
         {
@@ -100,25 +92,10 @@ namespace UnityEngine
             paused = false;
         }
 
-        public void PlayDelayed(float delay)
-        {
-            Play();
-            start += Math.Max(0f, delay);
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-        {
-            if (clip != null)
-            {
-                oneShotEnd = Math.Max(oneShotEnd, Now + clip.length / pitch);
-            }
-        }
-
         public void Stop()
         {
             playing = paused = false;
             position = 0f;
-            oneShotEnd = 0f;
         }
 
         public void Pause()

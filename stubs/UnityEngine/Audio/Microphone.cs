@@ -20,8 +20,6 @@ namespace UnityEngine
 
         static readonly Dictionary<string, Recording> recordings = new Dictionary<string, Recording>();
 
-        public static string[] devices { get { return new[] { Device }; } }
-
         static string Key(string deviceName)
         {
             return string.IsNullOrEmpty(deviceName) ? Device : deviceName;

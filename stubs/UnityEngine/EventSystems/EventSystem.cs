@@ -30,7 +30,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0 }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public int pointerId { get; set; }
@@ -65,7 +65,6 @@ namespace UnityEngine.EventSystems
         public Vector3 worldPosition;
         public Vector2 screenPosition;
         public bool isValid => module != null && gameObject != null;
-        public void Clear() { this = default; }
         public override string ToString() => isValid ? $"{gameObject.name} ({module.GetType().Name}, depth {depth}, distance {distance})" : "none";
     }
 

@@ -182,8 +182,6 @@ namespace UnityEngine.EventSystems
     /// <summary>Mouse and keyboard module: Unity's standalone rules for press, release, click and drag.</summary>
     public class StandaloneInputModule : PointerInputModule
     {
-        public bool forceModuleActive;
-
         public override bool ShouldActivateModule() => base.ShouldActivateModule();
 
         public override void Process()

@@ -1,5 +1,5 @@
 // Stand-in for Unity's physics queries (UnityEngine.Physics, colliders, RaycastHit, LayerMask; engine host,
-// see README): real ray tests against boxes, spheres and mesh triangles in world space. No simulation.
+// see README): real ray tests against boxes and mesh triangles in world space. No simulation.
 using System;
 using System.Collections.Generic;
 
@@ -8,7 +8,6 @@ namespace UnityEngine
     public abstract class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
 
         /// <summary>Distance along the (normalised) ray to this collider, or false.</summary>
         internal abstract bool Intersect(Ray ray, out float distance, out Vector3 normal);
@@ -67,38 +66,6 @@ namespace UnityEngine
             Vector3 n = Vector3.zero;
             n[axis] = sign;
             normal = transform.TransformDirection(n);
-            return true;
-        }
-    }
-
-    public class SphereCollider : Collider
-    {
-        public Vector3 center = Vector3.zero;
-        public float radius = 0.5f;
-
-        internal override bool Intersect(Ray ray, out float distance, out Vector3 normal)
-        {
-            Vector3 s = transform.lossyScale;
-            float r = radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-            Vector3 c = transform.TransformPoint(center), oc = ray.origin - c;
-            float b = Vector3.Dot(oc, ray.direction), q = oc.sqrMagnitude - r * r, disc = b * b - q;
-            distance = 0f;
-            normal = Vector3.zero;
-            if (disc < 0f)
-            {
-                return false;
-            }
-            float sq = (float)Math.Sqrt(disc), t = -b - sq;
-            if (t < 0f)
-            {
-                t = -b + sq;
-            }
-            if (t < 0f)
-            {
-                return false;
-            }
-            distance = t;
-            normal = (ray.GetPoint(t) - c).normalized;
             return true;
         }
     }

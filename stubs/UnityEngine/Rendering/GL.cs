@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public static class GL
     {
-        public const int TRIANGLES = 4, TRIANGLE_STRIP = 5, QUADS = 7, LINES = 1, LINE_STRIP = 2;
+        public const int QUADS = 7;
 
         public static void PushMatrix() { }
         public static void PopMatrix() { }
@@ -37,5 +37,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum CompareFunction { Disabled = 0, Never = 1, Less = 2, Equal = 3, LessEqual = 4, Greater = 5, NotEqual = 6, GreaterEqual = 7, Always = 8 }
+    public enum CompareFunction { Disabled = 0, NotEqual = 6 }
 }

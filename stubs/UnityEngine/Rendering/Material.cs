@@ -58,8 +58,6 @@ namespace UnityEngine
         readonly Dictionary<int, object> props = new Dictionary<int, object>();
         readonly Dictionary<int, Vector2> offsets = new Dictionary<int, Vector2>();
         readonly Dictionary<int, Vector2> scales = new Dictionary<int, Vector2>();
-        readonly HashSet<string> keywords = new HashSet<string>();
-        readonly Dictionary<string, string> tags = new Dictionary<string, string>();
         int queue = -1;
 
         static readonly int MainTex = Shader.PropertyToID("_MainTex");
@@ -96,16 +94,11 @@ namespace UnityEngine
 
         public Color color { get { return GetColor(ColorId); } set { SetColor(ColorId, value); } }
         public Texture mainTexture { get { return GetTexture(MainTex); } set { SetTexture(MainTex, value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset(MainTex); } set { SetTextureOffset(MainTex, value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale(MainTex); } set { SetTextureScale(MainTex, value); } }
 
         T Get<T>(int id, T fallback)
         {
             return props.TryGetValue(id, out var v) && v is T t ? t : fallback;
         }
-
-        public bool HasProperty(int nameID) { return props.ContainsKey(nameID) || offsets.ContainsKey(nameID) || scales.ContainsKey(nameID); }
-        public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
 
         public void SetFloat(int nameID, float value) { props[nameID] = value; }
         public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
@@ -114,36 +107,20 @@ namespace UnityEngine
 
         public void SetInt(int nameID, int value) { props[nameID] = (float)value; }
         public void SetInt(string name, int value) { SetInt(Shader.PropertyToID(name), value); }
-        public int GetInt(int nameID) { return (int)GetFloat(nameID); }
-        public int GetInt(string name) { return GetInt(Shader.PropertyToID(name)); }
 
         public void SetColor(int nameID, Color value) { props[nameID] = value; }
-        public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
         public Color GetColor(int nameID) { return Get(nameID, Color.white); }
-        public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
 
 
         public void SetTexture(int nameID, Texture value) { props[nameID] = value; }
-        public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
         public Texture GetTexture(int nameID) { return Get<Texture>(nameID, null); }
         public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
 
         public void SetTextureOffset(int nameID, Vector2 value) { offsets[nameID] = value; }
-        public void SetTextureOffset(string name, Vector2 value) { SetTextureOffset(Shader.PropertyToID(name), value); }
         public Vector2 GetTextureOffset(int nameID) { return offsets.TryGetValue(nameID, out var v) ? v : Vector2.zero; }
-        public Vector2 GetTextureOffset(string name) { return GetTextureOffset(Shader.PropertyToID(name)); }
 
         public void SetTextureScale(int nameID, Vector2 value) { scales[nameID] = value; }
-        public void SetTextureScale(string name, Vector2 value) { SetTextureScale(Shader.PropertyToID(name), value); }
         public Vector2 GetTextureScale(int nameID) { return scales.TryGetValue(nameID, out var v) ? v : Vector2.one; }
-        public Vector2 GetTextureScale(string name) { return GetTextureScale(Shader.PropertyToID(name)); }
-
-        public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
-
-        public void SetOverrideTag(string tag, string val) { tags[tag] = val; }
-        public string GetTag(string tag, bool searchFallbacks, string defaultValue = "") { return tags.TryGetValue(tag, out var v) ? v : defaultValue; }
 
         // The plain renderer has no passes to activate; drawing after this is a no-op.
         public bool SetPass(int pass) { return pass == 0; }
@@ -153,8 +130,6 @@ namespace UnityEngine
             foreach (var kv in mat.props) props[kv.Key] = kv.Value;
             foreach (var kv in mat.offsets) offsets[kv.Key] = kv.Value;
             foreach (var kv in mat.scales) scales[kv.Key] = kv.Value;
-            foreach (var kv in mat.tags) tags[kv.Key] = kv.Value;
-            keywords.UnionWith(mat.keywords);
             queue = mat.queue;
         }
     }

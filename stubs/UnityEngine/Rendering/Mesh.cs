@@ -41,16 +41,6 @@ namespace UnityEngine
         public Color[] colors { get; set; } = new Color[0];
         public Bounds bounds { get; set; }
 
-        public void Clear()
-        {
-            verts = new Vector3[0];
-            tris = new int[0];
-            uv = new Vector2[0];
-            normals = new Vector3[0];
-            colors = new Color[0];
-            bounds = default;
-        }
-
         public void RecalculateBounds()
         {
             if (verts.Length == 0)

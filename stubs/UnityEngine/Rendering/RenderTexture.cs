@@ -3,9 +3,9 @@ using System;
 
 namespace UnityEngine
 {
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, DefaultHDR = 9, ARGBFloat = 11, R8 = 16 }
+    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
 
-    public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
+    public enum RenderTextureReadWrite { Default = 0, Linear = 1 }
 
     public class RenderTexture : Texture
     {
@@ -29,12 +29,6 @@ namespace UnityEngine
         internal byte[] Pixels
         {
             get { return rgba ??= new byte[w * h * 4]; }
-        }
-
-        public bool Create()
-        {
-            _ = Pixels;
-            return true;
         }
 
         public void Release()

@@ -9,19 +9,6 @@ namespace UnityEngine
         Material[] shared = new Material[0];
         [NonSerialized] bool[] instanced = new bool[0]; // a copy made by Instantiate makes its own instances again
 
-        public bool enabled { get; set; } = true;
-        public int sortingOrder { get; set; }
-
-        public Bounds bounds
-        {
-            get
-            {
-                var mf = GetComponent<MeshFilter>();
-                var local = mf != null && mf.sharedMesh != null ? mf.sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero);
-                return new Bounds(transform.TransformPoint(local.center), Vector3.Scale(local.size, transform.lossyScale));
-            }
-        }
-
         public Material sharedMaterial
         {
             get { return shared.Length > 0 ? shared[0] : null; }
@@ -91,7 +78,6 @@ namespace UnityEngine
 
     public sealed class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
         public bool flipX { get; set; }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Sprite (a rectangle of a texture with a pivot; plain renderer).
+// Stand-in for Unity's UnityEngine.Sprite (a rectangle of a texture; plain renderer).
 using System;
 
 namespace UnityEngine
@@ -13,19 +13,6 @@ namespace UnityEngine
 
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        float pixelsPerUnit;
-        // In pixels from the rect's bottom-left corner, as Unity gives it.
-        public Vector2 pivot { get; private set; }
-
-        public Bounds bounds
-        {
-            get
-            {
-                var size = new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f);
-                var center = new Vector3((rect.width / 2f - pivot.x) / pixelsPerUnit, (rect.height / 2f - pivot.y) / pixelsPerUnit, 0f);
-                return new Bounds(center, size);
-            }
-        }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0,
             SpriteMeshType meshType = SpriteMeshType.Tight)
@@ -42,8 +29,6 @@ namespace UnityEngine
             {
                 texture = texture,
                 rect = rect,
-                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                pixelsPerUnit = pixelsPerUnit <= 0 ? 100f : pixelsPerUnit,
             };
         }
     }

@@ -85,12 +85,6 @@ namespace UnityEngine
             return wrapMode == TextureWrapMode.Repeat ? ((v % size) + size) % size : Math.Clamp(v, 0, size - 1);
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            CheckReadable();
-            return Pixel(x, y);
-        }
-
         public Color GetPixelBilinear(float u, float v)
         {
             CheckReadable();
@@ -100,16 +94,6 @@ namespace UnityEngine
             Color a = Color.Lerp(Pixel(x0, y0), Pixel(x0 + 1, y0), tx);
             Color b = Color.Lerp(Pixel(x0, y0 + 1), Pixel(x0 + 1, y0 + 1), tx);
             return Color.Lerp(a, b, ty);
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            CheckReadable();
-            if (x < 0 || y < 0 || x >= w || y >= h)
-            {
-                return;
-            }
-            Put((y * w + x) * 4, color);
         }
 
         void Put(int i, Color32 c)

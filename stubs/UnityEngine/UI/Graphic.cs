@@ -15,7 +15,6 @@ namespace UnityEngine
         public void SetAlpha(float alpha) => color.a = alpha;
         public float GetAlpha() => color.a;
         public void SetColor(Color c) => color = c;
-        public Color GetColor() => color;
     }
 
     public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
@@ -115,12 +114,11 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable = true;
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Sliced }
 
         [SerializeField] private Sprite m_Sprite;
         private Sprite m_OverrideSprite;

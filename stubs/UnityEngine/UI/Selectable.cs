@@ -29,7 +29,7 @@ namespace UnityEngine.UI
     public struct Navigation
     {
         [Flags]
-        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public enum Mode { None = 0, Horizontal = 1, Automatic = 3 }
 
         public Mode mode;
         public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
@@ -48,7 +48,7 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler,
         ISelectHandler, IDeselectHandler
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { None, ColorTint, Animation }
 
         /// <summary>Public here (protected in Unity) so that project helpers can take the state as a parameter.</summary>
         public enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
@@ -251,8 +251,6 @@ namespace UnityEngine.UI
 
         public bool isOn { get => m_IsOn; set => Set(value, true); }
 
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
         private void Set(bool value, bool notify)
         {
             if (m_IsOn == value)
@@ -325,7 +323,6 @@ namespace UnityEngine.UI
 
         [SerializeField] private float m_Value;
 
-        public float size = 0.2f;
         public ScrollEvent onValueChanged = new ScrollEvent();
 
         public float value

@@ -10,12 +10,10 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, WSAPlayerX86 = 18, WSAPlayerX64 = 19, WSAPlayerARM = 20,
+        OSXEditor = 0, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11,
     }
-    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-    public enum StackTraceLogType { None = 0, ScriptOnly = 1, Full = 2 }
+    public enum StackTraceLogType { None = 0, ScriptOnly = 1 }
 
     public static class Application
     {
@@ -28,7 +26,6 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
         public static event Action quitting;
-        public static event Action<bool> focusChanged;
 
         private static string Dir(string name)
         {
@@ -44,14 +41,11 @@ namespace UnityEngine
         public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
         public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static bool isMobilePlatform => false;
         public static bool isFocused { get; internal set; } = true;
         public static string version => EngineHost.Engine.Version;
         public static string identifier => EngineHost.Engine.Identifier;
         public static string productName => EngineHost.Engine.ProductName;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static void OpenURL(string url)
         {
@@ -76,15 +70,8 @@ namespace UnityEngine
             try { quitting?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
             PlayerPrefs.Save();
         }
-        internal static void SendFocus(bool focus)
-        {
-            isFocused = focus;
-            Runtime.Broadcast("OnApplicationFocus", focus);
-            try { focusChanged?.Invoke(focus); } catch (Exception e) { Debug.LogException(e); }
-        }
 
         public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType) => s_StackTypes[(int)logType] = stackTraceType;
-        public static StackTraceLogType GetStackTraceLogType(LogType logType) => s_StackTypes[(int)logType];
 
         internal static void Reset()
         {
@@ -137,17 +124,14 @@ namespace UnityEngine
             }
         }
         public static string deviceModel => "PC";
-        public static string deviceName => Environment.MachineName;
         public static string operatingSystem => System.Runtime.InteropServices.RuntimeInformation.OSDescription + " 64bit";
         public static int maxTextureSize => 16384;
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
-        public static string graphicsDeviceName => "Stand-in renderer";
-        public static bool supportsGyroscope => false;
     }
 
-    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
-    public enum DeviceOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, FaceUp = 5, FaceDown = 6 }
+    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
+    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, Windowed = 3 }
+    public enum DeviceOrientation { Unknown = 0, Portrait = 1 }
 
     public static class SleepTimeout
     {
@@ -169,13 +153,7 @@ namespace UnityEngine
 
         public static int width => s_Width;
         public static int height => s_Height;
-        public static float dpi => 96f;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static bool fullScreen
-        {
-            get => fullScreenMode != FullScreenMode.Windowed;
-            set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
-        }
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static bool autorotateToPortrait { get; set; }
         public static bool autorotateToPortraitUpsideDown { get; set; }
@@ -193,7 +171,6 @@ namespace UnityEngine
 
         public static void SetResolution(int width, int height, bool fullscreen) =>
             SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) => SetResolution(width, height, fullscreen);
         public static void SetResolution(int width, int height, FullScreenMode mode, int preferredRefreshRate = 0)
         {
             s_Width = Math.Max(1, width);
@@ -212,9 +189,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => false;
-        public static bool developerConsoleVisible { get; set; }
-
         internal static void Write(LogType type, object message, string stack = null)
         {
             string text = message == null ? "Null" : message.ToString();
@@ -249,13 +223,5 @@ namespace UnityEngine
             if (EngineHost.Engine.LogToConsole) lock (Console.Error) Console.Error.WriteLine("Exception: " + exception);
             Application.RaiseLog(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);
         }
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
-        public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, message); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void Break() { }
     }
 }

@@ -60,24 +60,14 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        private Action<AsyncOperation> m_Completed;
         public bool isDone { get; private set; }
         public float progress { get; internal set; }
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value?.Invoke(this); else m_Completed += value; }
-            remove { m_Completed -= value; }
-        }
         internal void Complete()
         {
             if (isDone) return;
             progress = 1f;
             isDone = true;
-            var c = m_Completed;
-            m_Completed = null;
-            try { c?.Invoke(this); } catch (Exception e) { Debug.LogException(e); }
         }
     }
 
@@ -92,7 +82,6 @@ namespace UnityEngine
         internal enum Wait { Frame, Seconds, EndOfFrame, Fixed, Coroutine, Operation }
         internal readonly MonoBehaviour m_Owner;
         internal readonly IEnumerator m_Root;
-        internal readonly string m_Method;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal bool m_Done;
         internal Wait m_Wait;
@@ -101,9 +90,9 @@ namespace UnityEngine
         internal object m_On;
         private List<Coroutine> m_Waiters;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator root, string method)
+        internal Coroutine(MonoBehaviour owner, IEnumerator root)
         {
-            m_Owner = owner; m_Root = root; m_Method = method;
+            m_Owner = owner; m_Root = root;
             m_Stack.Push(root);
         }
 
@@ -178,7 +167,7 @@ namespace UnityEngine
     {
         private static readonly List<Coroutine> s_All = new List<Coroutine>();
 
-        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string method)
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
             if (!owner.IsAlive || owner.m_GameObject == null || !owner.m_GameObject.activeInHierarchy)
@@ -186,7 +175,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine(owner, routine, method);
+            var c = new Coroutine(owner, routine);
             owner.m_Coroutines.Add(c);
             s_All.Add(c);
             c.Step();
@@ -237,9 +226,6 @@ namespace UnityEngine
         {
             foreach (var e in s_All) if (e.Owner == (object)owner && (name == null || e.Name == name)) e.Cancelled = true;
         }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string name) =>
-            s_All.Any(e => !e.Cancelled && e.Owner == (object)owner && (name == null || e.Name == name));
 
         internal static void Run()
         {

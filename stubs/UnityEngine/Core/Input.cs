@@ -25,19 +25,12 @@ namespace UnityEngine
     }
 
     public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
-    public enum TouchType { Direct = 0, Indirect = 1, Stylus = 2 }
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
         public Vector2 deltaPosition { get; set; }
-        public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
-        public TouchType type { get; set; }
-        public float pressure { get; set; }
     }
 
     public static class Input
@@ -65,9 +58,7 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => s_Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
-        public static bool GetKey(string name) => GetKey(KeyFromName(name));
         public static bool GetKeyDown(string name) => GetKeyDown(KeyFromName(name));
-        public static bool GetKeyUp(string name) => GetKeyUp(KeyFromName(name));
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
@@ -121,13 +112,6 @@ namespace UnityEngine
         internal static void Release(KeyCode k) { if (s_Held.Remove(k)) s_Up.Add(k); }
         internal static void MoveMouse(Vector2 p) => s_Mouse = new Vector3(p.x, p.y, 0f);
         internal static void Type(string s) => s_Typed += s;
-        internal static void SetTouch(int id, Vector2 pos, TouchPhase phase)
-        {
-            int i = s_Touches.FindIndex(t => t.fingerId == id);
-            var old = i >= 0 ? s_Touches[i] : new Touch { fingerId = id, position = pos, tapCount = 1 };
-            var t2 = new Touch { fingerId = id, position = pos, rawPosition = pos, deltaPosition = pos - old.position, phase = phase, tapCount = 1, pressure = 1f };
-            if (i >= 0) s_Touches[i] = t2; else s_Touches.Add(t2);
-        }
 
         internal static void BeginFrame()
         {
@@ -179,7 +163,7 @@ namespace UnityEngine
         public static bool visible => false;
     }
 
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorLockMode { None = 0, Locked = 1 }
     public enum CursorMode { Auto = 0, ForceSoftware = 1 }
 
     // SetCursor(Texture2D, Vector2, CursorMode) is added by the texture stand-in (partial class).

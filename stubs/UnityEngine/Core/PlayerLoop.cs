@@ -25,7 +25,6 @@ namespace UnityEngine
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount => s_Frame;
-        public static float timeSinceLevelLoad => s_Time - s_LevelLoad;
         // Wall clock when the host runs in real time; otherwise the unscaled game clock (tests run frames as fast as they can).
         public static float realtimeSinceStartup => PlayerLoop.RealTime ? (float)PlayerLoop.s_Wall.Elapsed.TotalSeconds : s_Unscaled;
 
@@ -158,7 +157,7 @@ namespace UnityEngine
                     if (mb.m_Started || !mb.IsAlive || !mb.m_EnableCalled || !mb.isActiveAndEnabled) continue;
                     mb.m_Started = true;
                     if (Messages.Call(mb, "Start") is IEnumerator e && mb.IsAlive && mb.m_GameObject.activeInHierarchy)
-                        Coroutines.Start(mb, e, "Start");
+                        Coroutines.Start(mb, e);
                 }
             }
         }

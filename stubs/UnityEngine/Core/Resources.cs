@@ -15,8 +15,6 @@ namespace UnityEngine
         public ScriptableObject() { lock (s_Live) s_Live.Add(this); }
 
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(string className) =>
-            CreateInstance(Resources.ResolveType(className, typeof(ScriptableObject)));
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = Create(type);
@@ -47,8 +45,6 @@ namespace UnityEngine
         internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
 
         public string text => m_Text ??= new UTF8Encoding(false).GetString(m_Bytes).TrimStart('\uFEFF');
-        public byte[] bytes => m_Bytes ?? Encoding.UTF8.GetBytes(m_Text);
-        public long dataSize => bytes.LongLength;
         public override string ToString() => text;
     }
 
@@ -76,7 +72,6 @@ namespace UnityEngine
             }
         }
 
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
         public static ResourceRequest LoadAsync(string path, Type type)
         {

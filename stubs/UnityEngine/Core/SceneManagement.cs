@@ -6,7 +6,7 @@ using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     internal sealed class SceneData
     {
@@ -25,17 +25,9 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { m_Data = data; }
 
         public int handle => m_Data?.m_Handle ?? 0;
-        public string name => m_Data?.m_Name;
-        public string path => m_Data == null || m_Data.m_BuildIndex < 0 ? "" : "Assets/Scenes/" + m_Data.m_Name + ".unity";
         public int buildIndex => m_Data?.m_BuildIndex ?? -1;
-        public bool isLoaded => m_Data != null && m_Data.m_Loaded;
-        public int rootCount => m_Data?.m_Roots.Count(g => g.IsAlive) ?? 0;
-        public bool IsValid() => m_Data != null;
         public GameObject[] GetRootGameObjects() => m_Data?.m_Roots.Where(g => g.IsAlive).ToArray() ?? new GameObject[0];
-        public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
 
-        public static bool operator ==(Scene a, Scene b) => a.m_Data == b.m_Data;
-        public static bool operator !=(Scene a, Scene b) => a.m_Data != b.m_Data;
         public bool Equals(Scene other) => m_Data == other.m_Data;
         public override bool Equals(object other) => other is Scene s && Equals(s);
         public override int GetHashCode() => handle;
@@ -60,49 +52,14 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        public static int sceneCount => s_Scenes.Count(s => s.m_Loaded && s != s_DontDestroy);
-        public static int sceneCountInBuildSettings => EngineHost.Engine.SceneNames.Count;
         public static Scene GetActiveScene() => new Scene(ActiveData);
         public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            int i = IndexOf(sceneName);
-            if (i >= 0) LoadScene(i, mode);
-        }
         // Inside a frame the load happens at the end of the frame (as in Unity); called by the host it happens at once.
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
         {
             if (!ValidIndex(sceneBuildIndex)) return;
             if (PlayerLoop.s_InFrame) s_Pending.Add((sceneBuildIndex, mode, null));
             else DoLoad(sceneBuildIndex, mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            int i = IndexOf(sceneName);
-            return i >= 0 ? LoadSceneAsync(i, mode) : null;
-        }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            if (!ValidIndex(sceneBuildIndex)) return null;
-            var op = new AsyncOperation();
-            s_Pending.Add((sceneBuildIndex, mode, op));
-            return op;
-        }
-
-        private static int IndexOf(string sceneName)
-        {
-            var names = EngineHost.Engine.SceneNames;
-            for (int i = 0; i < names.Count; i++)
-            {
-                var n = names[i];
-                if (n == sceneName || System.IO.Path.GetFileNameWithoutExtension(n) == sceneName || n.EndsWith("/" + sceneName + ".unity")) return i;
-            }
-            Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
-            return -1;
         }
 
         private static bool ValidIndex(int index)

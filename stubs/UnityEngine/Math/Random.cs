@@ -33,9 +33,6 @@ namespace UnityEngine
         /// <summary>0..1, both ends included.</summary>
         public static float value => (Next() & 0x7FFFFFu) / (float)0x7FFFFF;
 
-        /// <summary>min..max, both ends included.</summary>
-        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
-
         /// <summary>min..max-1; when max is below min, max+1..min; min when they are equal.</summary>
         public static int Range(int minInclusive, int maxExclusive)
         {

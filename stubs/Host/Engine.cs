@@ -38,8 +38,8 @@ namespace EngineHost
         public static Action<GameObject> PrefabLoaded { get; set; }
         public static Func<Type, Object> BlankAssetFactory { get; set; } = MediaHost.Blank;
 
-        // For tests: every object destroyed, scenes, queues, time, input, quit state, caches and the placeholders' screen
-        // cells cleared; data folder set.
+        // For tests: every object destroyed, scenes, queues, time, input, quit state, caches, cookies and the placeholders'
+        // screen cells cleared; data folder set.
         public static void Reset(string dataFolder = null)
         {
             s_DataFolder = dataFolder == null ? null : Path.GetFullPath(dataFolder);
@@ -53,6 +53,7 @@ namespace EngineHost
             Application.Reset();
             PlayerPrefs.Reset();
             Resources.Reset();
+            UnityEngine.Networking.UnityWebRequest.ClearCookieCache();
             Cursor.visible = true;
             Cursor.lockState = CursorLockMode.None;
             QuitRequested = false;

@@ -153,6 +153,7 @@ namespace TheViewer.Tests
             Engine.RealTime = false;
             Assert.True(UserInfo.HasInstance);
             Assert.NotNull(CustomContentManager.Watermark);
+            string cookie = PlayerPrefs.GetString(UserAuthenticator.SESSION_ID_PREFS_KEY);
 
             Click("Canvas/LogInDialog/Window/SignOutButton");
             Engine.RealTime = true;
@@ -165,6 +166,7 @@ namespace TheViewer.Tests
             Assert.Equal("Skip", Text("Canvas/LogInDialog/Window/SkipButton/Text"));
             Assert.Contains("UserLoggedOut", KafkaBatch());
             Assert.Equal(gatewayUp, _server.Requests.Contains("GET /logout"));
+            Assert.DoesNotContain(_server.Sessions.Keys, session => cookie.StartsWith("JSESSIONID=" + session + ";"));   // refused from now on
         }
 
         // J28: the account's watermark is shown over the tour, and for a trial account it flashes: on for 10 s, off for 10 s.

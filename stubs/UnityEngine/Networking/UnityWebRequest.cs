@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
@@ -16,8 +17,8 @@ namespace UnityEngine.Networking
     /// The transfer runs on the thread pool. Response code and headers show as soon as they arrive;
     /// isDone turns true (after the handler has all the data) as soon as the transfer ends, so code that
     /// spins on isDone without running frames still finishes, as in Unity; the operation's completed
-    /// event is raised on the main thread during a frame. Cookies are never added by the client: only
-    /// the headers the code sets are sent.
+    /// event is raised on the main thread during a frame. Cookies a host sets are kept for the process and
+    /// sent back to that host (by name), unless the code sets a Cookie header itself.
     /// </summary>
     public class UnityWebRequest : IDisposable
     {
@@ -31,6 +32,7 @@ namespace UnityEngine.Networking
         {
             UseCookies = false, AllowAutoRedirect = false, UseProxy = false
         }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+        private static CookieContainer s_Cookies = new CookieContainer();
 
         private readonly Dictionary<string, string> _requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
@@ -65,6 +67,8 @@ namespace UnityEngine.Networking
             this.downloadHandler = downloadHandler;
             this.uploadHandler = uploadHandler;
         }
+
+        public static void ClearCookieCache() => s_Cookies = new CookieContainer();
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
 
@@ -231,8 +235,14 @@ namespace UnityEngine.Networking
                     if (!message.Headers.TryAddWithoutValidation(header.Key, header.Value))
                         (message.Content ??= new ByteArrayContent(Array.Empty<byte>())).Headers.TryAddWithoutValidation(header.Key, header.Value);
                 }
+                var cookies = s_Cookies.GetCookieHeader(target);
+                if (cookies.Length > 0 && !message.Headers.Contains("Cookie"))
+                    message.Headers.TryAddWithoutValidation("Cookie", cookies);
 
                 using var response = await Client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, _cts.Token);
+                if (response.Headers.TryGetValues("Set-Cookie", out var setCookies))
+                    foreach (var setCookie in setCookies)
+                        s_Cookies.SetCookies(target, setCookie);
                 var code = (int)response.StatusCode;
                 Interlocked.Exchange(ref _code, code);
                 var location = response.Headers.Location;

@@ -205,6 +205,18 @@ namespace TheViewer.Tests
         }
 
         [Fact]
+        public void A_voice_assistant_that_was_on_before_voice_chat_is_on_again_after_it()
+        {
+            OpenGalleryRoom(tierLevel: 2000);
+            ClickBurger("toggleVA");
+            ClickBurger("toggleMic");
+            Assert.True(Engine.RunUntil(() => PhotonNetwork.LocalPlayer.CustomProperties.ContainsKey("VoIP_sending"), 3f));
+
+            ClickBurger("toggleMic");
+            Assert.True(Engine.RunUntil(() => JaltaTec.Settings.SettingsManager.CurrentUserSettings.VAEnabled && Microphone.IsRecording(null), 3f));
+        }
+
+        [Fact]
         public void A_headset_users_avatar_takes_its_seat_and_is_sent_the_desktop_users_head_turns()
         {
             OpenGalleryRoom();

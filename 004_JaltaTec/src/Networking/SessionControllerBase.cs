@@ -95,8 +95,10 @@ namespace Networking
             }
 
             // The assistant is stopped first, and voice comes up one second later, once the
-            // microphone is free.
+            // microphone is free. Its setting is kept, so that it comes back when voice goes off.
+            bool vaEnabled = SettingsManager.CurrentUserSettings.VAEnabled;
             VARadialButton.VoiceAssistant.StopAssistant();
+            SettingsManager.CurrentUserSettings.VAEnabled = vaEnabled;
             Coroutiner.InvokeDelayed(1, () => EnableVoip());
         }
 

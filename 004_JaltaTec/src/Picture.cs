@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using JaltaTec;
 using JaltaTec.Pano;
+using Newtonsoft.Json;
 using UnityEngine;
 
 /// <summary>
@@ -12,6 +13,7 @@ public class Picture : PictureData
 {
 	[SerializeField]
 	string _id;
+	[JsonProperty]
 	public string Id
 	{
 		get => _id;
@@ -20,6 +22,7 @@ public class Picture : PictureData
 
 	[SerializeField]
 	string _lastModDate;
+	[JsonProperty]
 	public string LastModDate
 	{
 		get => _lastModDate;

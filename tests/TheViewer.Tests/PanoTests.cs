@@ -229,13 +229,16 @@ namespace TheViewer.Tests
                 Assert.True(Engine.RunUntil(() => ContentManager.Instance.ViewedPano != null && ContentManager.Instance.ViewedPano == Loaded(bridge), 3f));
                 Assert.Equal(3, Directory.GetFiles(Path.Combine(DataFolder, "persistent", "Thumbnails")).Length);
 
-                // Next start: the remembered VRTours panos are validated; one whose file is gone is dropped.
+                // Next start, with the Downloads folder moved elsewhere: the remembered panos come back from the saved list alone
+                // (their pictures are outside VRTours now), validated; one whose file is gone is dropped.
                 File.Delete(Path.Combine(tours, "deck.png"));
+                MediaHost.SetDownloadsFolder(Path.Combine(DataFolder, "elsewhere"));
                 var abort = RemoteContentLoaderV2.AbortSyncAwaitable();   // the first run's sync loops end with it
                 Assert.True(Engine.RunUntil(() => abort.IsCompleted, 5f));
                 StartMainScene();
-                Assert.True(Engine.RunUntil(() => Loaded(Path.Combine(tours, "harbour.jpg")) != null, 3f));
-                Assert.Equal(ViewableSource.FILE, Loaded(Path.Combine(tours, "harbour.jpg")).Source);
+                Pano harbour = null;
+                Assert.True(Engine.RunUntil(() => (harbour = Loaded(Path.Combine(tours, "harbour.jpg"))) != null, 3f));
+                Assert.Equal((ViewableSource.FILE, "image/jpg"), (harbour.Source, harbour.Image.Mime));
                 Assert.Null(Loaded(Path.Combine(tours, "deck.png")));
             }
             finally

@@ -1,4 +1,5 @@
 using JaltaTec.Pano;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace JaltaTec
@@ -23,16 +24,19 @@ namespace JaltaTec
         
         public string FileName => _filename;
 
+        [JsonProperty]
         public string Mime
         {
             get { return _mime; }
             protected set { _mime = value; }
         }
+        [JsonProperty]
         public string FilePath
         {
             get { return _filePath; }
             protected set { _filePath = value; }
         }
+        [JsonProperty]
         public FileSource FileSource
         {
             get { return _fileSource; }

@@ -1,6 +1,8 @@
+using System.IO;
 using System.Linq;
 using EngineHost;
 using JaltaTec.Pano;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -37,9 +39,17 @@ namespace TheViewer.Tests
         }
 
         [Fact]
-        public void The_burger_menu_shows_the_floor_plan_with_its_markers_and_a_marker_click_opens_its_pano()
+        public void The_burger_menu_shows_the_floor_plan_with_its_markers_and_a_marker_click_opens_its_pano_or_reports_a_missing_one()
         {
-            SignInAndLoadMainScene();
+            // The plan has a marker, with a landing angle, to a pano the gallery no longer has.
+            SignInAndLoadMainScene(serverData: data =>
+            {
+                string file = Path.Combine(data, "galleries", "gal-harbour.json");
+                var gallery = JObject.Parse(File.ReadAllText(file));
+                ((JArray)gallery["MiniMap"]["Warps"]).Add(JObject.FromObject(new { Id = "mw-gone", Name = "Gone", Longitude = 180, Latitude = -90,
+                    DestinationType = "Pano", DestinationId = "pano-gone", LandingAngle = 90 }));
+                File.WriteAllText(file, gallery.ToString());
+            });
             OpenGallery("City Tours", "Harbour", "pano-quay");
 
             ShowHud();
@@ -50,10 +60,16 @@ namespace TheViewer.Tests
             Assert.Equal((64, 64), (plan.sprite.texture.width, plan.sprite.texture.height));
             // One marker a warp of the plan, placed by its longitude and latitude on the (square) plan.
             var markers = plan.GetComponentsInChildren<FloorPlanWarp>();
-            Assert.Equal(new[] { "Quay", "Deck" }, markers.Select(m => m.Name));
+            Assert.Equal(new[] { "Quay", "Deck", "Gone" }, markers.Select(m => m.Name));
             Assert.Equal(new Vector2(0.25f, 0.5f), ((RectTransform)markers[0].transform).anchorMin);
             Assert.Equal(new Vector2(0.75f, 0.75f), ((RectTransform)markers[1].transform).anchorMin);
             Assert.Contains("\"event_name\":\"FloorplanToggled\"", KafkaRecords());
+
+            // The marker to the missing pano is reported, and nothing changes.
+            Ui.Click(markers[2].gameObject);
+            Assert.Contains("Warp destination pano does not exist: pano-gone", KafkaRecords());
+            Assert.True(FloorPlanViewer.IsShowingFloorplan);
+            WaitInView("pano-quay");
 
             Ui.Click(markers[1].gameObject);
             WaitInView("pano-deck");

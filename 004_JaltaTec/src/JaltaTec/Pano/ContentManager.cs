@@ -1217,7 +1217,7 @@ namespace JaltaTec.Pano
             // at that angle.
             if (warp.IsAngleSet)
             {
-                warp.DestinationPanoramic.SetLandingAngleOverride(warp.LandingAngle);
+                warp.DestinationPanoramic?.SetLandingAngleOverride(warp.LandingAngle);
             }
 
             switch (warp.WarpDestinationType)

@@ -222,6 +222,13 @@ namespace Player
             Set(voice, "SwipeController", galleryView.GetComponent<GallerySwipe>());
             Set(voice, "DevMode", devMode);
             DevModeControls(devMode, devPanel);
+            // The connection-status display (DevModeController finds it): its LED, top right, shown by the panel's toggle.
+            var display = Ui("DebugInfoDisplay", canvas, typeof(DebugInfoDisplayController)).GetComponent<DebugInfoDisplayController>();
+            GameObject led = Ui("ConnectionStatusLED", display.transform, typeof(Image));
+            ((RectTransform)led.transform).sizeDelta = new Vector2(20f, 20f);
+            ((RectTransform)led.transform).anchoredPosition = new Vector2(930f, 510f);
+            led.GetComponent<Image>().raycastTarget = false;
+            Set(display, "_connectionStatusLED", led.GetComponent<Image>());
             Menus(hud, camera, canvas);
             // Found by the unloader in its Start: it must be in the scene before the first pano is unloaded (back to the landing pano).
             Obj("TextureUnloader", null, typeof(TextureUnloader));
@@ -288,7 +295,7 @@ namespace Player
         private static void DevModeControls(DevModeController devMode, GameObject panel)
         {
             Button("DevButton", devMode.transform, "", -900f, -500f).onClick.AddListener(devMode.HandleDevActivationButtonClicked);
-            string[] toggles = { "m_mipMapsToggle", "m_anisoToggle", "m_fpsToggle", "_sharedExperienceToggle" };
+            string[] toggles = { "m_mipMapsToggle", "m_anisoToggle", "m_fpsToggle", "_sharedExperienceToggle", "_connectionStatusDisplayToggle" };
             for (int i = 0; i < toggles.Length; i++)
             {
                 GameObject toggle = Ui(toggles[i], panel.transform, typeof(Image), typeof(Toggle));

@@ -1,12 +1,12 @@
 using JaltaTec;
 using JaltaTec.Settings;
-using Networking;
 using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Debug overlay with a connection LED that shows the shared-session server state: green in the
-/// lobby or a room, yellow on the master server, red when not connected.
+/// Debug overlay with a connection LED that shows the portal connection NetworkConnectionTester
+/// keeps: green when the gateway answers, yellow when it answers slowly or with a server error,
+/// red when it does not answer or has not been probed yet.
 /// </summary>
 public class DebugInfoDisplayController : MonoBehaviour
 {
@@ -20,25 +20,14 @@ public class DebugInfoDisplayController : MonoBehaviour
         SetConnectionStatusLEDActive(SettingsManager.CurrentDevSettings.ConnectionStatusDisplay);
     }
 
-    private void OnEnable()
-    {
-        NetStateManager.E_StateChanged += OnNetStateChanged;
-        OnNetStateChanged(NetStateManager.CurrentStateType);
-    }
-
-    private void OnDisable()
-    {
-        NetStateManager.E_StateChanged -= OnNetStateChanged;
-    }
-
     public void SetConnectionStatusLEDActive(bool active)
     {
         _connectionStatusLED.gameObject.SetActive(active);
     }
 
-    private void OnNetStateChanged(NetStateType state)
+    private void Update()
     {
-        switch (GetConnectionStatus(state))
+        switch (NetworkConnectionTester.Status)
         {
             case ConnectionStatus.Ok:
                 _connectionStatusLED.color = _okColor;
@@ -49,20 +38,6 @@ public class DebugInfoDisplayController : MonoBehaviour
             default:
                 _connectionStatusLED.color = _noConnectionColor;
                 break;
-        }
-    }
-
-    private static ConnectionStatus GetConnectionStatus(NetStateType state)
-    {
-        switch (state)
-        {
-            case NetStateType.InLobby:
-            case NetStateType.InRoom:
-                return ConnectionStatus.Ok;
-            case NetStateType.InMasterServer:
-                return ConnectionStatus.Warning;
-            default:
-                return ConnectionStatus.NoConnection;
         }
     }
 }

@@ -14,7 +14,7 @@ using Xunit;
 namespace TheViewer.Tests
 {
     /// <summary>J24, developer mode: the hidden button's taps, the panel's values and toggles, Save and Reset, in the main scene.</summary>
-    public class DevModeTests : EngineTest
+    public class DevModeTests : MainSceneTest
     {
         private static GameObject Panel => Object.FindObjectOfType<DevModeController>().transform.Find("Panel").gameObject;
 
@@ -24,7 +24,7 @@ namespace TheViewer.Tests
                 Ui.Click(GameObject.Find("Canvas/DevMode/DevButton"));
         }
 
-        private static void Click(string control) => Ui.Click(GameObject.Find("Canvas/DevMode/Panel/" + control));
+        private static new void Click(string control) => Ui.Click(GameObject.Find("Canvas/DevMode/Panel/" + control));
 
         [Fact]
         public void Ten_taps_open_the_panel_whose_changes_apply_are_saved_and_read_next_start_and_reset_brings_the_defaults()
@@ -67,6 +67,24 @@ namespace TheViewer.Tests
             var held = (IList)typeof(KafkaAPI).GetField("startupCache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             Assert.Equal(new[] { "DevModeActivation", "DevModeSettingsSaved", "DevModeChangedValues", "DevModeActivation" },
                 held.Cast<object>().Select(e => e.GetType().Name).Where(n => n.StartsWith("DevMode")));
+        }
+
+        // The LED shows whether the portal gateway answers NetworkConnectionTester's probes (every 10 s), not the game
+        // server's state: it turns red once the gateway is gone, though the session lobby is still joined.
+        [Fact]
+        public void The_connection_status_toggle_shows_an_LED_that_turns_red_when_the_portal_stops_answering()
+        {
+            SignInAndLoadMainScene();
+            Assert.True(Engine.RunUntil(() => Networking.NetStateManager.CurrentStateType == Networking.NetStateType.InLobby, 5f));
+            Tap(10);
+            Click("_connectionStatusDisplayToggle");
+            var led = GameObject.Find("Canvas/DebugInfoDisplay/ConnectionStatusLED").GetComponent<UnityEngine.UI.Image>();
+            Assert.NotEqual(Color.red, led.color);
+
+            HostMap.Set("gateway.vrgallery.example", "http://127.0.0.1:1");
+            Assert.True(Engine.RunUntil(() => led.color == Color.red, 12f));
+            Click("_connectionStatusDisplayToggle");
+            Assert.False(led.gameObject.activeSelf);
         }
 
         [Fact]

@@ -28,7 +28,7 @@ namespace TheViewer.Tests
             typeof(RemoteContentLoaderV2), typeof(PanoLoader), typeof(PackageLoader), typeof(PredefinedContentLoader),
             typeof(CustomContentManager), typeof(GlobalCustomContentDownloader), typeof(ContentLoader), typeof(ContentManager),
             typeof(PanoMemoryLoader), typeof(HUDController), typeof(ViewableObject), typeof(WarpViewObject), typeof(TransparentSpotManager),
-            typeof(AudioDownloader), typeof(BgmPlayer), typeof(JaltaTec.Settings.SettingsManager),
+            typeof(AudioDownloader), typeof(BgmPlayer), typeof(JaltaTec.Settings.SettingsManager), typeof(NetworkConnectionTester),
         };
         protected static ContentManager Content => ContentManager.Instance;
 

@@ -82,7 +82,7 @@ namespace TheViewer.Tests
             Assert.NotEqual(Color.red, led.color);
 
             HostMap.Set("gateway.vrgallery.example", "http://127.0.0.1:1");
-            Assert.True(Engine.RunUntil(() => led.color == Color.red, 12f));
+            Assert.True(Engine.RunUntil(() => led.color.Equals(Color.red), 12f));
             Click("_connectionStatusDisplayToggle");
             Assert.False(led.gameObject.activeSelf);
         }

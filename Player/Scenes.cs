@@ -222,7 +222,7 @@ namespace Player
             Set(voice, "SwipeController", galleryView.GetComponent<GallerySwipe>());
             Set(voice, "DevMode", devMode);
             DevModeControls(devMode, devPanel);
-            Menus(hud, camera, canvas);
+            Menus(hud, camera, canvas, content);
             // Found by the unloader in its Start: it must be in the scene before the first pano is unloaded (back to the landing pano).
             Obj("TextureUnloader", null, typeof(TextureUnloader));
             MagicCodeErrorsAndWatermark(canvas, camera);
@@ -301,9 +301,9 @@ namespace Player
         }
 
         // The HUD's view menu (tabs: tours, add tour, settings with the gyro and music switches, VR or flat with CBDVRController
-        // and its XR activator), the canvas' VR and flat layouts, the VR-to-flat transition overlay, and the radial menu (its
-        // R key takes a screenshot through the main camera).
-        private static void Menus(HUDController hud, Camera camera, Transform canvas)
+        // and its XR activator; the project pop button that both the menu and ContentManager show and hide), the canvas' VR and
+        // flat layouts, the VR-to-flat transition overlay, and the radial menu (its R key takes a screenshot through the main camera).
+        private static void Menus(HUDController hud, Camera camera, Transform canvas, ContentManager content)
         {
             foreach (BurgerMenuButton button in hud.GetComponentsInChildren<BurgerMenuButton>(true))
             {
@@ -337,6 +337,8 @@ namespace Player
             Set(picker, "SettingsView", settings);
             Set(picker, "GyroToggle", Switch("GyroToggle", settings, 60f, true));
             Set(picker, "BGMToggle", Switch("BGMToggle", settings, -60f, false));
+            content.ProjectPopButton = Button("ProjectPopButton", picker.transform, "Back", -540f, 330f);   // above the grid's left edge
+            Set(picker, "ProjectPopButton", content.ProjectPopButton.transform);
 
             Transform vrAsk = Ui("VRAskView", picker.transform).transform;
             Set(picker, "VRAskView", vrAsk);

@@ -95,9 +95,9 @@ namespace TheViewer.Tests
             // The sub-project's tile goes one level deeper; the pop button steps back one level at a time.
             Click(Tile("prj-oldtown"));
             Assert.Equal(new[] { "gal-museum" }, Grid());
-            Click(content.ProjectPopButton);
+            Ui.Click(GameObject.Find("HUDCanvas/HUD/ViewMenuPicker/ProjectPopButton"));
             Assert.Equal(new[] { "prj-oldtown", "gal-harbour" }, Grid());
-            Click(content.ProjectPopButton);
+            Ui.Click(GameObject.Find("HUDCanvas/HUD/ViewMenuPicker/ProjectPopButton"));
             Assert.Equal(new[] { "gal-a", "gal-b", "gal-c", "prj-city" }, Grid().OrderBy(id => id, StringComparer.Ordinal));
             Assert.False(content.ProjectPopButton.gameObject.activeSelf);
 

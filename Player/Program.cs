@@ -1,7 +1,7 @@
 // The start program: does Unity's part and no more. It builds scene 0 (splash) through Scenes, runs the frame loop in
 // real time, and turns standard input lines into the user's mouse and keyboard:
 //   click <path> | type <path> <text> | key <KeyCode> | wait <seconds> | dump | quit
-//   pick <file> (answers the open-file dialog the program asked for; no file is a cancel)
+//   pick <file> (answers the open-file dialog the program asked for; no file is a cancel; with no dialog open it says so)
 // (click and type first wait up to 10 s for the object at the path to be shown).
 // It stops at Application.Quit, at "quit", or when input has ended and the time-out (--timeout, seconds) has passed.
 using System;
@@ -89,6 +89,9 @@ namespace Player
                     break;
                 case "wait" when parts.Length > 1:
                     return now + float.Parse(parts[1], CultureInfo.InvariantCulture);
+                case "pick" when !Picker.FilePicker.IsOpen:
+                    Console.WriteLine("? " + line + " (no open-file dialog)");
+                    break;
                 case "pick":
                     Picker.FilePicker.Pick(line.Length > 5 ? line.Substring(5).Trim() : null);
                     break;

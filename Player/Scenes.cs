@@ -182,7 +182,7 @@ namespace Player
             Set(floorPlan, "m_floorPlanWarpPrefab", Resources.Load<GameObject>("FloorPlan/FloorPlanWarp"));
             Set(floorPlan, "m_toggleButton", Button("m_toggleButton", planCanvas, "Close", 120f, 0f));   // beside the plan
             Obj("ViewablesBank", null, typeof(ViewablesBank));
-            Obj("ImagePicker", null, typeof(ImagePicker));
+            var imagePicker = Obj("ImagePicker", null, typeof(ImagePicker)).GetComponent<ImagePicker>();
             var videoSpots = Obj("AnimationVideoSpotPlayer", null, typeof(AnimationVideoSpotPlayer)).GetComponent<AnimationVideoSpotPlayer>();
             Set(videoSpots, "_overlay1", viewers.SphericalViewer.PrimarySubViewerTransform.GetComponent<SubViewer>().LeftOverlay);
             Set(videoSpots, "_overlay2", viewers.SphericalViewer.PrimarySubViewerTransform.GetComponent<SubViewer>().RightOverlay);
@@ -222,7 +222,7 @@ namespace Player
             Set(voice, "SwipeController", galleryView.GetComponent<GallerySwipe>());
             Set(voice, "DevMode", devMode);
             DevModeControls(devMode, devPanel);
-            Menus(hud, camera, canvas, content);
+            Menus(hud, camera, canvas, content, imagePicker);
             // Found by the unloader in its Start: it must be in the scene before the first pano is unloaded (back to the landing pano).
             Obj("TextureUnloader", null, typeof(TextureUnloader));
             MagicCodeErrorsAndWatermark(canvas, camera);
@@ -300,10 +300,11 @@ namespace Player
             Set(devMode, "_cancelButton", Button("Close", panel.transform, "Close", 300f, -210f));
         }
 
-        // The HUD's view menu (tabs: tours, add tour, settings with the gyro and music switches, VR or flat with CBDVRController
-        // and its XR activator; the project pop button that both the menu and ContentManager show and hide), the canvas' VR and
-        // flat layouts, the VR-to-flat transition overlay, and the radial menu (its R key takes a screenshot through the main camera).
-        private static void Menus(HUDController hud, Camera camera, Transform canvas, ContentManager content)
+        // The HUD's view menu (tabs: tours, add tour with the button that opens the image picker, settings with the gyro and music
+        // switches, VR or flat with CBDVRController and its XR activator; the project pop button that both the menu and
+        // ContentManager show and hide), the canvas' VR and flat layouts, the VR-to-flat transition overlay, and the radial menu
+        // (its R key takes a screenshot through the main camera).
+        private static void Menus(HUDController hud, Camera camera, Transform canvas, ContentManager content, ImagePicker imagePicker)
         {
             foreach (BurgerMenuButton button in hud.GetComponentsInChildren<BurgerMenuButton>(true))
             {
@@ -332,7 +333,9 @@ namespace Player
             Set(picker, "ViewMenu", menu.transform);
             Set(picker, "MenuAnimator", menu.GetComponent<Animator>());
             Set(picker, "TourView", hud.activePanelAnimator.transform.Find("GalleryView"));
-            Set(picker, "AddTourView", Ui("AddTourView", picker.transform).transform);
+            Transform addTour = Ui("AddTourView", picker.transform).transform;
+            Set(picker, "AddTourView", addTour);
+            Button("PickImageButton", addTour, "Open image", 0f, 0f).onClick.AddListener(imagePicker.Pick);
             Transform settings = Ui("SettingsView", picker.transform).transform;
             Set(picker, "SettingsView", settings);
             Set(picker, "GyroToggle", Switch("GyroToggle", settings, 60f, true));

@@ -212,10 +212,12 @@ namespace TheViewer.Tests
                 Assert.Equal(2, Directory.GetFiles(Path.Combine(DataFolder, "persistent", "Thumbnails")).Length);
                 Assert.True(Engine.RunUntil(() => ContentManager.Instance.ViewedPano != null && ContentManager.Instance.IsReadyToLoadContent(), 3f));
 
-                // The user picks a text file (refused with the toast, as a cancel), then a picture elsewhere: a pano made, shown.
+                // From the add-tour view the user picks a text file (refused with the toast, as a cancel), then a picture
+                // elsewhere: a pano made, shown.
                 int cancelled = 0;
                 ImagePicker.Instance.E_OnCancelled += () => cancelled++;
-                ImagePicker.Instance.Pick();
+                Click("HUDCanvas/HUD/ViewMenuPicker/AddTourTab");
+                Click("HUDCanvas/HUD/ViewMenuPicker/AddTourView/PickImageButton");
                 Assert.True(Picker.FilePicker.IsOpen);
                 string notes = Path.Combine(DataFolder, "notes.txt");
                 File.WriteAllText(notes, "not a picture");
@@ -224,7 +226,7 @@ namespace TheViewer.Tests
                 Assert.Null(Loaded(notes));
                 string bridge = Path.Combine(DataFolder, "pictures", "bridge.jpg");
                 Picture(bridge, false);
-                ImagePicker.Instance.Pick();
+                Click("HUDCanvas/HUD/ViewMenuPicker/AddTourView/PickImageButton");
                 Picker.FilePicker.Pick(bridge);
                 Assert.True(Engine.RunUntil(() => ContentManager.Instance.ViewedPano != null && ContentManager.Instance.ViewedPano == Loaded(bridge), 3f));
                 Assert.Equal(3, Directory.GetFiles(Path.Combine(DataFolder, "persistent", "Thumbnails")).Length);

@@ -1,3 +1,4 @@
+// Stand-in for the desktop file-picker plug-in (namespace Picker) that PCImagePicker opens.
 using System;
 using System.IO;
 

@@ -46,8 +46,9 @@ namespace Player
 
             Transform canvas = Canvas("Canvas");
             GameObject cover = Ui("SceneStartCover", canvas, typeof(Image));
-            var bg = Ui("Background", canvas, typeof(Image), typeof(GraphicTimedFader)).GetComponent<GraphicTimedFader>();
-            var logo = Ui("Logo", canvas, typeof(Image), typeof(GraphicTimedFader)).GetComponent<GraphicTimedFader>();
+            // The splash art and the logo show the account's own when it has them.
+            var bg = Ui("Background", canvas, typeof(Image), typeof(GraphicTimedFader), typeof(CustomizableSplash)).GetComponent<GraphicTimedFader>();
+            var logo = Ui("Logo", canvas, typeof(Image), typeof(GraphicTimedFader), typeof(CustomizableLogo)).GetComponent<GraphicTimedFader>();
             logo.FadingType = FadeType.FadeOut;
             logo.DeactivationType = DeactivationType.Disable;
             var login = LogInDialog(canvas);

@@ -5,25 +5,27 @@ using EngineHost;
 using JaltaTec;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>J9: the account's branding (profile custom content) downloaded when the user is set, changed, and wiped.</summary>
-    public class BrandingTests : EngineTest
+    /// <summary>
+    /// J9: the account's branding (profile custom content) downloaded when the user is set, shown on Player's splash
+    /// scene, changed, and wiped.
+    /// </summary>
+    public class BrandingTests : SplashTest
     {
         [Fact]
         public void Signing_in_downloads_the_profiles_branding_a_changed_icon_replaces_the_old_and_no_user_wipes_it()
         {
-            FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(DeepLink));
             var server = StartServers();
             Directory.CreateDirectory(Path.Combine(DataFolder, "persistent"));
             File.WriteAllText(Path.Combine(DataFolder, "persistent", "instanceId"), "sample-device-anna");
-            Player.Scenes.Install();
-            Engine.Frame();
-            // Start-up hooks the user's branding to UserInfo.E_Set.
-            new GameObject("GlobalInitializer").AddComponent<GlobalInitializer>();
-            Assert.True(Engine.RunUntil(() => File.Exists(Path.Combine(DataFolder, "persistent", "Settings", "UserSettings.json")), 2f));
+            // Start-up hooks the user's branding to UserInfo.E_Set; the splash has shown its default art and logo.
+            ToLogin(consent: true);
+            Transform canvas = GameObject.Find("Canvas").transform;
+            Image splash = canvas.Find("Background").GetComponent<Image>(), logo = canvas.Find("Logo").GetComponent<Image>();
             var raised = new List<string>();
             GlobalCustomContentDownloader.E_OnLogoUpdated += () => raised.Add("logo");
             GlobalCustomContentDownloader.E_OnSplashUpdated += () => raised.Add("splash");
@@ -36,6 +38,7 @@ namespace TheViewer.Tests
                 Assert.Equal(File.ReadAllBytes(Path.Combine(server.DataFolder, "files", file)), File.ReadAllBytes(Path.Combine(profile, file)));
             Assert.Equal(new[] { "logo", "splash", "watermark" }, raised);
             Assert.NotNull(CustomContentManager.Logo);
+            Assert.Equal((CustomContentManager.Logo, CustomContentManager.SplashScreen), (logo.sprite, splash.sprite));
             Assert.Same(CustomContentManager.GlobalSettings.Warp, CustomContentManager.Warp);
 
             // The portal's profile takes another warp icon: signing in again fetches it, drops the old file and revalidates.
@@ -56,6 +59,7 @@ namespace TheViewer.Tests
             Assert.Equal(new[] { "logo", "splash", "watermark" }, raised);
             Assert.Null(CustomContentManager.Logo);
             Assert.Null(CustomContentManager.Warp);
+            Assert.Equal((null, null), (logo.sprite, splash.sprite));
         }
 
         // What a new profile record changes, against the one cached on disk (profileInfo.json).

@@ -31,7 +31,13 @@ namespace Player
                 if (index == 0) SplashScene();
                 else MainScene();
             };
-            Engine.PrefabLoaded = go => Engine.FillReferences(go, 2);
+            Engine.PrefabLoaded = go =>
+            {
+                Engine.FillReferences(go, 2);
+                // The scene elements' views: a hundred units of their rects make a fifth of a metre at a pano's radius.
+                if (Array.IndexOf(new[] { "WarpViewObject", "InfoSpotView", "ImageSpotView", "VideoSpotView", "TransparentSpotView" }, go.name) >= 0)
+                    go.transform.localScale = Vector3.one * 0.002f;
+            };
         }
 
         // Scene 0: start-up (GlobalInitializer), the splash flow with what it wires, consent, magic code, errors.
@@ -117,6 +123,8 @@ namespace Player
             var spots = WorldCanvas("SceneElementsCanvas").gameObject.AddComponent<TransformSync>();
             // At unit scale, as the viewers set it for every pano: the element pools parent their views here first.
             spots.transform.localScale = Vector3.one;
+            // The elements turn to face the centre (SceneElementView.SetTransform), their backs to the camera: the raycaster takes them.
+            spots.GetComponent<GraphicRaycaster>().ignoreReversedGraphics = false;
             Set(spots, "m_target", player);
             Set(viewers.DepthmapViewer.PrimarySubViewerTransform.GetComponent<DepthmapSubviewer>(), "SceneElementsCanvas", spots);
             viewers.DepthmapViewer2D.PrimarySubViewerTransform.GetComponent<DepthmapSubviewer2D>().SceneElementsCanvas = spots.transform;

@@ -80,7 +80,12 @@ namespace EngineHost
                 {
                     return false;
                 }
-                point = RectTransformUtility.WorldToScreenPoint(cam, rt.TransformPoint(rt.rect.center));
+                Vector3 centre = rt.TransformPoint(rt.rect.center);
+                if (cam != null && cam.WorldToScreenPoint(centre).z <= 0f)
+                {
+                    return false;   // behind the camera
+                }
+                point = RectTransformUtility.WorldToScreenPoint(cam, centre);
             }
             else if (target.GetComponentInChildren<Collider>() is Collider col && Camera.main != null)
             {

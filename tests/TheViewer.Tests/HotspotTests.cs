@@ -52,8 +52,8 @@ namespace TheViewer.Tests
             Assert.True(Engine.RunUntil(() => overlay.gameObject.activeSelf, 2f));
 
             // Links open in the browser, each use logged for analytics.
-            Tap(link.gameObject);
-            Tap(image.gameObject);
+            Ui.Click(link.gameObject);
+            Ui.Click(image.gameObject);
             Assert.Equal(new[] { "https://vrgallery.example/harbour", "https://vrgallery.example/photo" }, Engine.OpenedUrls);
             string records = KafkaRecords();
             Assert.Equal(2, records.Split("\"event_name\":\"SpotLinkUsed\"").Length - 1);
@@ -63,7 +63,7 @@ namespace TheViewer.Tests
             var gangway = Spot<TransparentSpotView>(v => v.TransparentSpot?.Label == "Gangway");
             var collider = gangway.TransparentSpotColliders.GetComponentsInChildren<MeshCollider>().Single(c => c.GetComponent<TransparentSpotCollider>().spot == gangway);
             Assert.Equal(12, collider.sharedMesh.triangles.Length);
-            Tap(collider.gameObject);
+            Ui.Click(collider.gameObject);
             WaitInView("pano-deck");
         }
 

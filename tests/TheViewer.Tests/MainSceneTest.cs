@@ -5,7 +5,6 @@ using EngineHost;
 using JaltaTec;
 using JaltaTec.Pano;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -112,23 +111,6 @@ namespace TheViewer.Tests
             Assert.True(Engine.RunUntil(() => (view = Object.FindObjectsOfType<WarpViewObject>()
                 .FirstOrDefault(w => w.GetComponent<Text>().text == label)?.gameObject) != null, 2f), label);
             return view;
-        }
-
-        /// <summary>
-        /// A tap on a scene element (spot, warp) delivered as the event system does (enter, down, up, click, exit). The
-        /// element prefabs carry no sizes or turns: a pointer aimed at the screen would miss them or hit a neighbour.
-        /// </summary>
-        protected static void Tap(GameObject target)
-        {
-            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = target };
-            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerEnterHandler);
-            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
-            Engine.Frame();
-            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
-            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
-            Engine.Frame();
-            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerExitHandler);
-            Engine.Frame();
         }
 
         /// <summary>Runs until the pano is in view and the content manager takes new content again.</summary>

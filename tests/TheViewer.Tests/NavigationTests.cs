@@ -2,7 +2,6 @@ using System.Linq;
 using EngineHost;
 using JaltaTec.Pano;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -18,19 +17,21 @@ namespace TheViewer.Tests
             OpenGallery("City Tours", "Harbour", "pano-quay");
             Transform rig = Content._CameraController.transform;
 
-            // A click on a warp opens its pano, turned to the warp's landing angle.
-            Tap(WarpView("To the deck"));
+            // A click on a warp in view opens its pano, turned to the warp's landing angle.
+            Ui.Click(WarpView("To the deck"));
             WaitInView("pano-deck");
             Assert.Equal(180f, rig.eulerAngles.y, 1);
 
-            // The pointer resting on a warp (the gaze) fills it, and a full warp is used.
-            ExecuteEvents.Execute(WarpView("Back to the..."), new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+            // The pointer resting on a warp in view (the gaze) fills it, and a full warp is used.
+            Assert.True(Ui.ScreenPoint(WarpView("Back to the..."), out Vector2 point));
+            Engine.Input.MouseMove(point);
             WaitInView("pano-quay");
 
-            // The floor plan warp shows the gallery's plan; the start screen warp goes back to the landing content with the HUD.
-            Tap(WarpView("Floor plan"));
+            // The floor plan warp (behind the view) shows the gallery's plan; the start screen warp goes back to the landing
+            // content with the HUD.
+            Ui.Click(WarpView("Floor plan"));
             Assert.True(FloorPlanViewer.IsShowingFloorplan);
-            Tap(WarpView("Start screen"));
+            Ui.Click(WarpView("Start screen"));
             WaitInView(CustomContentManager.LandingPano.Id);
             Assert.True(HUDController.IsHUDOpen);
             Assert.False(FloorPlanViewer.IsShowingFloorplan);

@@ -106,7 +106,7 @@ namespace TheViewer.Tests
             ContentManager.E_ReadyToViewNewPano += p => ready.Add((p.Id, Time.time));
             OpenGallery("City Tours", "Harbour", "pano-quay");
 
-            Tap(WarpView("Harbour film"));
+            Ui.Click(WarpView("Harbour film"));
             WaitInView("video-harbour");
             var video = (VideoPano)Content.ViewedPano;
             RenderHeads.Media.AVProVideo.MediaPlayer player = video.Player;

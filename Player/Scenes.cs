@@ -197,6 +197,7 @@ namespace Player
             Set(videoSpots, "_overlay2", viewers.SphericalViewer.PrimarySubViewerTransform.GetComponent<SubViewer>().RightOverlay);
             Obj("SpotColliders", null);
             Obj("HeatmapRecorder", null, typeof(HeatmapRecorder)).GetComponent<HeatmapRecorder>().centerEye = camera.transform;
+            Obj("FpsCounter", null, typeof(FpsCounter));   // counts the frames from the start for the FPS reports ContentManager starts
             Obj("GalleryJsonParserThread", null, typeof(GalleryJsonParserThread));
             Obj("BackButtonHandler", null, typeof(BackButtonHandler));
 

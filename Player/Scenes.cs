@@ -31,7 +31,13 @@ namespace Player
                 if (index == 0) SplashScene();
                 else MainScene();
             };
-            Engine.PrefabLoaded = go => Engine.FillReferences(go, 2);
+            Engine.PrefabLoaded = go =>
+            {
+                Engine.FillReferences(go, 2);
+                // The scene elements' views: a hundred units of their rects make a fifth of a metre at a pano's radius.
+                if (Array.IndexOf(new[] { "WarpViewObject", "InfoSpotView", "ImageSpotView", "VideoSpotView", "TransparentSpotView" }, go.name) >= 0)
+                    go.transform.localScale = Vector3.one * 0.002f;
+            };
         }
 
         // Scene 0: start-up (GlobalInitializer), the splash flow with what it wires, consent, magic code, errors.
@@ -46,8 +52,9 @@ namespace Player
 
             Transform canvas = Canvas("Canvas");
             GameObject cover = Ui("SceneStartCover", canvas, typeof(Image));
-            var bg = Ui("Background", canvas, typeof(Image), typeof(GraphicTimedFader)).GetComponent<GraphicTimedFader>();
-            var logo = Ui("Logo", canvas, typeof(Image), typeof(GraphicTimedFader)).GetComponent<GraphicTimedFader>();
+            // The splash art and the logo show the account's own when it has them.
+            var bg = Ui("Background", canvas, typeof(Image), typeof(GraphicTimedFader), typeof(CustomizableSplash)).GetComponent<GraphicTimedFader>();
+            var logo = Ui("Logo", canvas, typeof(Image), typeof(GraphicTimedFader), typeof(CustomizableLogo)).GetComponent<GraphicTimedFader>();
             logo.FadingType = FadeType.FadeOut;
             logo.DeactivationType = DeactivationType.Disable;
             var login = LogInDialog(canvas);
@@ -116,6 +123,8 @@ namespace Player
             var spots = WorldCanvas("SceneElementsCanvas").gameObject.AddComponent<TransformSync>();
             // At unit scale, as the viewers set it for every pano: the element pools parent their views here first.
             spots.transform.localScale = Vector3.one;
+            // The elements turn to face the centre (SceneElementView.SetTransform), their backs to the camera: the raycaster takes them.
+            spots.GetComponent<GraphicRaycaster>().ignoreReversedGraphics = false;
             Set(spots, "m_target", player);
             Set(viewers.DepthmapViewer.PrimarySubViewerTransform.GetComponent<DepthmapSubviewer>(), "SceneElementsCanvas", spots);
             viewers.DepthmapViewer2D.PrimarySubViewerTransform.GetComponent<DepthmapSubviewer2D>().SceneElementsCanvas = spots.transform;
@@ -182,12 +191,13 @@ namespace Player
             Set(floorPlan, "m_floorPlanWarpPrefab", Resources.Load<GameObject>("FloorPlan/FloorPlanWarp"));
             Set(floorPlan, "m_toggleButton", Button("m_toggleButton", planCanvas, "Close", 120f, 0f));   // beside the plan
             Obj("ViewablesBank", null, typeof(ViewablesBank));
-            Obj("ImagePicker", null, typeof(ImagePicker));
+            var imagePicker = Obj("ImagePicker", null, typeof(ImagePicker)).GetComponent<ImagePicker>();
             var videoSpots = Obj("AnimationVideoSpotPlayer", null, typeof(AnimationVideoSpotPlayer)).GetComponent<AnimationVideoSpotPlayer>();
             Set(videoSpots, "_overlay1", viewers.SphericalViewer.PrimarySubViewerTransform.GetComponent<SubViewer>().LeftOverlay);
             Set(videoSpots, "_overlay2", viewers.SphericalViewer.PrimarySubViewerTransform.GetComponent<SubViewer>().RightOverlay);
             Obj("SpotColliders", null);
             Obj("HeatmapRecorder", null, typeof(HeatmapRecorder)).GetComponent<HeatmapRecorder>().centerEye = camera.transform;
+            Obj("FpsCounter", null, typeof(FpsCounter));   // counts the frames from the start for the FPS reports ContentManager starts
             Obj("GalleryJsonParserThread", null, typeof(GalleryJsonParserThread));
             Obj("BackButtonHandler", null, typeof(BackButtonHandler));
 
@@ -229,7 +239,7 @@ namespace Player
             ((RectTransform)led.transform).anchoredPosition = new Vector2(930f, 510f);
             led.GetComponent<Image>().raycastTarget = false;
             Set(display, "_connectionStatusLED", led.GetComponent<Image>());
-            Menus(hud, camera, canvas);
+            Menus(hud, camera, canvas, content, imagePicker);
             // Found by the unloader in its Start: it must be in the scene before the first pano is unloaded (back to the landing pano).
             Obj("TextureUnloader", null, typeof(TextureUnloader));
             MagicCodeErrorsAndWatermark(canvas, camera);
@@ -307,10 +317,11 @@ namespace Player
             Set(devMode, "_cancelButton", Button("Close", panel.transform, "Close", 300f, -210f));
         }
 
-        // The HUD's view menu (tabs: tours, add tour, settings with the gyro and music switches, VR or flat with CBDVRController
-        // and its XR activator), the canvas' VR and flat layouts, the VR-to-flat transition overlay, and the radial menu (its
-        // R key takes a screenshot through the main camera).
-        private static void Menus(HUDController hud, Camera camera, Transform canvas)
+        // The HUD's view menu (tabs: tours, add tour with the button that opens the image picker, settings with the gyro and music
+        // switches, VR or flat with CBDVRController and its XR activator; the project pop button that both the menu and
+        // ContentManager show and hide), the canvas' VR and flat layouts, the VR-to-flat transition overlay, and the radial menu
+        // (its R key takes a screenshot through the main camera).
+        private static void Menus(HUDController hud, Camera camera, Transform canvas, ContentManager content, ImagePicker imagePicker)
         {
             foreach (BurgerMenuButton button in hud.GetComponentsInChildren<BurgerMenuButton>(true))
             {
@@ -339,11 +350,15 @@ namespace Player
             Set(picker, "ViewMenu", menu.transform);
             Set(picker, "MenuAnimator", menu.GetComponent<Animator>());
             Set(picker, "TourView", hud.activePanelAnimator.transform.Find("GalleryView"));
-            Set(picker, "AddTourView", Ui("AddTourView", picker.transform).transform);
+            Transform addTour = Ui("AddTourView", picker.transform).transform;
+            Set(picker, "AddTourView", addTour);
+            Button("PickImageButton", addTour, "Open image", 0f, 0f).onClick.AddListener(imagePicker.Pick);
             Transform settings = Ui("SettingsView", picker.transform).transform;
             Set(picker, "SettingsView", settings);
             Set(picker, "GyroToggle", Switch("GyroToggle", settings, 60f, true));
             Set(picker, "BGMToggle", Switch("BGMToggle", settings, -60f, false));
+            content.ProjectPopButton = Button("ProjectPopButton", picker.transform, "Back", -540f, 330f);   // above the grid's left edge
+            Set(picker, "ProjectPopButton", content.ProjectPopButton.transform);
 
             Transform vrAsk = Ui("VRAskView", picker.transform).transform;
             Set(picker, "VRAskView", vrAsk);

@@ -192,6 +192,16 @@ namespace Player
             Set(floorPlan, "m_toggleButton", Button("m_toggleButton", planCanvas, "Close", 120f, 0f));   // beside the plan
             Obj("ViewablesBank", null, typeof(ViewablesBank));
             var imagePicker = Obj("ImagePicker", null, typeof(ImagePicker)).GetComponent<ImagePicker>();
+            // While its open-file dialog is open the picker darkens this full-screen cover (clear, never in the pointer's way) and locks the HUD and the scene elements.
+            var screenCover = Ui("ImagePickerCover", canvas, typeof(Image)).GetComponent<Image>();
+            ((RectTransform)screenCover.transform).anchorMin = Vector2.zero;
+            ((RectTransform)screenCover.transform).anchorMax = Vector2.one;
+            ((RectTransform)screenCover.transform).sizeDelta = Vector2.zero;
+            screenCover.color = Color.clear;
+            screenCover.raycastTarget = false;
+            Set(imagePicker, "_screenCover", screenCover);
+            Set(imagePicker, "_hudCanvasGroup", hud._canvasGroup);
+            Set(imagePicker, "_sceneElementsCanvasGroup", spots.gameObject.AddComponent<CanvasGroup>());
             var videoSpots = Obj("AnimationVideoSpotPlayer", null, typeof(AnimationVideoSpotPlayer)).GetComponent<AnimationVideoSpotPlayer>();
             Set(videoSpots, "_overlay1", viewers.SphericalViewer.PrimarySubViewerTransform.GetComponent<SubViewer>().LeftOverlay);
             Set(videoSpots, "_overlay2", viewers.SphericalViewer.PrimarySubViewerTransform.GetComponent<SubViewer>().RightOverlay);

@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 
 /// <summary>
 /// Base for saved content. The serialized fields hold the state, and the properties only wrap them.
@@ -15,6 +16,7 @@ public abstract class Content : IDismissable
     [UnityEngine.SerializeField] protected bool _isPredefined;
     [UnityEngine.SerializeField] protected string _timestamp;
 
+    [JsonProperty]
     public string Id { get { return _id; } protected set { _id = value; } }
     public string ParentId { get { return _parentId; } set { _parentId = value; } }
     public string Name { get { return _name; } set { _name = value; } }

@@ -240,7 +240,7 @@ namespace TheViewer.Tests
                 StartMainScene();
                 Pano harbour = null;
                 Assert.True(Engine.RunUntil(() => (harbour = Loaded(Path.Combine(tours, "harbour.jpg"))) != null, 3f));
-                Assert.Equal((ViewableSource.FILE, "image/jpg"), (harbour.Source, harbour.Image.Mime));
+                Assert.Equal((ViewableSource.FILE, "image/jpg", "harbour.jpg"), (harbour.Source, harbour.Image.Mime, harbour.Id));
                 Assert.Null(Loaded(Path.Combine(tours, "deck.png")));
             }
             finally

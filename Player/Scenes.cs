@@ -471,9 +471,8 @@ namespace Player
         private static RftLogInDialog LogInDialog(Transform canvas)
         {
             var dialog = Ui("LogInDialog", canvas, typeof(RftLogInDialog)).GetComponent<RftLogInDialog>();
-            GameObject window = Ui("Window", dialog.transform, typeof(Image), typeof(CanvasGroup), typeof(Animator), typeof(AnimationEvent), typeof(AnimatedWindow));
-            window.SetActive(false);
-            Set(dialog, "_dialogWindow", window.GetComponent<AnimatedWindow>());
+            var window = Window<AnimatedWindow>("Window", dialog.transform);
+            Set(dialog, "_dialogWindow", window);
             Set(dialog, "_pairDeviceButton", Button("PairDeviceButton", window.transform, "Pair device", 0f, 30f));
             Set(dialog, "_skipButton", Button("SkipButton", window.transform, "Skip", 0f, -30f));
             // The pairing code and failure windows open over it; the sign-out button is wired to SignOutAllAccounts.
@@ -483,9 +482,9 @@ namespace Player
             return dialog;
         }
 
-        private static T Window<T>(string name, Transform canvas) where T : AnimatedWindow
+        private static T Window<T>(string name, Transform parent) where T : AnimatedWindow
         {
-            GameObject go = Ui(name, canvas, typeof(Image), typeof(CanvasGroup), typeof(Animator), typeof(AnimationEvent), typeof(T));
+            GameObject go = Ui(name, parent, typeof(Image), typeof(CanvasGroup), typeof(Animator), typeof(AnimationEvent), typeof(T));
             go.SetActive(false);
             return go.GetComponent<T>();
         }

@@ -14,9 +14,9 @@ namespace JaltaTec
 		{
 			var component = go.GetComponent<T>();
 
-			// The cast to object skips Unity's null override, so only a truly absent component
-			// triggers AddComponent.
-			if ((object)component == null)
+			// Unity's null override also treats a destroyed or editor placeholder component as absent,
+			// so AddComponent is called in those cases too.
+			if (component == null)
 			{
 				component = go.AddComponent<T>();
 			}

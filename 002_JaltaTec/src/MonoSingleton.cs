@@ -20,9 +20,9 @@ public class MonoSingleton<T> : SingletonBasis<T> where T : MonoSingleton<T>
 		{
 			lock (locker)
 			{
-				// IsNull uses a plain object comparison, so a destroyed Unity object still counts
-				// as present here.
-				if (_instance.IsNull())
+				// The Unity null check treats a destroyed Unity object as missing, so a new
+				// instance is found or created here.
+				if (_instance == null)
 				{
 					_instance = FindObjectOfType<T>();
 

@@ -47,21 +47,25 @@ public static class AudioDownloader
                 // in practice.
                 var timeoutTime = Time.time + request.Timeout;
 
+                var timedOut = false;
                 req.SendWebRequest();
                 // Progress is polled every half second, so a timeout can overshoot by up to that
                 // interval.
                 while (!req.isDone)
                 {
                     if (Time.time > timeoutTime)
+                    {
+                        timedOut = true;
                         break;
+                    }
 
                     yield return m_audioDownloadCheckInterval;
                 }
 
-                if (!string.IsNullOrEmpty(req.error))
+                if (timedOut || !string.IsNullOrEmpty(req.error))
                 {
                     Debug.LogErrorFormat("Failed to download {0} due to an error: \n{1}",
-                        request.AudioUrl, req.error);
+                        request.AudioUrl, timedOut ? "timed out" : req.error);
                 }
                 else
                 {
@@ -104,8 +108,6 @@ public static class AudioDownloader
 
             } // dispose of the request
 
-            m_isDownloading = false;
-
             // Callbacks run after the web request has been disposed.
             if (successfullyLoadedClip)
                 request.RaiseDownloadSucceeded(audioClip);
@@ -115,6 +117,8 @@ public static class AudioDownloader
             audioClip = null;
 
         } // Check if there are more audio to download from the queue
+
+        m_isDownloading = false;
     }
 
     /// <summary>

@@ -85,7 +85,14 @@ public class BgmLoader : MonoBehaviour
 			// The MP3 is converted to a WAV beside it once, and later loads reuse that file.
 			var wavPath = Path.ChangeExtension(m_bgmBeingLoaded.FilePath, "wav");
 			if (!File.Exists(wavPath)) {
-				Mp3ToWav(m_bgmBeingLoaded.FilePath, wavPath);
+				try {
+					Mp3ToWav(m_bgmBeingLoaded.FilePath, wavPath);
+				} catch (Exception) {
+					var failedBgm = m_bgmBeingLoaded;
+					FinalizeLoadingCoroutine();
+					HandleBGMLoaded(failedBgm);
+					yield break;
+				}
 			}
 
             using (UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip("file:///" + wavPath, AudioType.WAV)) {

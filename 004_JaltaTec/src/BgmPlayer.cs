@@ -347,7 +347,7 @@ public class BgmPlayer : MonoSingleton<BgmPlayer>
 
         m_currentBgmPlaylist = null;
         m_audio.loop = true;
-        m_isPlaylistRunning = true;
+        m_isPlaylistRunning = !IsPaused;
 
         m_audio.Stop();
         m_audio.clip = m_defaultClip;

@@ -44,11 +44,11 @@ public static class CachedContentLoader
 
         if (contentMissing > 0)
         {
-            // Without a thumbnail request the status is still set to Downloaded, even though
-            // content is missing.
+            // Missing content means the gallery needs to download, with or without a thumbnail
+            // request.
             Gallery gallery = new Gallery(remoteGallery, null, thumbnail, null)
             {
-                DownloadStatus = galleryUpdateInfo.ThumbnailDownloadRequest != null ? DownloadStatus.NeedsToDownload : DownloadStatus.Downloaded,
+                DownloadStatus = DownloadStatus.NeedsToDownload,
                 Source = ViewableSource.Local
             };
             gallery.Setup();

@@ -450,9 +450,10 @@ public static class DeepLink
         string stackedQueriesJson = PlayerPrefs.GetString(STACKED_QUERIES_KEY, "");
         if (!stackedQueriesJson.IsNullOrEmpty())
         {
+            List<GalleriesJsonQuery> deserializeObject = null;
             try
             {
-                List<GalleriesJsonQuery> deserializeObject = JsonConvert.DeserializeObject<List<GalleriesJsonQuery>>(stackedQueriesJson);
+                deserializeObject = JsonConvert.DeserializeObject<List<GalleriesJsonQuery>>(stackedQueriesJson);
                 // The current ViewableId is preferred. The project fallback below only checks the
                 // first stored query.
                 if (deserializeObject.Count > 0 && !ViewableId.IsNullOrEmpty())
@@ -484,6 +485,10 @@ public static class DeepLink
             }
             catch (Exception)
             {
+                if (deserializeObject != null)
+                {
+                    return deserializeObject;
+                }
             }
         }
         return new List<GalleriesJsonQuery>(0);

@@ -167,9 +167,10 @@ public class DepthmapController : MonoBehaviour
     /// </summary>
     public void ResetSettings()
     {
-        minValue = defaultMinDisplacement;
-        maxValue = defaultMaxDisplacement;
-        sphereScale = defaultScale;
+        SetMinValue(defaultMinDisplacement);
+        SetMaxValue(defaultMaxDisplacement);
+        SetScale(defaultScale);
+        UpdateSliderVisualValue();
         Apply();
     }
     /// <summary>

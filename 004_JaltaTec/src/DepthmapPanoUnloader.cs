@@ -61,11 +61,19 @@ public class DepthmapPanoUnloader : UnloadPanoFromMemoryProcess
             // Unload the depthmap and pano textures.
             try
             {
-                // With no pano texture, nothing runs further, so the request is never resolved.
+                // With no pano texture, the remaining steps still run so the request is resolved.
                 if (pano != null && pano.Image != null && pano.Image.Texture != null)
                 {
                     RunUnloadDepthTextureRequest();
                     RunUnloadPanoTextureRequest();
+                }
+                else if (pano != null)
+                {
+                    OnPanoTextureUnloaded(true);
+                }
+                else
+                {
+                    SendResponse(false);
                 }
             }
             catch (Exception)

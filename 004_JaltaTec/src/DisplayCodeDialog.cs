@@ -12,8 +12,9 @@ public class DisplayCodeDialog : AnimatedWindow
     public void Show(string code)
     {
         _codeLabel.text = code;
-        // Each Show adds another listener, so after several shows one click raises E_OnCancel
-        // several times.
+        // Any earlier listener is removed before adding, so one click raises E_OnCancel
+        // once.
+        _cancelButton.onClick.RemoveListener(OnCancel);
         _cancelButton.onClick.AddListener(OnCancel);
         Open();
     }

@@ -16,6 +16,7 @@ namespace UnityEngine.Events
         [NonSerialized] internal readonly List<Delegate> m_Calls = new List<Delegate>();
 
         protected void Add(Delegate d) { if (d != null) lock (m_Calls) m_Calls.Add(d); }
+        protected void Remove(Delegate d) { lock (m_Calls) m_Calls.Remove(d); }
         protected Delegate[] Calls() { lock (m_Calls) return m_Calls.ToArray(); }
         public void RemoveAllListeners() { lock (m_Calls) m_Calls.Clear(); }
     }
@@ -24,6 +25,7 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
+        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke() { foreach (UnityAction c in Calls()) c(); }
     }
 

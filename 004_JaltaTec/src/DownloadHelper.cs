@@ -16,7 +16,7 @@ public class DownloadHelper
     {
         if (DownloadOperation != null) 
         {
-            if (DownloadOperation.IsDone) 
+            if (!DownloadOperation.IsDone) 
             {
                 return;
             }

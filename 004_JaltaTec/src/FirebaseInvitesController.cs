@@ -115,7 +115,7 @@ public class FirebaseInvitesController : MonoSingleton<FirebaseInvitesController
             }
             await Awaiters.NextFrame;
             PublishInviteStatusResolvedEvent(null);
-        }, _initCts.Token);
+        }, _initCts?.Token ?? CancellationToken.None);
     }
 
     private static void PublishInviteStatusResolvedEvent(Uri dLinkUri)

@@ -108,7 +108,7 @@ public class FloorPlanWarp : MonoBehaviour, IPointerEnterHandler, IEventSystemHa
 	{
 		m_tform = base.transform as RectTransform;
 		m_tform.localScale = Vector3.one;
-		m_tform.localPosition = new Vector3(m_tform.position.x, m_tform.position.y, -0.1f);
+		m_tform.localPosition = new Vector3(m_tform.localPosition.x, m_tform.localPosition.y, -0.1f);
 		m_tform.localRotation = Quaternion.identity;
 		// Longitude in [-180,180] and latitude in [-90,90] map to normalized anchors 0..1. For
 		// example, longitude 90 gives anchorX 0.75.

@@ -14,11 +14,16 @@ public class GallerySwipeDDM : GallerySwipe, IBeginDragHandler, IDragHandler
     }
     
     /// <summary>
-    /// Subscribes to the static swipe event and never unsubscribes in the code shown.
+    /// Subscribes to the static swipe event and unsubscribes when destroyed.
     /// </summary>
     void Start()
     {
         InputManager.E_Swiped += OnSwiped;
+    }
+
+    void OnDestroy()
+    {
+        InputManager.E_Swiped -= OnSwiped;
     }
 
     void OnSwiped(MoveDirection moveDirection)
@@ -83,6 +88,11 @@ public class GallerySwipeGvr : GallerySwipe
     void Start()
     {
         InputManager.E_Swiped += HandleSwipe;
+    }
+
+    void OnDestroy()
+    {
+        InputManager.E_Swiped -= HandleSwipe;
     }
     
 }

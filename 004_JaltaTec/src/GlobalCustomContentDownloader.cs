@@ -671,8 +671,8 @@ public class GlobalCustomContentDownloader
 
 	/// <summary>
 	/// Returns a mask of the items that differ from the cached profile and writes the new profile
-	/// to disk when any do. A different profile Id marks every item changed, though WARP2 is not in
-	/// that full mask. With matching Ids and matching non-empty timestamps, the mask is zero and
+	/// to disk when any do. A different profile Id marks every item changed, WARP2 included.
+	/// With matching Ids and matching non-empty timestamps, the mask is zero and
 	/// nothing is written.
 	/// </summary>
 	public static CustomSettingsElements UpdateGlobalCustomSettings(RemoteCustomSettings newSettings)
@@ -685,7 +685,7 @@ public class GlobalCustomContentDownloader
 		}
 		if (string.Compare((cachedProfile != null) ? cachedProfile.Id : null, newSettings.Id, StringComparison.InvariantCulture) != 0)
 		{
-			networkChangedElements = CustomSettingsElements.BASE | CustomSettingsElements.LOGO | CustomSettingsElements.SPLASH | CustomSettingsElements.LANDING_PANO | CustomSettingsElements.WATERMARK | CustomSettingsElements.WARP | CustomSettingsElements.INFOSPOT | CustomSettingsElements.IMAGESPOT | CustomSettingsElements.VIDEOSPOT | CustomSettingsElements.FLOORPLANSPOT;
+			networkChangedElements = CustomSettingsElements.BASE | CustomSettingsElements.LOGO | CustomSettingsElements.SPLASH | CustomSettingsElements.LANDING_PANO | CustomSettingsElements.WATERMARK | CustomSettingsElements.WARP | CustomSettingsElements.INFOSPOT | CustomSettingsElements.IMAGESPOT | CustomSettingsElements.VIDEOSPOT | CustomSettingsElements.FLOORPLANSPOT | CustomSettingsElements.WARP2;
 			CustomContentManager.currentProfileId = newSettings.Id;
 		}
 		else

@@ -68,7 +68,7 @@ namespace TheViewer.Tests
         [InlineData("prof-anna", "2", "1", CustomSettingsElements.LOGO)]
         [InlineData("prof-other", "1", "1", CustomSettingsElements.BASE | CustomSettingsElements.LOGO | CustomSettingsElements.SPLASH
             | CustomSettingsElements.LANDING_PANO | CustomSettingsElements.WATERMARK | CustomSettingsElements.WARP | CustomSettingsElements.INFOSPOT
-            | CustomSettingsElements.IMAGESPOT | CustomSettingsElements.VIDEOSPOT | CustomSettingsElements.FLOORPLANSPOT)]
+            | CustomSettingsElements.IMAGESPOT | CustomSettingsElements.VIDEOSPOT | CustomSettingsElements.FLOORPLANSPOT | CustomSettingsElements.WARP2)]
         public void The_change_mask_names_what_differs_from_the_cached_profile(string id, string logoStamp, string profileStamp, CustomSettingsElements expected)
         {
             RemoteCustomSettings Profile(string profileId, string logo) => new RemoteCustomSettings

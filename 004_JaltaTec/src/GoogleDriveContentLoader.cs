@@ -70,9 +70,8 @@ public class GoogleDriveContentLoader
 
 			if (driveFiles != null && driveFiles.Count > 0)
 			{
-				// SingleOrDefault throws if two folders share this title, which ends the coroutine
-				// before the failure handler runs.
-				GoogleDrive.File coronaVrFolder = driveFiles.SingleOrDefault((file) => { return (file.IsFolder && file.Title == "#CoronaVR"); });
+				// If two folders share this title, the first one listed is used.
+				GoogleDrive.File coronaVrFolder = driveFiles.FirstOrDefault((file) => { return (file.IsFolder && file.Title == "#CoronaVR"); });
 
 				if (coronaVrFolder != null)
 				{
@@ -319,6 +318,7 @@ public class GoogleDriveContentLoader
 
 	private void OnPanoDownloadFailed()
 	{
+		anyElementDownloadFailed = true;
 		E_OnPanoDownloadFailed?.Invoke();
 		DownloadNextPano();
 	}
@@ -335,10 +335,11 @@ public class GoogleDriveContentLoader
 			else
 			{
 				var pano = LoadPanoForRemote(currentPanoPair.Item2);
-				// When the cached load returns null, nothing advances the queue and E_OnFinished
-				// is never raised.
+				// When the cached load returns null, it counts as a failure and the queue moves on.
 				if (pano != null)
 					OnPanoDownloadSucceeded(pano);
+				else
+					OnPanoDownloadFailed();
 			}
 		}
 		else

@@ -162,18 +162,18 @@ public class GvrLogInController : MonoBehaviour, IAuthenticator {
 	}
 	
 	/// <summary>
-	/// Stored credentials and local content are cleared only when the logout request succeeds; on
-	/// error the callback still runs but nothing is wiped.
+	/// Stored credentials and local content are kept only when the gateway answers the logout with
+	/// an error; with no answer they are cleared too. The callback runs either way.
 	/// </summary>
 	private IEnumerator SignOutCoroutine(Action onSignedOut) {
 		const string logoutPath = "/logout";
 		
 		using (var request = new UnityWebRequest(AppSettings.Gateway.Url + logoutPath)) {
-			request.SendWebRequest();
-			yield return request;
+			var operation = request.SendWebRequest();
+			yield return operation;
 
 			if (!request.error.IsNullOrEmpty()
-				&& (request.GetResponseHeaders() == null || request.GetResponseHeaders().Count > 0)
+				&& request.GetResponseHeaders() != null && request.GetResponseHeaders().Count > 0
 			) {
 				onSignedOut.InvokeIfNotNull();
 				yield break;

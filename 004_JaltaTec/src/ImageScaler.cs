@@ -109,7 +109,13 @@ public class ImageScaler : MonoSingleton<ImageScaler>
             float.TryParse(s[1], NumberStyles.Any,CultureInfo.InvariantCulture, out scale);
             //store the scale in file for next load
             if (Math.Abs(scale - 1.0f) > Single.Epsilon)
-                File.WriteAllText(scaleRequestId+"_scale",scale.ToString());
+            {
+                try
+                {
+                    File.WriteAllText(scaleRequestId+"_scale",scale.ToString());
+                }
+                catch (Exception) { } //not important
+            }
 
             
             //check if was requested for scaling correct path

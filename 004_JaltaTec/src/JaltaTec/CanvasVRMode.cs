@@ -105,7 +105,7 @@ namespace JaltaTec
 
         private void LoadTransform(RectTransformDataDict transformsDict)
         {
-            foreach (var pair in transformsDict)
+            foreach (var pair in transformsDict.ToList())
             {
                 var rectTransform = pair.Key;
                 var value = pair.Value;
@@ -114,8 +114,7 @@ namespace JaltaTec
                 // If we remove old component without removing from the array, we get null values lost in array. To prevent this use this hack
                 if (rectTransform == null || value == null)
                 {
-                    // Removing an entry while enumerating the same dictionary may throw on the
-                    // next step.
+                    // Entries are enumerated from a copy, so removing one here is safe.
                     transformsDict.Remove(rectTransform);
                     continue;
                 }

@@ -71,7 +71,10 @@ namespace JaltaTec.MagicLinks
                     }
                     else if (req.GetResponseHeaders().Count == 0)
                     {
-                        continue; //Retry
+                        if (i < 1)
+                            continue; //Retry
+                        onResolved.InvokeIfNotNull(false, "");
+                        break;
                     }
 
                     // A 302 counts as success even though Unity reports an error for the
@@ -83,9 +86,10 @@ namespace JaltaTec.MagicLinks
                     }
 
                     req.Abort();
-                    // The result is the Location header, which can be null if the response carries
-                    // none.
-                    onResolved.InvokeIfNotNull(true, req.GetResponseHeader("Location"));
+                    // The result is the Location header; a response that carries none counts as a
+                    // failure.
+                    var location = req.GetResponseHeader("Location");
+                    onResolved.InvokeIfNotNull(!location.IsNullOrEmpty(), location ?? "");
                 }
                 catch (Exception e)
                 {
@@ -110,10 +114,15 @@ namespace JaltaTec.MagicLinks
                 await Awaiters.EndOfFrame;
 
                 var request = UnityWebRequest.Get($"{ResolutionEndpointUrl}{code}");
+                request.redirectLimit = 0;
                 request.SendWebRequest();
 
                 while (!request.isDone)
                     await Task.Delay(100, cts.Token);
+
+                // A 302 is the expected answer; its Location header carries the link.
+                if (request.responseCode == 302)
+                    return request.GetResponseHeader("Location") ?? "";
 
                 if (request.result == UnityWebRequest.Result.ConnectionError) 
                 {
@@ -124,8 +133,8 @@ namespace JaltaTec.MagicLinks
                     throw new HttpResponseException(request.responseCode, request.error);
                 }
 
-                // Returns the request URL, not a Location header, and redirects are followed here.
-                return request.url;
+                // Returns the Location header; redirects are not followed here.
+                return request.GetResponseHeader("Location") ?? "";
             }
             catch (OperationCanceledException e)
             {

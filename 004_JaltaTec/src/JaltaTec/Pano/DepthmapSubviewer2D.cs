@@ -103,15 +103,15 @@ namespace JaltaTec.Pano
                                 LeftViewMaterials[i].SetTexture(_shaderPrimaryTexturePropId, p.Image.Textures[i]);
                                 LeftViewMaterials[i].SetTexture(_shaderDepthTexturePropId, p.Depthmaps[0].Textures[i]);
                                 LeftViewMaterials[i].SetFloat(_alphaOverridePropId, 1f);
-                                // This writes to the negated property ID, so it targets a
-                                // different shader property from the secondary branch.
-                                LeftViewMaterials[i].SetFloat(-_displacementPropId, Displacement);
+                                // This writes the same displacement property as the secondary
+                                // branch.
+                                LeftViewMaterials[i].SetFloat(_displacementPropId, Displacement);
                                 LeftViewRenderer.transform.position = targetPosition;
 
                                 RightViewMaterials[i].SetTexture(_shaderPrimaryTexturePropId, p.Image.Textures[i]);
                                 RightViewMaterials[i].SetTexture(_shaderDepthTexturePropId, p.Depthmaps[0].Textures[i]);
                                 RightViewMaterials[i].SetFloat(_alphaOverridePropId, 1f);
-                                RightViewMaterials[i].SetFloat(-_displacementPropId, Displacement);
+                                RightViewMaterials[i].SetFloat(_displacementPropId, Displacement);
                                 RightViewRenderer.transform.position = targetPosition;
                             }
                         }
@@ -144,13 +144,13 @@ namespace JaltaTec.Pano
                                 LeftViewMaterials[i].SetTexture(_shaderPrimaryTexturePropId, p.Image.Textures[i]);
                                 LeftViewMaterials[i].SetTexture(_shaderDepthTexturePropId, p.Depthmaps[0].Textures[i]);
                                 LeftViewMaterials[i].SetFloat(_alphaOverridePropId, 1f);
-                                LeftViewMaterials[i].SetFloat(-_displacementPropId, Displacement);
+                                LeftViewMaterials[i].SetFloat(_displacementPropId, Displacement);
                                 LeftViewRenderer.transform.position = targetPosition;
 
                                 RightViewMaterials[i].SetTexture(_shaderPrimaryTexturePropId, p.Image.Textures[i]);
                                 RightViewMaterials[i].SetTexture(_shaderDepthTexturePropId, p.Depthmaps[0].Textures[i]);
                                 RightViewMaterials[i].SetFloat(_alphaOverridePropId, 1f);
-                                RightViewMaterials[i].SetFloat(-_displacementPropId, Displacement);
+                                RightViewMaterials[i].SetFloat(_displacementPropId, Displacement);
                                 RightViewRenderer.transform.position = targetPosition;
                             }
                         }
@@ -347,17 +347,16 @@ namespace JaltaTec.Pano
                     {
                         SecondaryLeftMaterials[i].SetTextureScale(_shaderDepthTexturePropId, new Vector2(1, 0.5f));
                         SecondaryLeftMaterials[i].SetTextureScale(_shaderPrimaryTexturePropId, new Vector2(1, 0.5f));
-                        // The secondary pair samples the upper half for both eyes. The primary
-                        // pair below uses the upper half for the left eye and the lower half for
-                        // the right.
+                        // Like the primary pair below, the secondary pair uses the upper half for
+                        // the left eye and the lower half for the right.
                         SecondaryLeftMaterials[i].SetTextureOffset(_shaderDepthTexturePropId, new Vector2(0, 0.5f));
                         SecondaryLeftMaterials[i].SetTextureOffset(_shaderPrimaryTexturePropId, new Vector2(0, 0.5f));
                         SecondaryLeftViewRenderer.transform.position = targetPosition;
 
                         SecondaryRightMaterials[i].SetTextureScale(_shaderDepthTexturePropId, new Vector2(1, 0.5f));
                         SecondaryRightMaterials[i].SetTextureScale(_shaderPrimaryTexturePropId, new Vector2(1, 0.5f));
-                        SecondaryRightMaterials[i].SetTextureOffset(_shaderDepthTexturePropId, new Vector2(0, 0.5f));
-                        SecondaryRightMaterials[i].SetTextureOffset(_shaderPrimaryTexturePropId, new Vector2(0, 0.5f));
+                        SecondaryRightMaterials[i].SetTextureOffset(_shaderDepthTexturePropId, new Vector2(0, 0));
+                        SecondaryRightMaterials[i].SetTextureOffset(_shaderPrimaryTexturePropId, new Vector2(0, 0));
                         SecondaryRightViewRenderer.transform.position = targetPosition;
                     }
                     else

@@ -100,9 +100,10 @@ namespace JaltaTec.Pano
                 // for id "abc".
                 gallery.ReloadPanoramic(remotePano, $"{Directories.USER_GALLERIES}{galleryID}/");
                 gallery.SetUpPanoramic(remotePano.Id);
+                return true;
             }
 
-            // Returns false on every path, including after a successful reload.
+            // Returns false when no gallery has the given id.
             return false;
         }
     }

@@ -32,6 +32,7 @@ namespace JaltaTec.Pano
             TargetImage = targetImage;
             _sprites = picData.Textures.Select(frame => frame.GetSprite()).ToArray();
             _times = picData.FrameTimes;
+            spriteIndex = 0;
 
             enabled = true;
         }

@@ -260,13 +260,20 @@ namespace JaltaTec.Pano
 
         private void OnPanoLoadingFailure(Pano loadedPano)
         {
-            // On failure the selection falls back to the previous pano, and listeners receive the
-            // pano that failed.
-            SelectedPano = LastPano;
+            // When the selected pano fails, the selection falls back to the previous pano, and
+            // listeners receive the pano that failed.
+            bool wasSelected = loadedPano == SelectedPano;
+            if (wasSelected)
+            {
+                SelectedPano = LastPano;
+            }
             l_loadingPanos.Remove(loadedPano);
             panoMemoryQueue.UpdateAllQueues();
 
-            E_OnSelectedPanoNotSet.InvokeIfNotNull(loadedPano);
+            if (wasSelected)
+            {
+                E_OnSelectedPanoNotSet.InvokeIfNotNull(loadedPano);
+            }
         }
 
         private void OnPanoUnloadingSuccess(Pano unloadedPano)

@@ -146,10 +146,23 @@ namespace JaltaTec.Pano
                 return;
             }
 
+            bool hasCandidate = false;
+            for (int i = 0; i < l_loadedPanos.Count; i++)
+            {
+                if (l_loadedPanos[i] != panoMemoryManager.SelectedPano && l_loadedPanos[i] != panoMemoryManager.LastPano)
+                {
+                    hasCandidate = true;
+                    break;
+                }
+            }
+            if (!hasCandidate)
+            {
+                return;
+            }
+
             int randomPanoIndexToUnload;
             Pano panoToUnload;
-            // Guards above make sure at least one candidate exists, but with several loaded panos
-            // that are all the selected or previous one this loop would still spin forever.
+            // Guards above make sure at least one candidate exists, so this loop always ends.
             do
             {
                 randomPanoIndexToUnload = UnityEngine.Random.Range(0, l_loadedPanos.Count);

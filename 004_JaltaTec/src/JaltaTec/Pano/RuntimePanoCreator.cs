@@ -154,6 +154,11 @@ namespace JaltaTec.Pano
         /// </summary>
         private void RefreshThumbnail(Pano pano)
         {
+            if (pano == null)
+            {
+                return;
+            }
+
             pano.ViewObject.Button.interactable = true;
             // Resetting first drops any queued trigger so only one Normal transition fires.
             pano.ViewObject.Animator.ResetTrigger("Normal");

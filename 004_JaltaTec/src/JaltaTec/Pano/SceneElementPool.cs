@@ -71,9 +71,9 @@ namespace JaltaTec.Pano
         {
             CleanUpSceneElement(element);
             element.SetObjectActive(false);
-            // The view's parent object is destroyed instead of being pushed back, so pooled
-            // elements are not reused and the count of created objects keeps rising.
-            UnityEngine.Object.Destroy(element.transform.parent.gameObject);
+            // The view is pushed back so that later requests reuse it
+            // instead of creating new objects.
+            pool.Push(element);
         }
 
         private void CleanUpSceneElement(U element)
@@ -87,7 +87,7 @@ namespace JaltaTec.Pano
             // The running count keeps instance names unique, e.g. "…View_0", "…View_1".
             newElementObject.name = typeof(U).ToString() + "_" + poolCount;
             newElementObject.transform.SetParent(sceneElementCanvasTransform);
-            // The view component may sit on a child, which is why pooling destroys its parent.
+            // The view component may sit on a child of the instantiated object.
             var newWarpViewObject = newElementObject.GetComponentInChildren<U>();
             newWarpViewObject.Initialize();
             newWarpViewObject.SetObjectActive(false);

@@ -74,7 +74,7 @@ namespace JaltaTec.Pano
                     case PanoType.SphericalStereoStandard:
                     case PanoType.VidSphericalStereo:
                     case PanoType.CubeStripStereoHorizontal:
-                        for (int i = 0; i < textureCount && i < LeftViewMaterials.Length; i++)
+                        for (int i = 0; i < textureCount && i < LeftViewMaterials.Length && textureCount / 2 + i < textureCount; i++)
                         {
                             LeftViewMaterials[i].SetTexture(_shaderSecondaryTexturePropId, p.Image.Textures[i]);
                             // Stereo textures are stored left half then right half. With 6

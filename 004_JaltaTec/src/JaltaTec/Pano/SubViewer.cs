@@ -178,7 +178,7 @@ namespace JaltaTec.Pano
                     case PanoType.VidSphericalStereo:
                     case PanoType.CubeStripStereoHorizontal:
                     case PanoType.SphericalStereoDepthmap:
-                        for (int i = 0; i < totalTexturesAmount && i < LeftViewMaterials.Length ; i++)
+                        for (int i = 0; i < totalTexturesAmount && i < LeftViewMaterials.Length && (totalTexturesAmount / 2) + i < totalTexturesAmount; i++)
                         {
                             LeftViewMaterials[i].SetTexture(_shaderSecondaryTexturePropId,
                                 nullablePano.Image.Textures[i]);

@@ -33,8 +33,8 @@ namespace JaltaTec.Pano
 		
 		private void UnloadPanoTexture()
 		{
-			// The whole chain starts here; if the pano or its texture is missing, nothing runs and
-			// the request is never resolved.
+			// The whole chain starts here; a missing texture counts as unloaded, and a missing pano
+			// resolves the request as failed.
 			Action unloadPanoTexture = () =>
 			{
 				try
@@ -42,6 +42,15 @@ namespace JaltaTec.Pano
 					if (pano != null && pano.Image != null && pano.Image.Texture != null)
 					{
 						RunUnloadPanoTextureRequest();
+					}
+					else if (pano != null)
+					{
+						pano.LoadingState = LoadingState.NotLoaded;
+						UnloadImageSpots();
+					}
+					else
+					{
+						SendResponse(false);
 					}
 				}
 				catch (Exception e)

@@ -46,6 +46,15 @@ namespace JaltaTec.Pano
 						RunUnloadDepthTextureRequest();
 						RunUnloadPanoTextureRequest();
 					}
+					else if (pano != null)
+					{
+						pano.LoadingState = LoadingState.NotLoaded;
+						UnloadImageSpots();
+					}
+					else
+					{
+						SendResponse(false);
+					}
 				}
 				catch (Exception e)
 				{

@@ -37,11 +37,20 @@ namespace JaltaTec.Pano
 			{
 				try
 				{
-					// If the pano or its texture is missing, the chain does not start and the
-					// request is never resolved.
+					// A missing texture counts as unloaded; a missing pano resolves the request as
+					// unsuccessful.
 					if (pano != null && pano.Image != null && pano.Image.Texture != null)
 					{
 						RunUnloadPanoTextureRequest();
+					}
+					else if (pano != null)
+					{
+						pano.LoadingState = LoadingState.NotLoaded;
+						UnloadImageSpots();
+					}
+					else
+					{
+						SendResponse(false);
 					}
 				}
 				catch (Exception e)

@@ -59,9 +59,9 @@ namespace JaltaTec.Pano
             if (_currentPanoramic.AnimationSpots.Count == 0)
                 return;
 
-            // In C#, % keeps the sign of the left operand, so from index 0 this gives -1.
-            // ViewVariant then returns early.
-            ViewVariant((CurrentVariantIndex - 1) % _currentPanoramic.AnimationSpots.Count);
+            // In C#, % keeps the sign of the left operand, so Count is added first.
+            // From index 0 this wraps to the last variant.
+            ViewVariant((CurrentVariantIndex - 1 + _currentPanoramic.AnimationSpots.Count) % _currentPanoramic.AnimationSpots.Count);
         }
 
         /// <summary>

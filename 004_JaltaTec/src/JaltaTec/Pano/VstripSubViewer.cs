@@ -79,10 +79,9 @@ namespace JaltaTec.Pano
                     LeftViewMaterials[i].SetTextureScale(_shaderSecondaryTexturePropId, new Vector2(1f/6,1));
                     RightViewMaterials[i].SetTextureScale(_shaderSecondaryTexturePropId, new Vector2(1f/6,1));
                     
-                    // Every left material gets the same offset of 1/6, and every right material
-                    // gets 4/6, whatever the face index.
-                    LeftViewMaterials[i].SetTextureOffset(_shaderSecondaryTexturePropId, new Vector2(1f/6,0));
-                    RightViewMaterials[i].SetTextureOffset(_shaderSecondaryTexturePropId, new Vector2(1f/6*4,0));
+                    // Each material samples the sixth of its eye's strip that matches its face index.
+                    LeftViewMaterials[i].SetTextureOffset(_shaderSecondaryTexturePropId, new Vector2(1f/6 * i,0));
+                    RightViewMaterials[i].SetTextureOffset(_shaderSecondaryTexturePropId, new Vector2(1f/6 * i,0));
 
                     LeftViewMaterials[i].renderQueue = 2000;
                     RightViewMaterials[i].renderQueue = 2000;
@@ -117,14 +116,18 @@ namespace JaltaTec.Pano
             }
                 
 
-            texturesCache = new Texture[LeftViewMaterials.Length];
+            if (active)
+                texturesCache = new Texture[LeftViewMaterials.Length];
             
             for (int i = 0; i < LeftViewMaterials.Length; i++)
             {
                 Material leftMat = LeftViewMaterials[i];
                 Material rightMat = RightViewMaterials[i];
-                texturesCache[i] = leftMat.GetTexture(_shaderPrimaryTexturePropId);
-                leftMat.SetTexture(_shaderSecondaryTexturePropId, rightMat.GetTexture(_shaderPrimaryTexturePropId));
+                if (active)
+                    texturesCache[i] = leftMat.GetTexture(_shaderPrimaryTexturePropId);
+                leftMat.SetTexture(_shaderSecondaryTexturePropId, active
+                    ? rightMat.GetTexture(_shaderPrimaryTexturePropId)
+                    : (texturesCache != null && i < texturesCache.Length ? texturesCache[i] : leftMat.GetTexture(_shaderPrimaryTexturePropId)));
             }
             
             

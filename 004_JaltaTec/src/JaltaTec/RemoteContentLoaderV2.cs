@@ -565,6 +565,11 @@ namespace JaltaTec
 					}
 
 				}
+				else
+				{
+					GalleriesToRemove.Clear();
+					ProjectsToRemove.Clear();
+				}
 			}
 			catch (OperationCanceledException e)
 			{
@@ -915,9 +920,9 @@ namespace JaltaTec
 						if (updateInfo == null)
 						{
 							OnDownloadFinished(RemoteContentLoadingStatus.ContentDownload);
-							// Waits only on the gallery queue, so new projects are seen after a
-							// gallery is queued or the wait is cancelled.
-							while (GalleriesDownloadQueue.Count == 0)
+							// Waits until a gallery or project is queued or the wait is
+							// cancelled.
+							while (GalleriesDownloadQueue.Count == 0 && ProjectsDownloadQueue.Count == 0)
 							{
 								await Task.Delay(100, _cotentDownloadCancellationTokenSource.Token);
 							}
@@ -1563,12 +1568,12 @@ namespace JaltaTec
 					{
 						//remove all data about galleries and projects except in the Data that will be loaded
 						var galleriesInNewData = new HashSet<string>();
-						depricatedData.Galleries.ForEach(g => { galleriesInNewData.Add(g.Id); });
-						depricatedData.Projects.ForEach(p => { foreach (var g in p.GetAllGalleriesInHierarchy()) { galleriesInNewData.Add(g.Id); } });
+						depricatedData.Galleries?.ForEach(g => { galleriesInNewData.Add(g.Id); });
+						depricatedData.Projects?.ForEach(p => { foreach (var g in p.GetAllGalleriesInHierarchy()) { galleriesInNewData.Add(g.Id); } });
 
 						foreach (var gallery in CachedGalleries)
                         {
-							if (!galleriesInNewData.Contains(gallery.Key) && IsInsideUserGalleries($"{Directories.USER_GALLERIES}{gallery.Key}"))
+							if (!galleriesInNewData.Contains(gallery.Key) && IsInsideUserGalleries($"{Directories.USER_GALLERIES}{gallery.Key}") && Directory.Exists($"{Directories.USER_GALLERIES}{gallery.Key}"))
                             {
 								Directory.Delete($"{Directories.USER_GALLERIES}{gallery.Key}", true);
                             }
@@ -1649,7 +1654,7 @@ namespace JaltaTec
 						RefreshQueries.Remove(newGalleryQuery);
 
 					var queryDirectory = Directories.USER_GALLERIES + newGalleryQuery.Id;
-					if (Directory.Exists(queryDirectory))
+					if (IsInsideUserGalleries(queryDirectory) && Directory.Exists(queryDirectory))
 						Directory.Delete(queryDirectory, true);
 					File.Delete(Directories.USER_GALLERIES + $"{newGalleryQuery.Id}.json");
 

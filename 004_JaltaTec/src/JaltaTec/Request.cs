@@ -82,12 +82,12 @@ namespace JaltaTec
 
 		/// <summary>
 		/// Can be resolved again; each call re-notifies every subscriber. Subscribing or
-		/// unsubscribing from inside a handler during this loop throws.
+		/// unsubscribing from inside a handler takes effect on the next call.
 		/// </summary>
 		public void Resolve(Response response)
 		{
 			this.response = response;
-			foreach (var relayedAction in l_relayedActions)
+			foreach (var relayedAction in l_relayedActions.ToArray())
 			{
 				relayedAction?.Invoke();
 			}

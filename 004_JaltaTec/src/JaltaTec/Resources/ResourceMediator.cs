@@ -97,9 +97,9 @@ namespace JaltaTec.Resources
             ResourceMediatorDBG.LogRemoteRetrieveResult(retrieveResourceResult);
 
             requestQueue.Remove(retrieveResourceResult.RetriveResourceRequest);
-            // Only clears the busy flag; the next queued request is sent on the next
-            // TryDispatchNextRequest call.
+            // Clears the busy flag and sends the next queued request, if any.
             isRequestInProcess = false;
+            TryDispatchNextRequest();
         }
 
 

@@ -217,7 +217,9 @@ namespace JaltaTec
             }
             else
             {
-                var loadCoroutine = LoadTextureFromFileCoroutine(texturePath, useMipmaps, cleanupMemoryAfter, filterMode, anisoLevel, e_onTextureLoaded);
+                if (cleanupMemoryAfter)
+                    UnityEngine.Resources.UnloadUnusedAssets();
+                var loadCoroutine = LoadTextureFromFileCoroutine(texturePath, useMipmaps, false, filterMode, anisoLevel, e_onTextureLoaded);
                 RunCoroutineSynchronously(loadCoroutine);
             }
         }

@@ -78,6 +78,11 @@ namespace JaltaTec.UI
             // IsBusy stays true until OnFullyFinished, including the whole wait for input.
             IsBusy = true;
 
+            if (durationCounterCoroutine != null)
+            {
+                Coroutiner.HaltCoroutine(durationCounterCoroutine);
+            }
+
             StartDurationCounter();
         }
 

@@ -56,6 +56,11 @@ namespace JaltaTec.UI.BurgerMenu
             Repaint();
         }
 
+        private void OnDestroy()
+        {
+            NetStateManager.E_StateChanged -= NetStateChanged;
+        }
+
         private static readonly Dictionary<string, Action> _globalCommands = new Dictionary<string, Action>
         {
             {
@@ -139,7 +144,7 @@ namespace JaltaTec.UI.BurgerMenu
                 bool visible = true;
                 if (_buttons[i] == null)
                 {
-                    visible = false;
+                    continue;
                 }
                 else if (_buttons[i].Visible == false)
                 {

@@ -51,10 +51,20 @@ namespace JaltaTec.UI
         // ---------------------    
         public void Reset()
         {
-            // Clearing the flag makes the next TryInitialize read the current rect size again and
-            // recompute the cell size, then every item is placed again.
+            // The viewer is set back to its initial size and the flag cleared, so TryInitialize
+            // reads that size again and recomputes the cell size; then the viewer is resized and
+            // every item is placed again.
+            if (isInitialized)
+            {
+                contentViewer.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, initialContentViewerSize.x);
+                contentViewer.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, initialContentViewerSize.y);
+            }
             isInitialized = false;
             TryInitialize();
+            if (l_contents.Count > 0)
+            {
+                CalculateContentViewerSize();
+            }
             UpdateContentsFromIndex(0);
         }
 

@@ -19,8 +19,15 @@ namespace JaltaTec.UI
         private bool isScrollViewBiggerThenScrollRect
         {
             // 10 units of slack: content no more than 10 units taller than the view counts as not
-            // scrollable. Height is used even in Horizontal mode.
-            get { return scrollRect.content.rect.height - scrollRectTransform.rect.height > 10; }
+            // scrollable. Width is used in Horizontal mode, height otherwise.
+            get
+            {
+                if (Navigation == NavigationMode.Horizontal)
+                {
+                    return scrollRect.content.rect.width - scrollRectTransform.rect.width > 10;
+                }
+                return scrollRect.content.rect.height - scrollRectTransform.rect.height > 10;
+            }
         }
 
         private ScrollRect scrollRect;

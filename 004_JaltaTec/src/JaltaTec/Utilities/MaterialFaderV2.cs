@@ -184,7 +184,7 @@ namespace JaltaTec.Utilities
             float initialTime = Time.time;
 
             //declare variables I want to change throughout my transition
-            float newFactor = 1f;
+            float newFactor = 0f;
 
 
 
@@ -217,7 +217,7 @@ namespace JaltaTec.Utilities
             float initialTime = Time.time;
 
             //declare variables I want to change throughout my transition
-            float newFactor = 1f;
+            float newFactor = 0f;
 
 
 

@@ -259,7 +259,7 @@ public class AnalyticsConsentController : MonoSingleton<AnalyticsConsentControll
     }
 
     /// <summary>
-    /// In the editor this does nothing. A 400–500 status moves the payload to ".failed". Other
+    /// In the editor this does nothing. A 400–499 status moves the payload to ".failed". Other
     /// failures retry every 10 seconds with no limit.
     /// </summary>
     public static IEnumerator EventUpload()
@@ -304,7 +304,7 @@ public class AnalyticsConsentController : MonoSingleton<AnalyticsConsentControll
             }
             catch (System.Net.WebException)
             {
-                if (request.responseCode >= 400 && request.responseCode <= 500)
+                if (request.responseCode >= 400 && request.responseCode < 500)
                 {
                     try
                     {
@@ -337,7 +337,7 @@ public class AnalyticsConsentController : MonoSingleton<AnalyticsConsentControll
             }
             else
             {
-                if (statusCode >= 400 && statusCode <= 500)
+                if (statusCode >= 400 && statusCode < 500)
                 {
                     try
                     {
@@ -356,7 +356,7 @@ public class AnalyticsConsentController : MonoSingleton<AnalyticsConsentControll
 
         try
         {
-            // If a 400–500 failure already moved the file, this condition is false and no ".sent"
+            // If a 400–499 failure already moved the file, this condition is false and no ".sent"
             // file is created.
             if (File.Exists(ConsentEventFilepath) || !File.Exists(ConsentEventFilepath + ".failed"))
             {

@@ -208,9 +208,9 @@ public class KafkaAPI : PermanentMonoSingleton<KafkaAPI>
                 }
                 catch (HttpResponseException e)
                 {
-                    // A status from 400 to 500 marks the file failed and renames it so it is never
+                    // A status from 400 to 499 marks the file failed and renames it so it is never
                     // resent; other statuses keep it for retry.
-                    if (e.StatusCode >= 400 && e.StatusCode <= 500)
+                    if (e.StatusCode >= 400 && e.StatusCode < 500)
                         SaveMessageAsCorrupted(messages[i]);
                     else
                         _waitRetryDelay = true;

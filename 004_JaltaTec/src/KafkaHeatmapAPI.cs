@@ -181,7 +181,7 @@ public class KafkaHeatmapAPI : PermanentMonoSingleton<KafkaHeatmapAPI>
                     File.Delete(filename);
                 } catch (HttpResponseException responseException) {
                     // client errors are not retried
-                    if (responseException.StatusCode >= 400 && responseException.StatusCode <= 500) {
+                    if (responseException.StatusCode >= 400 && responseException.StatusCode < 500) {
                         SaveMessageAsCorrupted(messages[i]);
                         continue;
                     }

@@ -29,6 +29,7 @@ public class LoadImageThread : UnityThread
     public void ReadImageAsync() {
         ThreadPool.QueueUserWorkItem(delegate (object o) {
             ThreadInProgress = true;
+            try {
             var isFileLoaded = false;
             byte[] jpegImage;
             // Reads Instance.filePath, the path on the instance that ran Awake last, not
@@ -56,7 +57,7 @@ public class LoadImageThread : UnityThread
             var decompressor = new TJDecompressor();
             // RGB gives 3 bytes per pixel, matching RGB24, so the bytes load as raw texture data
             // unchanged. Example: 1024x512 gives 1,572,864 bytes.
-            DecompressedImage decompressedImage = decompressor.Decompress(jpegImage, TJPixelFormat.RGB, TJFlags.None);
+            DecompressedImage decompressedImage = decompressor.Decompress(jpegImage, TJPixelFormat.RGB, TJFlags.BottomUp);
 
             if (isFileLoaded)
                 UnityThread.executeInUpdate(() => {
@@ -68,6 +69,10 @@ public class LoadImageThread : UnityThread
                     ThreadInProgress = false;
                 });
             else {
+                ThreadInProgress = false;
+            }
+            } catch (System.Exception e) {
+                Debug.LogException(e);
                 ThreadInProgress = false;
             }
         });
@@ -109,7 +114,7 @@ public class LoadImageThread : UnityThread
         }
         var startProcessing = Time.realtimeSinceStartup;
         var decompressor = new TJDecompressor();
-        DecompressedImage decompressedImage = decompressor.Decompress(jpegImage, TJPixelFormat.RGB, TJFlags.None);
+        DecompressedImage decompressedImage = decompressor.Decompress(jpegImage, TJPixelFormat.RGB, TJFlags.BottomUp);
         var endProcessing = Time.realtimeSinceStartup;
         if (isFileLoaded) {
             var tex = new Texture2D(decompressedImage.Width, decompressedImage.Height, TextureFormat.RGB24, false);

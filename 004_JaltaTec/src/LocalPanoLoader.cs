@@ -157,7 +157,20 @@ public class LocalPanoLoader : IPanoLoader
             return;
         }
 
-        var panos = JsonConvert.DeserializeObject<LocalPanoList>(json);
+        LocalPanoList panos = null;
+        try
+        {
+            panos = JsonConvert.DeserializeObject<LocalPanoList>(json);
+        }
+        catch(Exception)
+        {
+        }
+
+        if (panos == null)
+        {
+            e_onAllCachedPanosLoaded.InvokeIfNotNull(loadedPanos);
+            return;
+        }
         
         Action onAllPanosLoaded = () =>
         {

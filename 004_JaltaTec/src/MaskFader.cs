@@ -3,16 +3,43 @@ using UnityEngine.UI;
 
 public class CutoutMaskUI : Image
 {
+    private Material m_CutoutMaterial;
+    private Material m_CutoutSource;
+
     public override Material materialForRendering
     {
         get
         {
-            Material material = new Material(base.materialForRendering);
-            // NotEqual draws the image only where the stencil does not match, cutting the masked
-            // area out.
-            material.SetInt("_StencilComp", (int)UnityEngine.Rendering.CompareFunction.NotEqual);
-            return material;
+            Material source = base.materialForRendering;
+            if (m_CutoutMaterial == null || m_CutoutSource != source)
+            {
+                ReleaseCutoutMaterial();
+                m_CutoutMaterial = new Material(source);
+                m_CutoutSource = source;
+                // NotEqual draws the image only where the stencil does not match, cutting the masked
+                // area out.
+                m_CutoutMaterial.SetInt("_StencilComp", (int)UnityEngine.Rendering.CompareFunction.NotEqual);
+            }
+            return m_CutoutMaterial;
         }
+    }
+
+    protected override void OnDestroy()
+    {
+        ReleaseCutoutMaterial();
+        base.OnDestroy();
+    }
+
+    private void ReleaseCutoutMaterial()
+    {
+        if (m_CutoutMaterial == null)
+            return;
+        if (Application.isPlaying)
+            Destroy(m_CutoutMaterial);
+        else
+            DestroyImmediate(m_CutoutMaterial);
+        m_CutoutMaterial = null;
+        m_CutoutSource = null;
     }
 }
 

@@ -26,9 +26,14 @@ public class MuteButton : MonoBehaviour
     {
         SetSoundIcon(SettingsManager.CurrentUserSettings.BgmMuted);
         ContentManager.Instance.MuteVideoPlayer(SettingsManager.CurrentUserSettings.BgmMuted);
-        // Subscribed in Start and never removed, so the icon follows any mute change, including
+        // Subscribed in Start and removed in OnDestroy, so the icon follows any mute change, including
         // ones made elsewhere.
         BgmPlayer.E_MuteChanged += SetSoundIcon;
+    }
+
+    void OnDestroy()
+    {
+        BgmPlayer.E_MuteChanged -= SetSoundIcon;
     }
 
     public void ToggleMute()

@@ -80,6 +80,7 @@ namespace Networking
 
 		protected virtual void OnDestroy()
 		{
+			PhotonNetwork.RemoveCallbackTarget(this);
 			Base.OnDestroy();
 		}
 
@@ -184,7 +185,7 @@ namespace Networking
 		[PunRPC]
 		public void ChangeRoom(string galleryId, PhotonMessageInfo info)
 		{
-			if (!info.Sender.IsMasterClient && info.Sender.CustomProperties.ContainsKey("TempTakeover"))
+			if (!info.Sender.IsMasterClient && !info.Sender.CustomProperties.ContainsKey("TempTakeover"))
 			{
 				return;
 			}

@@ -16,7 +16,10 @@ namespace Networking
             InProgress = true;
             e_inProgress.InvokeIfNotNull();
 
-            Pun.PhotonNetwork.JoinRoom(sessionName);
+            if (!Pun.PhotonNetwork.JoinRoom(sessionName))
+            {
+                InProgress = false;
+            }
         }
 
         #region IMatchmakingCallbacks

@@ -236,7 +236,7 @@ namespace Networking
             }
             
             if (availableTarget == null)
-                JoinOrCreateSessionForGallery(ContentManager.Instance.SelectedGallery);
+                JoinOrCreateSessionForGallery(TargetGallery);
             else
             {
                 _sessionJoiner.JoinSession(availableTarget.Name);
@@ -273,7 +273,7 @@ namespace Networking
             }
 
             // Only one caller waits for room info at a time; other calls in the meantime are
-            // dropped.
+            // picked up by that caller once the wait ends.
             if (_awaitingForRoomInfo)
             {
                 return;
@@ -282,7 +282,11 @@ namespace Networking
             var changeIndex = targetGalleryChangeIndex;
             await _sessionSearcher.WaitForRoomInfo(WAIT_FOR_ROOM_INFO_TIMEOUT);
             _awaitingForRoomInfo = false;
-            ThrowIfTargetGalleryChanged(changeIndex);
+            if (changeIndex != targetGalleryChangeIndex)
+            {
+                JoinOrCreateSessionAsync(TargetGallery);
+                return;
+            }
 
             while (_sessionSearcher.RoomInfoAvailable == false)
             {

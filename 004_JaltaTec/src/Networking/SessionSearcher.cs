@@ -90,10 +90,10 @@ namespace Networking
         public RoomInfo GetAvailableSessionForGallery(string galleryId, string guidedSessionKey = "")
         {
             // SingleOrDefault throws if more than one room matches. With a session key, rooms are
-            // matched by name against galleryId, not against the key.
+            // matched by their guided session key.
             if (string.IsNullOrEmpty(guidedSessionKey))
                 return m_rooms.SingleOrDefault(r => r.GetGalleryId() == galleryId);
-            return m_rooms.SingleOrDefault(r => r.Name.Equals(galleryId));
+            return m_rooms.SingleOrDefault(r => r.GetGuidedSessionKey() == guidedSessionKey);
         }
     }
 }

@@ -194,7 +194,7 @@ public static class PackageLoader
             }
             if (!IsInsideDirectory(galleryContentPath, galleryContentPath + filepath))
                 return;
-            FileStream writer = System.IO.File.OpenWrite(galleryContentPath + filepath);
+            FileStream writer = System.IO.File.Open(galleryContentPath + filepath, FileMode.Create, FileAccess.Write);
             writer.Write(fileBuffer, 0, fileSize);
             writer.Close();
         }

@@ -22,7 +22,7 @@ public static class PanoHelper
             return false;
 
         Pano readPano;
-        if (!TryGetPanoFromJson(timelineJson, out readPano))
+        if (!TryGetPanoFromJson(timelineJson, out readPano) || readPano == null)
             return false;
         if (readPano.Warps != null)
             destinationPano.Warps = readPano.Warps;
@@ -84,8 +84,8 @@ public static class PanoHelper
 
         try
         {
-            // A null or empty string deserializes to a null pano while still returning true, and
-            // the caller would then throw on readPano.Warps.
+            // A null or empty string deserializes to a null pano while still returning true, so
+            // the caller checks readPano for null.
             pano = JsonConvert.DeserializeObject<Pano>(jsonValue);
             return true;
         }

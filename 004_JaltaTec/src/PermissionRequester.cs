@@ -69,10 +69,10 @@ public class PermissionRequester : MonoSingleton<PermissionRequester>
         }
         else if (resultStrings[0].Equals("false", StringComparison.OrdinalIgnoreCase))
         {
-            // Holds Length - 1 slots but copies Length - 2 items, e.g. "false|A|B" gives {"A",
-            // null}.
+            // Holds and copies Length - 1 items, e.g. "false|A|B" gives {"A",
+            // "B"}.
             string[] deniedPermissions = new string[resultStrings.Length - 1];
-            Array.Copy(resultStrings, 1, deniedPermissions, 0, resultStrings.Length - 2);
+            Array.Copy(resultStrings, 1, deniedPermissions, 0, resultStrings.Length - 1);
             _permissionRequestCallback.Invoke(deniedPermissions);
 
         }

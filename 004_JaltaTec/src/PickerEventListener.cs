@@ -142,10 +142,11 @@ public class PickerEventListener : MonoBehaviour
         for (int i = 0;i<_numbers.Length ; i++)
         {
             List<string> _number = new List<string>(_numbers[i].Split(';'));
-            // Names are dictionary keys, so two contacts with the same name throw
-            // ArgumentException, and more number groups than names throws
+            // Names are dictionary keys, so contacts with the same name share one merged
+            // list, and more number groups than names throws
             // IndexOutOfRangeException.
-            numbers.Add(names[i], _number);
+            if (numbers.ContainsKey(names[i])) numbers[names[i]].AddRange(_number);
+            else numbers.Add(names[i], _number);
         }
 
         Dictionary<string,List<string>> emails = new Dictionary<string, List<string>>();
@@ -153,9 +154,10 @@ public class PickerEventListener : MonoBehaviour
         string[] _emails = info[2].Split('^');
         for (int i = 0; i < _emails.Length; i++)
         {
-            // Same pairing by index as the numbers, so a duplicate name throws here as well.
+            // Same pairing by index as the numbers, so a duplicate name is merged here as well.
             List<string> _number = new List<string>(_emails[i].Split(';'));
-            emails.Add(names[i], _number);
+            if (emails.ContainsKey(names[i])) emails[names[i]].AddRange(_number);
+            else emails.Add(names[i], _number);
         }
 
        if (onAllContactInvoker == null) return;

@@ -20,6 +20,8 @@ public class RectTransformEvents : MonoBehaviour
     /// </summary>
     private void OnRectTransformDimensionsChange()
     {
+        if (m_rectTransform == null)
+            m_rectTransform = GetComponent<RectTransform>();
         E_DimensionsChanged.InvokeIfNotNull(m_rectTransform.rect.size);
     }
 }

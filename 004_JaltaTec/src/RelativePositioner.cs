@@ -32,9 +32,8 @@ public class RelativePositioner : MonoBehaviour
         {
             if (flip)
             {
-                // This faces the point mirrored through the world origin, not the direction away
-                // from the target.
-                tForm.LookAt(-targetTransform.position);
+                // This faces the direction away from the target.
+                tForm.LookAt(tForm.position + (tForm.position - targetTransform.position));
             }
             else
             {

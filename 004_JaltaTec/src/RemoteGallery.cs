@@ -187,23 +187,26 @@ public class RemoteGallery : RemoteObject {
 				result.FilesToUpdate.Add(new PanoElementPath("", ContentType.Minimap, MiniMap.Id, MiniMap.Content.Id), new FileDownloadRequest(_url + newGallery.MiniMap.Content.Id, _dirPath + "up_" + newGallery.MiniMap.Content.Id, FileDownloadRequest.FileTypes.Image));
 			}
 		}
+		else if (newGallery.MiniMap != null && !File.Exists(_dirPath + newGallery.MiniMap.Content.Id)) {
+			result.FilesMissing.Add(new PanoElementPath("", ContentType.Minimap, newGallery.MiniMap.Id, newGallery.MiniMap.Content.Id), new FileDownloadRequest(_url + newGallery.MiniMap.Content.Id, _dirPath + newGallery.MiniMap.Content.Id, FileDownloadRequest.FileTypes.Image));
+		}
 
 		if (newGallery.Bgm != null) {
 			var bgmCollection = ContentLoaderUtils.CompareContent(this.Bgm, newGallery.Bgm);
 			foreach (var removed in bgmCollection.Removed) {
-				result.FilesToRemove.Add(new PanoElementPath("", ContentType.Minimap, removed.Id, _dirPath + removed.Content.Id));
+				result.FilesToRemove.Add(new PanoElementPath("", ContentType.Bgm, removed.Id, _dirPath + removed.Content.Id));
 			}
 			foreach (var added in bgmCollection.Added) {
-				result.FilesMissing.Add(new PanoElementPath("", ContentType.Minimap, added.Id, added.Content.Id), new FileDownloadRequest(_url + added.Content.Id, _dirPath + added.Content.Id, FileDownloadRequest.FileTypes.Audio));
+				result.FilesMissing.Add(new PanoElementPath("", ContentType.Bgm, added.Id, added.Content.Id), new FileDownloadRequest(_url + added.Content.Id, _dirPath + added.Content.Id, FileDownloadRequest.FileTypes.Audio));
 			}
 			foreach (var matched in bgmCollection.Matched) {
 				if (string.CompareOrdinal(matched.Item1.Content.Timestamp, matched.Item2.Content.Timestamp) == 0) {
 					if (!File.Exists(_dirPath + matched.Item2.Content.Id)) {
-						result.FilesMissing.Add(new PanoElementPath("", ContentType.Minimap, matched.Item2.Id, matched.Item2.Content.Id), new FileDownloadRequest(_url + matched.Item2.Content.Id, _dirPath + matched.Item2.Content.Id, FileDownloadRequest.FileTypes.Audio));
+						result.FilesMissing.Add(new PanoElementPath("", ContentType.Bgm, matched.Item2.Id, matched.Item2.Content.Id), new FileDownloadRequest(_url + matched.Item2.Content.Id, _dirPath + matched.Item2.Content.Id, FileDownloadRequest.FileTypes.Audio));
 					}
 				}
 				else {
-					result.FilesToUpdate.Add(new PanoElementPath("", ContentType.Minimap, matched.Item2.Id, matched.Item2.Content.Id), new FileDownloadRequest(_url + matched.Item2.Content.Id, _dirPath + "up_" + matched.Item2.Content.Id, FileDownloadRequest.FileTypes.Audio));
+					result.FilesToUpdate.Add(new PanoElementPath("", ContentType.Bgm, matched.Item2.Id, matched.Item2.Content.Id), new FileDownloadRequest(_url + matched.Item2.Content.Id, _dirPath + "up_" + matched.Item2.Content.Id, FileDownloadRequest.FileTypes.Audio));
 				}
 			}
 		}
@@ -431,12 +434,14 @@ public class RemoteGallery : RemoteObject {
 					if (updateType == GalleryUpdateType.Delete || remotePano != null) {
 
 						if (updateType == GalleryUpdateType.Add) {
-							Panos.Add(remotePano);
+							(elementPath.contentType == ContentType.PanoVideo ? Videos : Panos).Add(remotePano);
 						}
 						else if (updateType == GalleryUpdateType.Delete) {
-							RemotePanoramic panoramic = Panos.Find(p => p.Id.Equals(remotePano.Id));
+							RemotePanoramic panoramic = GetRemotePano(remotePano?.Id ?? elementPath.Id);
 							if (panoramic != null) {
-								Panos.Remove(panoramic);
+								if (!Panos.Remove(panoramic)) {
+									Videos.Remove(panoramic);
+								}
 							}
 						}
 						else if (updateType == GalleryUpdateType.Update) {
@@ -453,7 +458,7 @@ public class RemoteGallery : RemoteObject {
 								Bgm.Add(remoteBgm);
 							}
 							else if (updateType == GalleryUpdateType.Delete) {
-								RemoteBgm bgm = Bgm.Find(p => p.Id.Equals(remoteBgm.Id));
+								RemoteBgm bgm = Bgm.Find(p => p.Id.Equals(remoteBgm?.Id ?? elementPath.Id));
 								if (bgm != null) {
 									Bgm.Remove(bgm);
 								}
@@ -472,7 +477,7 @@ public class RemoteGallery : RemoteObject {
 									remotePanoramic.Bgm.Add(remoteBgm);
 								}
 								else if (updateType == GalleryUpdateType.Delete) {
-									RemoteBgm bgm = remotePanoramic.Bgm.Find(p => p.Id.Equals(remoteBgm.Id));
+									RemoteBgm bgm = remotePanoramic.Bgm.Find(p => p.Id.Equals(remoteBgm?.Id ?? elementPath.Id));
 									if (bgm != null) {
 										remotePanoramic.Bgm.Remove(bgm);
 									}

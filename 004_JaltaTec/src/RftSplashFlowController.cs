@@ -131,9 +131,10 @@ public class RftSplashFlowController : MonoSingleton<RftSplashFlowController>
             yield return null;
         }
 
-        // Conditional; in builds without VR_RIFT or VR_NONVRWIN the call is removed, and nothing
-        // shown here sets _protocolDialogHandled, so the wait below would never end.
+        // Conditional; in builds with none of VR_RIFT, VR_NONVRWIN or VR_HTC both calls are removed,
+        // and nothing shown here sets _protocolDialogHandled, so the wait below would never end.
         HandleRiftMagiclinks();
+        HandleHTCMagiclinks();
         while (!_protocolDialogHandled)
         {
             yield return null;
@@ -237,11 +238,11 @@ public class RftSplashFlowController : MonoSingleton<RftSplashFlowController>
         if (_protocolExists)
         {
             Uri uriQuery = null;
-            if (argv.Length > 1)
+            if (argv.Length > 1 && argv[1].Length >= 12)
             {
                 // Drops the first 12 characters of the link argument before parsing the rest as a
-                // Uri; a shorter argument throws.
-                uriQuery = new Uri(argv[1].Substring(12));
+                // Uri; a shorter or unparsable argument leaves it null.
+                Uri.TryCreate(argv[1].Substring(12), UriKind.Absolute, out uriQuery);
             }
 
             DeepLink.SetWindowsInviteResponseStatus(uriQuery);

@@ -20,6 +20,7 @@ public class SafeArea : MonoBehaviour
 
     void Awake()
     {
+        _rectTransform = GetComponent<RectTransform>();
         screenOrientation = Screen.orientation;
         ApplySafeArea();
     }

@@ -32,8 +32,8 @@ public class SafeAreaCanvas : MonoBehaviour
 		var rectTransform = GetComponent<RectTransform>();
 		// The names are swapped: rt_MaxY holds the top inset and rt_MinY the negative bottom
 		// inset. In pixel space, y grows upward from the bottom edge.
-		rectTransform.offsetMin = new Vector2(rt_MinX, rt_MaxY);
-		rectTransform.offsetMax = new Vector2(rt_MaxX, rt_MinY);
+		rectTransform.offsetMin = new Vector2(rt_MinX, -rt_MinY);
+		rectTransform.offsetMax = new Vector2(rt_MaxX, -rt_MaxY);
 		
 		lastSafeArea = Screen.safeArea;
 	}

@@ -15,6 +15,7 @@ public class ScreenFader : MonoBehaviour
     private bool m_isFading;
     private bool _isFadingIn;
     private bool _isFadingOut;
+    private bool m_isFadedIn;
 
     private Action E_OnFadedIn;
     private Action E_OnFadedOut;
@@ -83,7 +84,7 @@ public class ScreenFader : MonoBehaviour
 
     private void OnPostRender()
     {
-        if(m_isFading)
+        if(m_isFading || m_isFadedIn)
         {
             m_fadeMaterial.SetPass(0);
             GL.PushMatrix();
@@ -124,8 +125,9 @@ public class ScreenFader : MonoBehaviour
             m_fadeMaterial.color = newColor;
         }
 
-        // The quad stops drawing once this flag clears, so the finished black overlay is no longer
-        // shown.
+        // The quad keeps drawing after this flag clears, so the finished black overlay stays
+        // shown until a fade-out starts.
+        m_isFadedIn = true;
         m_isFading = false;
 
         // Callback exceptions are swallowed so a failing listener cannot break the coroutine.
@@ -142,6 +144,7 @@ public class ScreenFader : MonoBehaviour
     private IEnumerator FadeOut_Coroutine()
     {
         m_isFading = true;
+        m_isFadedIn = false;
         _isFadingOut = true;
 
         float fadeDuration = 0.8f;

@@ -33,11 +33,13 @@ public static class ScreenShotManager
         
         RenderTexture renderTexture = new RenderTexture(width, height, 24);
         
-        // The camera stays pointed at this texture afterwards, because its target is never set
-        // back.
+        // The camera's previous target is kept and set back once it has rendered to this
+        // texture.
+        RenderTexture previousTarget = camera.targetTexture;
         camera.targetTexture = renderTexture;
         
         camera.Render();
+        camera.targetTexture = previousTarget;
         
         RenderTexture.active = renderTexture;
         

@@ -52,8 +52,8 @@ namespace ScrollView
         }
 
         /// <summary>
-        /// Example with 275-unit elements and 12-unit spacing: page 2 sits at 2*275*3 + 2*36 = 1722
-        /// units. Viewport 900 with content 2700 gives 1722 / 1800 ≈ 0.957. Abs is used because
+        /// Example with a 900-unit viewport: page 2 sits at 2*900 = 1800 units. Viewport 900 with
+        /// content 2700 gives 1800 / 1800 = 1. Abs is used because
         /// viewport minus content is negative when content is larger.
         /// </summary>
         public float PositionTest(int pageIndex)
@@ -62,8 +62,8 @@ namespace ScrollView
             float maxviewport = m_contentRectTransform.rect.GetDimension(m_scrollViewOrientation);
             float elementHeight = 275f;
             float spacing = 12f;
-            // One page holds three elements.
-            float position = pageIndex * elementHeight * 3f + pageIndex * (spacing * 3f);
+            // One page spans one viewport.
+            float position = pageIndex * viewport;
             var normalized = Mathf.Abs(position / (viewport - maxviewport));
             UnityEngine.Debug.Log("Calculated pos: " + position.ToString() + " Normalized pos: " + normalized.ToString());
             // A page offset beyond the scrollable length is pinned to 1, so the last page lands on

@@ -1407,9 +1407,9 @@ public abstract class SessionControllerBase_Oculus : SessionControllerBase
                 case VrDevice.VrModel.OculusRift:
                     theVRemoteAvatar avatarRift = TryGetRemoteAvatar(player.ActorNumber);
                     // Ids are stored as long in Photon properties and cast back to ulong here.
-                    // This assumes the remote avatar already exists for this player.
+                    // An avatar that is not spawned yet reads the id when it is spawned.
                     ulong avatarUserIDRift = (ulong)(long)props[NetUserInitializer.OCULUS_ID_KEY];
-                    avatarRift.LoadRemoteUserCdnAvatar(avatarUserIDRift);
+                    avatarRift?.LoadRemoteUserCdnAvatar(avatarUserIDRift);
                     break;
             }
         }
@@ -1422,7 +1422,7 @@ public abstract class SessionControllerBase_Oculus : SessionControllerBase
                 case VrDevice.VrModel.OculusQuest:
                     theVRemoteAvatar avatarQuest = TryGetRemoteAvatar(player.ActorNumber);
                     ulong avatarUserIDQuest = (ulong)(long)props[NetUserInitializer.OCULUS_SCOPEID_KEY];
-                    avatarQuest.LoadRemoteUserCdnAvatarScoped(avatarUserIDQuest);
+                    avatarQuest?.LoadRemoteUserCdnAvatarScoped(avatarUserIDQuest);
                     break;
             }
         }

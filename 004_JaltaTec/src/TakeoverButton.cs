@@ -38,6 +38,15 @@ public class TakeoverButton : MonoBehaviour
         _takeoverButton = _sePanelCanvasGroup.GetComponentInChildren<MultiTransitionButton>()?.gameObject;
     }
 
+    private void OnDestroy()
+    {
+        NetStateManager.E_StateChanged -= this.OnNetStateChanged;
+        if (SessionManager._sessionController != null)
+        {
+            SessionManager._sessionController.E_OnMasterSwitched -= OnMasterClientSwitched;
+        }
+    }
+
     private void OnNetStateChanged(NetStateType state)
     {
         if (ConnectionHandler.AppQuits)

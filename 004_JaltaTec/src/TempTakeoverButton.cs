@@ -42,6 +42,11 @@ public class TempTakeoverButton : MonoBehaviour
         RefreshTempTakeoverButton();
     }
 
+    void OnDestroy()
+    {
+        NetStateManager.E_StateChanged -= OnNetStateChanged;
+    }
+
     public void RefreshTempTakeoverButton()
     {
         // Shown only to non-master clients in a room whose follow mode is not FreeRoam.

@@ -51,9 +51,15 @@ public class TutorialAudioPlayer : MonoBehaviour
             if (m_shouldPlayOnLoad)
                 Play(clip);
 
-        }, () => this.Invoke(nameof(DownloadTutorialAudio), 5f), 20f);
+        }, () => this.Invoke(nameof(RetryDownloadTutorialAudio), 5f), 20f);
 
         AudioDownloader.DownloadAudio(request);
+    }
+
+    private void RetryDownloadTutorialAudio()
+    {
+        m_isLoadingAudio = false;
+        DownloadTutorialAudio();
     }
 
     void Update()

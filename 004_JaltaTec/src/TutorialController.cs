@@ -202,6 +202,9 @@ public class TutorialController : MonoBehaviour
             }
         }
 
+        if (m_isSkippingTutorial)
+            yield break;
+
         if (success)
             RunTutorial(highlightInfo);
         else

@@ -21,6 +21,11 @@ public class UserWatermark : MonoBehaviour {
         GlobalCustomContentDownloader.E_OnWatermarkUpdated += UpdateSprite;
     }
 
+    private void OnDestroy()
+    {
+        GlobalCustomContentDownloader.E_OnWatermarkUpdated -= UpdateSprite;
+    }
+
     public void ShowWatermark(bool show)
     {
         // Does nothing if called before Start has cached the Image.

@@ -30,6 +30,12 @@ public class WatermarkController : MonoBehaviour
         UserInfo.E_Updated += OnUserInfoSet;
     }
 
+    private void OnDestroy()
+    {
+        UserInfo.E_Set -= OnUserInfoSet;
+        UserInfo.E_Updated -= OnUserInfoSet;
+    }
+
     private void OnUserInfoSet()
     {
         _shouldShowWatermark = UserInfo.Instance?.Trial ?? false;

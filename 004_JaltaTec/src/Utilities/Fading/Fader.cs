@@ -65,7 +65,7 @@ namespace Utilities.Fading
         {
             while (!IsFadedOut(value))
             {
-                LerpAlphaToValue(value);
+                LerpAlphaToValue(value - 0.1f);
 
                 yield return null;
             }
@@ -79,7 +79,7 @@ namespace Utilities.Fading
         {
             while (!IsFadedIn(value))
             {
-                LerpAlphaToValue(value);
+                LerpAlphaToValue(value + 0.1f);
 
                 yield return null;
             }

@@ -97,8 +97,7 @@ public class VRKeyboardController : MonoBehaviour
 			};
 			return;
 		}
-		// Keys are stored in lower case, while CallKeyDown looks them up exactly as given, so an
-		// upper-case press of a single character never reaches these listeners.
+		// Keys are stored in lower case, and CallKeyDown looks them up in lower case too.
 		keyCode = keyCode.ToLower();
 		if (_keyPressedEvents.ContainsKey(keyCode))
 		{
@@ -280,7 +279,7 @@ public class VRKeyboardController : MonoBehaviour
 		}
 
 		Action action;
-		if (this._keyPressedEvents.TryGetValue(keyCode, out action))
+		if (this._keyPressedEvents.TryGetValue(keyCode.ToLower(), out action))
 		{
 			action.InvokeIfNotNull();
 		}

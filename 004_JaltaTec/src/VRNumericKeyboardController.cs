@@ -226,7 +226,7 @@ public class VRNumericKeyboardController : MonoBehaviour
 		}
 
 		Action action;
-		if (this._keyPressedEvents.TryGetValue(keyCode, out action))
+		if (this._keyPressedEvents.TryGetValue(keyCode.ToLower(), out action))
 		{
 			action.InvokeIfNotNull();
 		}

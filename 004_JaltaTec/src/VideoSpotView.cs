@@ -57,6 +57,7 @@ public class VideoSpotView : SceneElementView<VideoSpot, VideoSpotView>
         _image.rectTransform.localScale = new Vector3(0.01f, 0.01f, 0.01f);
 
         Video = spot._videoData;
+        _prepared = false;
 
         
         Player.Events.AddListener(OnPlayerEvent);

@@ -37,7 +37,7 @@ public class ViewablesBank : MonoSingleton<ViewablesBank>
         var projectViews = _projectViewablesHolder.GetComponentsInChildren<ViewableObject>(true);
         foreach (var view in projectViews)
         {
-            _preloadedGalleryViews.Enqueue(view);
+            _preloadedProjectViews.Enqueue(view);
         }
 
         var panoViews = _panoViewablesHolder.GetComponentsInChildren<ViewableObject>(true);
@@ -58,10 +58,15 @@ public class ViewablesBank : MonoSingleton<ViewablesBank>
         {
             case ViewableType.Gallery:
             case ViewableType.Default:
-            case ViewableType.Pano:
                 if (_preloadedGalleryViews.Count > 0)
                 {
                     viewableObject = _preloadedGalleryViews.Dequeue();
+                }
+                break;
+            case ViewableType.Pano:
+                if (_preloadedPanoViews.Count > 0)
+                {
+                    viewableObject = _preloadedPanoViews.Dequeue();
                 }
                 break;
             case ViewableType.Project:

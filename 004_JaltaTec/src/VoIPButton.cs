@@ -57,4 +57,10 @@ public class VoIPButton : MonoBehaviour
         _icon.sprite = state ? _enabledSprite : _disabledSprite;
     }
 
+    private void OnDestroy()
+    {
+        NetStateManager.E_StateChanged -= OnNetStateChanged;
+        VoIPRadialButton.E_VoipStateChanged -= SetVisualState;
+    }
+
 }

@@ -60,6 +60,8 @@ public class VoiceAssistantButton : MonoBehaviour
     private void OnDestroy()
     {
         UserInfo.E_Set -= RefreshIcon;
+        VARadialButton.E_VAStateChanged -= SetIcon;
+        VoIPRadialButton.E_VoipStateChanged -= EnableButton;
     }
 
 

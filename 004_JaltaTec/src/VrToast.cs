@@ -15,9 +15,9 @@ public class VrToast : Toast<VrToast>
         var headForward = m_headTransform.forward;
         headForward.y = 0f;
         headForward.Normalize();
-        // The position is measured from the world origin, not the head position. Example: forward
-        // +Z gives (0,-0.8,2).
-        m_toastTransform.position = headForward * 2f + new Vector3(0, -0.8f);
+        // The position is measured from the head position. Example: forward
+        // +Z gives head position + (0,-0.8,2).
+        m_toastTransform.position = m_headTransform.position + headForward * 2f + new Vector3(0, -0.8f);
         m_toastTransform.rotation = Quaternion.LookRotation(m_toastTransform.position - m_headTransform.position);
         m_toastTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, m_text.preferredWidth + 100f);
     }

@@ -300,6 +300,8 @@ public class WhisperVoiceAssistant : MonoBehaviour
                 if (recordingReenqueued && clip.isSilent)
                 {
                     // if this clip is silent and we just sent a combined silent clip to whisper, discard the queue
+                    DestroyQueuedClips(null);
+                    Destroy(clip.clip);
                     _listenRecordings.Clear();
                     recordingReenqueued = false;
                 }
@@ -313,7 +315,9 @@ public class WhisperVoiceAssistant : MonoBehaviour
                     if (_listenRecordings.Count > 2)
                     {
                         AudioClip newclip = CombineAudioClips(_listenRecordings.ToArray());
+                        DestroyQueuedClips(clip);
                         Transcribe(newclip);
+                        Destroy(newclip);
                         _listenRecordings.Enqueue(clip);
                         recordingReenqueued = true;
                     }
@@ -327,7 +331,9 @@ public class WhisperVoiceAssistant : MonoBehaviour
                     if (_listenRecordings.Count > 0 && !recordingReenqueued)
                     {
                         var newclip = CombineAudioClips(_listenRecordings.ToArray());
+                        DestroyQueuedClips(null);
                         Transcribe(newclip);
+                        Destroy(newclip);
                         _audioSent = true;
                         bHaveClip = true;
                     }
@@ -335,6 +341,7 @@ public class WhisperVoiceAssistant : MonoBehaviour
                     {
                         _audioSent = false;
                         bHaveClip = false;
+                        DestroyQueuedClips(null);
                         _listenRecordings.Clear();
                     }
                 }
@@ -345,6 +352,7 @@ public class WhisperVoiceAssistant : MonoBehaviour
                 }
 
                 skipCOunter++;
+                Destroy(clip.clip);
             }
         }
 
@@ -465,6 +473,15 @@ public class WhisperVoiceAssistant : MonoBehaviour
         var combinedClip1 = AudioClip.Create("Combined", length, clips[0].clip.channels, 44100, false);
         combinedClip1.SetData(samples, 0);
         return combinedClip1;
+    }
+
+    private void DestroyQueuedClips(AudioData keep)
+    {
+        foreach (var rec in _listenRecordings)
+        {
+            if (rec != keep)
+                Destroy(rec.clip);
+        }
     }
 
     void HandleCommand(int command)

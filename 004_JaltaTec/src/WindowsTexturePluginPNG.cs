@@ -76,15 +76,24 @@ public class WindowsTexturePluginPNG : ITexturePlugin
     }
 
     /// <summary>
-    /// Starts a 1x1 decode straight away, outside the queue and without RunLoadChain, so the stored
-    /// callback is never called here.
+    /// Starts a 1x1 decode outside the queue, once no queued file is decoding, and without RunLoadChain,
+    /// so the stored callback is never called here.
     /// </summary>
     public void LoadTexture(string texturePath, string mime, bool useMipmaps, FilterMode filterMode, int anisoLevel, Action<Texture2D> e_onTextureLoaded)
     {
         _isGPUReady = false;
         onTexLoaded = e_onTextureLoaded;
         _anisoLevel = anisoLevel;
-        PrepareTexture(texturePath, useMipmaps, (int)filterMode, 1, 1);
+        if (_rdyToLoadNewTexture)
+            PrepareTexture(texturePath, useMipmaps, (int)filterMode, 1, 1);
+        else
+            Coroutiner.RunCoroutine(PrepareSingleTextureWhenIdle(texturePath, useMipmaps, (int)filterMode));
+    }
+
+    private IEnumerator PrepareSingleTextureWhenIdle(string texturePath, bool useMipmaps, int filter)
+    {
+        yield return new WaitUntil(() => _rdyToLoadNewTexture);
+        PrepareTexture(texturePath, useMipmaps, filter, 1, 1);
     }
 
     private bool _rdyToLoadNewTexture = true;

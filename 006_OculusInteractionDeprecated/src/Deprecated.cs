@@ -4,7 +4,7 @@ namespace Oculus.Interaction.Deprecated
     /// Kept only so existing projects compile; using it raises an obsolete warning.
     /// </summary>
     [System.Obsolete("Replaced by HandleEntityResolutionFailureAttribute")]
-    public class OnConduitFailedParameterResolutionAttribute
+    public class OnConduitFailedParameterResolutionAttribute : System.Attribute
     {
     }
 
@@ -12,7 +12,7 @@ namespace Oculus.Interaction.Deprecated
     /// Same name as the replacement, so only namespace separates them.
     /// </summary>
     [System.Obsolete("Replaced by HandleEntityResolutionFailure")]
-    public class HandleEntityResolutionFailureAttribute
+    public class HandleEntityResolutionFailureAttribute : System.Attribute
     {
     }
 }

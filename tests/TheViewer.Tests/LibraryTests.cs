@@ -132,6 +132,20 @@ namespace TheViewer.Tests
             Assert.Equal(asked, server.Requests.Count(r => r.StartsWith("GET /galleries")));
         }
 
+        [Fact]
+        public void A_portal_server_error_during_a_sync_keeps_the_cached_library_and_its_files()
+        {
+            // The library is synced and downloaded, then the portal starts answering 500 to every call.
+            SignInAndLoadMainScene();
+            Assert.True(Engine.RunUntil(() => Downloaded("gal-harbour"), 10f));
+            File.WriteAllText(Path.Combine(_server.DataFolder, "server.json"), "{ not json");
+            int asked = _server.Requests.Count(r => r.StartsWith("GET /galleries"));
+            Engine.RunFor(12f);
+            Assert.True(_server.Requests.Count(r => r.StartsWith("GET /galleries")) > asked);
+            Assert.NotNull(ContentManager.Instance.GalleryLibrary.Get("gal-harbour"));
+            Assert.True(Directory.Exists(Path.Combine(Remote, "gal-harbour")));
+        }
+
         // Which files a portal update of a cached gallery fetches, fetches again beside the live one, and deletes.
         [Fact]
         public void A_gallery_update_lists_files_missing_to_update_and_to_remove()
@@ -165,6 +179,21 @@ namespace TheViewer.Tests
             Assert.Equal(new[] { ("https://content.vrgallery.example/files/galleries/gal/changed.jpg", dir + "gal/up_changed.jpg") },
                 update.FilesToUpdate.Values.Select(r => (r.Url, r.OutputPath)));
             Assert.Equal(new[] { dir + "gal/gone.jpg", dir + "gal/gone-depth.png" }, update.FilesToRemove.Select(p => p.contentID));
+        }
+
+        // The program loads a cached gallery with no thumbnail whose picture was never downloaded.
+        [Fact]
+        public void A_cached_gallery_without_a_thumbnail_and_with_a_file_missing_needs_a_download()
+        {
+            var remote = new RemoteGallery { Id = "gal", ContentUrl = "https://content.vrgallery.example/files/galleries/",
+                ThumbnailContent = new ContentInfo { Id = "" } };
+            remote.Panos.Add(new RemotePanoramic { Id = "p", Type = "SphericalMonoStandard",
+                Content = new ContentInfo { Id = "pano.jpg", Mime = "image/jpeg", Timestamp = "1" } });
+            string dir = Path.Combine(DataFolder, "Remote") + "/";
+            Directory.CreateDirectory(dir + "gal");
+
+            Gallery gallery = CachedContentLoader.LoadGallery(remote, dir);
+            Assert.Equal(DownloadStatus.NeedsToDownload, gallery.DownloadStatus);
         }
     }
 }

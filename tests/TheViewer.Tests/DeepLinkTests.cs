@@ -56,5 +56,19 @@ namespace TheViewer.Tests
             Assert.Equal(("gal-harbour", "Gallery", false), (stacked.Id, stacked.ShareType, stacked.MagicLinkStackable));
             Assert.Equal("gal-harbour", DeepLink.ViewableId);
         }
+
+        [Fact]
+        public void A_stackable_link_opened_without_the_user_galleries_folder_keeps_the_links_stacked_before()
+        {
+            // The user opens a stackable premium link, the galleries folder disappears, then a second stackable link is opened.
+            FreshStatics(typeof(DeepLink), typeof(UserInfo));
+            StartServers();
+
+            Open("shareType=Project&sharePublicId=prj-city&magicLinkStackable=true");
+            System.IO.Directory.Delete(Directories.USER_GALLERIES, true);
+            Open("shareType=Project&sharePublicId=prj-oldtown&magicLinkStackable=true");
+            System.IO.Directory.CreateDirectory(Directories.USER_GALLERIES);   // back, so reading the stack can copy again
+            Assert.Equal(new[] { "prj-oldtown", "prj-city" }, DeepLink.GetStackedQueries().Select(q => q.Id));
+        }
     }
 }

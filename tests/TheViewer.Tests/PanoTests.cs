@@ -248,5 +248,26 @@ namespace TheViewer.Tests
                 MediaHost.SetDownloadsFolder(null);
             }
         }
+
+        [Fact]
+        public void A_corrupt_saved_pano_list_still_lets_a_picture_in_VRTours_become_a_pano()
+        {
+            // The saved list from a previous run is unreadable; the user has a picture in Downloads\VRTours.
+            string picture = Path.Combine(DataFolder, "downloads", "VRTours", "harbour.jpg");
+            Picture(picture, false);
+            File.WriteAllText(LocalPanoLoader.PanoListJSONPath, "{broken");
+            MediaHost.SetDownloadsFolder(Path.Combine(DataFolder, "downloads"));
+            PlayerPrefs.SetInt("TutorialFirstLaunch", 1);
+            try
+            {
+                StartMainScene();
+                Assert.True(Engine.RunUntil(() => ContentManager.HasInstance && ContentManager.Instance.MainLibrary != null
+                    && ContentManager.Instance.PanoLibrary.TryGetPano(picture, out _), 5f));
+            }
+            finally
+            {
+                MediaHost.SetDownloadsFolder(null);
+            }
+        }
     }
 }

@@ -95,5 +95,17 @@ namespace TheViewer.Tests
             if (order.Count < 5) order.Add("-");
             Assert.Equal(heard, string.Join(" ", order));
         }
+
+        // The music is paused, asked to play with no playlist (the default clip), then resumed: the default clip is heard.
+        [Fact]
+        public void The_default_clip_asked_for_while_paused_plays_once_unpaused()
+        {
+            var player = new GameObject("BgmPlayer", typeof(AudioSource), typeof(AudioFader), typeof(BgmLoader), typeof(BgmPlaylistLoader), typeof(BgmPlayer)).GetComponent<BgmPlayer>();
+            var audio = player.GetComponent<AudioSource>();
+            player.Pause();
+            player.Play();
+            player.Unpause();
+            Assert.True(Engine.RunUntil(() => audio.isPlaying && audio.clip.name == "defaultBgm", 2f));
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using EngineHost;
@@ -37,6 +38,34 @@ namespace TheViewer.Tests
             // The HUD's narration button plays it again.
             Click("HUDCanvas/HUD/TutorialButton");
             Assert.True(Engine.RunUntil(() => narration.isPlaying, 2f));
+        }
+
+        // The narration is missing from the content host at its first download; it is back before the retry five seconds
+        // later, and the HUD's narration button then plays it.
+        [Fact]
+        public void A_narration_download_that_failed_is_retried_and_the_narration_button_then_plays_it()
+        {
+            string mp3 = null;
+            SignInAndLoadMainScene(serverData: data => File.Move(mp3 = Path.Combine(data, "files", "tutorial.mp3"), mp3 + ".away"));
+            var narration = Object.FindObjectOfType<TutorialAudioPlayer>(true).GetComponent<AudioSource>();
+            Assert.True(Engine.RunUntil(() => Server.Requests.Any(r => r.EndsWith("/tutorial.mp3")), 5f));
+            Engine.RunFor(1f);
+            File.Move(mp3 + ".away", mp3);
+            Engine.RunFor(7f);
+
+            Click("HUDCanvas/HUD/TutorialButton");
+            Assert.True(Engine.RunUntil(() => narration.isPlaying, 2f));
+        }
+
+        // On a first launch the user skips the tutorial while its cue list is still downloading: the narration stays silent.
+        [Fact]
+        public void Skipping_the_tutorial_while_its_cue_list_downloads_keeps_the_narration_from_starting()
+        {
+            SignInAndLoadMainScene(firstLaunch: true);
+            var narration = Object.FindObjectOfType<TutorialAudioPlayer>(true).GetComponent<AudioSource>();
+            Assert.True(Engine.RunUntil(() => Server.Requests.Any(r => r.EndsWith("/tutorial.json")), 10f));
+            Click("Canvas/Tutorial/m_tutorialPanelObject/m_tutorialSkipButton");
+            Assert.False(Engine.RunUntil(() => narration.isPlaying, 3f));
         }
 
         // The tutorial waits for the first landing content on a first launch only (the launch marks it seen); a forced run

@@ -56,5 +56,17 @@ namespace TheViewer.Tests
             Assert.False(File.Exists(Persistent("analyticsConsentPayload")));
             Assert.False(File.Exists(Persistent("analyticsConsentPayload.sent")));
         }
+
+        [Fact]
+        public void An_audit_record_the_proxy_fails_on_with_a_server_error_is_kept_for_retry()
+        {
+            // The proxy cannot store records (its kafka folder is a file), so it answers 500; the user consents.
+            File.WriteAllText(Path.Combine(_server.DataFolder, "kafka"), "");
+            ToConsent(consent: true);
+
+            Assert.False(Engine.RunUntil(() => File.Exists(Persistent("analyticsConsentPayload.failed")), 2f));
+            Assert.Contains("POST /topics/analyticsAudit", _server.Requests);
+            Assert.True(File.Exists(Persistent("analyticsConsentPayload")));
+        }
     }
 }

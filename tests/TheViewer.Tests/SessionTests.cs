@@ -26,18 +26,22 @@ namespace TheViewer.Tests
 
         // Signed in as the sample account's paired device with its branding downloaded (where the splash leaves the user),
         // then scene 1 until the library holds the gallery, the landing pano is shown and the net state is in the lobby.
-        private void StartMainSceneInLobby(int tierLevel = 0)
+        private void StartMainSceneInLobby(int tierLevel = 0, string forcedFollowMode = null)
         {
             // (Project singletons, settings, deep link and the library's loaders are fresh already: EngineTest.)
             FreshStatics(typeof(UserInfo), typeof(GlobalInitializer), typeof(FirebaseInvitesController), typeof(SessionControllerBase_NVW), typeof(VoIPButton),
                 typeof(VoIPRadialButton), typeof(VARadialButton), typeof(TakeoverButton), typeof(NetClient));
             Player.Scenes.Install();
             var server = StartServers();
-            if (tierLevel > 0)
+            if (tierLevel > 0 || forcedFollowMode != null)
             {
                 string users = Path.Combine(server.DataFolder, "users.json");
                 var list = JArray.Parse(File.ReadAllText(users));
-                list.Single(u => (string)u["PublicId"] == "anna")["TierLevel"] = tierLevel;
+                var anna = list.Single(u => (string)u["PublicId"] == "anna");
+                if (tierLevel > 0)
+                    anna["TierLevel"] = tierLevel;
+                if (forcedFollowMode != null)
+                    anna["ForcedFollowMode"] = forcedFollowMode;
                 File.WriteAllText(users, list.ToString());
             }
             Directory.CreateDirectory(Path.Combine(DataFolder, "persistent"));
@@ -130,6 +134,25 @@ namespace TheViewer.Tests
         }
 
         [Fact]
+        public void Under_a_forced_sticky_mode_opening_a_gallery_joins_the_organisations_session_in_another_gallerys_room()
+        {
+            StartMainSceneInLobby(forcedFollowMode: "Sticky");
+            // A colleague presents the museum in the organisation's session: the room is the museum's, keyed by the organisation's space.
+            PhotonCloud.CreateRoom("gal-museum", new RoomOptions
+            {
+                CustomRoomProperties = new Hashtable { { "galleryId", "gal-museum" }, { "followMode", FollowMode.Sticky }, { "guidedSession", "space-harbour" }, { "panoId", "pano-hall" } },
+                CustomRoomPropertiesForLobby = new[] { "galleryId", "followMode", "guidedSession", "panoId" },
+            }, "Presenter");
+            Engine.Frame();
+
+            // The user opens the harbour gallery.
+            OpenTheGallery();
+
+            Assert.True(Engine.RunUntil(() => PhotonNetwork.InRoom, 3f));
+            Assert.Equal("gal-museum", PhotonNetwork.CurrentRoom.Name);
+        }
+
+        [Fact]
         public void The_client_follows_the_presenters_view_and_pano_changes_while_its_own_choices_are_locked()
         {
             var presenter = JoinPresentersRoom();
@@ -149,6 +172,22 @@ namespace TheViewer.Tests
             PhotonCloud.Rpc(presenter, _controllerView, "LoadPano", "pano-stereo");
             Assert.True(Engine.RunUntil(() => Viewing("pano-stereo"), 3f));
             // Still the same member of the room: it has not left (and come back) on the way.
+            Assert.Equal(joined, PhotonNetwork.LocalPlayer.ActorNumber);
+        }
+
+        [Fact]
+        public void A_plain_participant_asking_everyone_to_change_room_does_not_move_the_client()
+        {
+            JoinPresentersRoom();
+            int joined = PhotonNetwork.LocalPlayer.ActorNumber;
+
+            // Another participant (neither the master client nor a temporary presenter) asks everyone to go to another gallery.
+            var guest = PhotonCloud.AddPlayer("Guest");
+            PhotonCloud.Rpc(guest, _controllerView, "ChangeRoom", "gal-museum");
+            Engine.RunFor(3f);
+
+            Assert.True(PhotonNetwork.InRoom);
+            Assert.Equal("gal-harbour", PhotonNetwork.CurrentRoom.Name);
             Assert.Equal(joined, PhotonNetwork.LocalPlayer.ActorNumber);
         }
 

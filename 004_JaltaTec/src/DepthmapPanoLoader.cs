@@ -30,8 +30,8 @@ public class DepthmapPanoLoader : LoadPanoIntoMemoryProcess
 
     protected LoadSphericalPanoWithDepthmapIntoMemoryRequest request
     {
-        get => vb as LoadSphericalPanoWithDepthmapIntoMemoryRequest;
-        set => vb = value;
+        get => Request as LoadSphericalPanoWithDepthmapIntoMemoryRequest;
+        set => Request = value;
     }
 
     #endregion

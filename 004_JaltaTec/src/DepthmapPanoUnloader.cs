@@ -30,8 +30,8 @@ public class DepthmapPanoUnloader : UnloadPanoFromMemoryProcess
 
     protected UnloadSphericalPanoWithDepthmapFromMemoryRequest request
     {
-        get => vb as UnloadSphericalPanoWithDepthmapFromMemoryRequest;
-        set => vb = value;
+        get => Request as UnloadSphericalPanoWithDepthmapFromMemoryRequest;
+        set => Request = value;
     }
 
     #endregion

@@ -12,7 +12,6 @@ namespace JaltaTec
 		protected T _request;
 		protected T request { get => _request; set => _request = value; }
 		protected T Request { get => _request; set => _request = value; }
-		protected T vb { get => _request; set => _request = value; }
 
 		public virtual void Run(T request)
 		{

@@ -30,7 +30,7 @@ namespace JaltaTec.Pano
         {
             for (int i = 0; i < capacity; i++)
             {
-                AddNewWarpViewObjectToPool();
+                AddNewElementToPool();
             }
         }
 
@@ -51,12 +51,12 @@ namespace JaltaTec.Pano
             // An empty pool never fails a request; a new view is built first.
             if (pool.Count == 0)
             {
-                AddNewWarpViewObjectToPool();
+                AddNewElementToPool();
             }
 
-            U warpViewObject = pool.Pop();
-            warpViewObject.SetObjectActive(true);
-            return warpViewObject;
+            U element = pool.Pop();
+            element.SetObjectActive(true);
+            return element;
         }
 
         public void PoolElements(List<U> elements)
@@ -81,30 +81,30 @@ namespace JaltaTec.Pano
             element.Clear();
         }
 
-        private void AddNewWarpViewObjectToPool()
+        private void AddNewElementToPool()
         {
             GameObject newElementObject = UnityEngine.Object.Instantiate(sceneElementPrefab);
             // The running count keeps instance names unique, e.g. "…View_0", "…View_1".
             newElementObject.name = typeof(U).ToString() + "_" + poolCount;
             newElementObject.transform.SetParent(sceneElementCanvasTransform);
             // The view component may sit on a child of the instantiated object.
-            var newWarpViewObject = newElementObject.GetComponentInChildren<U>();
-            newWarpViewObject.Initialize();
-            newWarpViewObject.SetObjectActive(false);
-            pool.Push(newWarpViewObject);
+            var newElement = newElementObject.GetComponentInChildren<U>();
+            newElement.Initialize();
+            newElement.SetObjectActive(false);
+            pool.Push(newElement);
             poolCount++;
         }
 
         private void CreateSceneElementsCanvas()
         {
             // An existing canvas of this name is reused, so several pools share one.
-            GameObject warpCanvasGO = GameObject.Find("SceneElementsCanvas") ?? new GameObject("SceneElementsCanvas");
+            GameObject canvasObject = GameObject.Find("SceneElementsCanvas") ?? new GameObject("SceneElementsCanvas");
 
-            var scaler = warpCanvasGO.GetOrAddComponent<CanvasScaler>();
-            var canvas = warpCanvasGO.GetOrAddComponent<Canvas>();
-            warpCanvasGO.GetOrAddComponent<GraphicRaycaster>();
+            var scaler = canvasObject.GetOrAddComponent<CanvasScaler>();
+            var canvas = canvasObject.GetOrAddComponent<Canvas>();
+            canvasObject.GetOrAddComponent<GraphicRaycaster>();
 
-            sceneElementCanvasTransform = warpCanvasGO.transform;
+            sceneElementCanvasTransform = canvasObject.transform;
 
             scaler.referencePixelsPerUnit = 1;
             scaler.dynamicPixelsPerUnit = 4;

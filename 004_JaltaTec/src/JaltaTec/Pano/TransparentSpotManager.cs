@@ -133,9 +133,9 @@ namespace JaltaTec.Pano
         public void EnableDebug(bool enable)
         {
             DebugMode = enable;
-            foreach (var warp in _activeSpots)
+            foreach (var spotView in _activeSpots)
             {
-                warp.EnableDebugMode(enable);
+                spotView.EnableDebugMode(enable);
             }
         }
         

@@ -15,11 +15,11 @@ namespace JaltaTec.Pano
         /// </summary>
         public Pano Create(string imagePath, bool shouldNotifyListeners, bool hiddenAttribute = false)
         {
-            var imageMime = Path.GetExtension(imagePath);
+            var imageExtension = Path.GetExtension(imagePath);
 
             // A missing extension is treated as JPEG; otherwise the extension is used as is, e.g.
             // "pic.PNG" gives "image/PNG", which is why later checks lower-case it.
-            var mime = "image/" + (StringExtensions.IsNullOrEmpty(imageMime) ? "jpeg" : imageMime.Trim('.'));
+            var mime = "image/" + (StringExtensions.IsNullOrEmpty(imageExtension) ? "jpeg" : imageExtension.Trim('.'));
 
             var imageName = Path.GetFileName(imagePath);
             var panoTitle = Path.GetFileNameWithoutExtension(imagePath);
@@ -87,9 +87,9 @@ namespace JaltaTec.Pano
         /// </summary>
         public void CreateAsync(string imagePath, Action<Pano> e_onCreated, bool hiddenAttribute = false)
         {
-            var imageMime = Path.GetExtension(imagePath);
+            var imageExtension = Path.GetExtension(imagePath);
 
-            var mime = "image/" + (StringExtensions.IsNullOrEmpty(imageMime) ? "jpeg" : imageMime.Trim('.'));
+            var mime = "image/" + (StringExtensions.IsNullOrEmpty(imageExtension) ? "jpeg" : imageExtension.Trim('.'));
 
             var imageName = Path.GetFileName(imagePath);
             var panoTitle = Path.GetFileNameWithoutExtension(imagePath);

@@ -82,9 +82,9 @@ namespace JaltaTec.Pano
 		
 		private void RunUnloadDepthTextureRequest()
 		{
-			UnloadPictureDataRequest unloadPanoTextureRequest = new UnloadPictureDataRequest(pano.Depthmaps[0]);
+			UnloadPictureDataRequest unloadDepthTextureRequest = new UnloadPictureDataRequest(pano.Depthmaps[0]);
 			RequestProcessor<UnloadPictureDataRequest>.Instance.RunProcessFromRequest<UnloadPictureDataProcess>(
-				unloadPanoTextureRequest);
+				unloadDepthTextureRequest);
 		}
 		
 		private void OnPanoTextureUnloaded(UnloadPictureDataResponse panoTextureUnloadResponse)

@@ -35,7 +35,7 @@ namespace JaltaTec
         public int gridWidth = 4;
         private Vector2[] _uv;
         public bool FrameAnimation;
-        private Mesh m;
+        private Mesh _overlayMesh;
         private MeshRenderer _mr;
         private MeshFilter _mf;
         private Mesh referenceGrid;
@@ -222,15 +222,15 @@ namespace JaltaTec
                 }
             }
 
-            m = new Mesh();
-            m.vertices = _vertices;
-            m.triangles = _indices;
-            m.RecalculateNormals();
+            _overlayMesh = new Mesh();
+            _overlayMesh.vertices = _vertices;
+            _overlayMesh.triangles = _indices;
+            _overlayMesh.RecalculateNormals();
             // The UVs are set after RecalculateNormals. Normals depend only on positions and
             // triangles, so this order does not affect them.
-            m.uv = _uv;
+            _overlayMesh.uv = _uv;
             
-            _mf.sharedMesh = m;
+            _mf.sharedMesh = _overlayMesh;
         }
 
         private void Update()
@@ -325,10 +325,10 @@ namespace JaltaTec
             if (!Application.isPlaying)
                 return;
 
-            if (DrawOverlayGizmos && m != null)
+            if (DrawOverlayGizmos && _overlayMesh != null)
             {
                 Gizmos.color = Color.yellow;
-                Gizmos.DrawWireMesh(m);
+                Gizmos.DrawWireMesh(_overlayMesh);
             }
 
             if (DrawGridGizmos && referenceGrid != null)

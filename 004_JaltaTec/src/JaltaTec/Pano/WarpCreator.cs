@@ -28,18 +28,18 @@ public class WarpCreator
 
 	private static List<Warp> ParseToWarps(string text)
 	{
-		List<Warp> list = new List<Warp>();
+		List<Warp> warps = new List<Warp>();
 		// Each '$' starts one warp record. Empty pieces are dropped, and records that fail to
 		// parse are skipped without error.
-		string[] array = text.Split(new[] { '$' }, StringSplitOptions.RemoveEmptyEntries);
-		foreach (string text2 in array)
+		string[] records = text.Split(new[] { '$' }, StringSplitOptions.RemoveEmptyEntries);
+		foreach (string record in records)
 		{
-			if (Warp.TryParse(text2, out var warp))
+			if (Warp.TryParse(record, out var warp))
 			{
-				list.Add(warp);
+				warps.Add(warp);
 			}
 		}
-		return list;
+		return warps;
 	}
 }
 }

@@ -1269,15 +1269,15 @@ namespace JaltaTec
 			}
 		}
 
-		private static void ReplaceFileIfPossible(string contentDir, string filename)
+		private static void ReplaceFileIfPossible(string contentDir, string tempFilename)
 		{
 			// Drops the first three characters of the temp filename to get the final name;
 			// filenames shorter than three characters throw.
-			var fileName = filename.Remove(0, 3);
+			var finalFilename = tempFilename.Remove(0, 3);
 
-			if (File.Exists(contentDir + filename))
+			if (File.Exists(contentDir + tempFilename))
 			{
-				ReplaceFile(contentDir + fileName, contentDir + filename);
+				ReplaceFile(contentDir + finalFilename, contentDir + tempFilename);
 			}
 		}
 

@@ -119,13 +119,13 @@ namespace JaltaTec.UI
         /// <returns> The time to delay. </returns>
         private IEnumerator LoadingStateTimerCoroutine()
         {
-            float c_time = 0;
+            float elapsedTime = 0;
             float startTime = Time.time;
-            while (c_time < LoadingDelay)
+            while (elapsedTime < LoadingDelay)
             {
-                // Adds real time since the previous check, so c_time tracks elapsed game time even
+                // Adds real time since the previous check, so elapsedTime tracks elapsed game time even
                 // if frames stretch the 0.1 s wait.
-                c_time += Time.time - startTime;
+                elapsedTime += Time.time - startTime;
                 startTime = Time.time;
 
                 // Checking only every 0.1 s means the delay can overrun LoadingDelay by up to
@@ -160,13 +160,13 @@ namespace JaltaTec.UI
         /// <returns> The time to delay. </returns>
         private IEnumerator LoadingCursorProgressCorotuine()
         {
-            float c_time = 0;
-            while (c_time < LoadingTime)
+            float elapsedTime = 0;
+            while (elapsedTime < LoadingTime)
             {
                 // Unscaled time keeps the fill running when Time.timeScale is 0. With LoadingTime
                 // 1 at 60 fps it takes about 60 frames.
-                c_time += Time.unscaledDeltaTime;
-                GazeLoadingCursor.Instance.SetProgress(c_time / LoadingTime);
+                elapsedTime += Time.unscaledDeltaTime;
+                GazeLoadingCursor.Instance.SetProgress(elapsedTime / LoadingTime);
                 yield return null;
             }
 

@@ -191,10 +191,10 @@ namespace JaltaTec.UI
 
         public void WipeContent()
         {
-            var clr = l_contents.ToArray();
-            for (int i = 0; i < clr.Length; i++)
+            var contentsSnapshot = l_contents.ToArray();
+            for (int i = 0; i < contentsSnapshot.Length; i++)
             {
-                Pano.ViewableObject content = clr[i].GetComponent<Pano.ViewableObject>();
+                Pano.ViewableObject content = contentsSnapshot[i].GetComponent<Pano.ViewableObject>();
                 // Video items are kept; everything else is removed and destroyed.
                 if (content != null && content.ContentSource == ViewableSource.Video)
                 {
@@ -202,7 +202,7 @@ namespace JaltaTec.UI
                 }
                 else
                 {
-                    RemoveContent(clr[i]);
+                    RemoveContent(contentsSnapshot[i]);
                 }
             }
         }

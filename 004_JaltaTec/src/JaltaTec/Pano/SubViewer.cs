@@ -153,8 +153,8 @@ namespace JaltaTec.Pano
             {
                 // Only Photo content is cast to Pano. Other viewable types still get the per-type
                 // setup and the landing angle below.
-                Pano nullablePano = (Pano)pano;
-                int totalTexturesAmount = nullablePano.Image.Textures.Length;
+                Pano photoPano = (Pano)pano;
+                int totalTexturesAmount = photoPano.Image.Textures.Length;
                 switch (pano.PanoType)
                 {
                     case PanoType.Unknown:
@@ -169,9 +169,9 @@ namespace JaltaTec.Pano
                         for (int i = 0; i < totalTexturesAmount && i < LeftViewMaterials.Length ; i++)
                         {
                             LeftViewMaterials[i].SetTexture(_shaderSecondaryTexturePropId,
-                                nullablePano.Image.Textures[i]);
+                                photoPano.Image.Textures[i]);
                             RightViewMaterials[i].SetTexture(_shaderSecondaryTexturePropId,
-                                nullablePano.Image.Textures[i]);
+                                photoPano.Image.Textures[i]);
                         }
                         break;
                     case PanoType.SphericalStereoStandard:
@@ -181,12 +181,12 @@ namespace JaltaTec.Pano
                         for (int i = 0; i < totalTexturesAmount && i < LeftViewMaterials.Length && (totalTexturesAmount / 2) + i < totalTexturesAmount; i++)
                         {
                             LeftViewMaterials[i].SetTexture(_shaderSecondaryTexturePropId,
-                                nullablePano.Image.Textures[i]);
+                                photoPano.Image.Textures[i]);
                             // Stereo images hold the left-eye textures in the first half and the
                             // right-eye textures in the second half. For example, with 12
                             // textures, right-eye material 0 takes texture 6.
                             RightViewMaterials[i].SetTexture(_shaderSecondaryTexturePropId,
-                                nullablePano.Image.Textures[(totalTexturesAmount / 2) + i]);
+                                photoPano.Image.Textures[(totalTexturesAmount / 2) + i]);
                         }
                         break;
                     default:

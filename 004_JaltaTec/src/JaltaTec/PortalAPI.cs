@@ -235,8 +235,8 @@ namespace JaltaTec{
 				}
 
 				var request = UnityWebRequest.Post(url, parameters);
-				foreach (var e in headers) {
-					request.SetRequestHeader(e.Key, e.Value);
+				foreach (var header in headers) {
+					request.SetRequestHeader(header.Key, header.Value);
 				}
 
 				request.SendWebRequest();

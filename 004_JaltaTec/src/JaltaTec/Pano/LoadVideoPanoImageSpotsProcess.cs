@@ -20,8 +20,7 @@ namespace JaltaTec.Pano
 
         public override void Run(LoadPanoIntoMemoryRequest request)
         {
-            var sphereRequest = request as LoadSphericalVideoPanoImageSpotsIntoMemoryRequest;
-            Run(sphereRequest);
+            Run(request as LoadSphericalVideoPanoImageSpotsIntoMemoryRequest);
         }
 
         private Queue<ImageSpot> _imageSpotsQueue = new Queue<ImageSpot>();        

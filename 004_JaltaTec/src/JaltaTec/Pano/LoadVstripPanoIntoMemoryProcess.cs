@@ -22,8 +22,7 @@ namespace JaltaTec.Pano
 
         public override void Run(LoadPanoIntoMemoryRequest request)
         {
-            LoadVstripPanoIntoMemoryRequest req = request as LoadVstripPanoIntoMemoryRequest;
-            Run(req);
+            Run(request as LoadVstripPanoIntoMemoryRequest);
         }
 
         public void Run(LoadVstripPanoIntoMemoryRequest request)

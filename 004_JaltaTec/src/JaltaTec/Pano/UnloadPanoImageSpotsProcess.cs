@@ -26,8 +26,7 @@ namespace JaltaTec.Pano
 		/// </summary>
 		public override void Run(UnloadPanoFromMemoryRequest request)
 		{
-			UnloadPanoImageSpotsRequest req = request as UnloadPanoImageSpotsRequest;
-			Run(req);
+			Run(request as UnloadPanoImageSpotsRequest);
 		}
 		
 		public void Run(UnloadPanoImageSpotsRequest request)

@@ -20,8 +20,7 @@ namespace JaltaTec.Pano
 
 		public override void Run(UnloadPanoFromMemoryRequest request)
 		{
-			UnloadSphericalPanoFromMemoryRequest req = request as UnloadSphericalPanoFromMemoryRequest;
-			Run(req);
+			Run(request as UnloadSphericalPanoFromMemoryRequest);
 		}
 		
 		public void Run(UnloadSphericalPanoFromMemoryRequest request)

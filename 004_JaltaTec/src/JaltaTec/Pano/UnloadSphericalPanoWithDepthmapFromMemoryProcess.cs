@@ -19,9 +19,7 @@ namespace JaltaTec.Pano
 
 		public override void Run(UnloadPanoFromMemoryRequest request)
 		{
-			UnloadSphericalPanoWithDepthmapFromMemoryRequest req =
-				request as UnloadSphericalPanoWithDepthmapFromMemoryRequest;
-			Run(req);
+			Run(request as UnloadSphericalPanoWithDepthmapFromMemoryRequest);
 		}
 		
 		public void Run(UnloadSphericalPanoWithDepthmapFromMemoryRequest request)

@@ -20,8 +20,7 @@ namespace JaltaTec.Pano
 
 		public override void Run(UnloadPanoFromMemoryRequest request)
 		{
-			UnloadVstripPanoFromMemoryRequest req = request as UnloadVstripPanoFromMemoryRequest;
-			Run(req);
+			Run(request as UnloadVstripPanoFromMemoryRequest);
 		}
 		
 		public void Run(UnloadVstripPanoFromMemoryRequest request)

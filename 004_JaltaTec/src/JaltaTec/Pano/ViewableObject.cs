@@ -44,9 +44,8 @@ namespace JaltaTec.Pano
         /// </summary>
         private static void InitializePrefabs()
         {
-            var galleryResource = nonVR_GALLERY_VIEWABLE_RESOURCE;
             var panoPrefab = Resources.Load<GameObject>(nonVR_PANO_VIEWABLE_RESOURCE);
-            var galleryPrefab = Resources.Load<GameObject>(galleryResource);
+            var galleryPrefab = Resources.Load<GameObject>(nonVR_GALLERY_VIEWABLE_RESOURCE);
             var projectPrefab = Resources.Load<GameObject>(PROJECT_VIEWABLE_RESOURCE);
 
             viewablesByType.Add(ViewableType.Pano, panoPrefab);

@@ -371,8 +371,7 @@ namespace JaltaTec.Pano
             else
             {
                 // show galleries inside project
-                var projectLibrary = ProjectLibrary;
-                foreach (var element in projectLibrary)
+                foreach (var element in ProjectLibrary)
                 {
                     if (element.Attribute != ContentAttribute.Hidden && element.ParentId == m_currentProject.Id)
                     {
@@ -382,8 +381,7 @@ namespace JaltaTec.Pano
                 }
 
                 // show panos inside project
-                var galleryLibrary = GalleryLibrary;
-                foreach (var element in galleryLibrary)
+                foreach (var element in GalleryLibrary)
                 {
                     if (element.Attribute != ContentAttribute.Hidden && element.ParentId == m_currentProject.Id)
                     {

@@ -337,7 +337,7 @@ namespace Networking
             // voice client may already be gone.
             if (!ConnectionHandler.AppQuits)
             {
-                ((LoadBalancingClient)PhotonVoiceNetwork.Instance.Client).LocalPlayer.SetCustomProperties(new Hashtable() { { PresenterModeKey, roomPresenter } });
+                PhotonVoiceNetwork.Instance.Client.LocalPlayer.SetCustomProperties(new Hashtable() { { PresenterModeKey, roomPresenter } });
             }
         }
 
@@ -365,7 +365,7 @@ namespace Networking
             PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable() { { ReconnectPresenterKey, true } });
             if (!ConnectionHandler.AppQuits)
             {
-                ((LoadBalancingClient)PhotonVoiceNetwork.Instance.Client).LocalPlayer.SetCustomProperties(new Hashtable() { { ReconnectPresenterKey, true } });
+                PhotonVoiceNetwork.Instance.Client.LocalPlayer.SetCustomProperties(new Hashtable() { { ReconnectPresenterKey, true } });
             }
         }
     }

@@ -219,7 +219,7 @@ public abstract class SessionControllerBase_Oculus : SessionControllerBase
                 }
                 else if (ContentManager.Instance.ViewedPano.IsAngleSet)
                 {
-                    myCurrentViewCorrection = (float)ContentManager.Instance.ViewedPano.PanoLandingAngle;
+                    myCurrentViewCorrection = ContentManager.Instance.ViewedPano.PanoLandingAngle;
 
                 }
             }
@@ -1200,7 +1200,7 @@ public abstract class SessionControllerBase_Oculus : SessionControllerBase
                     }
                     else if (ContentManager.Instance.ViewedPano.IsAngleSet)
                     {
-                        myCurrentViewCorrection = (float)ContentManager.Instance.ViewedPano.PanoLandingAngle;
+                        myCurrentViewCorrection = ContentManager.Instance.ViewedPano.PanoLandingAngle;
                     }
                 }
 

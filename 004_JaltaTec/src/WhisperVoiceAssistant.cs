@@ -234,7 +234,7 @@ public class WhisperVoiceAssistant : MonoBehaviour
             } else
             {
                 // calculate the number of seconds until the mic has another midPoint (which is half the clip size) samples recorded.
-                float timeRemaining = (float)((bFirstBlock ? midPoint - writePos : clip.samples - writePos) / 44100f);
+                float timeRemaining = (bFirstBlock ? midPoint - writePos : clip.samples - writePos) / 44100f;
                 yield return new WaitForSeconds(timeRemaining);
             }
         }

@@ -85,8 +85,8 @@ public class PolygonVertex
             // works for either winding. Points on an edge count as inside.
             double f = 0.5f * (-b.y * c.x + a.y * (-b.x + c.x) + a.x * (b.y - c.y) + b.x * c.y);
             float sign = f < 0 ? -1 : 1;
-            float s = (float)((a.y * c.x - a.x * c.y + (c.y - a.y) * point.x + (a.x - c.x) * point.y) * sign);
-            float t = (float)((a.x * b.y - a.y * b.x + (a.y - b.y) * point.x + (b.x - a.x) * point.y) * sign);
+            float s = (a.y * c.x - a.x * c.y + (c.y - a.y) * point.x + (a.x - c.x) * point.y) * sign;
+            float t = (a.x * b.y - a.y * b.x + (a.y - b.y) * point.x + (b.x - a.x) * point.y) * sign;
 
             return s >= 0 && t >= 0 && (s + t) <= 2 * f * sign;
         }

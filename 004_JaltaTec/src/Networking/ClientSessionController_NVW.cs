@@ -84,7 +84,7 @@ namespace Networking
 
 		private void OnHostHeadRotationReceived(EventData eventData)
 		{
-			Hashtable hashtable = (Hashtable)eventData[(byte)245];
+			Hashtable hashtable = (Hashtable)eventData[ParameterCode.CustomEventContent];
 			if (hashtable.ContainsKey("x") && hashtable.ContainsKey("y"))
 			{
 				target = Quaternion.Euler(0f - (float)hashtable["y"], (float)hashtable["x"], 0f);

@@ -133,7 +133,7 @@ namespace Networking
 
 		private void OnHostHeadRotationReceived(EventData eventData)
 		{
-			Hashtable hashtable = (Hashtable)eventData[(byte)245];
+			Hashtable hashtable = (Hashtable)eventData[ParameterCode.CustomEventContent];
 			if (hashtable.ContainsKey("x") && hashtable.ContainsKey("y"))
 			{
 				m_targetRotation = Quaternion.Euler(0f - (float)hashtable["y"], (float)hashtable["x"], 0f);

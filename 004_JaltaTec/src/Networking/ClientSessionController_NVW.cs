@@ -85,9 +85,9 @@ namespace Networking
 		private void OnHostHeadRotationReceived(EventData eventData)
 		{
 			Hashtable hashtable = (Hashtable)eventData[ParameterCode.CustomEventContent];
-			if (hashtable.ContainsKey("x") && hashtable.ContainsKey("y"))
+			if (hashtable.ContainsKey(HEAD_ROTATION_LONGITUDE_KEY) && hashtable.ContainsKey(HEAD_ROTATION_LATITUDE_KEY))
 			{
-				target = Quaternion.Euler(0f - (float)hashtable["y"], (float)hashtable["x"], 0f);
+				target = Quaternion.Euler(0f - (float)hashtable[HEAD_ROTATION_LATITUDE_KEY], (float)hashtable[HEAD_ROTATION_LONGITUDE_KEY], 0f);
 			}
 		}
 

@@ -93,8 +93,8 @@ public class NetClient : MonoBehaviour
         var payload = (Hashtable)eventData[ParameterCode.CustomEventContent];
         // A missing key maps to UNRECOGNIZED and the event is dropped; a non-numeric value makes
         // int.Parse throw.
-        SpotType spotType = payload.ContainsKey("SpotType") ? (SpotType)int.Parse(payload["SpotType"].ToString()) : SpotType.UNRECOGNIZED;
-        string id = payload.ContainsKey("Id") ? payload["Id"].ToString() : "not_valid";
+        SpotType spotType = payload.ContainsKey(DataKeys.SpotType) ? (SpotType)int.Parse(payload[DataKeys.SpotType].ToString()) : SpotType.UNRECOGNIZED;
+        string id = payload.ContainsKey(DataKeys.Id) ? payload[DataKeys.Id].ToString() : "not_valid";
         if (spotType == SpotType.UNRECOGNIZED || id == "not_valid")
         {
             return;

@@ -40,7 +40,7 @@ namespace Networking
             if (VrDevice.UsesMockedAvatar())
             {
                 // The flag is added only for mocked avatars. Its absence means a real avatar.
-                userProperties.Add("MockedAvatar", 1);
+                userProperties.Add(SessionControllerBase_Oculus.MOCKED_AVATAR_KEY, 1);
             }
             
             userProperties.Add(IS_NATIVE_USER, true);

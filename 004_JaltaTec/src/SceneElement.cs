@@ -11,7 +11,7 @@ public class SceneElement
     protected Vector3 _position;
     [Range(0.5f, 40f)]
     [SerializeField]
-    protected float _radius = 2.3f;
+    protected float _radius = BaseRadius;
     [SerializeField]
     protected float _longitude;
     [SerializeField]

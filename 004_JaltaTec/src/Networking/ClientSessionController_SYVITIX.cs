@@ -99,10 +99,10 @@ namespace Networking
 			}
 			else
 			{
-				Player localPlayer2 = PhotonNetwork.LocalPlayer;
-				Hashtable hashtable2 = new Hashtable();
-				hashtable2.Add("TempTakeover", 1);
-				localPlayer2.SetCustomProperties(hashtable2);
+				Player localPlayer = PhotonNetwork.LocalPlayer;
+				Hashtable hashtable = new Hashtable();
+				hashtable.Add("TempTakeover", 1);
+				localPlayer.SetCustomProperties(hashtable);
 				global::JaltaTec.Pano.ContentManager.Instance.UnlockContentSelection(Locks.MultiplayerTakeover);
 				global::JaltaTec.Pano.ContentManager.Instance.UnlockWarps(Locks.MultiplayerTakeover);
 				DisableHostHeadRotationTracking();

@@ -213,15 +213,15 @@ public class WhisperVoiceAssistant : MonoBehaviour
                 samples = new float[midPoint];
                 clip.GetData(samples, bFirstBlock?0:midPoint);
 
-                var le = new AudioData();
+                var audioData = new AudioData();
                 // Peak absolute amplitude of the block, taken as the larger of the magnitudes of
                 // the minimum and the maximum sample.
-                le.maxLevel = Mathf.Max(Mathf.Abs(Mathf.Min(samples)), Mathf.Max(samples));
+                audioData.maxLevel = Mathf.Max(Mathf.Abs(Mathf.Min(samples)), Mathf.Max(samples));
 
-                le.clip = AudioClip.Create("Recording", midPoint, clip.channels, 44100, false);
-                le.clip.SetData(samples, 0);
+                audioData.clip = AudioClip.Create("Recording", midPoint, clip.channels, 44100, false);
+                audioData.clip.SetData(samples, 0);
 
-                OnListen(le);
+                OnListen(audioData);
                 bFirstBlock = !bFirstBlock;
                 timeFromLastSaveClip = Time.time;
                 forceClearRecord = false;
@@ -413,12 +413,12 @@ public class WhisperVoiceAssistant : MonoBehaviour
 
         if (!TryMatchWarp(text))
         {
-            string text0 = text.Trim();
-            text0 = text0.Replace("!", "");
-            text0 = text0.Replace(".", "");
+            string cleanText = text.Trim();
+            cleanText = cleanText.Replace("!", "");
+            cleanText = cleanText.Replace(".", "");
             // The common short outputs "you" and "bye" are not reported as unrecognized, and
             // neither is empty text.
-            if (!text.IsNullOrEmpty() && !text0.Equals("you", System.StringComparison.InvariantCultureIgnoreCase) && !text0.Equals("bye", System.StringComparison.InvariantCultureIgnoreCase))
+            if (!text.IsNullOrEmpty() && !cleanText.Equals("you", System.StringComparison.InvariantCultureIgnoreCase) && !cleanText.Equals("bye", System.StringComparison.InvariantCultureIgnoreCase))
             {
                 GlobalToastPoster.Post("Unrecognized: " + text);
                 KafkaAPI.LogEvent(new KafkaEvents.VoiceCommand(text, false));
@@ -470,9 +470,9 @@ public class WhisperVoiceAssistant : MonoBehaviour
             location += data.Length;
         }
 
-        var combinedClip1 = AudioClip.Create("Combined", length, clips[0].clip.channels, 44100, false);
-        combinedClip1.SetData(samples, 0);
-        return combinedClip1;
+        var combinedClip = AudioClip.Create("Combined", length, clips[0].clip.channels, 44100, false);
+        combinedClip.SetData(samples, 0);
+        return combinedClip;
     }
 
     private void DestroyQueuedClips(AudioData keep)

@@ -457,16 +457,16 @@ public class RemotePanoramic : RemoteObject
 
             foreach (var animation in animationResult.Added)
             {
-                string animDirectoryPath = contentUrl + animation.Id + "/";
+                string animUrl = contentUrl + animation.Id + "/";
                 string animDestPath = contentDir + animation.Id + "/";
                 foreach (var frame in animation.Frames)
                 {
                     // Frame textures are requested at a maximum size of 4096. The value passed in
                     // the fourth argument is whatever contentFilePath last held in this method.
                     contentUpdateInfo.FilesMissing.Add(new PanoElementPath(Id, ContentType.AnimationTexture, animation.Id, frame.LeftEyeTexture.Id),
-                        new FileDownloadRequest(animDirectoryPath + frame.LeftEyeTexture.Id, animDestPath + frame.LeftEyeTexture.Id, FileDownloadRequest.FileTypes.Image, contentFilePath, 4096));
+                        new FileDownloadRequest(animUrl + frame.LeftEyeTexture.Id, animDestPath + frame.LeftEyeTexture.Id, FileDownloadRequest.FileTypes.Image, contentFilePath, 4096));
                     contentUpdateInfo.FilesMissing.Add(new PanoElementPath(Id, ContentType.AnimationTexture, animation.Id, frame.RightEyeTexture.Id),
-                        new FileDownloadRequest(animDirectoryPath + frame.RightEyeTexture.Id, animDestPath + frame.RightEyeTexture.Id, FileDownloadRequest.FileTypes.Image, contentFilePath, 4096));
+                        new FileDownloadRequest(animUrl + frame.RightEyeTexture.Id, animDestPath + frame.RightEyeTexture.Id, FileDownloadRequest.FileTypes.Image, contentFilePath, 4096));
                 }
             }
 
@@ -474,7 +474,7 @@ public class RemotePanoramic : RemoteObject
             // compared, so changed frames under the same id are not fetched again.
             foreach (var element in animationResult.Matched)
             {
-                string animDirectoryPath = contentUrl + element.Item2.Id + "/";
+                string animUrl = contentUrl + element.Item2.Id + "/";
                 string animDestPath = contentDir + element.Item2.Id + "/";
                 foreach (var frame in element.Item2.Frames)
                 {
@@ -482,14 +482,14 @@ public class RemotePanoramic : RemoteObject
                     if (!System.IO.File.Exists(leftEyeFilePath))
                     {
                         contentUpdateInfo.FilesMissing.Add(new PanoElementPath(Id, ContentType.AnimationTexture, element.Item2.Id, frame.LeftEyeTexture.Id),
-                            new FileDownloadRequest(animDirectoryPath + frame.LeftEyeTexture.Id, leftEyeFilePath, FileDownloadRequest.FileTypes.Image, contentFilePath, 4096));
+                            new FileDownloadRequest(animUrl + frame.LeftEyeTexture.Id, leftEyeFilePath, FileDownloadRequest.FileTypes.Image, contentFilePath, 4096));
                     }
 
                     string rightEyeFilePath = animDestPath + frame.RightEyeTexture.Id;
                     if (!System.IO.File.Exists(rightEyeFilePath))
                     {
                         contentUpdateInfo.FilesMissing.Add(new PanoElementPath(Id, ContentType.AnimationTexture, element.Item2.Id, frame.RightEyeTexture.Id),
-                            new FileDownloadRequest(animDirectoryPath + frame.RightEyeTexture.Id, rightEyeFilePath, FileDownloadRequest.FileTypes.Image, contentFilePath, 4096));
+                            new FileDownloadRequest(animUrl + frame.RightEyeTexture.Id, rightEyeFilePath, FileDownloadRequest.FileTypes.Image, contentFilePath, 4096));
                     }
                 }
             }
@@ -664,16 +664,16 @@ public class RemotePanoramic : RemoteObject
         {
             foreach (var animationSpot in AnimationSpots)
             {
-                string animDirectoryPath = contentUrl + animationSpot.Id + "/";
+                string animUrl = contentUrl + animationSpot.Id + "/";
                 string animOuputPath = contentOutputDir + animationSpot.Id + "/";
                 foreach (var frame in animationSpot.Frames)
                 {
                     downloadList.Add(new PanoElementPath(Id, ContentType.AnimationTexture, animationSpot.Id, frame.LeftEyeTexture.Id),
-                        new FileDownloadRequest(animDirectoryPath + frame.LeftEyeTexture.Id, animOuputPath + frame.LeftEyeTexture.Id,
+                        new FileDownloadRequest(animUrl + frame.LeftEyeTexture.Id, animOuputPath + frame.LeftEyeTexture.Id,
                             FileDownloadRequest.FileTypes.Image, pathToPanoMainTexture, 4096));
 
                     downloadList.Add(new PanoElementPath(Id, ContentType.AnimationTexture, animationSpot.Id, frame.RightEyeTexture.Id),
-                        new FileDownloadRequest(animDirectoryPath + frame.RightEyeTexture.Id, animOuputPath + frame.RightEyeTexture.Id,
+                        new FileDownloadRequest(animUrl + frame.RightEyeTexture.Id, animOuputPath + frame.RightEyeTexture.Id,
                             FileDownloadRequest.FileTypes.Image, pathToPanoMainTexture, 4096));
                 }
             }

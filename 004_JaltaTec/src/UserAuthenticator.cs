@@ -144,8 +144,8 @@ public class UserAuthenticator
     [Conditional("UNITY_EDITOR")]
     private void SaveResponseToDesktop_Editor(string response)
     {
-        string mydocumentspath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-        string filePath = mydocumentspath + "/signInResponse.json";
+        string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+        string filePath = desktopPath + "/signInResponse.json";
 
         try
         {
@@ -157,8 +157,8 @@ public class UserAuthenticator
     [Conditional("UNITY_EDITOR")]
     private void SaveRequestToDesktop_Editor(AuthenticationRequest request)
     {
-        string mydocumentspath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-        string dir = mydocumentspath + "/authRequests";
+        string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+        string dir = desktopPath + "/authRequests";
 
         if (!System.IO.Directory.Exists(dir))
         {

@@ -19,18 +19,18 @@ public static class UnityWebRequestExtensionMethods
     public static async Task WaitForHeaders(this UnityWebRequest request, float timeout = 1f)
     {
         // This accumulates elapsed seconds, counted from the first frame of waiting.
-        var startTime = 0f;
+        var elapsedTime = 0f;
 
         // Exits only once timeout seconds have passed and headers have arrived, so timeout is a
         // minimum wait and never a cap.
-        while (startTime < timeout || request.GetResponseHeaders() == null || request.GetResponseHeaders().Count == 0)
+        while (elapsedTime < timeout || request.GetResponseHeaders() == null || request.GetResponseHeaders().Count == 0)
         {
             if (request.result == UnityWebRequest.Result.ConnectionError)
             {
                 throw new HttpResponseException(-1, "Network error");
             }
             await new WaitForUpdate();
-            startTime += Time.deltaTime;
+            elapsedTime += Time.deltaTime;
         }
     }
 

@@ -95,13 +95,13 @@ public class Warp : SceneElement
             return false;
         }
 
-        string rotationString = null;
+        string radiusString = null;
         if (args.Length > 4)
         {
-            rotationString = args[4];
+            radiusString = args[4];
             // The result is ignored, so a bad optional field gives 0 instead of failing the whole
             // parse.
-            float.TryParse(rotationString,
+            float.TryParse(radiusString,
                 NumberStyles.Any,
                 CultureInfo.InvariantCulture, out relativePosition.z);
         }

@@ -20,10 +20,10 @@ public static class ScreenShotManager
     [Conditional("UNITY_ANDROID"), Conditional("UNITY_STANDALONE_WIN")]
     public static void TakeScreenShot(Camera camera)
     {
-        Coroutiner.RunCoroutine(UploadPNG(camera));
+        Coroutiner.RunCoroutine(CaptureScreenshot(camera));
     }
 
-    private static IEnumerator UploadPNG(Camera camera)
+    private static IEnumerator CaptureScreenshot(Camera camera)
     {
         // We should only read the screen buffer after rendering is complete
         yield return new WaitForEndOfFrame();

@@ -37,7 +37,7 @@ public class VideoSpotManager
             {
                 _activeSpots[i].Configure(videoSpots[i]);
                 // When a view turns off it goes back to the pool.
-                _activeSpots[i].E_OnDisabled += RecycleWarpViewObject;
+                _activeSpots[i].E_OnDisabled += RecycleVideoSpotView;
             }
         }
         catch (Exception)
@@ -66,7 +66,7 @@ public class VideoSpotManager
         }
     }
 
-    private void RecycleWarpViewObject(VideoSpotView videoSpot)
+    private void RecycleVideoSpotView(VideoSpotView videoSpot)
     {
         _videoSpotsPool.PoolElement(videoSpot);
     }

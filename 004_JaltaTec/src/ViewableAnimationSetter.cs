@@ -26,10 +26,10 @@ public class ViewableAnimationSetter : MonoBehaviour
 
         // This marks the Graphic components on this same object dirty, not on its children, so
         // they redraw with the new animator.
-        var graphicChildren = GetComponents<Graphic>();
-        foreach (var i in graphicChildren)
+        var graphics = GetComponents<Graphic>();
+        foreach (var graphic in graphics)
         {
-            i.SetAllDirty();
+            graphic.SetAllDirty();
         }
     }
 }

@@ -69,8 +69,7 @@ namespace Networking
                 if (obj == null)
                     return false;
 
-                GalleryMatchData panoObj = obj as GalleryMatchData;
-                return Equals(panoObj);
+                return Equals(obj as GalleryMatchData);
             }
 
             public bool Equals(GalleryMatchData p)
@@ -117,8 +116,7 @@ namespace Networking
                 if (obj == null)
                     return false;
 
-                var temp = obj as ContentMatchData;
-                return Equals(temp);
+                return Equals(obj as ContentMatchData);
             }
 
             public bool Equals(ContentMatchData p)

@@ -288,8 +288,7 @@ namespace Networking
             {
                 try
                 {
-                    var head_rotation = GetHeadRotation();
-                    stream.SendNext(head_rotation);
+                    stream.SendNext(GetHeadRotation());
                 }
                 catch (Exception ex)
                 {

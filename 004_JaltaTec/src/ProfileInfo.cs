@@ -111,8 +111,7 @@ public class ProfileInfo
     /// </summary>
     public ProfileInfo Clone()
     {
-        ProfileInfo clone = (ProfileInfo)this.MemberwiseClone();
-        return clone;
+        return (ProfileInfo)this.MemberwiseClone();
     }
 
     string _contentUrl;

@@ -59,8 +59,7 @@ public class SafeArea : MonoBehaviour
         // gives a scale of 1.5, so a 132 px inset becomes 88 units.
         UIScale = width / refWidth; 
         
-        var safeAreaRect = SafeAreaRect;
-        float topMargin = safeAreaRect.y;
+        float topMargin = SafeAreaRect.y;
         float bottomMargin = Screen.height - Screen.safeArea.height - Screen.safeArea.y;
         float margin = bottomMargin > topMargin ? bottomMargin / UIScale : topMargin / UIScale;
         Debug.Log("TopMargin: " + topMargin + " BottomMargin: " + bottomMargin);
@@ -81,8 +80,7 @@ public class SafeArea : MonoBehaviour
 
         UIScale = width / refWidth; 
         
-        var safeAreaRect = SafeAreaRect;
-        float topMargin = safeAreaRect.y;
+        float topMargin = SafeAreaRect.y;
         float bottomMargin = Screen.height - Screen.safeArea.height - Screen.safeArea.y;
         float margin = bottomMargin > topMargin ? bottomMargin / UIScale : topMargin / UIScale;
         Debug.Log("TopMargin: " + topMargin + " BottomMargin: " + bottomMargin);

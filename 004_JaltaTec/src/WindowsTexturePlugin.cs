@@ -12,10 +12,9 @@ public class WindowsTexturePlugin : ITexturePlugin
     public void LoadTexture(string texturePath, string mime, bool useMipmaps, FilterMode filterMode, int anisoLevel,
         Action<Texture2D> e_onTextureLoaded)
     {
-        var comparison = StringComparison.OrdinalIgnoreCase;
         // Only an exact "image/png", in any case, goes to the PNG decoder; every other mime type,
         // including empty, goes to the JPEG one. A null mime throws.
-        if (mime.Equals("image/png", comparison))
+        if (mime.Equals("image/png", StringComparison.OrdinalIgnoreCase))
         {
             _pluginPNG.LoadTexture(texturePath, mime, useMipmaps, filterMode, anisoLevel, e_onTextureLoaded);
         }
@@ -56,8 +55,7 @@ public class WindowsTexturePlugin : ITexturePlugin
     public void LoadTextures(string texturePath, JaltaTec.TextureLoadSettings settings,
         Action<Texture2D[]> onTextureLoaded)
     {
-        var comparison = StringComparison.OrdinalIgnoreCase;
-        if (settings.Mime.Equals("image/png", comparison))
+        if (settings.Mime.Equals("image/png", StringComparison.OrdinalIgnoreCase))
         {
             _pluginPNG.LoadTextures(texturePath, settings, onTextureLoaded);
         }

@@ -15,7 +15,7 @@ using Xunit;
 namespace TheViewer.Tests
 {
     /// <summary>
-    /// J19, J20 and J2's audit record: analytics events, FPS reports and gaze heat points held until consent, then
+    /// Analytics events, the consent audit record, FPS reports and gaze heat points held until consent, then
     /// batched into the cache and POSTed to the Kafka REST replacement. The upload loops pass every 5 s (10 s after a
     /// failure) of wall-clock time, so the tests that wait for a POST take that long.
     /// </summary>
@@ -133,7 +133,7 @@ namespace TheViewer.Tests
             Assert.Equal(JTokenType.Null, events[99]["city"].Type);
             Assert.Equal(JTokenType.Null, events[99]["project_id"].Type);
             Assert.True(Engine.RunUntil(() => Cached("skm").Length == 0, 1f));
-            // J2: the consent audit record.
+            // The consent audit record.
             Assert.Equal("AnalyticsConsentGranted", (string)Assert.Single(Stored("analyticsAudit"))["event_name"]);
             Assert.True(File.Exists(Application.persistentDataPath + "/analyticsConsentPayload.sent"));
         }

@@ -11,7 +11,7 @@ using Xunit;
 namespace TheViewer.Tests
 {
     /// <summary>
-    /// J9: the account's branding (profile custom content) downloaded when the user is set, shown on Player's splash
+    /// The account's branding (profile custom content) downloaded when the user is set, shown on Player's splash
     /// scene, changed, and wiped.
     /// </summary>
     public class BrandingTests : SplashTest

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>J2, analytics consent: the splash flow's consent question in Player's scene 0, and the audit record.</summary>
+    /// <summary>Analytics consent: the splash flow's consent question in Player's scene 0, and the audit record.</summary>
     public class ConsentTests : SplashTest
     {
         private readonly Servers.LoopbackServer _server;

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>J24, developer mode: the hidden button's taps, the panel's values and toggles, Save and Reset, in the main scene.</summary>
+    /// <summary>Developer mode: the hidden button's taps, the panel's values and toggles, Save and Reset, in the main scene.</summary>
     public class DevModeTests : MainSceneTest
     {
         private static GameObject Panel => Object.FindObjectOfType<DevModeController>().transform.Find("Panel").gameObject;

@@ -12,7 +12,7 @@ using Object = UnityEngine.Object;
 
 namespace TheViewer.Tests
 {
-    /// <summary>J13: the hotspots of a pano in view, as the spot managers set them up, and their clicks.</summary>
+    /// <summary>The hotspots of a pano in view, as the spot managers set them up, and their clicks.</summary>
     public class HotspotTests : MainSceneTest
     {
         private static T Spot<T>(System.Func<T, bool> which) where T : Component

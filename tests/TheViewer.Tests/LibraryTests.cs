@@ -11,7 +11,7 @@ using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>J7 and J10: the library in Player's main scene, synced from the loopback portal, and browsed.</summary>
+    /// <summary>The library in Player's main scene, synced from the loopback portal, and browsed.</summary>
     public class LibraryTests : EngineTest
     {
         private Servers.LoopbackServer _server;

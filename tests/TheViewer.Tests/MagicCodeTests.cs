@@ -14,7 +14,7 @@ using Xunit;
 namespace TheViewer.Tests
 {
     /// <summary>
-    /// J6 magic codes and J28's free-tier link refusal: a code typed on the keyboard of Player's scenes and submitted,
+    /// Magic codes and the free-tier link refusal: a code typed on the keyboard of Player's scenes and submitted,
     /// resolved by the loopback gateway into a tour link that the deep link opens.
     /// </summary>
     public class MagicCodeTests : SplashTest

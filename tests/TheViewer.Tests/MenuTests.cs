@@ -11,7 +11,7 @@ using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>J25 and J26, the HUD and its menus in the main scene: back key, burger menu, view-menu tabs, exit dialog, screenshot.</summary>
+    /// <summary>The HUD and its menus in the main scene: back key, burger menu, view-menu tabs, exit dialog, screenshot.</summary>
     public class MenuTests : EngineTest
     {
         private static void Click(string path)

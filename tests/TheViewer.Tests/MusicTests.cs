@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>J16: background music in Player's main scene.</summary>
+    /// <summary>Background music in Player's main scene.</summary>
     public class MusicTests : MainSceneTest
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>J14 and J15: moving through a gallery by its warps and its floor plan.</summary>
+    /// <summary>Moving through a gallery by its warps and its floor plan.</summary>
     public class NavigationTests : MainSceneTest
     {
         [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>J8: offline tour packages (.tvp), unpacked at start-up and shown in the library without network.</summary>
+    /// <summary>Offline tour packages (.tvp), unpacked at start-up and shown in the library without network.</summary>
     public class PackageTests : EngineTest
     {
         private readonly string _desktop;

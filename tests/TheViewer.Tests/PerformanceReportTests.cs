@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>J19's FPS report from Player's main scene.</summary>
+    /// <summary>The FPS report from Player's main scene.</summary>
     public class PerformanceReportTests : MainSceneTest
     {
         [Fact]

@@ -15,7 +15,7 @@ using Xunit;
 namespace TheViewer.Tests
 {
     /// <summary>
-    /// J21 multi-user tour session, J22 voice chat and J23 voice assistant: Player's main scene signed in as the sample
+    /// Multi-user tour session, voice chat and voice assistant: Player's main scene signed in as the sample
     /// account, its session objects on the Photon stand-in's in-process cloud (other users are that cloud's remote players),
     /// the microphone stand-in playing a WAV that espeak-ng speaks and the OpenAI stand-in's pocketsphinx transcribes.
     /// </summary>

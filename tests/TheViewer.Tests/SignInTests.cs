@@ -13,7 +13,7 @@ using Xunit;
 namespace TheViewer.Tests
 {
     /// <summary>
-    /// J3 device-pairing sign-in, J4 silent renew with its 31 days of offline grace, J5 sign-out: Player's splash scene
+    /// Device-pairing sign-in, silent renew with its 31 days of offline grace, sign-out: Player's splash scene
     /// with the loopback portal, from the login dialog's buttons and the splash flow's renew.
     /// </summary>
     public class SignInTests : SplashTest
@@ -159,7 +159,7 @@ namespace TheViewer.Tests
             Assert.DoesNotContain(_server.Sessions.Keys, session => cookie.StartsWith("JSESSIONID=" + session + ";"));   // refused from now on
         }
 
-        // J28: the account's watermark is shown over the tour, and for a trial account it flashes: on for 10 s, off for 10 s.
+        // The account's watermark is shown over the tour, and for a trial account it flashes: on for 10 s, off for 10 s.
         [Theory]
         [InlineData(true)]
         [InlineData(false)]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>J1, app start-up: Player's scene 0 on a fresh data folder, with the loopback servers behind the host map.</summary>
+    /// <summary>App start-up: Player's scene 0 on a fresh data folder, with the loopback servers behind the host map.</summary>
     public class StartTests : EngineTest
     {
         public StartTests()

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>J17: the first-launch tutorial and its narration.</summary>
+    /// <summary>The first-launch tutorial and its narration.</summary>
     public class TutorialTests : MainSceneTest
     {
         [Fact]

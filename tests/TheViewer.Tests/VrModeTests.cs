@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TheViewer.Tests
 {
-    /// <summary>J27, VR and flat viewing in the main scene: the VR tab's choice, the canvas layouts, the headset-off transition.</summary>
+    /// <summary>VR and flat viewing in the main scene: the VR tab's choice, the canvas layouts, the headset-off transition.</summary>
     public class VrModeTests : EngineTest
     {
         public override void Dispose()

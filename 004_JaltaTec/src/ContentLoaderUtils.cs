@@ -22,26 +22,26 @@ public static class ContentLoaderUtils
         string contentBaseDir) where T : RemoteObject
     {
         // Build contentPairQueue for each remote content...
-        for (var r1Index = 0; r1Index < remoteContent.Count; r1Index++)
+        for (var remoteIndex = 0; remoteIndex < remoteContent.Count; remoteIndex++)
         {
             // Every remote item is queued, whether or not a local copy exists; the second element
             // is null when no cached item shares its Id.
-            var rmtC = remoteContent[r1Index];
+            var remoteItem = remoteContent[remoteIndex];
 
             // Get the matching local asset (if any)
-            var localAsst = cachedContent.Find(cachC => cachC.Id == rmtC.Id);
+            var localItem = cachedContent.Find(cachedItem => cachedItem.Id == remoteItem.Id);
 
             // Add to download queue with a reference to local, if any
-            contentPairQueue.Enqueue(new Tuple<T, T>(rmtC, localAsst));
+            contentPairQueue.Enqueue(new Tuple<T, T>(remoteItem, localItem));
         }
 
         // Build removedQueue, then handle them...
         var removedItems = new List<T>();
         // An item goes into removedItems only when no remote item has the same Id, so content the
         // server still lists is never deleted here.
-        for (var c1Index = 0; c1Index < cachedContent.Count; c1Index++)
+        for (var cachedIndex = 0; cachedIndex < cachedContent.Count; cachedIndex++)
         {
-            var content = cachedContent[c1Index];
+            var content = cachedContent[cachedIndex];
             if (!remoteContent.Exists(q => q.Id == content.Id))
             {
                 removedItems.Add(content);

@@ -100,31 +100,31 @@ public static class ContentLoaderUtils
 
         // This is a working copy so matched items can be removed without changing the caller's
         // list. Whatever is left afterwards is Removed.
-        var clonedC1 = new List<T>(left);
+        var unmatchedLeft = new List<T>(left);
 
         if (right != null)
         {
-            for (var c1Index = 0; c1Index < right.Count; c1Index++)
+            for (var rightIndex = 0; rightIndex < right.Count; rightIndex++)
             {
-                var c1MatchIndex = clonedC1.FindIndex(q => q.Id == right[c1Index].Id);
+                var leftMatchIndex = unmatchedLeft.FindIndex(q => q.Id == right[rightIndex].Id);
 
-                if (c1MatchIndex >= 0)
+                if (leftMatchIndex >= 0)
                 {
                     contentCompareResult.Matched.Add(
-                        new Tuple<T, T>(clonedC1[c1MatchIndex], right[c1Index])
+                        new Tuple<T, T>(unmatchedLeft[leftMatchIndex], right[rightIndex])
                     );
                     // Removing the match stops one left item from pairing with two right items
                     // that share an Id.
-                    clonedC1.RemoveAt(c1MatchIndex);
+                    unmatchedLeft.RemoveAt(leftMatchIndex);
                 }
                 else
                 {
-                    contentCompareResult.Added.Add(right[c1Index]);
+                    contentCompareResult.Added.Add(right[rightIndex]);
                 }
             }
         }
 
-        contentCompareResult.Removed.AddRange(clonedC1);
+        contentCompareResult.Removed.AddRange(unmatchedLeft);
         return contentCompareResult;
     }
 

@@ -61,16 +61,16 @@ public static class ContentLoaderUtils
     ///     new remote items first, then matched items (remote version), then items only found locally.
     /// </summary>
     /// <typeparam name="T">The type of content (e.g., RemoteProject, RemoteGallery).</typeparam>
-    /// <param name="content1">Local content list.</param>
-    /// <param name="content2">Remote content list.</param>
+    /// <param name="localContent">Local content list.</param>
+    /// <param name="remoteContent">Remote content list.</param>
     /// <returns>A list of merged content.</returns>
-    public static List<T> MergeContent<T>(List<T> content1, List<T> content2) where T : RemoteObject
+    public static List<T> MergeContent<T>(List<T> localContent, List<T> remoteContent) where T : RemoteObject
     {
         // Always merge projects with metadata (ID-based)
-        var result = new List<T>(content1.Count);
+        var result = new List<T>(localContent.Count);
         // Result order is Added, then Matched taking the right-hand item, then Removed. For left
         // A,B and right B,C the result is C,B,A.
-        var compareResult = CompareContent(content1, content2);
+        var compareResult = CompareContent(localContent, remoteContent);
         // 1) Insert new items
         result.AddRange(compareResult.Added);
         // 2) Handle matched items

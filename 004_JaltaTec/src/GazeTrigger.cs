@@ -40,12 +40,12 @@ public class GazeTrigger : MonoBehaviour
 	{
 		if (!(OldCustomLaserPointer.HasInstance && OldCustomLaserPointer.Instance.isActiveAndEnabled) && MonoSingleton<InputManager>.Instance.SelectedObject != null)
 		{
-			bool flag = MonoSingleton<InputManager>.Instance.SelectedObject != m_focusedGameObject;
+			bool isNewTarget = MonoSingleton<InputManager>.Instance.SelectedObject != m_focusedGameObject;
 			if (MonoSingleton<InputManager>.Instance.inputBegan)
 			{
 				Reset();
 			}
-			else if (flag)
+			else if (isNewTarget)
 			{
 				Reset();
 				TryGetTriggerable();
@@ -72,10 +72,10 @@ public class GazeTrigger : MonoBehaviour
 		m_triggerTime += Time.deltaTime;
 		// Progress runs from 0 to 1 after StartDelay. For example, with the defaults of 1 s delay
 		// and 2 s triggering time, 0.5 is reached 2 s into a steady gaze.
-		float obj = m_triggerTime / m_triggerable.TriggeringTime;
+		float progress = m_triggerTime / m_triggerable.TriggeringTime;
 		// Invoked without a null check, so a listener must be attached before gazing at a
 		// triggerable.
-		this.E_Progress(obj);
+		this.E_Progress(progress);
 		if (m_triggerTime >= m_triggerable.TriggeringTime)
 		{
 			m_triggerable.Trigger();

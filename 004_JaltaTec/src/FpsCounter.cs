@@ -73,9 +73,8 @@ public class FpsCounter : MonoSingleton<FpsCounter>
 		// The sliding window covers about 10 seconds of frames. Once it is full, each new delta
 		// replaces the oldest one, so the frame count stays fixed.
 		int averageWindowSeconds = 10;
-		Queue<float> queue = averageDeltas;
 		float deltaTime = Time.deltaTime;
-		queue.Enqueue(deltaTime);
+		averageDeltas.Enqueue(deltaTime);
 		averageTimeCounter += deltaTime;
 		if (averageTimeCounter < (float)averageWindowSeconds)
 		{

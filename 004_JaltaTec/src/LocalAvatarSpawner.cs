@@ -25,7 +25,7 @@ public class LocalAvatarSpawner : MonoBehaviour
     public static ulong OculusScopedID;
 
     public static ulong OculusID = 0;
-    private bool prevAvatarVisible;
+    private bool prevAvatarHidden;
     public HandVisual leftHandVisual;
     public HandVisual rightHandVisual;
 
@@ -57,7 +57,7 @@ public class LocalAvatarSpawner : MonoBehaviour
         HandVisual.localAvtarIsVisible = !avatar.Hidden;
         OVRControllerVisual.localAvatarIsVisible = !avatar.Hidden;
         // Stores Hidden itself, not its negation, because Update compares it with Hidden.
-        prevAvatarVisible = avatar.Hidden;
+        prevAvatarHidden = avatar.Hidden;
         Instance = this;
     }
 
@@ -106,11 +106,11 @@ public class LocalAvatarSpawner : MonoBehaviour
 
 
         // The new state goes to the statics first; the visuals then re-read it.
-        if (prevAvatarVisible != avatar.Hidden)
+        if (prevAvatarHidden != avatar.Hidden)
         {
             HandVisual.localAvtarIsVisible = !avatar.Hidden;
             OVRControllerVisual.localAvatarIsVisible = !avatar.Hidden;
-            prevAvatarVisible = avatar.Hidden;
+            prevAvatarHidden = avatar.Hidden;
             leftHandVisual.UpdateVisibility();
             rightHandVisual.UpdateVisibility();
             LeftControllerVisual.ForceUpdate();

@@ -61,8 +61,8 @@ public class LocalAvatarSpawner : MonoBehaviour
         Instance = this;
     }
 
-    private bool sent = false;
-    private bool sent2 = false;
+    private bool scopedIdRequested = false;
+    private bool scopedIdPublished = false;
     public ulong scopedID;
     private void GetLoggedInUserCallback(Message<User> message) {
         if (!message.IsError)
@@ -87,19 +87,20 @@ public class LocalAvatarSpawner : MonoBehaviour
 
     public void Update() {
         // Works across frames: it requests the scoped ID once id is known, then publishes it to
-        // OculusScopedID when it arrives. sent and sent2 limit each call to once.
+        // OculusScopedID when it arrives. scopedIdRequested and scopedIdPublished limit each call
+        // to once.
         if (OculusScopedID == 0)
         {
-            if (id != 0 && !sent)
+            if (id != 0 && !scopedIdRequested)
             {
-                sent = true;
+                scopedIdRequested = true;
                 Users.GetOrgScopedID(id).OnComplete(GetLoggedInScopedUserCallback);
             }
 
-            if (scopedID != 0 && !sent2)
+            if (scopedID != 0 && !scopedIdPublished)
             {
                 OculusScopedID = scopedID;
-                sent2 = true;
+                scopedIdPublished = true;
                 Users.GetUser(scopedID).OnComplete(GetUserCallback);
             }
         }

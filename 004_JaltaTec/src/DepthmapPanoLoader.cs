@@ -61,39 +61,39 @@ public class DepthmapPanoLoader : LoadPanoIntoMemoryProcess
     {
 
         // Assumes at least one depthmap and one image; an empty array throws here.
-        Picture m_picture = pano.Depthmaps[0];
+        Picture depthmap = pano.Depthmaps[0];
 
         // Create a LoadPictureDataRequest for the depthmap, with mipmaps, filter mode
         // and anisotropic filtering taken from the dev settings.
-        LoadPictureDataRequest m_visualReactorTextureRequest =
-            new LoadPictureDataRequest(m_picture, request.IsOperationAsync, SettingsManager.CurrentDevSettings.MipMaps, true,
+        LoadPictureDataRequest depthmapTextureRequest =
+            new LoadPictureDataRequest(depthmap, request.IsOperationAsync, SettingsManager.CurrentDevSettings.MipMaps, true,
                                        SettingsManager.CurrentDevSettings.MipMaps ? FilterMode.Trilinear : FilterMode.Bilinear,
                                        SettingsManager.CurrentDevSettings.Aniso ? 16 : 0);
 
         // Continue with the pano texture once the depthmap has loaded.
-        m_visualReactorTextureRequest.E_OnRequestResolved += OnDepthmapTextureLoaded;
+        depthmapTextureRequest.E_OnRequestResolved += OnDepthmapTextureLoaded;
 
         // Create and run the LoadPictureDataProcess.
-        RequestProcessor<LoadPictureDataRequest>.Instance.RunProcessFromRequest<LoadPictureDataProcess>(m_visualReactorTextureRequest);
+        RequestProcessor<LoadPictureDataRequest>.Instance.RunProcessFromRequest<LoadPictureDataProcess>(depthmapTextureRequest);
     }
 
     private void LoadPanoTextureViaPlugin()
     {
 
-        Picture m_picture = pano.Images[0];
+        Picture panoImage = pano.Images[0];
 
         // Create a LoadPictureDataRequest for the pano image, with mipmaps, filter mode
         // and anisotropic filtering taken from the dev settings.
-        LoadPictureDataRequest m_visualReactorTextureRequest =
-            new LoadPictureDataRequest(m_picture, request.IsOperationAsync, SettingsManager.CurrentDevSettings.MipMaps, true,
+        LoadPictureDataRequest panoTextureRequest =
+            new LoadPictureDataRequest(panoImage, request.IsOperationAsync, SettingsManager.CurrentDevSettings.MipMaps, true,
                                        SettingsManager.CurrentDevSettings.MipMaps ? FilterMode.Trilinear : FilterMode.Bilinear,
                                        SettingsManager.CurrentDevSettings.Aniso ? 16 : 0);
 
         // Continue with the image spots once the pano texture has loaded.
-        m_visualReactorTextureRequest.E_OnRequestResolved += OnPanoTextureLoaded;
+        panoTextureRequest.E_OnRequestResolved += OnPanoTextureLoaded;
 
         // Create and run the LoadPictureDataProcess.
-        RequestProcessor<LoadPictureDataRequest>.Instance.RunProcessFromRequest<LoadPictureDataProcess>(m_visualReactorTextureRequest);
+        RequestProcessor<LoadPictureDataRequest>.Instance.RunProcessFromRequest<LoadPictureDataProcess>(panoTextureRequest);
     }
 
     /// <summary>
@@ -114,11 +114,11 @@ public class DepthmapPanoLoader : LoadPanoIntoMemoryProcess
         LoadImageSpots();
     }
 
-    private void OnDepthmapTextureLoaded(LoadPictureDataResponse panoTextureLoadResponse)
+    private void OnDepthmapTextureLoaded(LoadPictureDataResponse depthmapTextureLoadResponse)
     {
         // Set pano.LoadingState to Loaded or NotLoaded, depending on whether the
         // depthmap texture was successfully loaded.
-        bool success = panoTextureLoadResponse.IsOperationSuccessful;
+        bool success = depthmapTextureLoadResponse.IsOperationSuccessful;
         pano.LoadingState = success ? LoadingState.Loaded : LoadingState.NotLoaded;
 
         // Load the pano's normal image texture.

@@ -31,7 +31,7 @@ public class InfoSpotManager
                 activeInfo[i].Configure(info[i]);
                 // Subscriptions build up on reused pooled views in the same way as for image
                 // spots.
-                activeInfo[i].E_OnDisabled += RecycleWarpViewObject;
+                activeInfo[i].E_OnDisabled += RecycleInfoViewObject;
 
             }
         }
@@ -69,7 +69,7 @@ public class InfoSpotManager
     }
 
     // Method to recycle an InfoView to the pool
-    private void RecycleWarpViewObject(InfoSpotView infoObject)
+    private void RecycleInfoViewObject(InfoSpotView infoObject)
     {
         infoObjectPool.PoolElement(infoObject);
     }

@@ -44,7 +44,7 @@ public class ImageSpotManager
                 _activeSpots[i].Configure(imageSpot[i]);
                 // The handler is added on every setup. A pooled view that is reused keeps its
                 // earlier subscriptions unless it removes them itself.
-                _activeSpots[i].E_OnDisabled += RecycleWarpViewObject;
+                _activeSpots[i].E_OnDisabled += RecycleImageSpotViewObject;
             }
 
         }
@@ -74,7 +74,7 @@ public class ImageSpotManager
     }
 
     // Returns a disabled image spot view to the pool
-    private void RecycleWarpViewObject(ImageSpotView imageSpot)
+    private void RecycleImageSpotViewObject(ImageSpotView imageSpot)
     {
         _imageSpotsPool.PoolElement(imageSpot);
     }

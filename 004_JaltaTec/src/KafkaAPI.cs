@@ -73,10 +73,10 @@ public class KafkaAPI : PermanentMonoSingleton<KafkaAPI>
         {
             lock (listLock)
             {
-                JObject a = new JObject();
-                a["schema_value_id"] = schemaId;
-                a["records"] = JToken.FromObject(records);
-                return a.ToString();
+                JObject message = new JObject();
+                message["schema_value_id"] = schemaId;
+                message["records"] = JToken.FromObject(records);
+                return message.ToString();
             }
         }
     }
@@ -107,17 +107,17 @@ public class KafkaAPI : PermanentMonoSingleton<KafkaAPI>
     protected override void InitializeInstance()
     {
         base.InitializeInstance();
-        TextAsset t = Resources.Load<TextAsset>("schemaV2");
+        TextAsset schemaFile = Resources.Load<TextAsset>("schemaV2");
         // Without the schema resource the component disables itself and _initialized stays false,
         // so uploads never start.
-        if (t.IsNull())
+        if (schemaFile.IsNull())
         {
             enabled = false;
             return;
         }
 
         // Whitespace is stripped so the schema fits into JSON as a compact string.
-        schema = Regex.Replace(t.text, @"\s", ""); // Remove space/tab/newline
+        schema = Regex.Replace(schemaFile.text, @"\s", ""); // Remove space/tab/newline
         _message.value_schema = schema;
         _initialized = true;
 

@@ -123,13 +123,13 @@ public class GlobalCustomContentDownloader
 			currentDlinkInfo = new RemoteSplashCustomContentInfo();
 		}
 		bool anythingUpdated = false;
-		string str = newUserSettings.ContentUrl.TrimEnd(new char[] { '\\', '/' });
+		string contentUrl = newUserSettings.ContentUrl.TrimEnd(new char[] { '\\', '/' });
 		ContentInfo contentInfo;
 		char altDirectorySeparatorChar = Path.AltDirectorySeparatorChar;
-		string str2 = altDirectorySeparatorChar.ToString();
-		string str3 = newUserSettings.Id.TrimEnd(new char[] { '\\', '/' });
+		string separator = altDirectorySeparatorChar.ToString();
+		string profileId = newUserSettings.Id.TrimEnd(new char[] { '\\', '/' });
 		altDirectorySeparatorChar = Path.AltDirectorySeparatorChar;
-		string baseUrl = str + str2 + str3 + altDirectorySeparatorChar.ToString();
+		string baseUrl = contentUrl + separator + profileId + altDirectorySeparatorChar.ToString();
 		string profileDir = GlobalCustomContentDownloader.GetProfileInfoDir(newUserSettings.Id);
 		string tourDir = "";
 		string dlinkUrl = "";

@@ -690,17 +690,17 @@ public class GlobalCustomContentDownloader
 		}
 		else
 		{
-			bool flag = false;
+			bool compareEachItem = false;
 			// A missing timestamp cannot prove freshness, so every item is compared one by one.
 			if (newSettings.Timestamp.IsNullOrEmpty())
 			{
-				flag = true;
+				compareEachItem = true;
 			}
 			else if (cachedProfile.Timestamp.IsNullOrEmpty() || !cachedProfile.Timestamp.Equals(newSettings.Timestamp))
 			{
-				flag = true;
+				compareEachItem = true;
 			}
-			if (flag)
+			if (compareEachItem)
 			{
 				// Old files are removed from the profile folder, where they were downloaded.
 				string dirpath = GlobalCustomContentDownloader.GetProfileInfoDir(newSettings.Id);
@@ -900,16 +900,16 @@ public class GlobalCustomContentDownloader
 		}
 		else
 		{
-			bool flag = false;
+			bool compareEachItem = false;
 			if (newDlinkCustomSettings.Timestamp.IsNullOrEmpty())
 			{
-				flag = true;
+				compareEachItem = true;
 			}
 			else if (dlinkSplashInfo.Timestamp.IsNullOrEmpty() || !dlinkSplashInfo.Timestamp.Equals(newDlinkCustomSettings.Timestamp))
 			{
-				flag = true;
+				compareEachItem = true;
 			}
-			if (flag)
+			if (compareEachItem)
 			{
 				if (GlobalCustomContentDownloader.HasContentChanged(dlinkSplashInfo.Logo, newDlinkCustomSettings.Logo))
 				{

@@ -264,16 +264,16 @@ public class CameraController : MonoBehaviour
             angles.y,
             0);
 
-        var angles1 = CenterEye.transform.localEulerAngles;
+        var centerEyeAngles = CenterEye.transform.localEulerAngles;
         CenterEye.transform.localEulerAngles = new Vector3(
-            angles1.x,
-            angles1.y,
+            centerEyeAngles.x,
+            centerEyeAngles.y,
             0);
 
-        var angles2 = HeadAnchor.localEulerAngles;
+        var headAnchorAngles = HeadAnchor.localEulerAngles;
         HeadAnchor.localEulerAngles = new Vector3(
-          angles2.x,
-          angles2.y,
+          headAnchorAngles.x,
+          headAnchorAngles.y,
           0);
     }
     public void ToggleGyro()

@@ -76,8 +76,8 @@ public class Heatmap
             Timestamp = DateTime.Now.ToString("ddMMyyHHmmssfff")
         };
         // Refills _boxes, so the loop below only sees boxes matched for this point.
-        int s = MatchBoundingBoxes(lon, lat);
-        if (s > 0)
+        int matchCount = MatchBoundingBoxes(lon, lat);
+        if (matchCount > 0)
         {
             for (int b = 0; b < _boxes.Count; b++)
                 KafkaHeatmapAPI.LogEvent(new KafkaEvents.KafkaHeatmapRecordValue(lon, lat, HeatmapId, ContentId, GalleryId, Pano.Owner?.PublicId).SetBoundingBox(_boxes[b]));
@@ -101,7 +101,7 @@ public class Heatmap
         if ((Pano.BoundingBoxes?.Count ?? 0) == 0)
             return 0;
         
-        int c = 0;
+        int matchCount = 0;
         List<BoundingBox> boxes = Pano.BoundingBoxes;
         for (int i = 0; i < boxes.Count; i++)
         {
@@ -109,10 +109,10 @@ public class Heatmap
                 lat >= boxes[i].LatMin && lat <= boxes[i].LatMax)
             {
                 _boxes.Add(boxes[i]);
-                c++;
+                matchCount++;
             }
         }
-        return c;
+        return matchCount;
     }
 }
 
@@ -244,8 +244,8 @@ public class HeatmapRecorder : MonoSingleton<HeatmapRecorder>
         {
             if (!ImageFillProgressor.IsLoading)
             {
-                Vector2 cal = Vector3Extensions.CartesianToCylindrical(centerEye.forward,false);
-                _heatmap.AddCoordinate(cal.x,cal.y);
+                Vector2 gazeAngles = Vector3Extensions.CartesianToCylindrical(centerEye.forward,false);
+                _heatmap.AddCoordinate(gazeAngles.x,gazeAngles.y);
             }
             yield return _updateTimespan;
         }

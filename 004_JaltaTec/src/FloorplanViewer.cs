@@ -101,8 +101,7 @@ public class FloorPlanViewer : MonoSingleton<FloorPlanViewer>
 				Hashtable hashtable = new Hashtable();
 				hashtable.Add("SpotType", 4);
 				hashtable.Add("Id", "floorplan");
-				Hashtable evData = hashtable;
-				NetClient.RaiseEvent(NetClient.Event.SpotHoverIn, evData);
+				NetClient.RaiseEvent(NetClient.Event.SpotHoverIn, hashtable);
 			}
 		}
 	}
@@ -127,8 +126,7 @@ public class FloorPlanViewer : MonoSingleton<FloorPlanViewer>
 				Hashtable hashtable = new Hashtable();
 				hashtable.Add("SpotType", 4);
 				hashtable.Add("Id", "floorplan");
-				Hashtable evData = hashtable;
-				NetClient.RaiseEvent(NetClient.Event.SpotHoverOut, evData);
+				NetClient.RaiseEvent(NetClient.Event.SpotHoverOut, hashtable);
 			}
 		}
 	}

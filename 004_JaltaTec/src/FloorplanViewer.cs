@@ -237,12 +237,12 @@ public class FloorPlanViewer : MonoSingleton<FloorPlanViewer>
 		// The forward vector is flattened to the horizontal plane so the plan stays upright
 		// whatever the head pitch. It is placed m_gvrPositionOffset minus 0.02 units away, so the
 		// default 1 gives 0.98.
-		Vector3 vector = m_headTransform.forward;
-		vector.y = 0f;
-		vector.Normalize();
-		vector *= m_gvrPositionOffset - 0.02f;
-		base.transform.position = m_headTransform.position + vector;
-		base.transform.rotation = Quaternion.LookRotation(vector, Vector3.up);
+		Vector3 offset = m_headTransform.forward;
+		offset.y = 0f;
+		offset.Normalize();
+		offset *= m_gvrPositionOffset - 0.02f;
+		base.transform.position = m_headTransform.position + offset;
+		base.transform.rotation = Quaternion.LookRotation(offset, Vector3.up);
 	}
 
 	[SerializeField]

@@ -18,15 +18,15 @@ public class DoubleBackToQuitDDM : MonoBehaviour {
             return;
         }
 
-        // Uses scene time despite the name, so the 5 second gap pauses while timeScale is 0.
-        float realtimeSinceStartup = Time.time;
+        // Uses scene time, so the 5 second gap pauses while timeScale is 0.
+        float now = Time.time;
 
         const float minTimeUntilNextMenu = 5f;
-        if (realtimeSinceStartup - lastQuitMenuShownTime < minTimeUntilNextMenu) {
+        if (now - lastQuitMenuShownTime < minTimeUntilNextMenu) {
             return;
         }
 
-        lastQuitMenuShownTime = realtimeSinceStartup;
+        lastQuitMenuShownTime = now;
 
         // Quits outright rather than showing a menu.
         Application.Quit();

@@ -22,15 +22,15 @@ public class DoubleBackToQuitGVR : MonoBehaviour {
     [Conditional("VR_GEARVR")]
     private void ShowConfirmQuitMenu() {
         // Game time while the press uses realtime, so the two clocks are not comparable.
-        float realtimeSinceStartup = Time.time;
+        float now = Time.time;
 
         const float minTimeUntilNextMenu = 5f;
         // Limits the platform quit dialog to once per 5 seconds.
-        if (realtimeSinceStartup - lastQuitMenuShownTime < minTimeUntilNextMenu) {
+        if (now - lastQuitMenuShownTime < minTimeUntilNextMenu) {
             return;
         }
 
-        lastQuitMenuShownTime = realtimeSinceStartup;
+        lastQuitMenuShownTime = now;
 
         UnityEngine.Debug.Log("[PlatformUI-ConfirmQuit] Showing @ " + Time.time.ToString());
         OVRManager.PlatformUIConfirmQuit();

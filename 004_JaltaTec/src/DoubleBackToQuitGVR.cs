@@ -13,9 +13,7 @@ public class DoubleBackToQuitGVR : MonoBehaviour {
     private void Update() {
         if (OVRInput.GetDown(OVRInput.Button.Back)) {
             // Only the time of the press is recorded; nothing here triggers the quit menu.
-            float realtimeSinceStartup = Time.realtimeSinceStartup;
-
-            lastPressTime = realtimeSinceStartup;
+            lastPressTime = Time.realtimeSinceStartup;
         }
     }
 

@@ -171,12 +171,12 @@ public class BurgerMenuSYVITIX : MonoBehaviour
    public static void ConditionMet(string command, bool conditionIsMet)
    {
       if (IsNull(Instance)) return;
-      var b = Instance._buttons.Find(b => b.command.Equals(command));
+      var button = Instance._buttons.Find(menuButton => menuButton.command.Equals(command));
       
-      if (!IsNull(b))
+      if (!IsNull(button))
       {
-         b.VisibilityCondition = conditionIsMet;
-         Instance.RefreshButton(b);
+         button.VisibilityCondition = conditionIsMet;
+         Instance.RefreshButton(button);
       }
    }
 
@@ -192,11 +192,11 @@ public class BurgerMenuSYVITIX : MonoBehaviour
 
    public void SetButtonIconState(string command, bool state)
    {
-      var b = _buttons.Find(menuButton => menuButton.command.Equals(command));
+      var button = _buttons.Find(menuButton => menuButton.command.Equals(command));
 
-      if (IsNull(b)) return;
+      if (IsNull(button)) return;
       
-      b.SetIconState(state);
+      button.SetIconState(state);
    }
 
    public void RefreshAllButtons()

@@ -102,11 +102,11 @@ public class ImageScaler : MonoSingleton<ImageScaler>
     {
         try
         {
-            string[] s = scaleRequestIdAndScale.Split('|');
-            string scaleRequestId = s[0];
+            string[] parts = scaleRequestIdAndScale.Split('|');
+            string scaleRequestId = parts[0];
             float scale = 1.0f;
             // If the scale text fails to parse, TryParse leaves it at 0.
-            float.TryParse(s[1], NumberStyles.Any,CultureInfo.InvariantCulture, out scale);
+            float.TryParse(parts[1], NumberStyles.Any,CultureInfo.InvariantCulture, out scale);
             //store the scale in file for next load
             if (Math.Abs(scale - 1.0f) > Single.Epsilon)
             {

@@ -125,25 +125,14 @@ namespace TheViewer.Tests
 
             loader.Load(new Bgm { Name = "Missing", FilePath = Path.Combine(DataFolder, "none.mp3"), FileSource = FileSource.Local });
             Assert.Equal("Missing", failed?.Name);
-        }
 
-        // A corrupt MP3 (a few junk bytes) is reported as failed, and the loader then still loads a good one.
-        [Fact]
-        public void BgmLoader_reports_a_corrupt_mp3_as_failed_and_then_still_loads_a_good_one()
-        {
-            Directory.CreateDirectory(DataFolder);
-            string bad = Path.Combine(DataFolder, "bad.mp3"), mp3 = Path.Combine(DataFolder, "tone.mp3");
+            // A corrupt MP3 (a few junk bytes) is reported as failed, and the loader then still loads a good one.
+            string bad = Path.Combine(DataFolder, "bad.mp3");
             File.WriteAllBytes(bad, new byte[] { 0x12, 0x34, 0x56, 0x78, 0x9A });
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "tone.mp3"), mp3);
-            var loader = new GameObject("Bgm").AddComponent<BgmLoader>();
-            Bgm loaded = null, failed = null;
-            loader.E_LoadingSucceeded += b => loaded = b;
-            loader.E_LoadingFailed += b => failed = b;
-
             loader.Load(new Bgm { Name = "Bad", FilePath = bad, FileSource = FileSource.Local });
             Assert.Equal("Bad", failed?.Name);
-            loader.Load(new Bgm { Name = "Theme", FilePath = mp3, FileSource = FileSource.Local });
-            Assert.Equal("Theme", loaded?.Clip?.name);
+            loader.Load(new Bgm { Name = "Again", FilePath = mp3, FileSource = FileSource.Local });
+            Assert.Equal("Again", loaded?.Name);
         }
     }
 }

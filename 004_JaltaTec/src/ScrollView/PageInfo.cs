@@ -60,8 +60,6 @@ namespace ScrollView
         {
             float viewport = m_viewportRectTransform.rect.GetDimension(m_scrollViewOrientation);
             float maxviewport = m_contentRectTransform.rect.GetDimension(m_scrollViewOrientation);
-            float elementHeight = 275f;
-            float spacing = 12f;
             // One page spans one viewport.
             float position = pageIndex * viewport;
             var normalized = Mathf.Abs(position / (viewport - maxviewport));

@@ -28,6 +28,7 @@ public class ConstrainedLabel : ConstrainedObject<string>
 
         List<StringRequirement> requirements = stringRequirements != null ? stringRequirements.ToList() : new List<StringRequirement>();
         this.requirements = requirements.ConvertAll(stringRequirement => (Requirement<string>)stringRequirement);
+        TestValidity();
     }
 
     protected override void GenerateInvalidityInfo()

@@ -139,8 +139,8 @@ public class DownloadHelper
         var currentLength = new FileInfo(tempPath).Length;
 
         startTime = Time.time;
-        // If the expected size was 0, this loop is skipped and the file is moved at once.
-        while (currentLength < expectedFileSize)
+        // If the expected size was 0 (no length header), this loop waits for the download to end.
+        while (expectedFileSize > 0 ? currentLength < expectedFileSize : !operation.IsDone)
         {
             if (Time.time - startTime > 10) 
             {

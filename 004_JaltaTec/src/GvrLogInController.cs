@@ -43,13 +43,20 @@ public class GvrLogInController : MonoBehaviour, IAuthenticator {
 		PairDeviceController.E_OnLoginSuccess += OnLogInSuccess;
 		PairDeviceController.E_OnLoginFailed += OnLogInFailed;
 		PairDeviceController.E_OnLoginCancelled += OnLoginCancelled;
-		PairDeviceController.E_PairingCodeReceived += s => _displayCodeDialog.Show(s);
+		PairDeviceController.E_PairingCodeReceived += _displayCodeDialog.Show;
 		_displayCodeDialog.E_OnCancel += PairDeviceController.CancelPairing;
 		
 		// The login-failed dialog takes over the main window while open, and closing it re-enables
 		// the main window.
 		_dialogWindow.Closed += () => E_OnClosed.InvokeIfNotNull();
 		_loginFailedDialog.Closed += () => _dialogWindow.Enable();
+	}
+
+	private void OnDestroy() {
+		PairDeviceController.E_OnLoginSuccess -= OnLogInSuccess;
+		PairDeviceController.E_OnLoginFailed -= OnLogInFailed;
+		PairDeviceController.E_OnLoginCancelled -= OnLoginCancelled;
+		PairDeviceController.E_PairingCodeReceived -= _displayCodeDialog.Show;
 	}
 	
 	private void OnLoginCancelled() {

@@ -49,8 +49,6 @@ public class HeadsetDetector : MonoSingleton<HeadsetDetector>
 
     private void SetHeadsetState(bool isPlugged)
     {
-        isPlugged = true;
-        
         // Same state as last time raises nothing, so each event fires once per transition.
         if (isPlugged == IsHeadsetPlugged)
             return;

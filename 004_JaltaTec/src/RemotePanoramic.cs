@@ -252,7 +252,7 @@ public class RemotePanoramic : RemoteObject
             if (Content.Id != newPanoramic.Content.Id)
             {
                 contentUpdateInfo.FilesToRemove.Add(new PanoElementPath(Id, ContentType.Video, 
-                    Id, contentDir + Content.Id));
+                    Id, contentDir + Content.Id + ".mp4"));
 
                 if (!System.IO.File.Exists(contentFilePath))
                 {
@@ -775,9 +775,9 @@ public class RemotePanoramic : RemoteObject
         {
             foreach (var videoSpot in VideoSpots)
             {
-                // The video spot path here carries no ".mp4" suffix.
+                // Video spots are saved with ".mp4" (GetDownloadList), so the path carries it.
                 removalList.Add(new PanoElementPath(Id, ContentType.VideoSpot, videoSpot.Id,
-                    contentOutputDir + videoSpot.Video.Id));
+                    contentOutputDir + videoSpot.Video.Id + ".mp4"));
             }
         }
         

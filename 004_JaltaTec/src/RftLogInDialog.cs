@@ -48,10 +48,18 @@ public class RftLogInDialog : MonoBehaviour, IAuthenticator
 		PairDeviceController.E_OnLoginFailed += OnLogInFailed;
 		PairDeviceController.E_OnLoginCancelled += OnLoginCancelled;
 
-		PairDeviceController.E_PairingCodeReceived += s => _displayCodeDialog.Show(s);
+		PairDeviceController.E_PairingCodeReceived += _displayCodeDialog.Show;
 		_displayCodeDialog.E_OnCancel += PairDeviceController.CancelPairing;
 
 		_dialogWindow.Closed += () => E_OnClosed.InvokeIfNotNull();
+	}
+
+	private void OnDestroy()
+	{
+		PairDeviceController.E_OnLoginSuccess -= OnLogInSuccess;
+		PairDeviceController.E_OnLoginFailed -= OnLogInFailed;
+		PairDeviceController.E_OnLoginCancelled -= OnLoginCancelled;
+		PairDeviceController.E_PairingCodeReceived -= _displayCodeDialog.Show;
 	}
 
 	private void OnLoginCancelled()

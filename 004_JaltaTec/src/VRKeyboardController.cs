@@ -244,8 +244,8 @@ public class VRKeyboardController : MonoBehaviour
 	{
 		if (ContentManager.HasInstance)
 		{
-			// These subscriptions are never removed.
-			ContentManager.E_PanoSelected += (content) => Hide();
+			// Removed in OnDestroy, as the event outlives the keyboard.
+			ContentManager.E_PanoSelected += OnPanoSelected;
 		}
 
 		if (StateManager.HasInstance)
@@ -254,6 +254,13 @@ public class VRKeyboardController : MonoBehaviour
 		}
 		base.gameObject.GetComponent<Canvas>().worldCamera = eventCamera;
 
+	}
+
+	private void OnPanoSelected(PanoramicContent content) => Hide();
+
+	private void OnDestroy()
+	{
+		ContentManager.E_PanoSelected -= OnPanoSelected;
 	}
 	public void LockInput()
 	{

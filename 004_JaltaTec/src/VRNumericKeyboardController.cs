@@ -205,13 +205,20 @@ public class VRNumericKeyboardController : MonoBehaviour
 	{
 		if (ContentManager.HasInstance)
 		{
-			ContentManager.E_PanoSelected += (content) => Hide();
+			ContentManager.E_PanoSelected += OnPanoSelected;
 		}
 
 		if (StateManager.HasInstance)
 		{
 			StateManager.Instance.SubscribeToStateChangeEvent("Default", Hide);
 		}
+	}
+
+	private void OnPanoSelected(PanoramicContent content) => Hide();
+
+	private void OnDestroy()
+	{
+		ContentManager.E_PanoSelected -= OnPanoSelected;
 	}
 
 	/// <summary>

@@ -24,8 +24,8 @@ public class EditorDownloader : IBackgroundDownloader
 
 	public DownloadOperation StartDownload( BackgroundDownloadOptions options )
 	{
-		// Every call makes a new operation, and its request starts as it is built.
-		return new EditorDownloadOperation( this, options );
+		// Every call makes a new operation, kept under its URL, and its request starts as it is built.
+		return operations[ options.URL ] = new EditorDownloadOperation( this, options );
 	}
 
 	public DownloadOperation StartDownload( string url )

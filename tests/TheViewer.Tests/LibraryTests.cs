@@ -150,11 +150,11 @@ namespace TheViewer.Tests
         [Fact]
         public void A_gallery_update_lists_files_missing_to_update_and_to_remove()
         {
-            static RemotePanoramic Pano(string id, string file, string stamp, string depth = null) => new RemotePanoramic
+            static RemotePanoramic Pano(string id, string file, string stamp, string depth = null, string mime = "image/jpeg") => new RemotePanoramic
             {
                 Id = id,
                 Type = "SphericalMonoStandard",
-                Content = new ContentInfo { Id = file, Mime = "image/jpeg", Timestamp = stamp },
+                Content = new ContentInfo { Id = file, Mime = mime, Timestamp = stamp },
                 Depthmap = depth == null ? null : new DepthContentInfo { Content = new ContentInfo { Id = depth, Mime = "image/png", Timestamp = stamp } },
             };
             static RemoteGallery Gallery(params RemotePanoramic[] panos)
@@ -169,16 +169,21 @@ namespace TheViewer.Tests
             foreach (string file in new[] { "thumb.jpg", "kept.jpg", "changed.jpg", "gone.jpg", "gone-depth.png" })
                 File.WriteAllText(dir + "gal/" + file, "old");
 
-            var cached = Gallery(Pano("p-kept", "kept.jpg", "1"), Pano("p-changed", "changed.jpg", "1"), Pano("p-gone", "gone.jpg", "1", "gone-depth.png"));
-            var portal = Gallery(Pano("p-kept", "kept.jpg", "1"), Pano("p-changed", "changed.jpg", "2"), Pano("p-new", "new.jpg", "2"));
+            // Videos are stored with ".mp4": the video scene's replaced file and the gone scene's video spot.
+            var cached = Gallery(Pano("p-kept", "kept.jpg", "1"), Pano("p-changed", "changed.jpg", "1"), Pano("p-gone", "gone.jpg", "1", "gone-depth.png"),
+                Pano("p-video", "clip", "1", mime: "video/mp4"));
+            cached.Panos[2].VideoSpots = new() { new VideoSpotDTO { Id = "vs", Video = new ContentInfo { Id = "spot-clip", Mime = "video/mp4", Timestamp = "1" } } };
+            var portal = Gallery(Pano("p-kept", "kept.jpg", "1"), Pano("p-changed", "changed.jpg", "2"), Pano("p-new", "new.jpg", "2"),
+                Pano("p-video", "clip2", "2", mime: "video/mp4"));
             GalleryUpdateInfo update = cached.UpdateWith(portal, dir);
 
             Assert.Null(update.ThumbnailDownloadRequest);
-            Assert.Equal(new[] { ("https://content.vrgallery.example/files/galleries/gal/new.jpg", dir + "gal/new.jpg") },
+            Assert.Equal(new[] { ("https://content.vrgallery.example/files/galleries/gal/new.jpg", dir + "gal/new.jpg"),
+                ("https://content.vrgallery.example/files/galleries/gal/clip2", dir + "gal/clip2.mp4") },
                 update.FilesMissing.Values.Select(r => (r.Url, r.OutputPath)));
             Assert.Equal(new[] { ("https://content.vrgallery.example/files/galleries/gal/changed.jpg", dir + "gal/up_changed.jpg") },
                 update.FilesToUpdate.Values.Select(r => (r.Url, r.OutputPath)));
-            Assert.Equal(new[] { dir + "gal/gone.jpg", dir + "gal/gone-depth.png" }, update.FilesToRemove.Select(p => p.contentID));
+            Assert.Equal(new[] { dir + "gal/gone.jpg", dir + "gal/gone-depth.png", dir + "gal/spot-clip.mp4", dir + "gal/clip.mp4" }, update.FilesToRemove.Select(p => p.contentID));
         }
 
         // The program loads a cached gallery with no thumbnail whose picture was never downloaded.

@@ -130,16 +130,19 @@ namespace TheViewer.Tests
             OpenGallery("City Tours", "Harbour", "pano-quay");
             var cover = GameObject.Find("Canvas").transform.Find("PanoCover").GetComponent<UnityEngine.UI.Image>();
             float coverAtSwitch = -1f;
-            ContentManager.E_OnMidPanoSwitch += (next, current) => coverAtSwitch = cover.color.a;
+            int switches = 0;
+            ContentManager.E_OnMidPanoSwitch += (next, current) => { coverAtSwitch = cover.color.a; switches++; };
             string other = "pano-deck";
             foreach (FadeStyle style in new[] { FadeStyle.ToBlack, FadeStyle.RadialToBlack, FadeStyle.None, FadeStyle.Fade3D, FadeStyle.Default })
             {
                 foreach (var pano in Content.SelectedGallery.Panoramics)
                     pano.FadeStyle = style;
                 coverAtSwitch = -1f;
+                switches = 0;
                 Content.LoadPanoById(other);
                 WaitInView(other);
                 Assert.True(style == FadeStyle.ToBlack ? coverAtSwitch >= 1f : coverAtSwitch < 1f, $"{style}: {coverAtSwitch}");
+                Assert.Equal(1, switches);
                 other = other == "pano-deck" ? "pano-quay" : "pano-deck";
             }
         }

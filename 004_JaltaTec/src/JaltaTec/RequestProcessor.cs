@@ -29,11 +29,12 @@ namespace JaltaTec
 		{
 			TProcess processInstance = new TProcess();
 			l_processes.Add(processInstance);
+			processInstance.E_OnProcessFinished += OnProcessFinished;
 			processInstance.Run(request);
 		}
 
 		/// <summary>
-		/// Not subscribed to any process event here.
+		/// Subscribed to each process as it is run, so a finished process is released.
 		/// </summary>
 		private void OnProcessFinished(Process<TRequest> process)
 		{

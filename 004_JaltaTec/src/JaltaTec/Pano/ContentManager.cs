@@ -513,7 +513,6 @@ namespace JaltaTec.Pano
             if (index > -1 && !validOrderableContentInProject)
             {
                 ContentViewManager.InsertContent(content.ViewObject, index);
-                return;
             }
             else
             {
@@ -951,8 +950,6 @@ namespace JaltaTec.Pano
         #region LoadWithMemory
         private void LoadPanoIntoMemory(PanoramicContent pano)
         {
-            E_OnMidPanoSwitch?.InvokeIfNotNull(pano, SelectedPanoramic);
-            
             PrepareBackgroundMusic(pano);
 
             // Unload previous Pano

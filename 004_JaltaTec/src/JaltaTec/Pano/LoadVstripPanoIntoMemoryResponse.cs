@@ -3,10 +3,10 @@ namespace JaltaTec.Pano
     public class LoadVstripPanoIntoMemoryResponse : LoadPanoIntoMemoryResponse
     {
         /// \brief Get the request that generated the current response
-        /// \return LoadSphericalPanoIntoMemoryRequest instance that generated the current response
-        public LoadSphericalPanoIntoMemoryRequest Request
+        /// \return LoadVstripPanoIntoMemoryRequest instance that generated the current response
+        public LoadVstripPanoIntoMemoryRequest Request
         {
-            get => base.Request as LoadSphericalPanoIntoMemoryRequest;
+            get => base.Request as LoadVstripPanoIntoMemoryRequest;
             protected set => base.Request = value;
         }
 

@@ -47,11 +47,19 @@ namespace JaltaTec.SplashScreen
             PairDeviceController.E_OnLoginSuccess += OnLogInSuccess;
             PairDeviceController.E_OnLoginFailed += OnLogInFailed;
             PairDeviceController.E_OnLoginCancelled += OnLoginCancelled;
-            PairDeviceController.E_PairingCodeReceived += (s) => _displayCodeDialog.Show(s);
+            PairDeviceController.E_PairingCodeReceived += _displayCodeDialog.Show;
             _displayCodeDialog.E_OnCancel += PairDeviceController.CancelPairing;
 
             _dialogWindow.Closed += () => E_OnClosed.InvokeIfNotNull(); 
             _loginFailedDialog.Closed += () => _dialogWindow.Enable();
+        }
+
+        private void OnDestroy()
+        {
+            PairDeviceController.E_OnLoginSuccess -= OnLogInSuccess;
+            PairDeviceController.E_OnLoginFailed -= OnLogInFailed;
+            PairDeviceController.E_OnLoginCancelled -= OnLoginCancelled;
+            PairDeviceController.E_PairingCodeReceived -= _displayCodeDialog.Show;
         }
 
         private void OnLoginCancelled()

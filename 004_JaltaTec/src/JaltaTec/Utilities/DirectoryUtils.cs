@@ -60,8 +60,8 @@ namespace JaltaTec.Utilities
         }
 
         /// <summary>
-        /// Existing files in the destination make File.Copy throw; the recursive flag does not stop
-        /// subfolder copying.
+        /// Existing files in the destination make File.Copy throw; subfolders are copied only when
+        /// recursive is set.
         /// </summary>
         public static void CopyDirectory(string sourceDirectory, string destinationDirectory, bool recursive)
         {
@@ -81,10 +81,13 @@ namespace JaltaTec.Utilities
             }
 
             // copy subdirectories
-            foreach (string subDir in Directory.GetDirectories(sourceDirectory))
+            if (recursive)
             {
-                string newDestinationDir = Path.Combine(destinationDirectory, Path.GetFileName(subDir));
-                CopyDirectory(subDir, newDestinationDir, recursive);
+                foreach (string subDir in Directory.GetDirectories(sourceDirectory))
+                {
+                    string newDestinationDir = Path.Combine(destinationDirectory, Path.GetFileName(subDir));
+                    CopyDirectory(subDir, newDestinationDir, recursive);
+                }
             }
         }
 
